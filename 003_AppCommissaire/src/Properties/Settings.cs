@@ -1,0 +1,6 @@
+namespace AppCommissaire.Properties {
+    
+    
+    internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase {
+    }
+}

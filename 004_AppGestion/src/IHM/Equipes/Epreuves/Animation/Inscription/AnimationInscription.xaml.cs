@@ -1,0 +1,225 @@
+namespace AppGestion.IHM.Equipes.Epreuves.Animation.Inscription
+{
+    /// <summary>
+    /// Lists the teams entered in one team event as tiles in a grid sized to the animation window;
+    /// Update rebuilds the tiles in place so existing items keep their identity.
+    /// </summary>
+    public class AnimationInscription : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    {
+        // Fields
+        private System.Collections.ObjectModel.ObservableCollection<AppGestion.IHM.Tools.Animation.InscriptionStruct> _participants = new System.Collections.ObjectModel.ObservableCollection<AppGestion.IHM.Tools.Animation.InscriptionStruct>();
+        /// <summary>
+        /// Working list that is built, padded and sorted before being mirrored into the bound
+        /// collection, so the UI only sees inserts and moves.
+        /// </summary>
+        private System.Collections.Generic.List<AppGestion.IHM.Tools.Animation.InscriptionStruct> _les_participants = new System.Collections.Generic.List<AppGestion.IHM.Tools.Animation.InscriptionStruct>();
+        private AppGestion.noyau.model.vue_epreuve_equipe _epreuve;
+        private System.Windows.Controls.Primitives.UniformGrid _item_panel;
+
+        internal System.Windows.Controls.TextBlock Title;
+        internal System.Windows.Controls.ItemsControl ListParticipant;
+
+        private bool _contentLoaded;
+
+        // Constructor
+        public AnimationInscription(AppGestion.noyau.model.vue_epreuve_equipe epreuve)
+        {
+            this.InitializeComponent();
+            _epreuve = epreuve;
+            this.ListParticipant.ItemsSource = _participants;
+            this.Title.Text = "Liste des équipes :  " + _epreuve.nom;
+            // The key is removed first because Add throws on a key that already exists in the
+            // dictionary.
+            this.Resources.Remove("J1Background");
+            // A linked individual event decides the colour when one exists; otherwise the team
+            // event's own lib_sexe is used, with anything but "F" giving the men's background.
+            if (System.Linq.Enumerable.FirstOrDefault(AppGestion.Controles.DialogControleur.DC.vepreuves, (AppGestion.noyau.model.vue_epreuve o) => o.id_epreuve_equipe == this._epreuve.id) != null)
+            {
+                this.Resources.Add("J1Background", this.Resources[System.Linq.Enumerable.FirstOrDefault(AppGestion.Controles.DialogControleur.DC.vepreuves, (AppGestion.noyau.model.vue_epreuve o) => o.id_epreuve_equipe == this._epreuve.id).lib_sexe == "F" ? "ColorFemmeBackground" : "ColorHommeBackground"]);
+            }
+            else
+            {
+                this.Resources.Add("J1Background", this.Resources[_epreuve.lib_sexe == "F" ? "ColorFemmeBackground" : "ColorHommeBackground"]);
+            }
+        }
+
+        // Methods
+        public void Draw()
+        {
+            // Does nothing until the grid panel has loaded, since the row count and tile sizes
+            // need it.
+            if (_item_panel != null)
+            {
+                Update();
+            }
+        }
+
+        public void Update()
+        {
+            // Only judokas of this event who can take part count; a team with none of them is
+            // struck through rather than removed.
+            System.Collections.Generic.List<AppGestion.noyau.model.vue_judoka> list = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(AppGestion.Controles.DialogControleur.DC.vjudokas, (AppGestion.noyau.model.vue_judoka o) => o.idepreuve_equipe == _epreuve.id && o.PeuxParticiter()));
+            System.Collections.Generic.List<AppGestion.noyau.model.Equipe> list2 = System.Linq.Enumerable.ToList(AppGestion.Controles.DialogControleur.DC.equipes);
+            foreach (AppGestion.IHM.Tools.Animation.InscriptionStruct item in _les_participants)
+            {
+                AppGestion.noyau.model.Equipe equipe = System.Linq.Enumerable.FirstOrDefault(list2, (AppGestion.noyau.model.Equipe o) => o.id == item.id);
+                // The judoka is looked up only when the team still exists, so no lookup runs
+                // against a null team.
+                AppGestion.noyau.model.vue_judoka vue_judoka = equipe == null ? null : System.Linq.Enumerable.FirstOrDefault(list, (AppGestion.noyau.model.vue_judoka o) => o.equipe == equipe.id);
+                if (equipe == null || System.Linq.Enumerable.Count(list, (AppGestion.noyau.model.vue_judoka o) => o.equipe == equipe.id && o.PeuxParticiter()) == 0)
+                {
+                    // Only the decoration changes here, so the struck-through tile keeps its last
+                    // name, club and flag.
+                    item.decoration = "Strikethrough";
+                }
+                else
+                {
+                    item.decoration = "";
+                    item.club = System.Linq.Enumerable.FirstOrDefault(AppGestion.Controles.DialogControleur.DC.Clubs, (AppGestion.noyau.model.Club o) => o.id == equipe.club).nomCourt;
+                    item.nom = equipe.libelle;
+                    item.serie = AppGestion.IHM.Tools.Animation.AnimationTools.GetTextSerie(System.Linq.Enumerable.FirstOrDefault(list, (AppGestion.noyau.model.vue_judoka o) => o.equipe == equipe.id));
+                    item.isSerie = vue_judoka.serie > 0;
+                    // The flag is left as it was when the country has no three-letter code.
+                    if (vue_judoka.Pays.abr3 != null)
+                    {
+                        item.flag = new System.Windows.Media.Imaging.BitmapImage(new System.Uri(global::Tools.Enum.ConstantFile.MediaFlags_dir + vue_judoka.Pays.abr3 + ".svg_800.png"));
+                    }
+                }
+            }
+            foreach (AppGestion.noyau.model.Equipe item2 in list2)
+            {
+                // Teams are only added, never removed: a team that loses all its judokas stays
+                // listed, struck through by the loop above.
+                if (System.Linq.Enumerable.Count(list, (AppGestion.noyau.model.vue_judoka o) => o.equipe == item2.id && o.PeuxParticiter()) != 0)
+                {
+                    AppGestion.IHM.Tools.Animation.InscriptionStruct inscriptionStruct = System.Linq.Enumerable.FirstOrDefault(_les_participants, (AppGestion.IHM.Tools.Animation.InscriptionStruct o) => o.id == item2.id);
+                    if (inscriptionStruct == null)
+                    {
+                        AppGestion.noyau.model.vue_judoka judoka = System.Linq.Enumerable.FirstOrDefault(list, (AppGestion.noyau.model.vue_judoka o) => o.equipe == item2.id);
+                        _les_participants.Add(new AppGestion.IHM.Tools.Animation.InscriptionStruct
+                        {
+                            nom = item2.libelle,
+                            club = System.Linq.Enumerable.FirstOrDefault(AppGestion.Controles.DialogControleur.DC.Clubs, (AppGestion.noyau.model.Club o) => o.id == item2.club).nomCourt,
+                            id = item2.id,
+                            serie = AppGestion.IHM.Tools.Animation.AnimationTools.GetTextSerie(judoka),
+                            isSerie = judoka.serie > 0,
+                            decoration = "",
+                            flag = new System.Windows.Media.Imaging.BitmapImage(new System.Uri(global::Tools.Enum.ConstantFile.MediaFlags_dir + item2.Pays.abr3 + ".svg_800.png"))
+                        });
+                    }
+                }
+            }
+            if (_les_participants.Count > 0)
+            {
+                // Uses the length at the 75th percentile as the padding width, so a few very long
+                // names don't widen every entry. Example: 8 teams give index 6 of the lengths
+                // sorted ascending.
+                int num = _les_participants.Count * 3 / 4;
+                // Keeps the index inside the list when the count is small; for 1 team, 1*3/4 is 0
+                // already, so this acts as a bound.
+                num = ((num >= _les_participants.Count) ? (_les_participants.Count - 1) : num);
+                int length = System.Linq.Enumerable.ElementAt(System.Linq.Enumerable.OrderBy(System.Linq.Enumerable.Select(_les_participants, (AppGestion.IHM.Tools.Animation.InscriptionStruct o) => o.nom), (string o) => o.Length), num).Length;
+                int length2 = System.Linq.Enumerable.ElementAt(System.Linq.Enumerable.OrderBy(System.Linq.Enumerable.Select(_les_participants, (AppGestion.IHM.Tools.Animation.InscriptionStruct o) => o.club), (string o) => o.Length), num).Length;
+                foreach (AppGestion.IHM.Tools.Animation.InscriptionStruct les_participant in _les_participants)
+                {
+                    // Shorter names are left-aligned and right-padded with spaces to that width;
+                    // longer ones are kept whole. Padding is reapplied on every Update to the
+                    // already padded text.
+                    les_participant.nom = ((les_participant.nom.Length > length) ? les_participant.nom : string.Format("{0," + (-length).ToString() + "}", les_participant.nom));
+                    les_participant.club = ((les_participant.club.Length > length2) ? les_participant.club : string.Format("{0," + (-length2).ToString() + "}", les_participant.club));
+                }
+            }
+            // Sort relies on InscriptionStruct's own comparison; the resulting order is the
+            // display order.
+            _les_participants.Sort();
+            if (_item_panel != null)
+            {
+                // The helper's result goes to Rows even though its name says columns.
+                _item_panel.Rows = AppGestion.IHM.Tools.Animation.AnimationTools.GetNbColumns(_les_participants.Count);
+            }
+            double height = AppGestion.IHM.Tools.Animation.AnimationTools.GetHeight(AppGestion.Controles.DialogControleur.windows_equipe.AnimationWin, _les_participants.Count);
+            double width = AppGestion.IHM.Tools.Animation.AnimationTools.GetWidth(AppGestion.Controles.DialogControleur.windows_equipe.AnimationWin, _les_participants.Count);
+            int num2 = 0;
+            foreach (AppGestion.IHM.Tools.Animation.InscriptionStruct les_participant2 in _les_participants)
+            {
+                // IndexOf depends on InscriptionStruct equality; the same instances sit in both
+                // lists once inserted.
+                int num3 = _participants.IndexOf(les_participant2);
+                if (num3 == -1)
+                {
+                    les_participant2.width = width;
+                    les_participant2.height = height;
+                    // Inserting at the running position keeps the bound collection in the same
+                    // order as the sorted list.
+                    _participants.Insert(num2, les_participant2);
+                }
+                else
+                {
+                    System.Linq.Enumerable.ElementAt(_participants, num3).id = les_participant2.id;
+                    System.Linq.Enumerable.ElementAt(_participants, num3).nom = les_participant2.nom;
+                    System.Linq.Enumerable.ElementAt(_participants, num3).club = les_participant2.club;
+                    System.Linq.Enumerable.ElementAt(_participants, num3).serie = les_participant2.serie;
+                    System.Linq.Enumerable.ElementAt(_participants, num3).decoration = les_participant2.decoration;
+                    System.Linq.Enumerable.ElementAt(_participants, num3).isSerie = les_participant2.isSerie;
+                    System.Linq.Enumerable.ElementAt(_participants, num3).width = width;
+                    System.Linq.Enumerable.ElementAt(_participants, num3).height = height;
+                    System.Linq.Enumerable.ElementAt(_participants, num3).flag = les_participant2.flag;
+                    // Move rather than remove and re-add, so the ItemsControl keeps the existing
+                    // container and only reorders it.
+                    _participants.Move(num3, num2);
+                }
+                num2++;
+            }
+        }
+
+        private void UniformGrid1_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            // The grid lives inside the ItemsControl's panel template, so it is only reachable
+            // through its Loaded event; the first real Update happens here.
+            _item_panel = (sender as System.Windows.Controls.Primitives.UniformGrid);
+            this.Update();
+        }
+
+        private void Border_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode, System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+        public void InitializeComponent()
+        {
+            if (_contentLoaded)
+            {
+                return;
+            }
+            _contentLoaded = true;
+            System.Uri resourceLocator = new System.Uri("/AppGestion;component/ihm/equipes/epreuves/animation/inscription/animationinscription.xaml", System.UriKind.Relative);
+            System.Windows.Application.LoadComponent(this, resourceLocator);
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode, System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0"), System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
+        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
+        {
+            switch (connectionId)
+            {
+                case 1:
+                    this.Title = (target as System.Windows.Controls.TextBlock);
+                    break;
+                case 2:
+                    this.ListParticipant = (target as System.Windows.Controls.ItemsControl);
+                    break;
+                default:
+                    this._contentLoaded = true;
+                    break;
+            }
+        }
+
+        [System.Diagnostics.DebuggerNonUserCode, System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0"), System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
+        void System.Windows.Markup.IStyleConnector.Connect(int connectionId, object target)
+        {
+            if (connectionId == 3)
+            {
+                (target as System.Windows.Controls.Primitives.UniformGrid).Loaded += new System.Windows.RoutedEventHandler(UniformGrid1_Loaded);
+            }
+        }
+    }
+}
