@@ -1,0 +1,12 @@
+namespace Tools.Windows
+{
+    /// <summary>
+    /// Page affichée dans la fenêtre principale
+    /// </summary>
+    public enum UISelect
+    {
+        Accueil,
+        Epreuves,
+        Decoupage,
+    }
+}

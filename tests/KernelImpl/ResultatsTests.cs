@@ -1,0 +1,137 @@
+using System.Linq;
+using KernelImpl;
+using KernelImpl.Noyau.Deroulement;
+using KernelImpl.Noyau.Organisation;
+using KernelImpl.Noyau.Participants;
+using Tools.Enum;
+using Xunit;
+
+namespace Tests.KernelImpl
+{
+    public class ResultatsTests
+    {
+        [Theory]
+        [InlineData(100, 10, 0, 0, 1, 100, 10)]   // ippon
+        [InlineData(10, 1, 0, 0, 1, 10, 1)]       // waza-ari
+        [InlineData(20, 0, 0, 0, 1, 100, 0)]      // deux waza-ari
+        [InlineData(0, 0, 0, 3, 1, 100, 0)]       // trois pénalités du perdant
+        [InlineData(0, 21, 0, 3, 1, 100, 10)]     // pénalisé avec plus de waza-ari : ramené à 10
+        [InlineData(0, 112, 0, 0, 3, 100, 12)]    // forfait du perdant ; son ippon ne compte pas
+        public void Rencontre_ScoresDuVainqueurEtDuPerdant(int score1, int score2, int penalite1, int penalite2, int etat2, int gagnant, int perdant)
+        {
+            Rencontre r = new Rencontre { judoka1 = 1, judoka2 = 2, vainqueur = 1, score1 = score1, score2 = score2,
+                penalite1 = penalite1, penalite2 = penalite2, etatJ1 = 1, etatJ2 = etat2 };
+            Assert.Equal(gagnant, r.CalculeScore());
+            Assert.Equal(perdant, r.CalculeScorePerdant());
+        }
+
+        [Theory]
+        [InlineData(1, 13, 13)]     // égalité : chacun ses points
+        [InlineData(3, 100, 0)]     // forfait du côté 2 : 100 au côté 1
+        public void Rencontre_Egalite(int etat2, int points1, int points2)
+        {
+            Rencontre r = new Rencontre { judoka1 = 1, judoka2 = 2 };
+            r.Save(int.MinValue, 13, 13, 0, 0, 0, 0, EtatCombattantEnum.Normal, (EtatCombattantEnum)etat2);
+            Assert.Equal((points1, points2), (r.CalculScoreWithEgalite(1), r.CalculScoreWithEgalite(2)));
+        }
+
+        [Fact]
+        public void Rencontre_Save_DeduitLeVainqueur()
+        {
+            Rencontre r = new Rencontre { judoka1 = null, judoka2 = 2 };
+            r.Save(null, 0, 100);
+            Assert.Equal((2, 1), (r.vainqueur, r.etat));
+            r.Save(score1: 10, score2: 10);
+            Assert.Equal(int.MinValue, r.vainqueur);
+        }
+
+        /// <summary>
+        /// Rencontre d'équipes 100 contre 200 : une victoire chacune, 100 points contre 10
+        /// </summary>
+        private static JudoData Equipes(int reglement)
+        {
+            JudoData DC = new JudoData();
+            DC.competition = new Competition { type = 1, reglementEquipe = reglement };
+            DC.Deroulement.Combats.Add(new Combat { id = 1, participant1 = 100, participant2 = 200 });
+            DC.Participants.Judokas.AddRange(new[] { 1, 2, 3, 4 }.Select(i => new Judoka { id = i, equipe = i % 2 == 1 ? 100 : 200 }));
+            DC.Deroulement.Rencontres.Add(new Rencontre { id = 11, combat = 1, judoka1 = 1, judoka2 = 2, vainqueur = 1, score1 = 100, etatJ1 = 1, etatJ2 = 1 });
+            DC.Deroulement.Rencontres.Add(new Rencontre { id = 12, combat = 1, judoka1 = 3, judoka2 = 4, vainqueur = 4, score2 = 10, etatJ1 = 1, etatJ2 = 1 });
+            return DC;
+        }
+
+        [Theory]
+        [InlineData(0, 100)]
+        [InlineData(1, int.MinValue)]
+        public void Rencontre_UpdateCombat_VictoiresPuisPoints(int reglement, int vainqueur)
+        {
+            JudoData DC = Equipes(reglement);
+            Combat combat = DC.Deroulement.Rencontres.First().UpdateCombat(null, DC);
+            Assert.Same(DC.Deroulement.Combats.Single(), combat);
+            Assert.Equal((vainqueur, 1, 1, 100, 10), (combat.vainqueur.Value, combat.nbVictoire1, combat.nbVictoire2, combat.score1, combat.score2));
+        }
+
+        [Fact]
+        public void Rencontre_UpdateCombat_RencontreAJouer()
+        {
+            JudoData DC = Equipes(0);
+            DC.Deroulement.Rencontres.Add(new Rencontre { id = 13, combat = 1, judoka1 = 1, judoka2 = 4 });
+            Assert.Null(DC.Deroulement.Rencontres.First().UpdateCombat(null, DC));
+            Assert.Null(DC.Deroulement.Combats.Single().vainqueur);
+        }
+
+        [Theory]
+        [InlineData(2, 10, 0, 1, 2, 11)]
+        [InlineData(2, 0, 0, 1, 1, null)]
+        [InlineData(1, 100, 10, 1, 2, 12)]   // équipes : les victoires d'abord
+        public void Combat_Save_DeduitLeVainqueur(int type, int score1, int score2, int victoires1, int victoires2, int? vainqueur)
+        {
+            JudoData DC = new JudoData { competition = new Competition { type = type } };
+            Combat c = new Combat { participant1 = 11, participant2 = 12 };
+            c.Save(null, score1, score2, 0, 0, 0, 0, victoires1, victoires2, EtatCombattantEnum.Normal, EtatCombattantEnum.Normal, DC);
+            Assert.Equal(vainqueur, c.vainqueur);
+        }
+
+        /// <summary>
+        /// Demi-finales 1.1.1 et 1.1.2 vers la finale 1.1 ; leurs perdants vers le repêchage 2.1
+        /// </summary>
+        private static JudoData Tableau()
+        {
+            JudoData DC = new JudoData { competition = new Competition { type = 2 } };
+            DC.Deroulement.Combats.AddRange(new[] {
+                new Combat { id = 1, participant1 = 11, participant2 = 12 }, new Combat { id = 2, participant1 = 13, participant2 = 14 },
+                new Combat { id = 3 }, new Combat { id = 4 }, new Combat { id = 5, participant1 = 15, participant2 = 16 } });
+            DC.Deroulement.Feuilles.AddRange(new[] {
+                new Feuille { id = 1, combat = 1, phase = 20, reference = "1.1.1", niveau = 2, ref1 = "0", ref2 = "0" },
+                new Feuille { id = 2, combat = 2, phase = 20, reference = "1.1.2", niveau = 2, ref1 = "0", ref2 = "0" },
+                new Feuille { id = 3, combat = 3, phase = 20, reference = "1.1", niveau = 1, ref1 = "1.1.1", ref2 = "1.1.2" },
+                new Feuille { id = 4, combat = 4, phase = 20, reference = "2.1", repechage = true, ref1 = "1.1.1", ref2 = "perdant.1.1.2.2" } });
+            return DC;
+        }
+
+        [Fact]
+        public void Combat_Update_VainqueurEtPerdantAvancent()
+        {
+            JudoData DC = Tableau();
+            Combat c = DC.Deroulement.Combats[0];
+            c.Save(11, 100, 0, 0, 0, 0, 0, 0, 0, EtatCombattantEnum.Normal, EtatCombattantEnum.Normal, DC);
+
+            Assert.Equal(new[] { 3, 4 }, c.Update(DC).Select(o => o.id));
+            Assert.Equal((11, 12), (DC.Deroulement.Combats[2].participant1, DC.Deroulement.Combats[3].participant1));
+        }
+
+        [Fact]
+        public void Combat_Update_SansVainqueur_PersonneNAvance()
+        {
+            JudoData DC = Tableau();
+            Combat c = DC.Deroulement.Combats[1];
+            c.Save(int.MinValue, 0, 0, 0, 0, 0, 0, 0, 0, EtatCombattantEnum.Forfait, EtatCombattantEnum.Forfait, DC);
+            DC.Deroulement.Combats[2].participant2 = 99;
+
+            Assert.Equal(2, c.Update(DC).Count);
+            Assert.Null(DC.Deroulement.Combats[2].participant2);
+            Assert.Null(DC.Deroulement.Combats[3].participant2);
+            // Un combat de poule n'a pas de feuille : rien à faire avancer
+            Assert.Empty(DC.Deroulement.Combats[4].Update(DC));
+        }
+    }
+}

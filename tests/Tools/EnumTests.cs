@@ -1,0 +1,78 @@
+using System.Linq;
+using Tools.Enum;
+using Tools.Struct;
+using Xunit;
+
+namespace Tests.Tools
+{
+    public class EnumTests
+    {
+        [Theory]
+        [InlineData(StatutPaiementEnum.ATTENTE, "ATTENTE")]
+        [InlineData(StatutPaiementEnum.STATUT_ATTENTE_PAIEMENT, "ATTENTE")]
+        [InlineData(StatutPaiementEnum.RembourseTotal, "REMBOURSE")]
+        [InlineData(StatutPaiementEnum.Payé, "PAYE")]
+        public void StatutPaiement_CodeAllerRetour(StatutPaiementEnum statut, string code)
+        {
+            Assert.Equal(code, statut.ToValue());
+            Assert.Equal(statut, code.ByValue());
+        }
+
+        [Theory]
+        [InlineData("inconnu")]
+        [InlineData(null)]
+        public void StatutPaiement_CodeInconnu_ADeterminer(string code)
+        {
+            Assert.Equal(StatutPaiementEnum.A_DETERMINER, code.ByValue());
+            Assert.Equal("A déterminer", StatutPaiementEnum_Extension.ToString(code.ByValue()));
+        }
+
+        [Theory]
+        [InlineData("F", EpreuveSexeEnum.FEMME)]
+        [InlineData("M", EpreuveSexeEnum.HOMME)]
+        [InlineData("x", EpreuveSexeEnum.MIXTE)]
+        [InlineData("?", EpreuveSexeEnum.HOMME)]
+        public void EpreuveSexe_ByCode(string code, EpreuveSexeEnum sexe)
+        {
+            Assert.Equal(sexe, EpreuveSexeEnum_Extension.ByCode(code));
+            Assert.Equal(sexe, EpreuveSexeEnum_Extension.ByCode(sexe.ToCode()));
+        }
+
+        [Theory]
+        [InlineData("JJB", CompetitionDisciplineEnum.JJB)]
+        [InlineData("jujitsu", CompetitionDisciplineEnum.JUJITSU)]
+        [InlineData("KATA_SHOZEI", CompetitionDisciplineEnum.DISCIPLINE_KATA)]
+        [InlineData("", CompetitionDisciplineEnum.JUDO)]
+        [InlineData("42", CompetitionDisciplineEnum.JUDO)]
+        public void Discipline_ByString2(string texte, CompetitionDisciplineEnum discipline)
+        {
+            Assert.Equal(discipline, texte.ByString2());
+            Assert.Equal(discipline, discipline.ToString2().ByString2());
+        }
+
+        /// <summary>
+        /// Une valeur à plusieurs noms s'écrit sous son premier nom (trames JudoTV, textes stockés)
+        /// </summary>
+        [Fact]
+        public void ValeurPartagee_ToStringDonneLeNomPrincipal()
+        {
+            Assert.Equal("Equipe", CompetitionTypeEnum.TEAM.ToString());
+            Assert.Equal("DISCIPLINE_KATA", CompetitionDisciplineEnum.KATA_SHOZEI.ToString());
+            Assert.Equal("BLANC", ConstantCouleur.Blanc.ToString());
+            Assert.Equal("POULE", TypePhaseEnum.Poules.ToString());
+            // lettre de l'état affichée par la table de marque (première lettre du nom)
+            EtatCombattantEnum[] etats = { EtatCombattantEnum.Absent, EtatCombattantEnum.FORFAIT, EtatCombattantEnum.BLESSE, EtatCombattantEnum.Hors_Tapis, EtatCombattantEnum.FICTIF };
+            Assert.Equal("AFMHV", string.Concat(etats.Select(e => e.ToString()[0])));
+        }
+
+        [Fact]
+        public void ListPhaseStruct_CopieEgaleJusquaModification()
+        {
+            ListPhaseStruct phase = new ListPhaseStruct { id = "a", nbPoules = 4, barrage3 = true };
+            ListPhaseStruct copie = phase.Copy();
+            Assert.True(phase.Egale(copie));
+            copie.nbSortants = 2;
+            Assert.False(phase.Egale(copie));
+        }
+    }
+}
