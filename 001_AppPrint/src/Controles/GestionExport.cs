@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading;
-using JudoClient;
 using KernelImpl.Noyau.Deroulement;
 using KernelImpl.Noyau.Organisation;
 using Tools.Enum;
@@ -142,7 +141,7 @@ namespace AppPrint.Controles
             }
             catch (Exception ex)
             {
-                Tools.Outils.LogTools.Trace(ex);
+                global::Tools.Outils.LogTools.Trace(ex);
             }
             finally
             {

@@ -1,7 +1,6 @@
 using KernelImpl;
 using KernelImpl.Noyau.Deroulement;
 using KernelImpl.Noyau.Participants;
-using KernelManager;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -58,7 +57,7 @@ namespace AppPrint.Export
                 while (ListToWork.Count > 0)
                 {
                     bool refresh = false;
-                    using (Tools.Outils.TimedLock.Lock(((System.Collections.ICollection)ListToWork).SyncRoot))
+                    using (global::Tools.Outils.TimedLock.Lock(((System.Collections.ICollection)ListToWork).SyncRoot))
                     {
                         refresh = ListToWork.ElementAt(0);
                         ListToWork.RemoveAt(0);
@@ -86,9 +85,9 @@ namespace AppPrint.Export
 
                         // competition.xml is rewritten only when it is absent or not locked,
                         // following the same rule as the mat files.
-                        if (!File.Exists(filename) || !Tools.Outils.FileAndDirectTools.IsFileLocked(filename))
+                        if (!File.Exists(filename) || !global::Tools.Outils.FileAndDirectTools.IsFileLocked(filename))
                         {
-                            Tools.Outils.FileAndDirectTools.DeleteFile(filename);
+                            global::Tools.Outils.FileAndDirectTools.DeleteFile(filename);
                             Doc.Save(filename);
                         }
                     }
@@ -130,7 +129,7 @@ namespace AppPrint.Export
         {
             string res = "";
             vue_judoka judoka = null;
-            using (Tools.Outils.TimedLock.Lock(((System.Collections.ICollection)DC.Participants.vjudokas).SyncRoot))
+            using (global::Tools.Outils.TimedLock.Lock(((System.Collections.ICollection)DC.Participants.vjudokas).SyncRoot))
             {
                 // A null participant maps to id 0. No judoka is expected to match it, so the slot
                 // is written as blank padding of the same width and the columns stay aligned.
@@ -175,7 +174,7 @@ namespace AppPrint.Export
         {
             string res = "";
             vue_judoka judoka = null;
-            using (Tools.Outils.TimedLock.Lock(((System.Collections.ICollection)DC.Participants.vjudokas).SyncRoot))
+            using (global::Tools.Outils.TimedLock.Lock(((System.Collections.ICollection)DC.Participants.vjudokas).SyncRoot))
             {
                 // The first judoka of the team supplies the team label, club and league. The team
                 // label fills both name columns.
@@ -314,13 +313,13 @@ namespace AppPrint.Export
             {
                 // A file locked by a reader, such as the video display, is skipped for this pass
                 // and not overwritten; the next refresh will try again.
-                if (File.Exists(filename) && Tools.Outils.FileAndDirectTools.IsFileLocked(filename))
+                if (File.Exists(filename) && global::Tools.Outils.FileAndDirectTools.IsFileLocked(filename))
                 {
                     return;
                 }
                 // The old file is deleted before FileMode.Create, so a reader never sees a
                 // half-truncated previous version mixed with new data.
-                Tools.Outils.FileAndDirectTools.DeleteFile(filename);
+                global::Tools.Outils.FileAndDirectTools.DeleteFile(filename);
                 using (FileStream fs = new FileStream(filename, FileMode.Create))
                 {
                     using (StreamWriter writer = new StreamWriter(fs))

@@ -106,7 +106,7 @@ namespace AppPrint.Export
                 XmlNode xclassement = xepreuve.SelectSingleNode(String.Format(xpathClassement, xjudoka.Attributes["ID"].Value));
                 if (xclassement != null)
                 {
-                    int nClassement = Tools.Outils.XMLTools.LectureInt(xclassement.Attributes["classementFinal"], 0);
+                    int nClassement = global::Tools.Outils.XMLTools.LectureInt(xclassement.Attributes["classementFinal"], 0);
                     if (nClassement != 0)
                         Result[ColumnsJudoka.Classement.ToString()] = nClassement <= 8 ? nClassement.ToString() : "NC";
                 }
@@ -132,7 +132,7 @@ namespace AppPrint.Export
 
                     if (xe1e2.Attributes["epreuve"] != null)
                     {
-                        int id = Tools.Outils.XMLTools.LectureInt(xe1e2.Attributes["epreuve"], 0);
+                        int id = global::Tools.Outils.XMLTools.LectureInt(xe1e2.Attributes["epreuve"], 0);
                         var vepreuve = DialogControleur.DC.ServerData.Organisation.vepreuves.FirstOrDefault(o => o.id == id);
                         Result[ColumnsJudoka.Epreuve2.ToString()] = vepreuve != null ? vepreuve.nom : "";
                     }
@@ -141,12 +141,12 @@ namespace AppPrint.Export
 
             // The date and birth date are always written; what an absent attribute gives depends
             // on LectureDate.
-            DateTime dj = Tools.Outils.XMLTools.LectureDate(xjudoka.Attributes["date"], "ddMMyyyy");
+            DateTime dj = global::Tools.Outils.XMLTools.LectureDate(xjudoka.Attributes["date"], "ddMMyyyy");
             Result[ColumnsJudoka.Date.ToString()] = dj.ToString("dd/MM/yyyy");
 
             if (xjudoka.Attributes["poidsM"] != null)
             {
-                int nPoidsM = Tools.Outils.XMLTools.LecturePoids(xjudoka.Attributes["poidsM"].Value);
+                int nPoidsM = global::Tools.Outils.XMLTools.LecturePoids(xjudoka.Attributes["poidsM"].Value);
                 // Weight is read in thousandths and shown in units, e.g. 73500 gives "73.5", with
                 // the decimal separator of the current culture.
                 Result[ColumnsJudoka.Poids.ToString()] = (nPoidsM / 1000f).ToString();
@@ -223,7 +223,7 @@ namespace AppPrint.Export
                 Result[ColumnsJudoka.Prenom.ToString()] = xjudoka.Attributes["prenom"].Value;
             }
 
-            DateTime dn = Tools.Outils.XMLTools.LectureDate(xjudoka.Attributes["naissance"], "ddMMyyyy");
+            DateTime dn = global::Tools.Outils.XMLTools.LectureDate(xjudoka.Attributes["naissance"], "ddMMyyyy");
             Result[ColumnsJudoka.Date_Naissance.ToString()] = dn.ToString("dd/MM/yyyy");
             return Result;
         }

@@ -8,7 +8,6 @@ using Tools.Export;
 using Tools.Outils;
 using Tools.Struct;
 using KernelImpl;
-using Tools.Tools;
 using System.Xml;
 
 namespace AppPrint.Export
