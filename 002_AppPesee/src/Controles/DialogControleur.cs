@@ -1,10 +1,7 @@
-using KernelImpl;
 using KernelImpl.Noyau;
 using KernelImpl.Noyau.Organisation;
 using KernelImpl.Noyau.Participants;
 using KernelImpl.Noyau.Structures;
-using KernelImpl.Noyau.Systeme;
-using KernelManager.Enum;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -17,15 +14,11 @@ using System.Xml.Linq;
 using AppPesee.Controles;
 using AppPesee.Tools;
 using AppPesee.noyau;
-using JudoClient.Communication;
-using JudoClient.Communication.Epreuves;
-using JudoClient.Communication.Participants;
 using KernelManager;
 using Telerik.Windows.Controls;
 using Tools.Enum;
 using Tools.Outils;
 using AppPesee.IHM.Commissaire;
-using Tools;
 
 namespace AppPesee.Controles
 {

@@ -9,13 +9,11 @@ using JudoClient.Communication;
 using KernelImpl.Noyau.Structures;
 using KernelImpl.Noyau.Participants;
 using AppPesee.Tools;
-using KernelImpl.Noyau.Organisation;
 using System.Windows.Controls;
 using AppPesee.IHM;
 using AppPesee.IHM.Commissaire;
 using System.ComponentModel;
 using System.Windows;
-using Telerik.Windows.Controls.Navigation;
 
 namespace AppPesee.Controles
 {
@@ -62,6 +60,8 @@ namespace AppPesee.Controles
                 if (_client != null)
                 {
                     _isconnected = true;
+                    // Le test du lien tourne dès qu'il y a un client
+                    _timer.Start();
                     setClient();
                 }
                 OnPropertyChanged("Client");

@@ -3,13 +3,11 @@ using AppPesee.noyau;
 using AppPesee.Tools;
 using JudoClient;
 using JudoClient.Communication;
-using KernelImpl.Noyau;
 using System;
 using System.Linq;
 using System.Windows.Threading;
 using System.Xml;
 using System.Xml.Linq;
-using Telerik.Windows.Controls.Navigation;
 using Tools.Enum;
 using Tools.Outils;
 

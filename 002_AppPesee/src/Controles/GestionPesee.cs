@@ -29,7 +29,7 @@ namespace AppPesee.Controles
             bool result = _wait.WaitOne(2000);
             if (result == false)
             {
-                t.Abort();
+                // Le thread n'a fait que s'abonner : il est déjà fini, il n'y a rien à arrêter
                 throw new TimeoutException("Le port ne répord pas.");
             }
                 

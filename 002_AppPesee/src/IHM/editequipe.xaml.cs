@@ -5,10 +5,8 @@ using System.Windows.Controls;
 using Telerik.Windows.Controls;
 
 using AppPesee.Controles;
-using KernelImpl.Noyau;
 using KernelImpl.Noyau.Organisation;
 using KernelImpl.Noyau.Categories;
-using AppPesee.Controles.DialogControleur.Manager;
 using KernelImpl.Noyau.Participants;
 using KernelImpl.Noyau.Structures;
 using AppPesee.noyau;
@@ -40,7 +38,7 @@ namespace AppPesee.IHM
         public EditEquipe(KernelImpl.Noyau.Participants.Equipe equipe, KernelImpl.Noyau.Participants.vue_judoka judoka)
         {
             this.InitializeComponent();
-            Tools.Outils.OutilsTools.ShowInTaskbar(this);
+            global::Tools.Outils.OutilsTools.ShowInTaskbar(this);
 
             _equipe = equipe;
 
@@ -85,7 +83,7 @@ namespace AppPesee.IHM
                 {
                     id--;
                 }
-                _equipe = ManagerParticipants.CreateEquipe();
+                _equipe = DialogControleur.Manager.ManagerParticipants.CreateEquipe();
                 _equipe.id = id;
                 _equipe.libelle = "";
                 _equipe.club = "";
@@ -110,7 +108,7 @@ namespace AppPesee.IHM
             }
             else
             {
-                ligue = ManagerStructures.CreateLigue();
+                ligue = DialogControleur.Manager.ManagerStructures.CreateLigue();
                 // League ids are strings of negative numbers, the first free one counting down
                 // from "-1".
                 int id = -1;
@@ -134,7 +132,7 @@ namespace AppPesee.IHM
             }
             else
             {
-                comite = ManagerStructures.CreateComite();
+                comite = DialogControleur.Manager.ManagerStructures.CreateComite();
                 int id = -1;
                 while ((from o in DialogControleur.DC.ServerData.Structures.Comites
                         where
@@ -155,7 +153,7 @@ namespace AppPesee.IHM
 
             if (club == null)
             {
-                club = ManagerStructures.CreateClub();
+                club = DialogControleur.Manager.ManagerStructures.CreateClub();
                 int id = -1;
                 while ((from o in DialogControleur.DC.ServerData.Structures.Clubs
                         where
@@ -187,7 +185,7 @@ namespace AppPesee.IHM
                     EpreuveJudoka new_ej = DialogControleur.DC.ServerData.Participants.EJS.FirstOrDefault(o => o.judoka == _judoka.id);
                     if (new_ej == null)
                     {
-                        new_ej = ManagerParticipants.CreateEpreuveJudoka();
+                        new_ej = DialogControleur.Manager.ManagerParticipants.CreateEpreuveJudoka();
                         new_ej.judoka = _judoka.id;
                         new_ej.epreuve = ve_eq.id;
                         new_ej.etat = 2;
@@ -213,7 +211,7 @@ namespace AppPesee.IHM
                             int next_j = DialogControleur.DC.ServerData.Participants.Judokas.Count > 0 ? DialogControleur.DC.ServerData.Participants.Judokas.Min(o => o.id) : 0;
                             Judoka new_judoka = _equipe.CreateJudoka(epreuve, i);
                             DialogControleur.DC.ServerData.Participants.Judokas.Add(new_judoka);
-                            KernelImpl.Noyau.Participants.vue_judoka vue_judoka = ManagerParticipants.CreateVueJudoka(new_judoka, DialogControleur.DC.ServerData);
+                            KernelImpl.Noyau.Participants.vue_judoka vue_judoka = DialogControleur.Manager.ManagerParticipants.CreateVueJudoka(new_judoka, DialogControleur.DC.ServerData);
                             OutilsInscription.SetInscriptionStruct str = new OutilsInscription.SetInscriptionStruct(vue_judoka);
                             int id_ej = OutilsInscription.SetEpreuveJudoka(str, new_judoka, epreuve);
 

@@ -6,7 +6,6 @@ using Telerik.Windows.Controls;
 
 using AppPesee.Controles;
 using KernelImpl.Noyau.Structures;
-using AppPesee.Controles.DialogControleur.Manager;
 
 namespace AppPesee.IHM
 {
@@ -21,7 +20,7 @@ namespace AppPesee.IHM
         public EditionClubs()
         {
             InitializeComponent();
-            Tools.Outils.OutilsTools.ShowInTaskbar(this);
+            global::Tools.Outils.OutilsTools.ShowInTaskbar(this);
 
             CBComite.ItemsSource = DialogControleur.DC.ServerData.Structures.Comites;
             CBLigue.ItemsSource = DialogControleur.DC.ServerData.Structures.Ligues;
@@ -49,7 +48,7 @@ namespace AppPesee.IHM
             }
             else
             {
-                ligue = ManagerStructures.CreateLigue();
+                ligue = DialogControleur.Manager.ManagerStructures.CreateLigue();
                 int id = -1;
                 while ((from o in DialogControleur.DC.ServerData.Structures.Ligues
                         where
@@ -72,7 +71,7 @@ namespace AppPesee.IHM
             }
             else
             {
-                comite = ManagerStructures.CreateComite();
+                comite = DialogControleur.Manager.ManagerStructures.CreateComite();
                 int id = -1;
                 while ((from o in DialogControleur.DC.ServerData.Structures.Comites
                         where
@@ -91,7 +90,7 @@ namespace AppPesee.IHM
             // short name come from the two text boxes.
             if (_club == null)
             {
-                _club = ManagerStructures.CreateClub();
+                _club = DialogControleur.Manager.ManagerStructures.CreateClub();
                 int id = -1;
                 while ((from o in DialogControleur.DC.ServerData.Structures.Clubs
                         where

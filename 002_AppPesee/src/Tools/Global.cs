@@ -3,8 +3,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Media;
 using Tools;
-using Tools.Controle;
-using Tools.Data;
 using Tools.Outils;
 
 namespace AppPesee.Tools

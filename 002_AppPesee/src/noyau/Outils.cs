@@ -1,8 +1,6 @@
 using AppPesee.Controles;
 using AppPesee.IHM;
 using AppPesee.Tools;
-using KernelImpl.DataImpl.jaxe._0_2;
-using KernelImpl.Noyau;
 using KernelImpl.Noyau.Categories;
 using KernelImpl.Noyau.Organisation;
 using KernelImpl.Noyau.Participants;

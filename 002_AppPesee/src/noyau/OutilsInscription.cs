@@ -1,8 +1,5 @@
 using AppPesee.Controles;
-using JudoClient.common;
-using KernelImpl;
 using KernelImpl.Noyau.Participants;
-using KernelManager;
 using KernelImpl.Noyau.Categories;
 using KernelImpl.Noyau.Structures;
 using System;
@@ -13,7 +10,6 @@ using Tools;
 using Tools.Enum;
 using Tools.Outils;
 using Telerik.Windows.Controls.GridView;
-using AppPesee.Controles.DialogControleur.Manager;
 using KernelImpl.Noyau.Organisation;
 
 
@@ -79,7 +75,7 @@ namespace AppPesee.noyau
                 {
                     if (competition.estPayante)
                     {
-                        if (judoka.statutPaiement == (int)global::Tools.Enum.StatutPaiementEnum_Extension.ToValue(global::Tools.Enum.StatutPaiementEnum.ATTENTE) || judoka.statutPaiement == (int)global::Tools.Enum.StatutPaiementEnum_Extension.ToValue(global::Tools.Enum.StatutPaiementEnum.REMBOURSE))
+                        if (judoka.statutPaiement == global::Tools.Enum.StatutPaiementEnum_Extension.ToValue(global::Tools.Enum.StatutPaiementEnum.ATTENTE) || judoka.statutPaiement == global::Tools.Enum.StatutPaiementEnum_Extension.ToValue(global::Tools.Enum.StatutPaiementEnum.REMBOURSE))
                         {
                             if (!judoka.autoriseCombattre)
                             {
@@ -188,7 +184,7 @@ namespace AppPesee.noyau
                 if (EJ == null)
                 {
                     // A new entry starts with state 2 and event 0 when none is known.
-                    EJ = ManagerParticipants.CreateEpreuveJudoka();
+                    EJ = DialogControleur.Manager.ManagerParticipants.CreateEpreuveJudoka();
                     EJ.judoka = judoka.id;
                     EJ.epreuve = ve == null ? 0 : ve.id;
                     EJ.etat = 2;
@@ -286,7 +282,7 @@ namespace AppPesee.noyau
 
         public static void UpdateJudoka(Judoka judoka)
         {
-            var vj = ManagerParticipants.CreateVueJudoka(judoka, DialogControleur.DC.ServerData);
+            var vj = DialogControleur.Manager.ManagerParticipants.CreateVueJudoka(judoka, DialogControleur.DC.ServerData);
             // The grid row is replaced, or added when missing, so bindings see a new view object.
             var judo = DialogControleur.CS.ItemsSource.FirstOrDefault(o => o.id == judoka.id);
 
@@ -328,7 +324,7 @@ namespace AppPesee.noyau
             }
             if (judoka == null)
             {
-                judoka = ManagerParticipants.CreateJudoka();
+                judoka = DialogControleur.Manager.ManagerParticipants.CreateJudoka();
 
                 judoka.id = vj.id;
                 judoka.licence = vj.licence;
@@ -365,7 +361,7 @@ namespace AppPesee.noyau
                     var xclub = xmldocclub.SelectSingleNode(String.Format("descendant::club[@ID='{0}']", vj.club));
                     if (xclub != null)
                     {
-                        club = ManagerStructures.CreateClub();
+                        club = DialogControleur.Manager.ManagerStructures.CreateClub();
                         club.LoadXml(System.Xml.Linq.XElement.Parse(xclub.OuterXml));
                         DialogControleur.DC.ServerData.Structures.Clubs.Add(club);
                     }
@@ -373,7 +369,7 @@ namespace AppPesee.noyau
                     // same XML values.
                     if (xclub != null)
                     {
-                        var newclub = ManagerStructures.CreateClub();
+                        var newclub = DialogControleur.Manager.ManagerStructures.CreateClub();
                         newclub.LoadXml(System.Xml.Linq.XElement.Parse(xclub.OuterXml));
                         // Comparaison des champs du club
                         if (club.comite != newclub.comite) { club.comite = newclub.comite; }

@@ -1,5 +1,4 @@
 using KernelImpl.Noyau.Categories;
-using KernelImpl.Noyau.Organisation;
 using KernelImpl.Noyau.Participants;
 using System;
 using System.Collections.Generic;

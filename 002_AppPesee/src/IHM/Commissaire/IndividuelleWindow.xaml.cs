@@ -19,7 +19,6 @@ using System.Xml.Linq;
 using System.Windows.Controls;
 using AppPesee.IHM;
 using System.Windows.Data;
-using WindowsFormsApp1;
 using Rectangle = System.Windows.Shapes.Rectangle;
 
 
@@ -194,8 +193,9 @@ namespace AppPesee.IHM.Commissaire
                 _source.Add(DialogControleur.Manager.ManagerParticipants.CreateVueJudoka(j, DialogControleur.DC.ServerData));
             }
             ItemsSource = _source;
-            // The payment column is shown only when the current competition is a paying one.
-            columnStatutPaiement.IsVisible = DialogControleur.DC.ServerData.competition.estPayante;
+            // The payment column is shown only when the current competition is a paying one
+            // (none is loaded yet when the startup window binds).
+            columnStatutPaiement.IsVisible = DialogControleur.DC.ServerData.competition?.estPayante == true;
         }
         /// <summary>
         /// filtre
@@ -927,6 +927,19 @@ namespace AppPesee.IHM.Commissaire
             {
                 _currentJudoka = (KernelImpl.Noyau.Participants.vue_judoka)r.Item;
                 EditJudoka();
+            }
+        }
+
+        /// <summary>
+        /// Flèches haut et bas, ou Entrée : passe à la même cellule de la ligne voisine ; la cellule
+        /// quittée s'enregistre en perdant le focus.
+        /// </summary>
+        private void Nav_KeyUp(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Up || e.Key == Key.Down || e.Key == Key.Enter)
+            {
+                (sender as UIElement).MoveFocus(new TraversalRequest(e.Key == Key.Up ? FocusNavigationDirection.Up : FocusNavigationDirection.Down));
+                e.Handled = true;
             }
         }
 

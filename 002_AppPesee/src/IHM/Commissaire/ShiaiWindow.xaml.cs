@@ -21,7 +21,6 @@ using AppPesee.IHM.Commissaire;
 using AppPesee.IHM.Server;
 using Tools.Outils;
 using Tools.Windows;
-using AppPesee.IHM.Arbitre;
 using KernelImpl.Noyau.Categories;
 using KernelImpl.Noyau.Organisation;
 using KernelImpl.Noyau.Participants;
@@ -770,6 +769,19 @@ namespace AppPesee.IHM.Commissaire
         /// <summary>
         /// Selecting the whole text on focus lets the next typing replace the value.
         /// </summary>
+        /// <summary>
+        /// Flèches haut et bas, ou Entrée : passe à la même cellule de la ligne voisine ; la cellule
+        /// quittée s'enregistre en perdant le focus.
+        /// </summary>
+        private void Nav_KeyUp(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Up || e.Key == Key.Down || e.Key == Key.Enter)
+            {
+                (sender as UIElement).MoveFocus(new TraversalRequest(e.Key == Key.Up ? FocusNavigationDirection.Up : FocusNavigationDirection.Down));
+                e.Handled = true;
+            }
+        }
+
         private void Poids_GotFocus_1(object sender, RoutedEventArgs e)
         {
             if ((sender is TextBox) == false)

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using AppPesee.Controles;
-using KernelImpl.Noyau.Categories;
 using System.Windows.Data;
 
 namespace AppPesee.Tools.Converter

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Data;
-using KernelImpl.Noyau.Categories;
 
 namespace AppPesee.Tools.Converter
 {

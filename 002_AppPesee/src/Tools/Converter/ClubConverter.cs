@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using AppPesee.Controles;
-using KernelImpl.Noyau.Structures;
 using System.Windows.Data;
 
 namespace AppPesee.Tools.Converter

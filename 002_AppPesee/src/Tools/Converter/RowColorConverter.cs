@@ -20,7 +20,7 @@ namespace AppPesee.Tools.Converter
             // unless combat was allowed anyway.
             if (row.estPayante)
             {
-                if (row.statutPaiement == (int)global::Tools.Enum.StatutPaiementEnum_Extension.ToValue(global::Tools.Enum.StatutPaiementEnum.ATTENTE) || row.statutPaiement == (int)global::Tools.Enum.StatutPaiementEnum_Extension.ToValue(global::Tools.Enum.StatutPaiementEnum.REMBOURSE))
+                if (row.statutPaiement == global::Tools.Enum.StatutPaiementEnum_Extension.ToValue(global::Tools.Enum.StatutPaiementEnum.ATTENTE) || row.statutPaiement == global::Tools.Enum.StatutPaiementEnum_Extension.ToValue(global::Tools.Enum.StatutPaiementEnum.REMBOURSE))
                 {
                     if (!row.autoriseCombattre)
                         return 4;
