@@ -4,7 +4,7 @@ using AppGestion.noyau;
 using AppGestion.noyau.model;
 using AppGestion.noyau.Tools;
 using AppGestion.Server.Communication;
-using AppGestion.Tools.Outils;
+using Tools.Outils;
 using log4net;
 using SannerBarcode;
 using SannerBarcode.Tools;
@@ -12,16 +12,16 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
-using AppGestion.Tools.Enum;
+using Tools.Enum;
 using System.IO.Ports;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using System.Timers;
-using AppGestion.Tools.Export;
+using Tools.Export;
 using System.Windows.Threading;
 using System.Windows;
-using AppGestion.Tools.Struct;
+using Tools.Struct;
 using System.Xml;
 
 namespace AppGestion.Controles
@@ -255,9 +255,9 @@ namespace AppGestion.Controles
                 // Events without a folder are skipped. A null vepreuves throws and ends the pass.
                 foreach (var uneEpreuve in epreuves)
                 {
-                    if (System.IO.Directory.Exists(dir + "/" + AppGestion.Tools.Outils.OutilsTools.TraiteChaine(uneEpreuve.id.ToString() + "_" + uneEpreuve.nom)))
+                    if (System.IO.Directory.Exists(dir + "/" + Tools.Outils.OutilsTools.TraiteChaine(uneEpreuve.id.ToString() + "_" + uneEpreuve.nom)))
                     {
-                        var filesEpreuves = System.IO.Directory.EnumerateFiles(dir + "/" + AppGestion.Tools.Outils.OutilsTools.TraiteChaine(uneEpreuve.id.ToString() + "_" + uneEpreuve.nom));
+                        var filesEpreuves = System.IO.Directory.EnumerateFiles(dir + "/" + Tools.Outils.OutilsTools.TraiteChaine(uneEpreuve.id.ToString() + "_" + uneEpreuve.nom));
                         foreach (string f in filesEpreuves)
                         {
                             // Slashes are made uniform so the local path can be mapped onto the
@@ -372,9 +372,9 @@ namespace AppGestion.Controles
                 IList<vue_epreuve> epreuves = vepreuves;
                 foreach (var uneEpreuve in epreuves)
                 {
-                    if (System.IO.Directory.Exists(directory + "/" + AppGestion.Tools.Outils.OutilsTools.TraiteChaine(uneEpreuve.id.ToString() + "_" + uneEpreuve.nom)))
+                    if (System.IO.Directory.Exists(directory + "/" + Tools.Outils.OutilsTools.TraiteChaine(uneEpreuve.id.ToString() + "_" + uneEpreuve.nom)))
                     {
-                        var filesEpreuves = System.IO.Directory.EnumerateFiles(directory + "/" + AppGestion.Tools.Outils.OutilsTools.TraiteChaine(uneEpreuve.id.ToString() + "_" + uneEpreuve.nom));
+                        var filesEpreuves = System.IO.Directory.EnumerateFiles(directory + "/" + Tools.Outils.OutilsTools.TraiteChaine(uneEpreuve.id.ToString() + "_" + uneEpreuve.nom));
                         foreach (string f in filesEpreuves)
                         {
                             _listeFichiers.Add(f.Replace("\\", "/"));

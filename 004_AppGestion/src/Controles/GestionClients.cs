@@ -1,7 +1,5 @@
 using AppGestion.noyau.model;
 using AppGestion.noyau.Tools;
-using DocumentFormat.OpenXml;
-using KernelManager.Phases;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

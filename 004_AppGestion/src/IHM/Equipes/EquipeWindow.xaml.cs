@@ -1,4 +1,4 @@
-using AppGestion.Controles.DialogControleur;
+using static AppGestion.Controles.DialogControleur;
 using AppGestion.IHM.Equipes.Accueil;
 using AppGestion.IHM.Equipes.Deroulement;
 using AppGestion.IHM.Equipes.Epreuves;

@@ -8,7 +8,6 @@ using AppGestion.IHM.Individuel.Deroulement;
 using AppGestion.IHM.Individuel.Epreuves;
 using AppGestion.IHM.Individuel.Epreuves.Animation;
 using AppGestion.noyau.model;
-using AppGestion.noyau.tools;
 using Telerik.Windows.Controls;
 using Tools.Outils;
 using Tools.Windows;

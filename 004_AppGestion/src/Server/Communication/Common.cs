@@ -1,6 +1,5 @@
 namespace AppGestion.Server.Communication
 {
-    using Server.Common.Exceptions;
     using Tools.Enum;
 
     using System;

@@ -13,7 +13,6 @@ using System.Xml;
 using System.Windows;
 using System.Windows.Controls;
 
-using AppGestion.Communication;
 using KernelManager;
 
 namespace AppGestion.Server.Communication

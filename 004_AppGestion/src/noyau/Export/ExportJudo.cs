@@ -1,6 +1,5 @@
 using AppGestion.Controles;
 using AppGestion.noyau.model;
-using AppGestion.noyau.qualif;
 using AppGestion.noyau.Tools;
 using System.Collections;
 using System.Collections.Generic;

@@ -5,7 +5,7 @@ using AppGestion.noyau.model;
 using OfficeOpenXml;
 using System.IO;
 using OfficeOpenXml.Style;
-using static Tools.Enum;
+using Tools.Enum;
 using AppGestion.Controles;
 
 namespace AppGestion.noyau.Export

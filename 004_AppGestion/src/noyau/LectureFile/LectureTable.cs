@@ -35,7 +35,7 @@ namespace AppGestion.noyau.LectureFile
         /// Runs one line per parallel task, each with its own database context. A failing line is
         /// logged and skipped, and the other lines go on.
         /// </summary>
-        public static void LectureClubs(ICollection<Dictionary<string, string>> lines, Tools.Outils.OutilsTools.MontreInformation1 MI)
+        public static void LectureClubs(ICollection<Dictionary<string, string>> lines, global::Tools.Outils.OutilsTools.MontreInformation1 MI)
         {
             int index = 0;
             int max = lines.Count;
@@ -69,7 +69,7 @@ namespace AppGestion.noyau.LectureFile
                         // The short league name falls back to the full name and is cut to 15
                         // characters.
                         nomligueCourt = !string.IsNullOrWhiteSpace(nomligueCourt) ? nomligueCourt : nomligue;
-                        nomligueCourt = Tools.Outils.OutilsTools.SubString(nomligueCourt, 0, 15);
+                        nomligueCourt = global::Tools.Outils.OutilsTools.SubString(nomligueCourt, 0, 15);
 
                         nomPays = line[columnPays];
 
@@ -78,7 +78,7 @@ namespace AppGestion.noyau.LectureFile
                         // Each lookup and insert runs under the lock of the shared list's
                         // SyncRoot. Without it, parallel lines naming the same unknown country
                         // could each create a row.
-                        using (var lock_pays = Tools.Outils.TimedLock.Lock((Controles.DialogControleur.DC.Pays as System.Collections.ICollection).SyncRoot))
+                        using (var lock_pays = global::Tools.Outils.TimedLock.Lock((Controles.DialogControleur.DC.Pays as System.Collections.ICollection).SyncRoot))
                         {
                             // An empty country name falls back to abr3 "FRA". A non-empty name is
                             // tried against abr3, then AbrF, then abr2.
@@ -100,9 +100,9 @@ namespace AppGestion.noyau.LectureFile
                                 javaPays = new model.Pays();
                                 javaPays.code = 0;
                                 javaPays.nom = nomPays;
-                                javaPays.abr2 = Tools.Outils.OutilsTools.SubString(nomPays, 0, 25);
-                                javaPays.abr3 = Tools.Outils.OutilsTools.SubString(nomPays, 0, 25);
-                                javaPays.AbrF = Tools.Outils.OutilsTools.SubString(nomPays, 0, 25);
+                                javaPays.abr2 = global::Tools.Outils.OutilsTools.SubString(nomPays, 0, 25);
+                                javaPays.abr3 = global::Tools.Outils.OutilsTools.SubString(nomPays, 0, 25);
+                                javaPays.AbrF = global::Tools.Outils.OutilsTools.SubString(nomPays, 0, 25);
                                 SQL.Pays.Add(javaPays);
                                 // The country is saved at once because its generated id becomes
                                 // its code before it joins the shared list.
@@ -113,7 +113,7 @@ namespace AppGestion.noyau.LectureFile
                         }
 
                         model.Ligue javaLigue = null;
-                        using (var lock_ligue = Tools.Outils.TimedLock.Lock((Controles.DialogControleur.DC.Ligues as System.Collections.ICollection).SyncRoot))
+                        using (var lock_ligue = global::Tools.Outils.TimedLock.Lock((Controles.DialogControleur.DC.Ligues as System.Collections.ICollection).SyncRoot))
                         {
 
                             // An empty league name falls back to the league with id "FFJ".
@@ -143,7 +143,7 @@ namespace AppGestion.noyau.LectureFile
                         SQL.SaveChanges();
 
                         model.Comite javaComite = null;
-                        using (var lock_comite = Tools.Outils.TimedLock.Lock((Controles.DialogControleur.DC.Comites as System.Collections.ICollection).SyncRoot))
+                        using (var lock_comite = global::Tools.Outils.TimedLock.Lock((Controles.DialogControleur.DC.Comites as System.Collections.ICollection).SyncRoot))
                         {
                             // A committee is looked up only within the chosen league. When both
                             // number and name are empty, the "FFJ" committee of that league is
@@ -175,7 +175,7 @@ namespace AppGestion.noyau.LectureFile
                         SQL.SaveChanges();
 
                         model.Club javaClub = null;
-                        using (var lock_club = Tools.Outils.TimedLock.Lock((Controles.DialogControleur.DC.Clubs as System.Collections.ICollection).SyncRoot))
+                        using (var lock_club = global::Tools.Outils.TimedLock.Lock((Controles.DialogControleur.DC.Clubs as System.Collections.ICollection).SyncRoot))
                         {
                             // With no club id and no name, the "FFJ" club of this committee and
                             // league is looked up.
@@ -197,7 +197,7 @@ namespace AppGestion.noyau.LectureFile
                                 // Under parallel runs that counter is unique per line.
                                 javaClub.id = !string.IsNullOrWhiteSpace(idclub) ? idclub : "Club" + ind.ToString();
                                 javaClub.nom = !string.IsNullOrWhiteSpace(nomclub) ? nomclub : "FFJ";
-                                javaClub.nomCourt = !string.IsNullOrWhiteSpace(nomclub) ? Tools.Outils.OutilsTools.SubString(nomclub, 0, 15) : "FFJ";
+                                javaClub.nomCourt = !string.IsNullOrWhiteSpace(nomclub) ? global::Tools.Outils.OutilsTools.SubString(nomclub, 0, 15) : "FFJ";
                                 javaClub.comite = javaComite.id;
                                 javaClub.ligue = javaLigue.id;
 
@@ -213,13 +213,13 @@ namespace AppGestion.noyau.LectureFile
                 {
                     // Errors are only logged, so rows saved before the failure stay in the
                     // database.
-                    Tools.Outils.LogTools.Log(e, Tools.Outils.LogTools.Level.ERROR);
+                    global::Tools.Outils.LogTools.Log(e, global::Tools.Outils.LogTools.Level.ERROR);
                 }
             });
 
         }
 
-        public static Dictionary<model.Epreuve, string> CreateEpreuves(ICollection<Dictionary<string, string>> lines, Tools.Outils.OutilsTools.MontreInformation1 MI)
+        public static Dictionary<model.Epreuve, string> CreateEpreuves(ICollection<Dictionary<string, string>> lines, global::Tools.Outils.OutilsTools.MontreInformation1 MI)
         {
             // Maps each new event to the "Division Epreuve" text used to match athletes. Keys are
             // the entity objects themselves, so their ids are filled only after the SaveChanges
@@ -352,7 +352,7 @@ namespace AppGestion.noyau.LectureFile
         /// countries must already be in the shared lists, so LectureClubs has to run first. Events
         /// come from CreateEpreuves.
         /// </summary>
-        public static void LectureJudokas(ICollection<Dictionary<string, string>> lines, Dictionary<model.Epreuve, string> epreuves, Tools.Outils.OutilsTools.MontreInformation1 MI)
+        public static void LectureJudokas(ICollection<Dictionary<string, string>> lines, Dictionary<model.Epreuve, string> epreuves, global::Tools.Outils.OutilsTools.MontreInformation1 MI)
         {
             int index = 0;
             int max = lines.Count;
@@ -387,7 +387,7 @@ namespace AppGestion.noyau.LectureFile
 
                             var cateAge = Controles.DialogControleur.DC.cateAges.FirstOrDefault(o => o.remoteId == age);
 
-                            var date = Tools.Outils.XMLTools.LectureDate(dateNaissance, "dd/MM/yyyy");
+                            var date = global::Tools.Outils.XMLTools.LectureDate(dateNaissance, "dd/MM/yyyy");
 
                             // A date equal to today is taken to mean the birth date could not be
                             // read. With a known age group it falls back to 1 January of that
@@ -439,7 +439,7 @@ namespace AppGestion.noyau.LectureFile
 
                             if (jPays == null)
                             {
-                                var name = Tools.Outils.OutilsTools.SubString(nomPays, 0, 25);
+                                var name = global::Tools.Outils.OutilsTools.SubString(nomPays, 0, 25);
                                 jPays = Controles.DialogControleur.DC.Pays.FirstOrDefault(o => o.nom == name);
                             }
 

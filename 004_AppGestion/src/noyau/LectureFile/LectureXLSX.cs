@@ -5,7 +5,7 @@ using Tools.Struct;
 using OfficeOpenXml;
 using System.IO;
 using AppGestion.noyau.model;
-using Tools.Outils.OutilsTools;
+using static Tools.Outils.OutilsTools;
 using Tools.CustomException;
 
 namespace AppGestion.noyau.LectureFile

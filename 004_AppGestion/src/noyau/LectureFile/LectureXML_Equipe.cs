@@ -1,5 +1,4 @@
 using AppGestion.Controles;
-using AppGestion.noyau.changement;
 using AppGestion.noyau.model;
 using System;
 using System.Collections;

@@ -3,7 +3,6 @@ namespace AppGestion.noyau.Struct
     using AppGestion.noyau.model;
     using System;
     using System.Windows;
-    using AppGestion.noyau.comparer;
     using AppGestion.Controles;
 
     /// <summary>

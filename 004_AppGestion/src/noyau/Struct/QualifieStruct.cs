@@ -2,7 +2,6 @@ namespace AppGestion.noyau.Struct
 {
     using AppGestion.noyau.model;
     using System.Windows;
-    using AppGestion.noyau.comparer;
     using AppGestion.Controles;
 
     /// <summary>

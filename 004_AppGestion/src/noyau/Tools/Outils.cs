@@ -1,7 +1,5 @@
 using AppGestion.Controles;
-using AppGestion.noyau.comparer;
 using AppGestion.noyau.model;
-using DocumentFormat.OpenXml.Packaging;
 using System;
 using System.Collections;
 using System.Collections.Generic;

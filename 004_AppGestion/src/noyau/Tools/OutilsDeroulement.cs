@@ -253,7 +253,7 @@ namespace AppGestion.noyau.Tools
         static public DecoupageTapis GetTapis(int numtapis)
         {
             DecoupageTapis tapis = null;
-            switch (DialogControleur.DC.competition.type)
+            switch ((global::Tools.Enum.CompetitionTypeEnum)DialogControleur.DC.competition.type)
             {
                 case global::Tools.Enum.CompetitionTypeEnum.e:
                     tapis = OutilsNavigation.GetDeroulement(DialogControleur.windows_equipe).liste_decoupage.FirstOrDefault(o => o.numero == numtapis);

@@ -17,7 +17,6 @@ using Tools;
 using Tools.Enum;
 using Tools.Windows;
 using Tools.Outils;
-using Tools.Interface;
 
 namespace AppGestion.noyau.Tools
 {

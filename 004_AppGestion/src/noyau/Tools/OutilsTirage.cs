@@ -11,7 +11,6 @@ using AppGestion.noyau.Tirage.Poule;
 using Tools.Outils;
 using Participant = AppGestion.noyau.model.Participant;
 using AppGestion.noyau.Tirage.Tableau;
-using AppGestion.noyau.vue;
 
 
 namespace AppGestion.noyau.Tools
@@ -364,7 +363,7 @@ namespace AppGestion.noyau.Tools
 					continue;
 
 				// si la phase est de type poule
-				if (ph.typePhase != CompetitionTypeEnum.Poule)
+				if (ph.typePhase != (int)CompetitionTypeEnum.Poule)
 					continue;
 
 				Phase phase_suivante = DC.Phase.FirstOrDefault(o => o.id == ph.suivant);

@@ -2,7 +2,7 @@ namespace AppGestion.noyau.model
 {
     using System;
     using System.Xml.Linq;
-    using Tools.Outils;
+    using global::Tools.Outils;
 
     /// <summary>
     /// Team event settings. Written to and read from an "epreuve_equipe" element, with the same

@@ -6,7 +6,7 @@ namespace AppGestion.noyau.model
     using System.Collections.Generic;
     using System.Linq;
     using System.Xml.Linq;
-    using Tools.Outils;
+    using global::Tools.Outils;
 
     /// <summary>
     /// A team with its club, comite, ligue and country codes. Related objects are looked up in the

@@ -2,7 +2,7 @@ namespace AppGestion.noyau.model
 {
     using System;
     using System.Xml.Linq;
-    using Tools.Outils;
+    using global::Tools.Outils;
 
     /// <summary>
     /// Fight timing settings for one age category and sex, stored in a "gestionTemps" element.

@@ -114,7 +114,7 @@ namespace AppGestion.noyau.model
             }
             // The enum value is written as its member name, or as the bare number if no member has
             // that value.
-            elt.SetAttributeValue("qualifieE1", (Tools.Enum.QualifieEnum)qualifieE);
+            elt.SetAttributeValue("qualifieE1", (global::Tools.Enum.QualifieEnum)qualifieE);
             return elt;
         }
     }

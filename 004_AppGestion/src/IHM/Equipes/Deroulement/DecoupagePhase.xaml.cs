@@ -1,4 +1,4 @@
-using AppGestion.Controles.DialogControleur;
+using static AppGestion.Controles.DialogControleur;
 using AppGestion.noyau.model;
 using System;
 using System.Windows;

@@ -8,7 +8,6 @@ namespace AppGestion.IHM.Equipes.Deroulement
     using Controles;
     using Telerik.Windows.Controls;
     using Telerik.Windows.DragDrop;
-    using Equipe;
     using Tools;
     using noyau.model;
     using System.Windows.Input;
@@ -18,10 +17,8 @@ namespace AppGestion.IHM.Equipes.Deroulement
     using Telerik.Windows.Data;
     using System.Collections.ObjectModel;
     using IHM.Tools.Deroulement;
-    using AppGestion.noyau.Equipe;
     using Telerik.Windows.DragDrop.Behaviors;
     using Telerik.Windows;
-    using AppGestion.IHM.Equipes.Saisie;
     using System.Windows.Media;
 
     /// <summary>

@@ -1,13 +1,9 @@
 using AppGestion.IHM.Equipes.Epreuves.Classement;
-using AppGestion.IHM.Equipes.Epreuves.Departage;
 using AppGestion.IHM.Equipes.Epreuves.Formule;
 using AppGestion.IHM.Equipes.Epreuves.Inscription;
-using AppGestion.IHM.Equipes.Epreuves.Score;
 using AppGestion.IHM.Equipes.Epreuves.Tirage;
-using AppGestion.IHM.Licencies;
 using AppGestion.IHM.Tools;
 using AppGestion.noyau.model;
-using AppGestion.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,7 +18,6 @@ using Telerik.Windows.Controls.GridView;
 using Tools.Struct;
 using AppGestion.Controles;
 using Tools.Enum;
-using AppGestion.IHM.Tapis;
 using Tools.Outils;
 using System.Net.NetworkInformation;
 

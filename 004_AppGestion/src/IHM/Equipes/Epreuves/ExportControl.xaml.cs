@@ -1,6 +1,5 @@
 using AppGestion.noyau;
 using AppGestion.noyau.Export;
-using AppGestion.noyau.Load;
 using AppGestion.noyau.model;
 using System.ComponentModel;
 using System.Windows;

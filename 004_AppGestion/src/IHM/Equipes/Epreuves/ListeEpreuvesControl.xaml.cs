@@ -8,7 +8,6 @@ using System.Windows.Input;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 
-using Noyau.impl.Modeles;
 
 using Tools.Outils;
 

@@ -8,25 +8,13 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Tools.Outils;
 using AppGestion.noyau.model;
-using AppGestion.IHM.Animation;
-using AppGestion.Model;
 using AppGestion.IHM.Tools;
 using AppGestion.IHM.Tools.Animation;
 using AppGestion.IHM.Individuel.Epreuves.Animation.Inscription;
-using AppGestion.IHM.Individuel.Epreuves.Animation.Poule;
-using AppGestion.IHM.Individuel.Epreuves.Animation.KD;
 using Telerik.Windows.Controls;
 using AppGestion.noyau;
-using AppGestion.noyauxml;
-using AppGestion.IHM.Individuel.Epreuves.ClassementEpreuve;
-using AppGestion.IHM.Individuel.Epreuves.Animation.Tableau;
-using AppGestion._resources;
 using AppGestion.IHM.Individuel.Accueil.Epreuves;
-using AppGestion.IBLL.DAO;
-using noyauCompetition;
-using AppGestion.noyau.Model.Enum;
 using KernelImpl;
-using DAO.DaoModel;
 
 namespace AppGestion.IHM.Individuel.Accueil
 {

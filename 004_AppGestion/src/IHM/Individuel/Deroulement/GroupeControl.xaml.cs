@@ -1,5 +1,4 @@
 using AppGestion.noyau.model;
-using AppGestion.noyau.tools;
 using System.Windows;
 using System.Windows.Controls;
 

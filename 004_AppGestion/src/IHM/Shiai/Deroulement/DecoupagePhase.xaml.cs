@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using AppGestion.IHM.Tools.Win;
 using AppGestion.Controles;
 using AppGestion.noyau.model;
 using System.Data.Entity;

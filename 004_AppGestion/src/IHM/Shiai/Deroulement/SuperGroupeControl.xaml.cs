@@ -12,7 +12,6 @@ using AppGestion.IHM.Tools.Deroulement;
 using AppGestion.noyau.Tools;
 using Telerik.Windows.DragDrop.Behaviors;
 using Telerik.Windows.DragDrop;
-using AppGestion.IHM.Tools.Win;
 using Telerik.Windows.Controls;
 using AppGestion.Controles;
 using Tools.Outils;

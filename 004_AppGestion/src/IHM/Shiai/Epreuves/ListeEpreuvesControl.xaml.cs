@@ -1,7 +1,6 @@
 using Tools.Outils;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Animation;
-using Telerik.Windows.Controls.TransitionEffects;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

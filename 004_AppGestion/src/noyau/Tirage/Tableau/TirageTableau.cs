@@ -3,7 +3,6 @@ using AppGestion.noyau.Tirage.Poule;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.Remoting.Lifetime;
 using Tools.Enum;
 
 namespace AppGestion.noyau.Tirage.Tableau
@@ -14,7 +13,7 @@ namespace AppGestion.noyau.Tirage.Tableau
     /// </summary>
     public class TirageTableau : TirageAuSort, ITirageAuSort
     {
-        public TirageTableau(ICollection<Participant> participants, Phase phase, Tools.Outils.OutilsTools.MontreInformation2 MI, EchelonEnum? ecartement_choisi, JudoEntities DC) : base(participants, phase, MI, ecartement_choisi, DC)
+        public TirageTableau(ICollection<Participant> participants, Phase phase, global::Tools.Outils.OutilsTools.MontreInformation2 MI, EchelonEnum? ecartement_choisi, JudoEntities DC) : base(participants, phase, MI, ecartement_choisi, DC)
         {
          
         }

@@ -212,7 +212,7 @@ namespace AppGestion.IHM.Equipes.Accueil.Export
             }
             exportstruct.Epreuves = ListEpreuve.SelectedItems.Cast<vue_epreuve_interface>().ToList<vue_epreuve_interface>();
             exportstruct.Competition = ListCompetition.SelectedItem as Competition;
-            exportstruct.ListTapis = ListTapis.SelectedItems.Cast<Tools.Struct.TapisStruct>().ToList<Tools.Struct.TapisStruct>();
+            exportstruct.ListTapis = ListTapis.SelectedItems.Cast<global::Tools.Struct.TapisStruct>().ToList<global::Tools.Struct.TapisStruct>();
             // The last checked option wins: 1 for event, 2 for league, 3 for committee and 4 for
             // club. Genre, or no choice, leaves 0.
             int selext = 0;
@@ -247,7 +247,7 @@ namespace AppGestion.IHM.Equipes.Accueil.Export
             // The background is the diploma style directory plus the style name, defaulting to
             // "Diplome_1" when none is chosen. The preview below adds "_participation.jpg" to the
             // same base.
-            string FondSelect = Tools.Enum.ConstantFile.ExportStyleDiplome_dir;
+            string FondSelect = global::Tools.Enum.ConstantFile.ExportStyleDiplome_dir;
             if (CB_Image.SelectedItem != null)
                 FondSelect += CB_Image.SelectedItem as string;
             else
@@ -266,7 +266,7 @@ namespace AppGestion.IHM.Equipes.Accueil.Export
         {
             // The preview always shows the participation variant of the chosen style, whatever
             // RB_Participation says.
-            string FondSelect = Tools.Enum.ConstantFile.ExportStyleDiplome_dir + (CB_Image.SelectedItem as string);
+            string FondSelect = global::Tools.Enum.ConstantFile.ExportStyleDiplome_dir + (CB_Image.SelectedItem as string);
             ImageTemp.Source = new BitmapImage(new Uri(FondSelect + "_participation.jpg"));
         }
 

@@ -1,16 +1,8 @@
 using AppGestion.Controles;
 using AppGestion.noyau;
-using AppGestion.noyau.io;
-using AppGestion.noyau.io.csv;
-using AppGestion.noyau.kernel;
 using AppGestion.noyau.LectureFile;
 using AppGestion.noyau.model;
-using AppGestion.noyau.Reports;
-using AppGestion.noyau.Sys;
 using AppGestion.noyau.Tools;
-using AppGestion.noyau.Tools.io;
-using AppGestion.noyau.Tools.Orm;
-using AppGestion.noyau.Tools.Service;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;

@@ -27,9 +27,7 @@ using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Data;
 using Tools.Outils;
 using Tools.Windows;
-using Telerik.Windows.Controls.Navigation;
 using Tools.Enum;
-using Tools.Sanner;
 
 namespace AppGestion.IHM.Equipes.Accueil.Judokas
 {

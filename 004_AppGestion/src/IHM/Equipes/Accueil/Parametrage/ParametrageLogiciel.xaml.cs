@@ -11,7 +11,6 @@ using Microsoft.Win32;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Data;
-using Telerik.Windows.Media.Imaging;
 using Tools.Enum;
 using Tools.Export;
 using Tools.Outils;

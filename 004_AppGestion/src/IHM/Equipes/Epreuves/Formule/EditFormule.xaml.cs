@@ -10,8 +10,6 @@ using Tools.Struct;
 using AppGestion.noyau.Tools;
 using AppGestion.noyau.nf;
 using Tools.Enum;
-using AppGestion.IHM.Paramètres.ParametrageCategories;
-using Telerik.Windows.Controls.Wizard;
 using Tools.Outils;
 
 namespace AppGestion.IHM.Equipes.Epreuves.Formule
@@ -36,7 +34,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Formule
         {
             InitializeComponent();
 
-            Tools.Outils.OutilsTools.ShowInTaskbar(this);
+            global::Tools.Outils.OutilsTools.ShowInTaskbar(this);
 
             _epreuve = epreuve;
 

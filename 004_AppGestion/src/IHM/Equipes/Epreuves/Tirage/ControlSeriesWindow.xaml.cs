@@ -13,7 +13,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using AppGestion.noyau.Tools.OutilsInscription;
+using static AppGestion.noyau.Tools.OutilsInscription;
 using Tools.Enum;
 
 namespace AppGestion.IHM.Equipes.Epreuves.Tirage

@@ -26,7 +26,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage
         public SaisieScoreControl(JudoEntities DC)
         {
             InitializeComponent();
-            Tools.Outils.OutilsTools.ShowInTaskbar(this);
+            global::Tools.Outils.OutilsTools.ShowInTaskbar(this);
             _dc = DC;
             // Starts false so closing with Annuler or the window frame reports no save.
             DialogResult = false;
@@ -155,7 +155,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage
                 param.Content = "Etes-vous sûr de vouloir mettre égalité ?\n\rSi le module Kinza est activé, alors le vainqueur doit être validé par décision.";
                 param.Header = "Egalité";
 
-                Tools.Windows.ConfirmWindow win = new Tools.Windows.ConfirmWindow(param);
+                global::Tools.Windows.ConfirmWindow win = new global::Tools.Windows.ConfirmWindow(param);
 
                 win.ShowDialog();
 
@@ -166,8 +166,8 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage
             }
 
             com.Save(vainqueur, int.Parse(PointsText1.Text), int.Parse(PointsText2.Text), 0,0,0,0,nb1,nb2,
-                Tools.Enum.EtatCombattantEnum.Present,
-            Tools.Enum.EtatCombattantEnum.Present
+                global::Tools.Enum.EtatCombattantEnum.Present,
+            global::Tools.Enum.EtatCombattantEnum.Present
             , _dc, true);
             
             // The whole phase is reloaded after Save so Update can propagate this result to the

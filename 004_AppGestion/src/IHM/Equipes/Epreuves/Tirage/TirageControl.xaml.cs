@@ -1,14 +1,11 @@
 using AppGestion.Controles;
-using AppGestion.IHM.Equipes.Epreuves.Element;
 using AppGestion.IHM.Equipes.Epreuves.Tirage.Poule;
 using AppGestion.IHM.Equipes.Epreuves.Tirage.Tableau;
 using AppGestion.IHM.Tools;
 using AppGestion.noyau;
-using AppGestion.noyau.Config;
 using AppGestion.noyau.Export;
 using AppGestion.noyau.model;
 using AppGestion.noyau.Tools;
-using KernelImpl.Impl.IHM;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using Tools.Enum;
 
 namespace AppGestion.IHM.Individuel.Accueil.Epreuves
 {
@@ -36,7 +37,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Epreuves
         public FenetreEditEpreuve(CategorieAge cateAge, int sexe, int competition, JudoEntities DC)
         {
             InitializeComponent();
-            Tools.Outils.OutilsTools.ShowInTaskbar(this);
+            global::Tools.Outils.OutilsTools.ShowInTaskbar(this);
             dc = DC;
             InitWindow(cateAge, sexe, competition);
         }
@@ -44,7 +45,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Epreuves
         public FenetreEditEpreuve(Epreuve epreuve, JudoEntities DC)
         {
             InitializeComponent();
-            Tools.Outils.OutilsTools.ShowInTaskbar(this);
+            global::Tools.Outils.OutilsTools.ShowInTaskbar(this);
             dc = DC;
             _epreuve = epreuve;
             InitWindow(epreuve);
@@ -59,7 +60,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Epreuves
         private void InitDataSource()
         {
 
-            IList<Ceintures> listeG = DialogControleur.DC.Grades.Where(o => o.id < Tools.Outils.OutilsTools.Grade7D_ID)
+            IList<Ceintures> listeG = DialogControleur.DC.Grades.Where(o => o.id < global::Tools.Outils.OutilsTools.Grade7D_ID)
                 .OrderBy(o => o.ordre).ToList();
             List<CategorieAge> cateAges = DialogControleur.DC.cateAges.OrderBy(o => o.ordre).ToList();
             TBCeintureMin.ItemsSource = listeG;
@@ -79,7 +80,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Epreuves
             // the combos are populated in either case.
             if (_epreuve != null)
             {
-                IList<Ceintures> listeG = DialogControleur.DC.Grades.Where(o => o.id < Tools.Outils.OutilsTools.Grade7D_ID)
+                IList<Ceintures> listeG = DialogControleur.DC.Grades.Where(o => o.id < global::Tools.Outils.OutilsTools.Grade7D_ID)
                     .OrderBy(o => o.ordre).ToList();
                 List<CategorieAge> cateAges = DialogControleur.DC.cateAges.OrderBy(o => o.ordre).ToList();
                 CheckMorph.IsChecked = false;
@@ -126,7 +127,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Epreuves
         /// </summary>
         private void InitCateAge(CategorieAge cateAge)
         {
-            IList<Ceintures> listeG = DialogControleur.DC.Grades.Where(o => o.id < Tools.Outils.OutilsTools.Grade7D_ID)
+            IList<Ceintures> listeG = DialogControleur.DC.Grades.Where(o => o.id < global::Tools.Outils.OutilsTools.Grade7D_ID)
                 .OrderBy(o => o.ordre).ToList();
             List<CategorieAge> cateAges = DialogControleur.DC.cateAges.OrderBy(o => o.ordre).ToList();
             if (cateAge == null)
@@ -197,7 +198,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Epreuves
             catch (Exception ex)
             {
 
-                Tools.Outils.LogTools.Log(ex);
+                global::Tools.Outils.LogTools.Log(ex);
             }
 
         }
@@ -214,7 +215,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Epreuves
             catch (Exception exce)
             {
 
-                Tools.Outils.LogTools.Log(exce);
+                global::Tools.Outils.LogTools.Log(exce);
             }
         }
 
@@ -233,7 +234,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Epreuves
 
                     TBAnneeMin.Text = catAge.anneeMin.ToString();
                     TBAnneeMax.Text = catAge.anneeMax.ToString();
-                    var discipline = Tools.Enum.CompetitionDisciplineEnum.INITIAL;
+                    var discipline = global::Tools.Enum.CompetitionDisciplineEnum.INITIAL;
 
                     Competition compet = CBCompetition.SelectedItem as Competition;
                     bool _isShiai = false;
@@ -449,7 +450,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Epreuves
             }
             catch (Exception ex)
             {
-                Tools.Outils.LogTools.Log(ex);
+                global::Tools.Outils.LogTools.Log(ex);
             }
             finally
             {

@@ -14,7 +14,6 @@ using Telerik.Windows.Data;
 using System.Collections.Generic;
 using System.Linq;
 using System.ComponentModel;
-using AppGestion.Styles;
 using System.Data.Common;
 using System.Data;
 using System.Collections.ObjectModel;
@@ -105,7 +104,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Epreuves
 
 		 // This may be called from a worker thread, so grid and menu updates are marshalled to the
 		 // UI dispatcher.
-		 Tools.Outils.OutilsTools.ExecOnUiThread(Application.Current, new Action(() =>
+		 global::Tools.Outils.OutilsTools.ExecOnUiThread(Application.Current, new Action(() =>
 		{
 			RadGridView1.ItemsSource = DialogControleur.DC.vepreuves;
 			RadGridView1.GroupDescriptors.Clear();
@@ -188,13 +187,13 @@ namespace AppGestion.IHM.Individuel.Accueil.Epreuves
 						 vue_epreuve.Add(ep);
 				 }
 			 }
-			 catch (Tools.CustomException.XmlFormatException err) 
-			 { Tools.Outils.LogTools.Log(err, Tools.Outils.LogTools.Level.ERROR); }
+			 catch (global::Tools.CustomException.XmlFormatException err) 
+			 { global::Tools.Outils.LogTools.Log(err, global::Tools.Outils.LogTools.Level.ERROR); }
 			 catch (Exception xerr) 
-			 { Tools.Outils.LogTools.Log(xerr, Tools.Outils.LogTools.Level.FATAL); }
+			 { global::Tools.Outils.LogTools.Log(xerr, global::Tools.Outils.LogTools.Level.FATAL); }
 		 // Import errors are only logged, so the event list is refreshed even after a failed
 		 // import.
-		 Tools.Outils.OutilsTools.ExecOnUiThread(Application.Current, new Action(() =>
+		 global::Tools.Outils.OutilsTools.ExecOnUiThread(Application.Current, new Action(() =>
 										       {
 											       using (JudoEntities DC = new JudoEntities(DialogControleur.DC.ChaineConnexion))
 												       DialogControleur.DC.Update_Epreuve(DC);

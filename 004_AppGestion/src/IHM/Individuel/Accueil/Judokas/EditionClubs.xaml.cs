@@ -11,7 +11,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Judokas
     using System.Windows.Documents;
     using Telerik.Windows.Controls;
     using Telerik.Windows.Data;
-    using Tools.Outils;
+    using global::Tools.Outils;
 
     /// <summary>
     /// Logique d'interaction pour EditionClubs.xaml

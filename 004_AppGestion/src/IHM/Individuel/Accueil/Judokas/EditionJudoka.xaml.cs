@@ -1,7 +1,6 @@
 using AppGestion.Controles;
 using AppGestion.noyau.LectureFile;
 using AppGestion.noyau.model;
-using AppGestion.noyau.Model.Tools;
 using AppGestion.noyau.Tools;
 using System;
 using System.Collections;

@@ -8,7 +8,6 @@ using Tools.Windows;
 using Telerik.Windows;
 using Tools.Outils;
 using Tools.Export;
-using Telerik.Windows.Media.Imaging;
 using Tools.Enum;
 using Microsoft.Win32;
 

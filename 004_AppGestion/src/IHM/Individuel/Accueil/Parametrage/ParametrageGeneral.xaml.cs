@@ -9,7 +9,7 @@ using AppGestion.noyau.Tools;
 using AppGestion.noyau.model;
 using Tools;
 using Telerik.Windows.Controls;
-using static Tools.Enum;
+using Tools.Enum;
 
 namespace AppGestion.IHM.Individuel.Accueil.Parametrage
 {
@@ -48,9 +48,9 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage
             TBTapis.Value = competition.nbTapis;
 
 
-            CbxCouleur1.ItemsSource = System.Enum.GetValues(typeof(Tools.Enum.ConstantCouleur)).Cast<Tools.Enum.ConstantCouleur>();
+            CbxCouleur1.ItemsSource = System.Enum.GetValues(typeof(global::Tools.Enum.ConstantCouleur)).Cast<global::Tools.Enum.ConstantCouleur>();
 
-            CbxCouleur2.ItemsSource = System.Enum.GetValues(typeof(Tools.Enum.ConstantCouleur)).Cast<Tools.Enum.ConstantCouleur>();
+            CbxCouleur2.ItemsSource = System.Enum.GetValues(typeof(global::Tools.Enum.ConstantCouleur)).Cast<global::Tools.Enum.ConstantCouleur>();
 
             // Club is the fallback: it is selected for any level that is not Comité, Éthique,
             // Ligue or Secteur.
@@ -65,12 +65,12 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage
             CbxEcart.Items.Add(new ComboBoxItem { Content = "Pays", Tag = EchelonEnum.Pays, IsSelected = (competition.niveau == (int)EchelonEnum.Pays ) });
             CbxEcart.Items.Add(new ComboBoxItem { Content = "Poules morphologiques", Tag = EchelonEnum.Ethique, IsSelected = (competition.niveau == (int)EchelonEnum.Ethique ) });
             
-            Tools.Enum.ConstantCouleur CouleurBleu = Tools.Enum.ConstantCouleur.Bleu;
+            global::Tools.Enum.ConstantCouleur CouleurBleu = global::Tools.Enum.ConstantCouleur.Bleu;
 
             System.Enum.TryParse(competition.couleur1, out CouleurBleu);
             CbxCouleur1.SelectedItem = CouleurBleu; ;
 
-            Tools.Enum.ConstantCouleur CouleurBlanc = Tools.Enum.ConstantCouleur.Blanc;
+            global::Tools.Enum.ConstantCouleur CouleurBlanc = global::Tools.Enum.ConstantCouleur.Blanc;
            
             System.Enum.TryParse(competition.couleur2, out CouleurBlanc);
             CbxCouleur2.SelectedItem = CouleurBlanc;
@@ -186,12 +186,12 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage
 
                     if (CbxCouleur1.SelectedItem != null)
                     {
-                        c.couleur1 = ((Tools.Enum.ConstantCouleur)CbxCouleur1.SelectedItem).ToString();
+                        c.couleur1 = ((global::Tools.Enum.ConstantCouleur)CbxCouleur1.SelectedItem).ToString();
                     }
 
                     if (CbxCouleur2.SelectedItem != null)
                     {
-                        c.couleur2 = ((Tools.Enum.ConstantCouleur)CbxCouleur2.SelectedItem).ToString();
+                        c.couleur2 = ((global::Tools.Enum.ConstantCouleur)CbxCouleur2.SelectedItem).ToString();
                     }
 
 

@@ -1,5 +1,4 @@
 using AppGestion.Controles;
-using AppGestion.Resources;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Imaging;
 using Tools.Enum;
-using Tools.Heritage;
 using Tools.Outils;
 using Tools.Struct;
 

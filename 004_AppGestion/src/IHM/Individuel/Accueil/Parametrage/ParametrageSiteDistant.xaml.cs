@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Media.Imaging;
 using System.IO;
 
 
@@ -141,10 +140,10 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage
             {
                 QRCode2.ExportToImage(fileStream, new PngBitmapEncoder());
             }
-            byte[] by = Tools.Export.ExportTools.ExportQrCode(QRCode2.Value);
+            byte[] by = global::Tools.Export.ExportTools.ExportQrCode(QRCode2.Value);
             if (by != null)
             {
-                Tools.Windows.PdfViewer pdfViewer = new Tools.Windows.PdfViewer(by);
+                global::Tools.Windows.PdfViewer pdfViewer = new global::Tools.Windows.PdfViewer(by);
 
                 pdfViewer.Show();
             }

@@ -5,7 +5,6 @@ using System.Windows.Media.Imaging;
 using System.IO;
 using Telerik.Windows.Controls;
 using Telerik.Windows;
-using Telerik.Windows.Media.Imaging;
 
 using AppGestion.Controles;
 
@@ -103,7 +102,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage
             {
                 QRCode1.ExportToImage(fileStream, new PngBitmapEncoder());
             }
-            byte[] by = Tools.Export.ExportTools.ExportQrCode(QRCode1.Value);
+            byte[] by = global::Tools.Export.ExportTools.ExportQrCode(QRCode1.Value);
             if (by != null)
             {
                 PdfViewer pdfViewer = new PdfViewer(by);
@@ -123,7 +122,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage
             // Runs on the UI thread after the worker ends, so the busy indicator can be cleared
             // and the count refreshed here.
             DialogControleur.DC.MI_In(false, "Chargement ...");
-            TextBox1.Text = Tools.Outils.RechercheXmlTools.CountJudokaXml(DialogControleur.DC.ListJudoka).ToString() + " judoka";
+            TextBox1.Text = global::Tools.Outils.RechercheXmlTools.CountJudokaXml(DialogControleur.DC.ListJudoka).ToString() + " judoka";
         }
 
         /// <summary>
@@ -167,7 +166,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage
             // After the list is cleared, the count is read again from the controller's list rather
             // than set to zero.
             OutilsRechercheXml.RemoveListJudoka();
-            TextBox1.Text = Tools.Outils.RechercheXmlTools.CountJudokaXml(DialogControleur.DC.ListJudoka).ToString() + " judoka";
+            TextBox1.Text = global::Tools.Outils.RechercheXmlTools.CountJudokaXml(DialogControleur.DC.ListJudoka).ToString() + " judoka";
         }
         #endregion 
         #region export video

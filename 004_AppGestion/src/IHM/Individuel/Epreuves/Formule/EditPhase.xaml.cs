@@ -1,6 +1,5 @@
 using AppGestion.Controles;
 using AppGestion.noyau;
-using AppGestion.noyau.Interfaces;
 using AppGestion.noyau.nf;
 using AppGestion.noyau.Tools;
 using System;
@@ -11,6 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Telerik.Windows.Controls;
+using Tools.Enum;
 using Tools.Struct;
 
 namespace AppGestion.IHM.Individuel.Epreuves.Formule

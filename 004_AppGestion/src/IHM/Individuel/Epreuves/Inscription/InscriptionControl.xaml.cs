@@ -12,6 +12,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using AppGestion.noyau.model;
+using Telerik.Windows;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.Animation;
 using Telerik.Windows.Controls.GridView;
@@ -23,11 +24,9 @@ using Tools.Outils;
 using AppGestion.IHM.Common;
 using AppGestion.noyau.Tools;
 using Microsoft.Win32;
-using AppGestion.Networking.Server;
 using AppGestion.Controles;
 using AppGestion.IHM.Individuel.Accueil.Judokas;
 using AppGestion.IHM.Individuel.Accueil.Epreuves;
-using Telerik.Windows.Controls.Navigation;
 
 namespace AppGestion.IHM.Individuel.Epreuves.Inscription
 {

@@ -12,7 +12,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Controls.Data.PropertyGrid;
 using Tools.Enum;
 using Tools.Outils;
 using Tools.Windows;

@@ -1,9 +1,7 @@
 using AppGestion.Controles;
-using AppGestion.IHM.Equipe.RepechageEquipe;
 using AppGestion.IHM.Individuel.Epreuves.Tirage.Poule;
 using AppGestion.IHM.Individuel.Epreuves.Tirage.Tableau;
 using AppGestion.IHM.Tools;
-using AppGestion.noyau.Data;
 using AppGestion.noyau.model;
 using AppGestion.noyau.Tools;
 using System;

@@ -109,13 +109,13 @@ namespace AppGestion.IHM.Shiai.Accueil.Epreuves
                 // overwrite the stored years with the category defaults.
                 ChargePoids();
 
-                if (_epreuve.sexe == (int)Tools.Enum.Sexe.MASCULIN)
+                if (_epreuve.sexe == (int)global::Tools.Enum.Sexe.MASCULIN)
                 {
                     RadioFemmes.IsChecked = false;
                     RadioHomme.IsChecked = true;
                 }
 
-                if (_epreuve.sexe == (int)Tools.Enum.Sexe.FEMININ)
+                if (_epreuve.sexe == (int)global::Tools.Enum.Sexe.FEMININ)
                 {
                     RadioFemmes.IsChecked = true;
                     RadioHomme.IsChecked = false;
@@ -167,13 +167,13 @@ namespace AppGestion.IHM.Shiai.Accueil.Epreuves
 
         private void InitSexe(int sexe)
         {
-            if (sexe == (int)Tools.Enum.Sexe.MASCULIN)
+            if (sexe == (int)global::Tools.Enum.Sexe.MASCULIN)
             {
                 RadioFemmes.IsChecked = false;
                 RadioHomme.IsChecked = true;
             }
 
-            if (sexe == (int)Tools.Enum.Sexe.FEMININ)
+            if (sexe == (int)global::Tools.Enum.Sexe.FEMININ)
             {
                 RadioFemmes.IsChecked = true;
                 RadioHomme.IsChecked = false;
@@ -334,7 +334,7 @@ namespace AppGestion.IHM.Shiai.Accueil.Epreuves
 
                     epreuve.poidsMax = poidsMax;
                     epreuve.poidsMin = poidsMin;
-                    epreuve.sexe = RadioHomme.IsChecked.Value ? (int)Tools.Enum.Sexe.MASCULIN : (int)Tools.Enum.Sexe.FEMININ;
+                    epreuve.sexe = RadioHomme.IsChecked.Value ? (int)global::Tools.Enum.Sexe.MASCULIN : (int)global::Tools.Enum.Sexe.FEMININ;
                     // competition is dereferenced without a check, so saving with no competition
                     // selected throws; the catch only logs it, and the window still closes through
                     // the finally block.
@@ -379,7 +379,7 @@ namespace AppGestion.IHM.Shiai.Accueil.Epreuves
 
                     epreuve.poidsMax = item.poidsMax;
                     epreuve.poidsMin = item.poidsMin;
-                    epreuve.sexe = (int)Tools.Enum.Sexe.MASCULIN;
+                    epreuve.sexe = (int)global::Tools.Enum.Sexe.MASCULIN;
 
 
 
@@ -409,7 +409,7 @@ namespace AppGestion.IHM.Shiai.Accueil.Epreuves
 
                     epreuve.poidsMax = item.poidsMax;
                     epreuve.poidsMin = item.poidsMin;
-                    epreuve.sexe = (int)Tools.Enum.Sexe.FEMININ;
+                    epreuve.sexe = (int)global::Tools.Enum.Sexe.FEMININ;
 
 
 

@@ -22,7 +22,6 @@ using AppGestion.noyau.Tools;
 using System.Threading;
 using System.Globalization;
 using log4net;
-using AppGestion.DAO;
 using Timer = System.Threading.Timer;
 using System.Collections.ObjectModel;
 

@@ -2,7 +2,6 @@ using AppGestion.IHM.Shiai.Accueil.Parametrage.Arbitres;
 using AppGestion.IHM.Shiai.Accueil.Parametrage.Commissaires;
 using AppGestion.IHM.Shiai.Accueil.Parametrage.Delegues;
 using System.Windows.Controls;
-using Telerik.Windows.Controls.TabControl;
 
 namespace AppGestion.IHM.Shiai.Accueil.Parametrage
 {

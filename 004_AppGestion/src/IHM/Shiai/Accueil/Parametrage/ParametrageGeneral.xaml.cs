@@ -1,4 +1,4 @@
-using AppGestion.Controles.DialogControleur;
+using static AppGestion.Controles.DialogControleur;
 using AppGestion.IHM.Shiai.Accueil.Parametrage;
 using AppGestion.noyau.Tools;
 using Microsoft.Win32;
@@ -12,7 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
-using Telerik.Windows.Media.Imaging;
 using Tools.Enum;
 using Tools.Export;
 using Tools.Outils;

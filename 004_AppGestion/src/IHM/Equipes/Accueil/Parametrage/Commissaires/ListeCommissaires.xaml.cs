@@ -1,5 +1,4 @@
 using AppGestion.Controles;
-using AppGestion.IHM.Judokas;
 using AppGestion.IHM.Tools;
 using AppGestion.noyau.model;
 using System;

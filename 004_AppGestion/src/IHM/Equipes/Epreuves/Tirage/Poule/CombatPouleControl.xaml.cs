@@ -11,6 +11,7 @@ using AppGestion.noyau.model;
 using AppGestion.Controles;
 
 using Telerik.Windows.Controls;
+using Label = System.Windows.Controls.Label;
 using AppGestion.noyau;
 using AppGestion.IHM.Tools.Converter;
 using AppGestion.noyau.Tools;

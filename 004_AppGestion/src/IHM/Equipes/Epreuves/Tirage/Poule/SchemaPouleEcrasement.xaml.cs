@@ -1,4 +1,3 @@
-using AppGestion.noyau.utilitaire;
 using System;
 using System.Globalization;
 using System.Windows;

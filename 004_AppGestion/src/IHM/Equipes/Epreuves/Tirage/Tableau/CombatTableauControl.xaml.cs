@@ -1,8 +1,4 @@
 using AppGestion.Controles;
-using AppGestion.DesignPatterns.Observer;
-using AppGestion.Equipes;
-using AppGestion.Equipes.Epreuves;
-using AppGestion.Equipes.Epreuves.Tirage.Commands;
 using AppGestion.noyau.model;
 using AppGestion.noyau.Struct;
 using System.Collections;
@@ -14,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Telerik.Windows;
 using Telerik.Windows.DragDrop.Behaviors;
-using Telerik.Windows.Input;
 
 namespace AppGestion.IHM.Equipes.Epreuves.Tirage.Tableau
 {

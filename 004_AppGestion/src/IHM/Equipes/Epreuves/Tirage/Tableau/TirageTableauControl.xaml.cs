@@ -488,13 +488,13 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage.Tableau
                         {
                             if ((combat.participant1 == null || combat.participant1 == 0) && combat.vainqueur != combat.participant2)
                             {
-                                combat.Save(combat.participant2, 0, 0, 0, 0, 0, 0, 0, 0, Tools.Enum.EtatCombattantEnum.Forfait, Tools.Enum.EtatCombattantEnum.Forfait, DC, true);
+                                combat.Save(combat.participant2, 0, 0, 0, 0, 0, 0, 0, 0, global::Tools.Enum.EtatCombattantEnum.Forfait, global::Tools.Enum.EtatCombattantEnum.Forfait, DC, true);
                             }
                             else
                             {
                                 if ((combat.participant2 == null || combat.participant2 == 0) && combat.vainqueur != combat.participant1)
                                 {
-                                    combat.Save(combat.participant1, 0, 0, 0, 0, 0, 0, 0, 0, Tools.Enum.EtatCombattantEnum.Forfait, Tools.Enum.EtatCombattantEnum.Forfait, DC, true);
+                                    combat.Save(combat.participant1, 0, 0, 0, 0, 0, 0, 0, 0, global::Tools.Enum.EtatCombattantEnum.Forfait, global::Tools.Enum.EtatCombattantEnum.Forfait, DC, true);
                                 }
                             }
                         }

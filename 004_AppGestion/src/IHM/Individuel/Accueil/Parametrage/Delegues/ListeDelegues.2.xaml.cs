@@ -11,7 +11,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage.Delegues
     using System.Windows.Input;
     using System.Linq;
     using Telerik.Windows.Controls.GridView;
-    using Tools.Outils;
+    using global::Tools.Outils;
     using Telerik.Windows.Controls;
 
     /// <summary>

@@ -1,9 +1,8 @@
 using AppGestion.Controles;
-using AppGestion.IHM.Individuel.Tirers.CompetitionXX;
-using AppGestion.IHM.JudoPhases;
 using AppGestion.IHM.Tools.Converter;
 using AppGestion.noyau.model;
 using Telerik.Windows.Controls;
+using Label = System.Windows.Controls.Label;
 using System;
 using System.Collections;
 using System.Collections.Generic;

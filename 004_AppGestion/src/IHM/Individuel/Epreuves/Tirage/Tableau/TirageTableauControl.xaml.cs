@@ -10,7 +10,6 @@ using AppGestion.noyau.Struct;
 using System.Windows.Shapes;
 using AppGestion.IHM.Individuel.Competitions.Tirage.Tableau;
 using AppGestion.noyau.Tools;
-using AppGestion.IHM.Individuel.Commun;
 using Tools.Enum;
 
 namespace AppGestion.IHM.Individuel.Epreuves.Tirage.Tableau

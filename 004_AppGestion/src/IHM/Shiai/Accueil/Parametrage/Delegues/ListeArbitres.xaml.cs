@@ -16,8 +16,6 @@ using System.Data.Common;
 using System.Data;
 using AppGestion.Controles;
 using Tools.Enum;
-using AppGestion.IHM.Shiai.Compétition;
-using Tools.Carte;
 using Tools.Outils;
 using System.Windows.Threading;
 

@@ -6,6 +6,7 @@ using System.Windows.Threading;
 using System.Timers;
 
 using Telerik.Windows.Controls;
+using Label = System.Windows.Controls.Label;
 using AppGestion.noyau.model;
 
 namespace AppGestion.IHM.Shiai.Epreuves.Tirage.Poule

@@ -1,5 +1,5 @@
 using AppGestion.Controles;
-using AppGestion.Controles.DialogControleur;
+using static AppGestion.Controles.DialogControleur;
 using AppGestion.noyau.model;
 using System;
 using System.Collections.Generic;

@@ -8,9 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using AppGestion.IHM.Captures;
 using System.Windows.Threading;
-using AppGestion.IHM.Tools.Excel;
 
 namespace AppGestion.IHM.Shiai.Epreuves.Animation.Tirage.Tableau
 {
