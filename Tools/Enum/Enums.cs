@@ -85,13 +85,13 @@ namespace Tools.Enum
     /// </summary>
     public enum ConstantCouleur
     {
-        BLANC,
-        Blanc = BLANC,
-        BLEU,
-        Bleu = BLEU,
-        couleur02 = BLEU,
-        ROUGE,
-        Rouge = ROUGE,
+        Blanc,
+        BLANC = Blanc,
+        Bleu,
+        BLEU = Bleu,
+        couleur02 = Bleu,
+        Rouge,
+        ROUGE = Rouge,
         VERT,
     }
 

@@ -29,6 +29,19 @@ namespace Tools.Outils
             {
                 Directory.CreateDirectory(dossier);
             }
+            // Médias livrés avec le programme (dossier media, ex. les gongs) copiés dans les dossiers de données s'ils n'y sont pas
+            string livres = Path.Combine(AppContext.BaseDirectory, "media");
+            if (Directory.Exists(livres))
+            {
+                foreach (string fichier in Directory.GetFiles(livres, "*", SearchOption.AllDirectories))
+                {
+                    string cible = Path.Combine(ConstantFile.Data_dir, "media", Path.GetRelativePath(livres, fichier));
+                    if (!File.Exists(cible))
+                    {
+                        File.Copy(fichier, cible);
+                    }
+                }
+            }
         }
 
         public static void CreateDirectorie(string dossier)

@@ -124,7 +124,7 @@ namespace Tools.Outils
         /// <summary>
         /// Sous-chaîne sans erreur de bornes (chaîne vide pour null)
         /// </summary>
-        public static string SubString(string chaine, int debut, int longueur)
+        public static string SubString(this string chaine, int debut, int longueur)
         {
             if (string.IsNullOrEmpty(chaine) || debut >= chaine.Length)
             {

@@ -58,7 +58,7 @@ namespace Tests.Tools
         {
             Assert.Equal("Equipe", CompetitionTypeEnum.TEAM.ToString());
             Assert.Equal("DISCIPLINE_KATA", CompetitionDisciplineEnum.KATA_SHOZEI.ToString());
-            Assert.Equal("BLANC", ConstantCouleur.Blanc.ToString());
+            Assert.Equal("Blanc", ConstantCouleur.BLANC.ToString());
             Assert.Equal("POULE", TypePhaseEnum.Poules.ToString());
             // lettre de l'état affichée par la table de marque (première lettre du nom)
             EtatCombattantEnum[] etats = { EtatCombattantEnum.Absent, EtatCombattantEnum.FORFAIT, EtatCombattantEnum.BLESSE, EtatCombattantEnum.Hors_Tapis, EtatCombattantEnum.FICTIF };

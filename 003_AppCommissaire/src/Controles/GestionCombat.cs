@@ -1,3 +1,4 @@
+using AppCommissaire.Controles.Jujitsu;
 using AppCommissaire.noyau.Struct;
 using JudoClient.Communication;
 using KernelImpl.Noyau.Deroulement;
@@ -29,6 +30,7 @@ namespace AppCommissaire.Controles
         Pays _pays2 = null;
         GestionTemps _gestionTemps = null;
         GestionScore _gestionScore = null;
+        GestionScoreJujitsu _gestionScoreJujitsu = new GestionScoreJujitsu();
 
         Combat _currentCombat = null;
         Rencontre _currentRencontre = null;
@@ -57,6 +59,12 @@ namespace AppCommissaire.Controles
 
         public GestionTemps GestionTemps { get { return _gestionTemps; } }
         public GestionScore GestionScore { get { return _gestionScore; } }
+        public GestionScoreJujitsu GestionScoreJujitsu { get { return _gestionScoreJujitsu; } }
+
+        /// <summary>
+        /// Discipline de la compétition chargée (judo si le serveur n'en donne pas)
+        /// </summary>
+        public CompetitionDisciplineEnum Discipline { get { return (DialogControleur.DC.ServerData.competition?.discipline).ByString2(); } }
 
         public GestionCombat()
         {

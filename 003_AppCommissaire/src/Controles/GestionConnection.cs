@@ -32,6 +32,7 @@ namespace AppCommissaire.Controles
             _timer = new DispatcherTimer();
             _timer.Tick += dispatcherTimer0_Tick;
             _timer.Interval = new TimeSpan(0, 0, 0, 1, 0);  // 1 seconde
+            _timer.Start();
         }
 
         public ClientJudo Client

@@ -1,5 +1,3 @@
-using AppCommissaire.noyau.GestionArbitrage;
-using KernelJudo.View;
 using System.Windows.Controls;
 using AppCommissaire.noyau.Enum;
 using Telerik.Windows.Controls;

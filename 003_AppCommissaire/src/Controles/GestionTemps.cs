@@ -7,7 +7,6 @@ using AppCommissaire.noyau.Enum;
 using KernelImpl.Noyau.Deroulement;
 using KernelImpl.Noyau.Participants;
 using Tools.Outils;
-using AppCommissaire.Autres;
 using System.Windows;
 
 namespace AppCommissaire.Controles

@@ -71,6 +71,21 @@ namespace AppCommissaire.Controles
         RadButton ButRemoveOsaekomi2 { get; }
 
         /// <summary>
+        /// Boutons d'osaekomi utilisés par le score de ju-jitsu : ceux de la fenêtre
+        /// </summary>
+        RadButton ButValidOsaekomi1_jujitsu => ButValidOsaekomi1;
+        RadButton ButRemoveOsaekomi1_jujitsu => ButRemoveOsaekomi1;
+        RadButton ButValidOsaekomi2_jujitsu => ButValidOsaekomi2;
+        RadButton ButRemoveOsaekomi2_jujitsu => ButRemoveOsaekomi2;
+
+        /// <summary>
+        /// Temps médical (s) de chaque combattant enregistré avec les scores de ju-jitsu ; les fenêtres
+        /// de judo n'en chronomètrent pas
+        /// </summary>
+        int TempsMedicalCombattant1 => 0;
+        int TempsMedicalCombattant2 => 0;
+
+        /// <summary>
         /// Plays the gong sound that the timer logic triggers.
         /// </summary>
         MediaElement MediaGong { get; }

@@ -1530,7 +1530,7 @@ namespace AppCommissaire.IHM
                 Shido2_4.Visibility = Visibility.Hidden;
             }
 
-            // A is abandon, F forfait, M medical, H hansokumake and X disqualification. Any other
+            // A is abandon, F forfait, M medical, H disqualification and X hansokumake. Any other
             // state leaves the letter already there.
             switch (etat2)
             {
@@ -1544,10 +1544,10 @@ namespace AppCommissaire.IHM
                     TextBlockShido2.Text = "M";
                     break;
                 case EtatCombattantEnum.Hansokumake:
-                    TextBlockShido2.Text = "H";
+                    TextBlockShido2.Text = "X";
                     break;
                 case EtatCombattantEnum.Disqualification:
-                    TextBlockShido2.Text = "X";
+                    TextBlockShido2.Text = "H";
                     break;
             }
             switch (etat1)
@@ -1562,10 +1562,10 @@ namespace AppCommissaire.IHM
                     TextBlockShido1.Text = "M";
                     break;
                 case EtatCombattantEnum.Hansokumake:
-                    TextBlockShido1.Text = "H";
+                    TextBlockShido1.Text = "X";
                     break;
                 case EtatCombattantEnum.Disqualification:
-                    TextBlockShido1.Text = "X";
+                    TextBlockShido1.Text = "H";
                     break;
             }
         }

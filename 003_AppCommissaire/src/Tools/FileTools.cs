@@ -14,7 +14,6 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Telerik.Windows.Controls;
-using Tools.Common;
 using Tools.Enum;
 using Tools.Outils;
 using Tools.Windows;
@@ -198,7 +197,7 @@ namespace AppCommissaire.Tools
             if (fen.DialogResult == null || !fen.DialogResult.Value)
                 return;
 
-            DialogControleur.DC.RunImport(import_DoWork);
+            DialogControleur.DC.RunImport(import_DoWork, null);
         }
 
         /// <summary>

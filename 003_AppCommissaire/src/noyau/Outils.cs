@@ -108,8 +108,8 @@ namespace AppCommissaire.noyau
             // ajoute les events de ICommand
             InitCommand();
 
-            string color = DialogControleur.DC.ServerData.competition.couleur1;
-            color = DialogControleur.DC.ServerData.competition.couleur2;
+            string color = DialogControleur.DC.ServerData.competition?.couleur1;
+            color = DialogControleur.DC.ServerData.competition?.couleur2;
         }
 
         /// <summary>
@@ -934,12 +934,12 @@ namespace AppCommissaire.noyau
                 try
                 {
                     DialogControleur.DC.GestionCombat.GestionScore.SetScore(1, ScoreElementModifiedEnum.Ippon, ScoreModifiedTypeEnum.Add, false);
-                    DialogControleur.DC.GestionCombat.SaveCombat();
+                    DialogControleur.DC.GestionCombat.SaveCombat(DialogControleur.DC.GestionCombat.CurrentCombat.participant1);
                 }
                 catch { }
                 //sortiecombat
                 System.Threading.ManualResetEvent wait = new System.Threading.ManualResetEvent(false);
-                System.Threading.Thread wt = new System.Threading.Thread(() => { System.Threading.Thread.Sleep(500); wait.Set(); });
+                System.Threading.Thread wt = new System.Threading.Thread(() => { try { System.Threading.Thread.Sleep(500); wait.Set(); } catch (System.Threading.ThreadInterruptedException) { } });
                 wt.Start();
 
                 // The wait gives up after 2 s. Normally the helper thread signals after 500 ms.
@@ -947,7 +947,7 @@ namespace AppCommissaire.noyau
 
                 if (!interval)
                 {
-                    wt.Abort();
+                    wt.Interrupt(); // Thread.Abort n'existe plus : le fil est réveillé et s'arrête sans signaler
                 }
             }
         }

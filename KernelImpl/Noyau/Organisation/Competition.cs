@@ -17,6 +17,7 @@ namespace KernelImpl.Noyau.Organisation
         public string remoteId { get; set; }
         public int type { get; set; }
         public int type2 { get; set; }
+        public string discipline { get; set; }
         public int nbTapis { get; set; }
         public string couleur1 { get; set; }
         public string couleur2 { get; set; }
@@ -50,6 +51,7 @@ namespace KernelImpl.Noyau.Organisation
             date = XMLTools.LectureDate(x.Attribute("date"), "ddMMyyyy", DateTime.Today);
             type = XMLTools.LectureInt(x.Attribute("type"), 0);
             type2 = XMLTools.LectureInt(x.Attribute("type2"), 0);
+            discipline = XMLTools.LectureString(x.Attribute("discipline"));
             nbTapis = XMLTools.LectureInt(x.Attribute("tapis"), 0);
             couleur1 = XMLTools.LectureString(x.Attribute("couleur1"));
             couleur2 = XMLTools.LectureString(x.Attribute("couleur2"));

@@ -25,7 +25,7 @@ namespace AppCommissaire.IHM.Commissaire
             InitializeComponent();
             
             // avec cette ligne on montre la fenêtre dans la barre de tâches de Windows
-            Tools.Outils.OutilsTools.ShowInTaskbar(this); 
+            global::Tools.Outils.OutilsTools.ShowInTaskbar(this); 
             
             // The list is copied under the collection lock so the combo does not hold the live
             // collection; only combats without a winner and with both teams set are offered.

@@ -19,7 +19,6 @@ using Tools;
 using Image = System.Windows.Controls.Image;
 using log4net;
 using System.Collections;
-using AppCommissaire.IHM.Struct;
 using System.Windows.Forms;
 using Tools.Enum;
 

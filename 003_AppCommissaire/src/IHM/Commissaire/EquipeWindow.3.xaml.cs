@@ -1,11 +1,7 @@
 using AppCommissaire.Controles;
 using AppCommissaire.IHM.Server;
 using AppCommissaire.Tools;
-using AppCommissaire.Tools.Identification;
-using KernelImpl.GestionEvenements;
 using KernelImpl.Noyau.Deroulement;
-using KernelImpl.Noyau.Import;
-using KernelImpl.Noyau.Participant;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -19,12 +15,7 @@ using System.Windows.Media.Animation;
 using System.Xml.Linq;
 using Telerik.Windows.Controls;
 using Tools.Export;
-using Tools.Image;
-using Tools.Protocol;
 using Tools.Outils;
-using Tools.Structure;
-using Tools.Widget;
-using static KernelImpl.Noyau.Import.ImportExport;
 using Tools.Windows;
 using Microsoft.Win32;
 
@@ -682,7 +673,7 @@ namespace AppCommissaire.IHM.Commissaire
                 // The port text must parse as an integer. Any failure, including this one or a
                 // failure to start the browser, is silently ignored.
                 string url = ExportTools.GetURLSiteLocal(dialog.Connection.IpAdress, int.Parse(dialog.Connection.Port), AppCommissaire.Controles.DialogControleur.DC.ServerData.competition.remoteId);
-                System.Diagnostics.Process.Start(url);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
             }
             catch (Exception) { }
         }

@@ -1,9 +1,6 @@
 using AppCommissaire.Controles;
-using AppCommissaire.Controles.DialogControleur;
-using AppCommissaire.Controles.Controls.Arbitrage;
-using AppCommissaire.IHM.CommissaireEquipe;
+using static AppCommissaire.Controles.DialogControleur;
 using AppCommissaire.noyau;
-using IpponboardNet.JudoClient;
 using KernelImpl.Noyau.Deroulement;
 using KernelImpl.Noyau.Participants;
 using log4net;
@@ -32,7 +29,7 @@ namespace AppCommissaire.IHM.Commissaire
         #region Binding Comandes
         public void CommandBinding_Log(object sender, ExecutedRoutedEventArgs e)
         {
-            Tools.Outils.LogTools.EnregistreLog();
+            global::Tools.Outils.LogTools.EnregistreLog();
         }
 
         public void CommandBinding_Font(object sender, ExecutedRoutedEventArgs e)

@@ -6,10 +6,8 @@ using System.Windows.Controls;
 using AppCommissaire.Controles;
 using KernelImpl.Noyau.Deroulement;
 using AppCommissaire.noyau;
-using Judo;
 using Telerik.Windows.Controls;
 using log4net;
-using AppCommissaire.Websevices;
 using ScoreElementModifiedEnum = AppCommissaire.noyau.Enum.ScoreElementModifiedEnum;
 using ScoreModifiedTypeEnum = AppCommissaire.noyau.Enum.ScoreModifiedTypeEnum;
 
@@ -62,7 +60,7 @@ namespace AppCommissaire.IHM.Commissaire
                 ModifierRencontre_IpponText1.Text = "1";
             }
 
-            if (_rencontreToEdit.etatJ1 == (int)Tools.Enum.EtatCombattantEnum.Gagnant)
+            if (_rencontreToEdit.etatJ1 == (int)global::Tools.Enum.EtatCombattantEnum.Gagnant)
             {
                 ModifierRencontre_Vainqueur1.IsChecked = true;
             }
@@ -71,7 +69,7 @@ namespace AppCommissaire.IHM.Commissaire
                 ModifierRencontre_Vainqueur1.IsChecked = false;
             }
 
-            if (_rencontreToEdit.etatJ2 == (int)Tools.Enum.EtatCombattantEnum.Gagnant)
+            if (_rencontreToEdit.etatJ2 == (int)global::Tools.Enum.EtatCombattantEnum.Gagnant)
             {
                 ModifierRencontre_Vainqueur2.IsChecked = true;
             }
@@ -82,7 +80,7 @@ namespace AppCommissaire.IHM.Commissaire
 
             // Each status check writes its letter over the shido text set above. If several states
             // were set, the last block that matches decides the letter.
-            if (_rencontreToEdit.etatJ1 == (int)Tools.Enum.EtatCombattantEnum.Absent)
+            if (_rencontreToEdit.etatJ1 == (int)global::Tools.Enum.EtatCombattantEnum.Absent)
             {
                 ModifierRencontre_A1.IsChecked = true;
                 ModifierRencontre_ShidoText1.Text = "A";
@@ -93,7 +91,7 @@ namespace AppCommissaire.IHM.Commissaire
                 ModifierRencontre_A1.IsChecked = false;
             }
 
-            if (_rencontreToEdit.etatJ2 == (int)Tools.Enum.EtatCombattantEnum.Absent)
+            if (_rencontreToEdit.etatJ2 == (int)global::Tools.Enum.EtatCombattantEnum.Absent)
             {
                 ModifierRencontre_A2.IsChecked = true;
                 ModifierRencontre_ShidoText2.Text = "A";
@@ -103,7 +101,7 @@ namespace AppCommissaire.IHM.Commissaire
             {
                 ModifierRencontre_A2.IsChecked = false;
             }
-            if (_rencontreToEdit.etatJ1 == (int)Tools.Enum.EtatCombattantEnum.Nonpresent)
+            if (_rencontreToEdit.etatJ1 == (int)global::Tools.Enum.EtatCombattantEnum.Nonpresent)
             {
                 ModifierRencontre_M1.IsChecked = true;
                 ModifierRencontre_ShidoText1.Text = "M";
@@ -113,7 +111,7 @@ namespace AppCommissaire.IHM.Commissaire
             {
                 ModifierRencontre_M1.IsChecked = false;
             }
-            if (_rencontreToEdit.etatJ2 == (int)Tools.Enum.EtatCombattantEnum.Nonpresent)
+            if (_rencontreToEdit.etatJ2 == (int)global::Tools.Enum.EtatCombattantEnum.Nonpresent)
             {
                 ModifierRencontre_M2.IsChecked = true;
                 ModifierRencontre_ShidoText2.Text = "M";
@@ -123,7 +121,7 @@ namespace AppCommissaire.IHM.Commissaire
             {
                 ModifierRencontre_M2.IsChecked = false;
             }
-            if (_rencontreToEdit.etatJ1 == (int)Tools.Enum.EtatCombattantEnum.Forfait)
+            if (_rencontreToEdit.etatJ1 == (int)global::Tools.Enum.EtatCombattantEnum.Forfait)
             {
                 ModifierRencontre_F1.IsChecked = true;
                 ModifierRencontre_ShidoText1.Text = "F";
@@ -133,7 +131,7 @@ namespace AppCommissaire.IHM.Commissaire
             {
                 ModifierRencontre_F1.IsChecked = false;
             }
-            if (_rencontreToEdit.etatJ2 == (int)Tools.Enum.EtatCombattantEnum.Forfait)
+            if (_rencontreToEdit.etatJ2 == (int)global::Tools.Enum.EtatCombattantEnum.Forfait)
             {
                 ModifierRencontre_F2.IsChecked = true;
                 ModifierRencontre_ShidoText2.Text = "F";
@@ -143,7 +141,7 @@ namespace AppCommissaire.IHM.Commissaire
             {
                 ModifierRencontre_F2.IsChecked = false;
             }
-            if (_rencontreToEdit.etatJ1 == (int)Tools.Enum.EtatCombattantEnum.Hanzoku)
+            if (_rencontreToEdit.etatJ1 == (int)global::Tools.Enum.EtatCombattantEnum.Hanzoku)
             {
                 ModifierRencontre_H1.IsChecked = true;
                 ModifierRencontre_ShidoText1.Text = "H";
@@ -154,7 +152,7 @@ namespace AppCommissaire.IHM.Commissaire
                 ModifierRencontre_H1.IsChecked = false;
             }
 
-            if (_rencontreToEdit.etatJ2 == (int)Tools.Enum.EtatCombattantEnum.Hanzoku)
+            if (_rencontreToEdit.etatJ2 == (int)global::Tools.Enum.EtatCombattantEnum.Hanzoku)
             {
                 ModifierRencontre_H2.IsChecked = true;
                 ModifierRencontre_ShidoText2.Text = "H";
@@ -165,7 +163,7 @@ namespace AppCommissaire.IHM.Commissaire
                 ModifierRencontre_H2.IsChecked = false;
             }
 
-            if (_rencontreToEdit.etatJ1 == (int)Tools.Enum.EtatCombattantEnum.Hansokumake)
+            if (_rencontreToEdit.etatJ1 == (int)global::Tools.Enum.EtatCombattantEnum.Hansokumake)
             {
                 ModifierRencontre_X1.IsChecked = true;
                 ModifierRencontre_ShidoText1.Text = "X";
@@ -176,7 +174,7 @@ namespace AppCommissaire.IHM.Commissaire
                 ModifierRencontre_X1.IsChecked = false;
             }
 
-            if (_rencontreToEdit.etatJ2 == (int)Tools.Enum.EtatCombattantEnum.Hansokumake)
+            if (_rencontreToEdit.etatJ2 == (int)global::Tools.Enum.EtatCombattantEnum.Hansokumake)
             {
                 ModifierRencontre_X2.IsChecked = true;
                 ModifierRencontre_ShidoText2.Text = "X";
@@ -212,7 +210,7 @@ namespace AppCommissaire.IHM.Commissaire
             if (rencontresModified.FirstOrDefault(o => o.id == _rencontreToEdit.id) == null) rencontresModified.Add(_rencontreToEdit);
 
             _rencontreToEdit.Save(score1: _rencontreToEdit.score1, score2: _rencontreToEdit.score2, penalite1: _rencontreToEdit.penalite1, penalite2: _rencontreToEdit.penalite2,
-                ippon1: _rencontreToEdit.ippon1, ippon2: _rencontreToEdit.ippon2, etatJ1: (Tools.Enum.EtatCombattantEnum)_rencontreToEdit.etatJ1, etatJ2: (Tools.Enum.EtatCombattantEnum)_rencontreToEdit.etatJ2);
+                ippon1: _rencontreToEdit.ippon1, ippon2: _rencontreToEdit.ippon2, etatJ1: (global::Tools.Enum.EtatCombattantEnum)_rencontreToEdit.etatJ1, etatJ2: (global::Tools.Enum.EtatCombattantEnum)_rencontreToEdit.etatJ2);
 
             modifierScore.Visibility = Visibility.Collapsed;
 
@@ -508,8 +506,8 @@ namespace AppCommissaire.IHM.Commissaire
             if (_rencontreToEdit == null) return;
 
             // The state of the fighter not clicked is carried over unchanged.
-            Tools.Enum.EtatCombattantEnum etatJ1 = (Tools.Enum.EtatCombattantEnum)_rencontreToEdit.etatJ1;
-            Tools.Enum.EtatCombattantEnum etatJ2 = (Tools.Enum.EtatCombattantEnum)_rencontreToEdit.etatJ2;
+            global::Tools.Enum.EtatCombattantEnum etatJ1 = (global::Tools.Enum.EtatCombattantEnum)_rencontreToEdit.etatJ1;
+            global::Tools.Enum.EtatCombattantEnum etatJ2 = (global::Tools.Enum.EtatCombattantEnum)_rencontreToEdit.etatJ2;
 
             switch (((CheckBox)sender).Name)
             {
@@ -517,132 +515,132 @@ namespace AppCommissaire.IHM.Commissaire
 
                     if (ModifierRencontre_Vainqueur1.IsChecked.Value)
                     {
-                        etatJ1 = Tools.Enum.EtatCombattantEnum.Gagnant;
+                        etatJ1 = global::Tools.Enum.EtatCombattantEnum.Gagnant;
                     }
                     else
                     {
-                        etatJ1 = Tools.Enum.EtatCombattantEnum.Encours;
+                        etatJ1 = global::Tools.Enum.EtatCombattantEnum.Encours;
                     }
                     break;
                 case "ModifierRencontre_Vainqueur2":
 
                     if (ModifierRencontre_Vainqueur2.IsChecked.Value)
                     {
-                        etatJ2 = Tools.Enum.EtatCombattantEnum.Gagnant;
+                        etatJ2 = global::Tools.Enum.EtatCombattantEnum.Gagnant;
                     }
                     else
                     {
-                        etatJ2 = Tools.Enum.EtatCombattantEnum.Encours;
+                        etatJ2 = global::Tools.Enum.EtatCombattantEnum.Encours;
                     }
                     break;
                 case "ModifierRencontre_A1":
 
                     if (ModifierRencontre_A1.IsChecked.Value)
                     {
-                        etatJ1 = Tools.Enum.EtatCombattantEnum.Absent;
+                        etatJ1 = global::Tools.Enum.EtatCombattantEnum.Absent;
                     }
                     else
                     {
-                        etatJ1 = Tools.Enum.EtatCombattantEnum.Encours;
+                        etatJ1 = global::Tools.Enum.EtatCombattantEnum.Encours;
                     }
                     break;
                 case "ModifierRencontre_A2":
 
                     if (ModifierRencontre_A2.IsChecked.Value)
                     {
-                        etatJ2 = Tools.Enum.EtatCombattantEnum.Absent;
+                        etatJ2 = global::Tools.Enum.EtatCombattantEnum.Absent;
                     }
                     else
                     {
-                        etatJ2 = Tools.Enum.EtatCombattantEnum.Encours;
+                        etatJ2 = global::Tools.Enum.EtatCombattantEnum.Encours;
                     }
                     break;
                 case "ModifierRencontre_M1":
 
                     if (ModifierRencontre_M1.IsChecked.Value)
                     {
-                        etatJ1 = Tools.Enum.EtatCombattantEnum.Nonpresent;
+                        etatJ1 = global::Tools.Enum.EtatCombattantEnum.Nonpresent;
                     }
                     else
                     {
-                        etatJ1 = Tools.Enum.EtatCombattantEnum.Encours;
+                        etatJ1 = global::Tools.Enum.EtatCombattantEnum.Encours;
                     }
                     break;
                 case "ModifierRencontre_M2":
 
                     if (ModifierRencontre_M2.IsChecked.Value)
                     {
-                        etatJ2 = Tools.Enum.EtatCombattantEnum.Nonpresent;
+                        etatJ2 = global::Tools.Enum.EtatCombattantEnum.Nonpresent;
                     }
                     else
                     {
-                        etatJ2 = Tools.Enum.EtatCombattantEnum.Encours;
+                        etatJ2 = global::Tools.Enum.EtatCombattantEnum.Encours;
                     }
                     break;
                 case "ModifierRencontre_F1":
 
                     if (ModifierRencontre_F1.IsChecked.Value)
                     {
-                        etatJ1 = Tools.Enum.EtatCombattantEnum.Forfait;
+                        etatJ1 = global::Tools.Enum.EtatCombattantEnum.Forfait;
                     }
                     else
                     {
-                        etatJ1 = Tools.Enum.EtatCombattantEnum.Encours;
+                        etatJ1 = global::Tools.Enum.EtatCombattantEnum.Encours;
                     }
                     break;
                 case "ModifierRencontre_F2":
 
                     if (ModifierRencontre_F2.IsChecked.Value)
                     {
-                        etatJ2 = Tools.Enum.EtatCombattantEnum.Forfait;
+                        etatJ2 = global::Tools.Enum.EtatCombattantEnum.Forfait;
                     }
                     else
                     {
-                        etatJ2 = Tools.Enum.EtatCombattantEnum.Encours;
+                        etatJ2 = global::Tools.Enum.EtatCombattantEnum.Encours;
                     }
                     break;
                 case "ModifierRencontre_H1":
 
                     if (ModifierRencontre_H1.IsChecked.Value)
                     {
-                        etatJ1 = Tools.Enum.EtatCombattantEnum.Hanzoku;
+                        etatJ1 = global::Tools.Enum.EtatCombattantEnum.Hanzoku;
                     }
                     else
                     {
-                        etatJ1 = Tools.Enum.EtatCombattantEnum.Encours;
+                        etatJ1 = global::Tools.Enum.EtatCombattantEnum.Encours;
                     }
                     break;
                 case "ModifierRencontre_H2":
 
                     if (ModifierRencontre_H2.IsChecked.Value)
                     {
-                        etatJ2 = Tools.Enum.EtatCombattantEnum.Hanzoku;
+                        etatJ2 = global::Tools.Enum.EtatCombattantEnum.Hanzoku;
                     }
                     else
                     {
-                        etatJ2 = Tools.Enum.EtatCombattantEnum.Encours;
+                        etatJ2 = global::Tools.Enum.EtatCombattantEnum.Encours;
                     }
                     break;
                 case "ModifierRencontre_X1":
 
                     if (ModifierRencontre_X1.IsChecked.Value)
                     {
-                        etatJ1 = Tools.Enum.EtatCombattantEnum.Hansokumake;
+                        etatJ1 = global::Tools.Enum.EtatCombattantEnum.Hansokumake;
                     }
                     else
                     {
-                        etatJ1 = Tools.Enum.EtatCombattantEnum.Encours;
+                        etatJ1 = global::Tools.Enum.EtatCombattantEnum.Encours;
                     }
                     break;
                 case "ModifierRencontre_X2":
 
                     if (ModifierRencontre_X2.IsChecked.Value)
                     {
-                        etatJ2 = Tools.Enum.EtatCombattantEnum.Hansokumake;
+                        etatJ2 = global::Tools.Enum.EtatCombattantEnum.Hansokumake;
                     }
                     else
                     {
-                        etatJ2 = Tools.Enum.EtatCombattantEnum.Encours;
+                        etatJ2 = global::Tools.Enum.EtatCombattantEnum.Encours;
                     }
                     break;
 

@@ -3,8 +3,6 @@ using AppCommissaire.noyau;
 using AppCommissaire.Tools;
 using global::Tools.Windows;
 using JudoClient.Communication;
-using JudoClient.Networks;
-using KernelImpl.Noyau.Annotations;
 using KernelImpl.Noyau.Deroulement;
 using KernelImpl.Noyau.Organisation;
 using KernelImpl.Noyau.Participants;

@@ -4,11 +4,8 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 using System.Windows.Resources;
 using Telerik.Windows.Controls;
-using JudoManager;
 using KernelManager;
-using Tools.Langue;
 using Tools.Outils;
-using Tools.JudoElement;
 using AppCommissaire.Controles;
 
 namespace AppCommissaire.IHM.Commissaire

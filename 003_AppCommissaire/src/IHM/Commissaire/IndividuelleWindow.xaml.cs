@@ -156,10 +156,10 @@ namespace AppCommissaire.IHM.Commissaire
 
 				// Hajime starts the bout clock. When it is already running, the same button acts
 				// as Mate and stops it.
-				DialogControleur.DC.GestionCombat.GestionTemps.StartTimer(timer: Temps.COMBAT, time: 0, calledByUser: false);
+				DialogControleur.DC.GestionCombat.GestionTemps.StartTimer(timer: Temps.COMBAT, waza: 0, isSonomama: false);
 			}
 			else
-				DialogControleur.DC.GestionCombat.GestionTemps.StopTimer(timer: Temps.COMBAT, IsSonomama: false, calledByUser: true);
+				DialogControleur.DC.GestionCombat.GestionTemps.StopTimer(timer: Temps.COMBAT, IsSonomama: false, resetTimeOsaekomi: true);
 
 			DialogControleur.SPECT.StopAnimationVainqueurIndividuel();
 			this.Focus();
@@ -176,20 +176,20 @@ namespace AppCommissaire.IHM.Commissaire
 				_sonomama = true;
 				DialogControleur.DC.GestionCombat.GestionTemps.IsSonomama = _sonomama;
 				LabelSonomama.Content = "Yoshi";
-				DialogControleur.DC.GestionCombat.GestionTemps.StopTimer(timer: Temps.COMBAT, IsSonomama: _sonomama, calledByUser: true);
-				DialogControleur.DC.GestionCombat.GestionTemps.StopTimer(timer: Temps.OSAEKOMI_JUDOKA_1, IsSonomama: _sonomama, calledByUser: true);
-				DialogControleur.DC.GestionCombat.GestionTemps.StopTimer(timer: Temps.OSAEKOMI_JUDOKA_2, IsSonomama: _sonomama, calledByUser: true);
+				DialogControleur.DC.GestionCombat.GestionTemps.StopTimer(timer: Temps.COMBAT, IsSonomama: _sonomama, resetTimeOsaekomi: true);
+				DialogControleur.DC.GestionCombat.GestionTemps.StopTimer(timer: Temps.OSAEKOMI_JUDOKA_1, IsSonomama: _sonomama, resetTimeOsaekomi: true);
+				DialogControleur.DC.GestionCombat.GestionTemps.StopTimer(timer: Temps.OSAEKOMI_JUDOKA_2, IsSonomama: _sonomama, resetTimeOsaekomi: true);
 			}
 			else
 			{
 				LabelSonomama.Content = "Sonomama";
-				DialogControleur.DC.GestionCombat.GestionTemps.StartTimer(timer: Temps.COMBAT, time: 0, calledByUser: _sonomama);
+				DialogControleur.DC.GestionCombat.GestionTemps.StartTimer(timer: Temps.COMBAT, waza: 0, isSonomama: _sonomama);
 
 				if (DialogControleur.DC.GestionCombat.GestionTemps.StartOseakmi1)
-					DialogControleur.DC.GestionCombat.GestionTemps.StartTimer(timer: Temps.OSAEKOMI_JUDOKA_1, time: 0, calledByUser: _sonomama);
+					DialogControleur.DC.GestionCombat.GestionTemps.StartTimer(timer: Temps.OSAEKOMI_JUDOKA_1, waza: 0, isSonomama: _sonomama);
 
 				if (DialogControleur.DC.GestionCombat.GestionTemps.StartOseakmi2)
-					DialogControleur.DC.GestionCombat.GestionTemps.StartTimer(timer: Temps.OSAEKOMI_JUDOKA_2, time: 0, calledByUser: _sonomama);
+					DialogControleur.DC.GestionCombat.GestionTemps.StartTimer(timer: Temps.OSAEKOMI_JUDOKA_2, waza: 0, isSonomama: _sonomama);
 
 				_sonomama = false;
 				DialogControleur.DC.GestionCombat.GestionTemps.IsSonomama = _sonomama;
@@ -449,10 +449,10 @@ namespace AppCommissaire.IHM.Commissaire
 		{
 			DialogControleur dc = DialogControleur.DC;
 			
-			IpponText1.Text = dc.GestionCombat.GestionScore.Score.GetIppon(NumJudoka.Judoka_1).ToString();
-			IpponText2.Text = dc.GestionCombat.GestionScore.Score.GetIppon(NumJudoka.Judoka_2).ToString();
-			WazaAriText1.Text = dc.GestionCombat.GestionScore.Score.GetWaza(NumJudoka.Judoka_1).ToString();
-			WazaAriText2.Text = dc.GestionCombat.GestionScore.Score.GetWaza(NumJudoka.Judoka_2).ToString();
+			IpponText1.Text = dc.GestionCombat.GestionScore.Score.GetIppon(NumJudoka.Judoka_1, false).ToString();
+			IpponText2.Text = dc.GestionCombat.GestionScore.Score.GetIppon(NumJudoka.Judoka_2, false).ToString();
+			WazaAriText1.Text = dc.GestionCombat.GestionScore.Score.GetWaza(NumJudoka.Judoka_1, false).ToString();
+			WazaAriText2.Text = dc.GestionCombat.GestionScore.Score.GetWaza(NumJudoka.Judoka_2, false).ToString();
 			YukoText1.Text = dc.GestionCombat.GestionScore.Score.GetYuko(NumJudoka.Judoka_1).ToString();
 			YukoText2.Text = dc.GestionCombat.GestionScore.Score.GetYuko(NumJudoka.Judoka_2).ToString();
 			ShidoText1.Text = dc.GestionCombat.GestionScore.Score.GetShido(NumJudoka.Judoka_1).ToString();
@@ -1129,37 +1129,37 @@ namespace AppCommissaire.IHM.Commissaire
 			// The hold-down start time is parsed from the waza-ari text; int.Parse throws if that
 			// text is not an integer.
 			if (!DialogControleur.DC.GestionCombat.GestionTemps.StartOseakmi1)
-				DialogControleur.DC.GestionCombat.GestionTemps.StartTimer(timer: Temps.OSAEKOMI_JUDOKA_1, time: int.Parse(WazaAriText1.Text), calledByUser: false);
+				DialogControleur.DC.GestionCombat.GestionTemps.StartTimer(timer: Temps.OSAEKOMI_JUDOKA_1, waza: int.Parse(WazaAriText1.Text), isSonomama: false);
 			else
-				DialogControleur.DC.GestionCombat.GestionTemps.StopTimer(timer: Temps.OSAEKOMI_JUDOKA_1, IsSonomama: false, calledByUser: true);
+				DialogControleur.DC.GestionCombat.GestionTemps.StopTimer(timer: Temps.OSAEKOMI_JUDOKA_1, IsSonomama: false, resetTimeOsaekomi: true);
 		}
 
 		void ButValidOsaekomi1_Click(object sender, RoutedEventArgs e)
 		{
-			DialogControleur.DC.GestionCombat.GestionScore.ValidOsaekomi(numJudoka: 1, valid:true);
+			DialogControleur.DC.GestionCombat.GestionScore.ValidOsaekomi(judoka: 1, valid:true);
 		}
 
 		void ButRemoveOsaekomi1_Click(object sender, RoutedEventArgs e)
 		{
-			DialogControleur.DC.GestionCombat.GestionScore.ValidOsaekomi(numJudoka: 1, valid: false);
+			DialogControleur.DC.GestionCombat.GestionScore.ValidOsaekomi(judoka: 1, valid: false);
 		}
 
 		void ButOsaekomi2_Click(object sender, RoutedEventArgs e)
 		{
 			if (!DialogControleur.DC.GestionCombat.GestionTemps.StartOseakmi2)
-				DialogControleur.DC.GestionCombat.GestionTemps.StartTimer(timer: Temps.OSAEKOMI_JUDOKA_2, time: int.Parse(WazaAriText2.Text), calledByUser: false);
+				DialogControleur.DC.GestionCombat.GestionTemps.StartTimer(timer: Temps.OSAEKOMI_JUDOKA_2, waza: int.Parse(WazaAriText2.Text), isSonomama: false);
 			else
-				DialogControleur.DC.GestionCombat.GestionTemps.StopTimer(timer: Temps.OSAEKOMI_JUDOKA_2, IsSonomama: false, calledByUser: true);
+				DialogControleur.DC.GestionCombat.GestionTemps.StopTimer(timer: Temps.OSAEKOMI_JUDOKA_2, IsSonomama: false, resetTimeOsaekomi: true);
 		}
 
 		void ButValidOsaekomi2_Click(object sender, RoutedEventArgs e)
 		{
-			DialogControleur.DC.GestionCombat.GestionScore.ValidOsaekomi(numJudoka: 2, valid: true);
+			DialogControleur.DC.GestionCombat.GestionScore.ValidOsaekomi(judoka: 2, valid: true);
 		}
 
 		void ButRemoveOsaekomi2_Click(object sender, RoutedEventArgs e)
 		{
-			DialogControleur.DC.GestionCombat.GestionScore.ValidOsaekomi(numJudoka: 2, valid: false);
+			DialogControleur.DC.GestionCombat.GestionScore.ValidOsaekomi(judoka: 2, valid: false);
 		}
 
 		private void BoutonFindServer_Click_1(object sender, RoutedEventArgs e)
@@ -1171,14 +1171,14 @@ namespace AppCommissaire.IHM.Commissaire
 
 		private void RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs args)
 		{
-			DialogControleur.DC.MI_In(show: false, info:"Choix du fichier ...");
+			DialogControleur.DC.MI_In(IsBysy: false, info1:"Choix du fichier ...");
 		}
 		private void Importer(object sender, System.ComponentModel.DoWorkEventArgs args)
 		{
 			System.ComponentModel.BackgroundWorker worker = sender as System.ComponentModel.BackgroundWorker;
 			// The busy message is shown here and hidden by RunWorkerCompleted, whatever the
 			// outcome.
-			DialogControleur.DC.MI_In(show:true, info: "Choix du fichier ...");
+			DialogControleur.DC.MI_In(IsBysy:true, info1: "Choix du fichier ...");
 
 			OpenFileDialog openFileDialog1 = new OpenFileDialog();
 			openFileDialog1.DefaultExt = ".xml";
@@ -1468,7 +1468,7 @@ namespace AppCommissaire.IHM.Commissaire
 					int.Parse(dc.Connection.Port),
 					DialogControleur.DC.ServerData.competition.remoteId);
 
-				System.Diagnostics.Process.Start(adr);
+				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(adr) { UseShellExecute = true });
 			}
 			catch
 			{

@@ -10,12 +10,9 @@ using Telerik.Windows.Controls;
 using Environment = System.Environment;
 using Binding = System.Windows.Data.Binding;
 using log4net;
-using AppCommissaire.noyau.Client;
 using AppCommissaire.Controles;
 using AppCommissaire.noyau;
 using KernelImpl.Noyau.Organisation;
-using JudoClientNET.Client;
-using AppCommissaire.Controles.Authentification;
 using KernelImpl.Noyau.Deroulement;
 using Tools.Outils;
 
