@@ -214,5 +214,25 @@ namespace Tests.AppPesee
                 serveur.Stop();
             }
         }
+
+        /// <summary>
+        /// Les données du jour rechargées (import_DoWork) rendent l'inscription non transmise avec
+        /// son inscription à l'épreuve, que le client suivant renvoie ; l'export la donne avec le
+        /// club, son comité et sa ligue, que TraitementPesee lit pour un club qu'il ne connaît pas.
+        /// Le renvoi de GestionConnection.setClient nomme la fenêtre (WPF) : il ne tourne pas ici.
+        /// </summary>
+        [Fact]
+        public void Rechargement_RendLInscriptionARenvoyer()
+        {
+            DialogControleur dc = Controleur();
+            Pese(dc, true, 70);
+            FileAndDirectTools.InitDataDirectories();
+            dc.results.Add(new SaveInscription { judoka = dc.ServerData.Participants.Judokas.Single(), ej = dc.ServerData.Participants.EJS.Single() });
+            FileTools.SaveInFile();
+            dc.results.Clear();
+            FileTools.import_DoWork(null, null);
+            Assert.Equal((5, 7, false), (dc.results.Single().judoka.id, dc.results.Single().ej?.id, dc.results.Single().transmis));
+            Assert.Equal(new[] { "judoka", "epreuvejudoka", "club", "comite", "ligue" }, dc.Exporter().Select(o => o.Name.LocalName));
+        }
     }
 }

@@ -271,7 +271,8 @@ namespace AppPesee.Controles
             IList<XElement> returnValue = new List<XElement>();
 
             // Walks every registration and keeps only the ones not marked transmis, returning the
-            // athlete, the event entry, the club and a negative-id team for each, in that order.
+            // athlete, the event entry, the club, its comité and ligue and a negative-id team for
+            // each, in that order.
             for (int i = 0; i < results.Count; i++)
             {
                 SaveInscription save = results.ElementAt(i);
@@ -289,6 +290,12 @@ namespace AppPesee.Controles
                     if (club != null)
                     {
                         returnValue.Add(club.ToXml());
+                        Comite comite = ServerData.Structures.Comites.FirstOrDefault(o => o.id == club.comite && o.ligue == club.ligue);
+                        if (comite != null)
+                            returnValue.Add(comite.ToXml());
+                        Ligue ligue = ServerData.Structures.Ligues.FirstOrDefault(o => o.id == club.ligue);
+                        if (ligue != null)
+                            returnValue.Add(ligue.ToXml());
                     }
 
                     if (equipe != null && equipe.id < 0)

@@ -96,8 +96,8 @@ namespace AppPesee.Controles
                     // client_OnInscriptionReceived are sent again.
                     if (!result.transmis)
                     {
-                        // The club and team go with the competitor when found. Either may be
-                        // missing.
+                        // The club (with its comité and ligue) and team go with the competitor
+                        // when found. Either may be missing.
                         Club clb = DialogControleur.DC.ServerData.Structures.Clubs.FirstOrDefault(o => o.id == result.judoka.club);
                         Equipe eq = DialogControleur.DC.ServerData.Participants.Equipes.FirstOrDefault(o => o.id == result.judoka.equipe);
 
@@ -112,6 +112,12 @@ namespace AppPesee.Controles
                         if (clb != null)
                         {
                             docs.Add(clb.ToXml());
+                            Comite comite = DialogControleur.DC.ServerData.Structures.Comites.FirstOrDefault(o => o.id == clb.comite && o.ligue == clb.ligue);
+                            if (comite != null)
+                                docs.Add(comite.ToXml());
+                            Ligue ligue = DialogControleur.DC.ServerData.Structures.Ligues.FirstOrDefault(o => o.id == clb.ligue);
+                            if (ligue != null)
+                                docs.Add(ligue.ToXml());
                         }
                         // A team is added only when its id is negative.
                         if (eq != null && eq.id < 0)

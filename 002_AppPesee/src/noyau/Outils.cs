@@ -78,7 +78,7 @@ namespace AppPesee.noyau
                 DialogControleur.DC.results.Add(new SaveInscription()
                 {
                     judoka = ls.FirstOrDefault(o => o.id == judoka.id),
-                    ej = ls_epJudo.FirstOrDefault(o => o.id == judoka.id),
+                    ej = ls_epJudo.FirstOrDefault(o => o.judoka == judoka.id),
                     transmis = false
                 }); 
 
@@ -91,7 +91,7 @@ namespace AppPesee.noyau
                 DialogControleur.DC.results.Add(new SaveInscription()
                 {
                     judoka = DialogControleur.DC.ServerData.Participants.Judokas.FirstOrDefault(o => o.id == judoka.id),
-                    ej = DialogControleur.DC.ServerData.Participants.EJS.FirstOrDefault(o => o.id == judoka.id),
+                    ej = DialogControleur.DC.ServerData.Participants.EJS.FirstOrDefault(o => o.judoka == judoka.id),
                     transmis = true
                 });
         }
