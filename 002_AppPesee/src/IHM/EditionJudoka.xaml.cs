@@ -593,6 +593,8 @@ namespace AppPesee.IHM
             edit.ShowDialog();
             if (edit.Club != null)
             {
+                // La liste de la boîte est une copie : le nouveau club n'y est qu'une fois relue
+                CBClub.ItemsSource = DialogControleur.DC.ServerData.Structures.Clubs.OrderBy(o => o.nom).ToList();
                 CBClub.SelectedItem = DialogControleur.DC.ServerData.Structures.Clubs.FirstOrDefault(o => o.id == edit.Club.id);
             }
         }

@@ -68,7 +68,6 @@ namespace AppPesee.IHM.Commissaire
             NetworkNonConnecte.DataContext = DialogControleur.DC;
             DialogControleur DC = DialogControleur.DC;
             BindJudoka(DC.ServerData.Participants.Judokas);
-            _sourceEquipe = new ObservableCollection<KernelImpl.Noyau.Participants.Equipe>(DC.ServerData.Participants.Equipes);
             WorkerRecherche = new BackgroundWorker();
             WorkerRecherche.WorkerReportsProgress = false;
             WorkerRecherche.WorkerSupportsCancellation = true;
@@ -97,6 +96,8 @@ namespace AppPesee.IHM.Commissaire
         }
         public void BindJudoka(IList<KernelImpl.Noyau.Participants.Judoka> judokas)
         {
+            // Les équipes reçues avec les judokas : les cellules recréées y prennent leur liste
+            _sourceEquipe = new ObservableCollection<KernelImpl.Noyau.Participants.Equipe>(DialogControleur.DC.ServerData.Participants.Equipes);
             _source.Clear();
             // Each Judoka is wrapped in a vue_judoka row. The list is filled in place so that the
             // grid's collection view stays the same object.
@@ -358,9 +359,8 @@ namespace AppPesee.IHM.Commissaire
 
         private void Editjudoka_Click(object sender, RoutedEventArgs e)
         {
-            // The Tag holds a vue_judoka, and this check tests for a Judoka. The click goes on
-            // only if the Tag also casts to Judoka.
-            if ((sender as Button).Tag as KernelImpl.Noyau.Participants.Judoka == null)
+            // The Tag holds the row's vue_judoka.
+            if ((sender as Button).Tag as KernelImpl.Noyau.Participants.vue_judoka == null)
             {
                 return;
             }

@@ -518,9 +518,8 @@ namespace AppPesee.IHM.Commissaire
         /// <param name="e"></param>
         void Editjudoka_Click(object sender, RoutedEventArgs e)
         {
-            // The Tag is the row object; only rows that are Judoka are edited, and the editor is
-            // opened on its vue_judoka.
-            if (!((sender as RadButton).Tag is KernelImpl.Noyau.Participants.Judoka))
+            // The Tag is the row object, a vue_judoka; the editor is opened on it.
+            if (!((sender as RadButton).Tag is KernelImpl.Noyau.Participants.vue_judoka))
                 return;
             _currentJudoka = (sender as RadButton).Tag as KernelImpl.Noyau.Participants.vue_judoka;
             EditJudoka();

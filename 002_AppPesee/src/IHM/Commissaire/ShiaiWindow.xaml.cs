@@ -394,7 +394,7 @@ namespace AppPesee.IHM.Commissaire
 
         private void Editjudoka_Click(object sender, RoutedEventArgs e)
         {
-            if ((sender as RadButton ).Tag as Judoka == null)
+            if ((sender as RadButton ).Tag as vue_judoka == null)
                 return;
             _currentJudoka = (sender as RadButton).Tag as vue_judoka;
             EditJudoka();
@@ -767,9 +767,6 @@ namespace AppPesee.IHM.Commissaire
         }
 
         /// <summary>
-        /// Selecting the whole text on focus lets the next typing replace the value.
-        /// </summary>
-        /// <summary>
         /// Flèches haut et bas, ou Entrée : passe à la même cellule de la ligne voisine ; la cellule
         /// quittée s'enregistre en perdant le focus.
         /// </summary>
@@ -782,6 +779,9 @@ namespace AppPesee.IHM.Commissaire
             }
         }
 
+        /// <summary>
+        /// Selecting the whole text on focus lets the next typing replace the value.
+        /// </summary>
         private void Poids_GotFocus_1(object sender, RoutedEventArgs e)
         {
             if ((sender is TextBox) == false)
