@@ -13,6 +13,7 @@ namespace JudoClient
         public event EventHandler<XElement> OnAcceptConnectionTest;
         public event EventHandler<XElement> OnAcceptConnectionPesee;
         public event EventHandler<XElement> OnAcceptConnectionCS;
+        public event EventHandler<XElement> OnAcceptConnectionArbitrage;
 
         internal void Traite(ClientJudo client, ServerCommandEnum commande, XElement valeur)
         {
@@ -26,6 +27,9 @@ namespace JudoClient
                     break;
                 case ServerCommandEnum.HELLO_DE_COMBATTANT:
                     OnAcceptConnectionCS?.Invoke(client, valeur);
+                    break;
+                case ServerCommandEnum.CONNECTION_ARBITRAGE_RECEIVED:
+                    OnAcceptConnectionArbitrage?.Invoke(client, valeur);
                     break;
             }
         }

@@ -21,5 +21,13 @@ namespace JudoClient.Communication
         {
             Common.Envoie(client, ServerCommandEnum.CONNECTION_CHRONOSIMPLE);
         }
+
+        /// <summary>
+        /// La réponse du serveur (OnAcceptConnectionArbitrage) donne l'adresse et le port du mini-site
+        /// </summary>
+        public static void DemandConnectionArbitrage(ClientJudo client)
+        {
+            Common.Envoie(client, ServerCommandEnum.CONNECTION_ARBITRAGE);
+        }
     }
 }

@@ -22,6 +22,13 @@ namespace AppCommissaire.Controles
 
         public string Port { get; set; }
 
+        /// <summary>
+        /// Adresse et port du mini-site, donnés par la réponse du serveur à la connexion d'arbitrage
+        /// </summary>
+        public string AdresseSite { get; set; }
+
+        public int PortSite { get; set; }
+
         private ClientJudo _client = null;
         private bool _isconnected = false;
         private DispatcherTimer _timer = null;
@@ -62,8 +69,8 @@ namespace AppCommissaire.Controles
 
         /// <summary>
         /// Subscribes to every server message and resends any result still flagged false. It then
-        /// asks for the connection that starts the download chain: structures, categories, logos,
-        /// organisation, mat choice, competitors, phases, bouts.
+        /// asks for the mini-site's address and for the connection that starts the download chain:
+        /// structures, categories, logos, organisation, mat choice, competitors, phases, bouts.
         /// </summary>
         private void setClient()
         {
@@ -92,6 +99,7 @@ namespace AppCommissaire.Controles
             _client.TraitementDeroulement.OnCombatReceived += GestionEvent.client_OnCombatReceived;
             _client.TraitementDeroulement.OnRencontreReceived += GestionEvent.client_OnRencontreReceived;
             _client.TraitementConnexion.OnAcceptConnectionTest += clientjudo_OnDemandeConnectionTest;
+            _client.TraitementConnexion.OnAcceptConnectionArbitrage += clientjudo_OnAcceptConnectionArbitrage;
 
             // envoi des résultats des rencontres non encore transmis
             if (DialogControleur.DC.ResultsRencontres.Values.Contains(false))
@@ -170,6 +178,7 @@ namespace AppCommissaire.Controles
                 }
             }
 
+            JudoClient.Communication.Connexion.DemandConnectionArbitrage(_client);
             DialogControleur.DC.MI_In(true, "Initialisation des données (clubs) ...");
             // This must stay last, so that all handlers are attached before the accept reply can
             // arrive.
@@ -182,15 +191,29 @@ namespace AppCommissaire.Controles
             _reference = DateTime.Now;
         }
 
+        private void clientjudo_OnAcceptConnectionArbitrage(object sender, System.Xml.Linq.XElement doc)
+        {
+            AdresseSite = XMLTools.LectureString(doc.Element("competition").Attribute("addresssite"));
+            PortSite = XMLTools.LectureInt(doc.Element("competition").Attribute("portsite"), 0);
+        }
+
         /// <summary>
         /// Example with TEST_CONNECT = 15: the last answer comes at 0 s and the probe goes out on
         /// the first tick past 15 s. With no answer, the client is stopped on the first tick more
-        /// than 15 s after the probe. The comparisons are strictly greater.
+        /// than 15 s after the probe. The comparisons are strictly greater. While a modal window is
+        /// open, nothing is probed or dropped.
         /// </summary>
         private void dispatcherTimer0_Tick(object sender, EventArgs e)
         {
             if (_client == null)
                 return;
+            // Une fenêtre modale (le choix du tapis) retient le fil de lecture dans son traitement :
+            // le lien attend l'utilisateur, le délai ne court qu'à sa fermeture
+            if (System.Windows.Interop.ComponentDispatcher.IsThreadModal)
+            {
+                _reference = DateTime.Now;
+                return;
+            }
 
             DateTime dt = DateTime.Now;
             if (_isconnected && (dt - _reference).TotalSeconds > TEST_CONNECT)

@@ -497,9 +497,9 @@ namespace AppCommissaire.IHM.Commissaire
             try
             {
                 if (Vainqueur1.IsChecked.Value)
-                    vainqueurElement = c.participant1;
+                    vainqueurElement = r.judoka1;
                 else if (Vainqueur2.IsChecked.Value)
-                    vainqueurElement = c.participant2;
+                    vainqueurElement = r.judoka2;
 
                 dialog.GestionCombat.SaveRencontre(vainqueurElement);
 
@@ -670,9 +670,9 @@ namespace AppCommissaire.IHM.Commissaire
             DialogControleur dialog = AppCommissaire.Controles.DialogControleur.DC;
             try
             {
-                // The port text must parse as an integer. Any failure, including this one or a
-                // failure to start the browser, is silently ignored.
-                string url = ExportTools.GetURLSiteLocal(dialog.Connection.IpAdress, int.Parse(dialog.Connection.Port), AppCommissaire.Controles.DialogControleur.DC.ServerData.competition.remoteId);
+                // The mini-site's address comes from the server. Any failure, such as a failure to
+                // start the browser, is silently ignored.
+                string url = ExportTools.GetURLSiteLocal(dialog.Connection.AdresseSite, dialog.Connection.PortSite, AppCommissaire.Controles.DialogControleur.DC.ServerData.competition.remoteId);
                 System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
             }
             catch (Exception) { }

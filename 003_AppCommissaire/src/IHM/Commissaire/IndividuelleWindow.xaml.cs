@@ -1461,11 +1461,11 @@ namespace AppCommissaire.IHM.Commissaire
 
 			try
 			{
-				// Any error here, including a port that does not parse, is swallowed and no
+				// The mini-site's address comes from the server. Any error here is swallowed and no
 				// browser opens.
 				string adr = ExportTools.GetURLSiteLocal(
-					dc.Connection.IpAdress,
-					int.Parse(dc.Connection.Port),
+					dc.Connection.AdresseSite,
+					dc.Connection.PortSite,
 					DialogControleur.DC.ServerData.competition.remoteId);
 
 				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(adr) { UseShellExecute = true });
