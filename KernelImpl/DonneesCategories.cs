@@ -1,5 +1,7 @@
+using System.Linq;
 using System.Xml.Linq;
 using KernelImpl.Noyau.Categories;
+using Tools.Outils;
 
 namespace KernelImpl
 {
@@ -25,6 +27,23 @@ namespace KernelImpl
         public void lecture_ceintures(XElement element)
         {
             LectureXml.Fusionne(Grades, element, "ceinture", o => o.id);
+
+            // Comme 004 : un grade absent laisse l'identifiant d'OutilsTools à sa valeur
+            Ceintures grade = Grades.FirstOrDefault(o => o.remoteId == "1D");
+            if (grade != null)
+            {
+                OutilsTools.Grade1D_ID = grade.id;
+            }
+            grade = Grades.FirstOrDefault(o => o.remoteId == "7D");
+            if (grade != null)
+            {
+                OutilsTools.Grade7D_ID = grade.id;
+            }
+            grade = Grades.FirstOrDefault(o => o.remoteId == "NO");
+            if (grade != null)
+            {
+                OutilsTools.GradeNO_ID = grade.id;
+            }
         }
     }
 }

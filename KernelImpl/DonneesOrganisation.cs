@@ -22,7 +22,7 @@ namespace KernelImpl
         public void lecture_competitions(XElement element, JudoData DC)
         {
             LectureXml.Fusionne(Competitions, element, "competition", o => o.id);
-            DC.competition = Competitions.FirstOrDefault();
+            DC.competition = Competitions.FirstOrDefault() ?? DC.competition;
         }
 
         public void lecture_epreuves(XElement element, JudoData DC)

@@ -19,9 +19,10 @@ namespace KernelImpl
         public DonneesLogos Logos { get; } = new DonneesLogos();
 
         /// <summary>
-        /// La compétition en cours (la première lue par lecture_competitions)
+        /// La compétition en cours (la première lue par lecture_competitions) ; vide avant le
+        /// premier téléchargement
         /// </summary>
-        public Competition competition { get; set; }
+        public Competition competition { get; set; } = new Competition();
 
         /// <summary>
         /// Catégorie d'âge dont les années de naissance comprennent l'année donnée, 0 sinon

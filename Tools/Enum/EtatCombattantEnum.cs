@@ -19,7 +19,6 @@ namespace Tools.Enum
         LIBRE = Normal,
         POSITION_DEBOUT = Normal,
         SHIDO = Normal,
-        Blesse = Normal,
         Seiryu = Normal,
         WazaAri = Normal,
 
@@ -45,8 +44,8 @@ namespace Tools.Enum
         Malade = Medical,
         Matte = Medical,
         BLESSE = Medical,
+        Blesse = Medical,
         Blessure = Medical,
-        Disqualifie = Medical,
         Nonpresent = Medical,
 
         /// <summary>H : hors combat</summary>
@@ -73,6 +72,7 @@ namespace Tools.Enum
         Vainqueur = 7,
         Gagnant = Vainqueur,
         E7Disqualifiee = Vainqueur,
+        Disqualifie = Vainqueur,
         VAINQUEUR = Vainqueur,
         FICTIF = Vainqueur,
         EnAttente = Vainqueur,
@@ -95,8 +95,8 @@ namespace Tools.Enum
     public enum EtatCombatEnum
     {
         PREPARATION,
-        Absent = PREPARATION,
         NORMAL,
         GoldenScore = NORMAL,
+        Absent = NORMAL,
     }
 }

@@ -11,7 +11,8 @@ namespace Tools.TCP_Tools.Server
 {
     /// <summary>
     /// Serveur TCP : accepte les clients et échange avec eux du texte UTF-8.
-    /// Les octets reçus d'un client sont signalés par OnDataRecieve dès que le flux n'a plus rien en attente.
+    /// Le texte reçu d'un client est signalé par OnDataRecieve en trames entières : jusqu'à la dernière
+    /// fin de trame reçue, la suite attend les lectures suivantes.
     /// </summary>
     public class ServerGenerique
     {
@@ -24,6 +25,8 @@ namespace Tools.TCP_Tools.Server
         public event OnDataRecieveHandler OnDataRecieve;
         public event OnDataSentHandler OnDataSent;
         public event OnEndConnectionHandler OnEndConnection;
+
+        private const string FinTrame = "</serverjudo>";
 
         private readonly TcpListener _listener;
         private readonly List<TcpClient> _clients = new List<TcpClient>();
@@ -120,10 +123,13 @@ namespace Tools.TCP_Tools.Server
                 while ((lus = flux.Read(tampon, 0, tampon.Length)) > 0)
                 {
                     donnees.Append(caracteres, 0, decodeur.GetChars(tampon, 0, lus, caracteres, 0));
-                    if (!flux.DataAvailable)
+                    string texte = donnees.ToString();
+                    int fin = texte.LastIndexOf(FinTrame, StringComparison.Ordinal);
+                    if (fin >= 0)
                     {
-                        OnDataRecieve?.Invoke(this, client, donnees.ToString());
-                        donnees.Clear();
+                        fin += FinTrame.Length;
+                        OnDataRecieve?.Invoke(this, client, texte.Substring(0, fin));
+                        donnees.Remove(0, fin);
                     }
                 }
             }

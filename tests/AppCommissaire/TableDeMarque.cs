@@ -1,8 +1,11 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Reflection.Emit;
 using System.Runtime.CompilerServices;
+using System.Runtime.Loader;
 using System.Text;
 using AppCommissaire.Controles;
 using AppCommissaire.Controles.Jujitsu;
@@ -63,6 +66,42 @@ namespace Tests.AppCommissaire
         {
             DialogControleur.DC = null;
             JudoTV.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// Le constructeur statique de DialogControleur pose windows_spectateur = null, ce qui charge le type
+    /// SpectateurWindow : hors Windows, ses bases WPF (Window, IComponentConnector) sont des types vides
+    /// </summary>
+    internal static class SansWpf
+    {
+        [ModuleInitializer]
+        internal static void Installe()
+        {
+            AssemblyLoadContext.Default.Resolving += (contexte, nom) =>
+            {
+                PersistedAssemblyBuilder wpf = new PersistedAssemblyBuilder(nom, typeof(object).Assembly);
+                if (nom.Name == "PresentationFramework")
+                {
+                    wpf.DefineDynamicModule(nom.Name).DefineType("System.Windows.Window", TypeAttributes.Public).CreateType();
+                }
+                else if (nom.Name == "System.Xaml")
+                {
+                    TypeBuilder connecteur = wpf.DefineDynamicModule(nom.Name).DefineType("System.Windows.Markup.IComponentConnector",
+                        TypeAttributes.Public | TypeAttributes.Interface | TypeAttributes.Abstract);
+                    connecteur.DefineMethod("Connect", MethodAttributes.Public | MethodAttributes.Abstract | MethodAttributes.Virtual,
+                        typeof(void), new[] { typeof(int), typeof(object) });
+                    connecteur.CreateType();
+                }
+                else
+                {
+                    return null;
+                }
+                MemoryStream flux = new MemoryStream();
+                wpf.Save(flux);
+                flux.Position = 0;
+                return contexte.LoadFromStream(flux);
+            };
         }
     }
 

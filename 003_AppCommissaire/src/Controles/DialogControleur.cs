@@ -40,7 +40,7 @@ namespace AppCommissaire.Controles
         //gestion mutli ecrans
         private static DialogControleur currentControleur = null;
         private static ICommissaireWindow windows_main = null;
-        private static SpectateurWindow windows_spectateur; // sans "= null" : le constructeur statique ne charge pas WPF
+        private static SpectateurWindow windows_spectateur = null;
 
         /// <summary>
         /// Results recorded for this mat. UpdateListCombat uses the keys to leave fights that

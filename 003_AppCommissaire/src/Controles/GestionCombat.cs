@@ -64,7 +64,7 @@ namespace AppCommissaire.Controles
         /// <summary>
         /// Discipline de la compétition chargée (judo si le serveur n'en donne pas)
         /// </summary>
-        public CompetitionDisciplineEnum Discipline { get { return (DialogControleur.DC.ServerData.competition?.discipline).ByString2(); } }
+        public CompetitionDisciplineEnum Discipline { get { return DialogControleur.DC.ServerData.competition.discipline.ByString2(); } }
 
         public GestionCombat()
         {

@@ -108,8 +108,8 @@ namespace AppCommissaire.noyau
             // ajoute les events de ICommand
             InitCommand();
 
-            string color = DialogControleur.DC.ServerData.competition?.couleur1;
-            color = DialogControleur.DC.ServerData.competition?.couleur2;
+            string color = DialogControleur.DC.ServerData.competition.couleur1;
+            color = DialogControleur.DC.ServerData.competition.couleur2;
         }
 
         /// <summary>

@@ -269,6 +269,28 @@ namespace KernelImpl.Noyau.Deroulement
             return x;
         }
 
+        /// <summary>
+        /// Ligne des listes de combats de la table : référence et les deux participants (équipes en
+        /// compétition par équipes)
+        /// </summary>
+        public override string ToString()
+        {
+            bool equipe = KernelManager.Manager.manager.m_JudoData.competition.IsEquipe();
+            return reference + " : " + Nom(participant1, equipe) + " - " + Nom(participant2, equipe);
+        }
+
+        /// <summary>
+        /// Judoka ("nom prenom") ou équipe des données du client, "En Attente" s'il est inconnu
+        /// </summary>
+        internal static string Nom(int? id, bool equipe)
+        {
+            DonneesParticipants P = KernelManager.Manager.manager.m_JudoData.Participants;
+            using (TimedLock.Lock(equipe ? P.Equipes.SyncRoot : P.Judokas.SyncRoot))
+            {
+                return (equipe ? P.Equipes.FirstOrDefault(o => o.id == id)?.ToString() : P.Judokas.FirstOrDefault(o => o.id == id)?.ToString()) ?? "En Attente";
+            }
+        }
+
         private static XElement Cote(int? judoka, int score, int penalite, int kinza, int etat, int nbVictoire)
         {
             XElement x = new XElement("score");

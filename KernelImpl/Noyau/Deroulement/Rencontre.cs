@@ -251,13 +251,23 @@ namespace KernelImpl.Noyau.Deroulement
         }
 
         /// <summary>
-        /// Même forme que la rencontre du serveur, que TraitementCS relit
+        /// Ligne des listes de rencontres de la table : catégorie de poids et les deux judokas
+        /// </summary>
+        public override string ToString()
+        {
+            return KernelManager.Manager.manager.m_JudoData.Categories.CPoids.FirstOrDefault(o => o.id == CatePoids)?.nom + " : "
+                + Combat.Nom(judoka1, false) + " - " + Combat.Nom(judoka2, false);
+        }
+
+        /// <summary>
+        /// Même forme que la rencontre du serveur, que TraitementCS relit ; temps en secondes
+        /// entières, que le serveur lit comme un entier
         /// </summary>
         public XElement ToXml()
         {
             XElement x = new XElement("rencontre");
             x.SetAttributeValue("id", id);
-            x.SetAttributeValue("temps", temps);
+            x.SetAttributeValue("temps", (int)temps);
             LectureXml.EcritDateHeure(x, "debut", debut);
             LectureXml.EcritDateHeure(x, "fin", fin);
             LectureXml.EcritDateHeure(x, "programmation", programmation);

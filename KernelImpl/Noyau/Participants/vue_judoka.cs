@@ -46,9 +46,13 @@ namespace KernelImpl.Noyau.Participants
             lib_equipe = DC.Participants.Equipes.FirstOrDefault(o => o.id == j.equipe)?.libelle;
             Structures.Club c = DC.Structures.Clubs.FirstOrDefault(o => o.id == j.club);
             clubNomCourt = c?.nomCourt;
+            // Le comité se montre par son code, qui est son identifiant
+            comiteNomCourt = c?.comite;
             ligueNomCourt = DC.Structures.Ligues.FirstOrDefault(o => o.id == c?.ligue)?.nomCourt;
+            Organisation.Epreuve epreuve = DC.Organisation.Epreuves.FirstOrDefault(o => o.id == idepreuve);
+            poidsMin = epreuve?.poidsMin ?? 0;
             // La compétition de l'épreuve décide si l'inscription est payante
-            int competition = DC.Organisation.Epreuves.FirstOrDefault(o => o.id == idepreuve)?.competition ?? 0;
+            int competition = epreuve?.competition ?? 0;
             estPayante = (DC.Organisation.Competitions.FirstOrDefault(o => o.id == competition) ?? DC.competition)?.estPayante ?? false;
         }
 
@@ -84,6 +88,8 @@ namespace KernelImpl.Noyau.Participants
         public int points { get; }
         public string lib_equipe { get; }
         public string clubNomCourt { get; }
+        public string comiteNomCourt { get; }
+        public int poidsMin { get; }
         public string ligueNomCourt { get; }
         public bool estPayante { get; }
 

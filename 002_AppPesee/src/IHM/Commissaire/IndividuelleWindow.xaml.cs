@@ -193,9 +193,8 @@ namespace AppPesee.IHM.Commissaire
                 _source.Add(DialogControleur.Manager.ManagerParticipants.CreateVueJudoka(j, DialogControleur.DC.ServerData));
             }
             ItemsSource = _source;
-            // The payment column is shown only when the current competition is a paying one
-            // (none is loaded yet when the startup window binds).
-            columnStatutPaiement.IsVisible = DialogControleur.DC.ServerData.competition?.estPayante == true;
+            // The payment column is shown only when the current competition is a paying one.
+            columnStatutPaiement.IsVisible = DialogControleur.DC.ServerData.competition.estPayante;
         }
         /// <summary>
         /// filtre
