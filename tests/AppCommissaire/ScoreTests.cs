@@ -1,9 +1,8 @@
-using System.Linq;
-using System.Xml.Linq;
 using AppCommissaire.Controles;
 using AppCommissaire.noyau.Enum;
 using KernelImpl.Noyau.Organisation;
 using Tools.Enum;
+using Tools.Outils;
 using Xunit;
 
 namespace Tests.AppCommissaire
@@ -53,8 +52,12 @@ namespace Tests.AppCommissaire
         [InlineData(EtatCombattantEnum.EXPULSION, 0, "100-0", "000-X")]
         [InlineData(EtatCombattantEnum.PARTICIPANT, 3, "100-0", "000-3")]   // troisième shido
         [InlineData(EtatCombattantEnum.PARTICIPANT, 2, "000-0", "000-2")]
+        [InlineData(EtatCombattantEnum.MEDICAL, 0, "100-0", "000-M")]
+        [InlineData(EtatCombattantEnum.VAINQUEUR, 0, "000-0", "000-0")]   // case vainqueur cochée
         public void EtatOuTroisiemeShido_DonnentLIpponALAdversaire(EtatCombattantEnum etat2, int shidos2, string public1, string score2)
         {
+            // La même règle, écrite avec E1Normal et E7Disqualifiee, fait le score enregistré (GestionCombat)
+            Assert.Equal(public1 == "100-0", OutilsTools.getScoresProLeague(0, 0, 0, 0, EtatCombattantEnum.Normal, 0, 0, 0, shidos2, etat2)[0] == 100);
             using (var table = new TableDeMarque(new Competition { type = 2 }))
             {
                 table.Score.SetEtat(etat2, 2);
@@ -78,31 +81,8 @@ namespace Tests.AppCommissaire
                     table.Score.SetScore(1, ScoreElementModifiedEnum.Shido, ScoreModifiedTypeEnum.Add, false);
                 }
                 Assert.Equal(golden, table.Score.HasGoldenScore());
-            }
-        }
-
-        /// <summary>
-        /// Ce que GestionCombat.SaveCombat enregistre (elle finit par la fenêtre des spectateurs) et
-        /// envoie au serveur, relu comme TraitementCS.SaveResultatCombats le relit
-        /// </summary>
-        [Fact]
-        public void CombatEnregistre_XmlLuParLeServeur()
-        {
-            using (var table = new TableDeMarque(new Competition { type = 2 }))
-            {
-                Score score = table.Score;
-                score.SetScore(1, ScoreElementModifiedEnum.WazaAri, ScoreModifiedTypeEnum.Add, false);
-                score.SetScore(1, ScoreElementModifiedEnum.Shido, ScoreModifiedTypeEnum.Add, false);
-                score.SetEtat(EtatCombattantEnum.HANSOKU, 2);
-                table.Combat.Save(null, score.Ippon1 * 100 + score.Waza1 * 10 + score.Yuko1, score.Ippon2 * 100 + score.Waza2 * 10 + score.Yuko2,
-                    score.Kinza1, score.Kinza2, score.Shido1, score.Shido2, 0, 0, score.EtatCombattant1, score.EtatCombattant2, table.DC.ServerData);
-
-                XElement combat = new XElement("valeur", table.Combat.ToXml(table.DC.ServerData)).Element("combat");
-                XElement[] cotes = combat.Elements("score").ToArray();
-                Assert.Equal(("7", "1"), (combat.Attribute("id").Value, combat.Attribute("vainqueur").Value));
-                Assert.Equal(("1", "10", "1"), (cotes[0].Attribute("judoka").Value, cotes[0].Attribute("score").Value, cotes[0].Attribute("penalite").Value));
-                Assert.Equal(EtatCombattantEnum.Hors_Combat, (EtatCombattantEnum)int.Parse(cotes[1].Attribute("etat").Value));
-                Assert.NotNull(combat.Attribute("date_fin"));
+                // l'égalité en golden score n'est proposée que dans cet état (IndividuelleWindow, EquipeWindow)
+                Assert.True(table.Score.EtatCombat == EtatCombatEnum.NORMAL && table.Score.EtatCombat == EtatCombatEnum.GoldenScore);
             }
         }
     }

@@ -5,6 +5,7 @@ using KernelImpl;
 using KernelImpl.Noyau.Deroulement;
 using KernelImpl.Noyau.Participants;
 using Tools.Enum;
+using Tools.Outils;
 using Xunit;
 
 namespace Tests.KernelImpl
@@ -21,6 +22,7 @@ namespace Tests.KernelImpl
   <ligues><ligue ID='IDF'><nom>Ile-de-France</nom><nomCourt>IDF</nomCourt></ligue></ligues>
   <comites><comite ID='75' ligue='IDF'><nom>Paris</nom></comite></comites>
   <clubs><club ID='C1' comite='75' ligue='IDF'><nomCourt>JCP</nomCourt><nom>Judo Club Paris</nom></club></clubs>
+  <ceintures><ceinture id='1' remoteId='NO'/><ceinture id='8' remoteId='1D'/><ceinture id='14' remoteId='7D'/></ceintures>
   <categorieAges><categorieAge id='3' nom='Seniors' anneeMin='1980' anneeMax='2005'/></categorieAges>
   <competitions><competition ID='1' RemoteID='R1' type='2' type2='2' tapis='4' couleur1='BLANC' couleur2='BLEU' kinzas='Oui' estPayante='true'>
     <titre>Open</titre><lieu>Paris</lieu></competition></competitions>
@@ -46,6 +48,7 @@ namespace Tests.KernelImpl
             DC.Structures.lecture_comites(valeur);
             DC.Structures.lecture_clubs(valeur);
             DC.Categories.lecture_cateages(valeur);
+            DC.Categories.lecture_ceintures(valeur);
             DC.Organisation.lecture_competitions(valeur, DC);
             DC.Organisation.lecture_epreuves(valeur, DC);
             DC.Participants.lecture_epreuves_judokas(valeur, DC);
@@ -65,11 +68,13 @@ namespace Tests.KernelImpl
             Assert.Equal("Open", DC.competition.nom);
             Assert.Equal("IDF", DC.Structures.Comites.Single().ligue);
             Assert.Equal(3, DC.GetCategorie(1990));
+            // grades repérés comme 004 les repère (refus des changements de grade dan, 002)
+            Assert.Equal((8, 14, 1), (OutilsTools.Grade1D_ID, OutilsTools.Grade7D_ID, OutilsTools.GradeNO_ID));
             Judoka j = DC.Participants.Judokas.Single();
             Assert.Equal(72.5f, j.poidsKg);
             Assert.Equal(new DateTime(2024, 3, 1, 9, 30, 0), j.datePesee);
             vue_judoka v = DC.Participants.vjudokas_epreuve[10].Single();
-            Assert.Equal(("JCP", "IDF", 3), (v.clubNomCourt, v.ligueNomCourt, v.points));
+            Assert.Equal(("JCP", "75", "IDF", 3, 66), (v.clubNomCourt, v.comiteNomCourt, v.ligueNomCourt, v.points, v.poidsMin));
             // Epreuve payante, paiement en attente, combat non autorisé
             Assert.False(v.PeuxParticiter());
             Combat c = DC.Deroulement.Combats.Single();
@@ -117,6 +122,8 @@ namespace Tests.KernelImpl
                 scores[0].Attribute("penalite").Value, scores[1].Attribute("judoka").Value, scores[1].Attribute("penalite").Value));
             Combat relue = DC.Deroulement.LectureCombats(new XElement("valeur", x)).Single();
             Assert.Equal((c.vainqueur, c.score1, c.penalite2, c.debut), (relue.vainqueur, relue.score1, relue.penalite2, relue.debut));
+            // durée d'une rencontre lue par le Rencontre de 004 (LectureInt)
+            Assert.Equal(83, XMLTools.LectureInt(new Rencontre { temps = 83.6 }.ToXml().Attribute("temps")));
         }
     }
 }

@@ -44,10 +44,11 @@ namespace Tests.Tools
                     Assert.True(evenements.TryTake(out string e1, 5000));
                     Assert.Equal("connexion", e1);
 
-                    byte[] trame = Encoding.UTF8.GetBytes("<serverjudo>élève</serverjudo>");
-                    client.GetStream().Write(trame, 0, trame.Length);
+                    // une trame entière et le début d'une autre, coupée dans "é" : seule la première part
+                    byte[] trames = Encoding.UTF8.GetBytes("<serverjudo>a</serverjudo><serverjudo>élève</serverjudo>");
+                    client.GetStream().Write(trames, 0, 39);
                     Assert.True(evenements.TryTake(out string e2, 5000));
-                    Assert.Equal("<serverjudo>élève</serverjudo>", e2);
+                    Assert.Equal("<serverjudo>a</serverjudo>", e2);
 
                     byte[] reponse = new byte[64];
                     client.GetStream().ReadTimeout = 5000;
@@ -55,6 +56,11 @@ namespace Tests.Tools
                     Assert.Equal("<réponse/>", Encoding.UTF8.GetString(reponse, 0, lus));
                     Assert.True(evenements.TryTake(out string e3, 5000));
                     Assert.Equal("envoyé", e3);
+
+                    client.GetStream().Write(trames, 39, trames.Length - 39);
+                    Assert.True(evenements.TryTake(out string e5, 5000));
+                    Assert.Equal("<serverjudo>élève</serverjudo>", e5);
+                    Assert.True(evenements.TryTake(out _, 5000));
                 }
                 Assert.True(evenements.TryTake(out string e4, 5000));
                 Assert.Equal("fin", e4);
