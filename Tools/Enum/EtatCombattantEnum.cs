@@ -72,6 +72,7 @@ namespace Tools.Enum
         Vainqueur = 7,
         Gagnant = Vainqueur,
         E7Disqualifiee = Vainqueur,
+        // Score (003) le compare comme GestionCombat compare E7Disqualifiee : pas d'ippon à l'adversaire
         Disqualifie = Vainqueur,
         VAINQUEUR = Vainqueur,
         FICTIF = Vainqueur,
@@ -97,6 +98,7 @@ namespace Tools.Enum
         PREPARATION,
         NORMAL,
         GoldenScore = NORMAL,
+        // seul état du Score de 003 : l'égalité en golden score y est proposée
         Absent = NORMAL,
     }
 }

@@ -122,13 +122,15 @@ namespace Tools.TCP_Tools.Server
                 int lus;
                 while ((lus = flux.Read(tampon, 0, tampon.Length)) > 0)
                 {
-                    donnees.Append(caracteres, 0, decodeur.GetChars(tampon, 0, lus, caracteres, 0));
-                    string texte = donnees.ToString();
-                    int fin = texte.LastIndexOf(FinTrame, StringComparison.Ordinal);
+                    int nb = decodeur.GetChars(tampon, 0, lus, caracteres, 0);
+                    donnees.Append(caracteres, 0, nb);
+                    // Une fin de trame ne peut finir que dans ce qui vient d'arriver
+                    int debut = Math.Max(0, donnees.Length - nb - FinTrame.Length);
+                    int fin = donnees.ToString(debut, donnees.Length - debut).LastIndexOf(FinTrame, StringComparison.Ordinal);
                     if (fin >= 0)
                     {
-                        fin += FinTrame.Length;
-                        OnDataRecieve?.Invoke(this, client, texte.Substring(0, fin));
+                        fin += debut + FinTrame.Length;
+                        OnDataRecieve?.Invoke(this, client, donnees.ToString(0, fin));
                         donnees.Remove(0, fin);
                     }
                 }
