@@ -17,6 +17,8 @@ namespace AppGestion.noyau.model
         public int tempsWazaAri { get; set; }
         public int tempsYuko { get; set; }
         public int goldenScore { get; set; }
+        public string discipline { get; set; }
+        public int tempsRecupFinal { get; set; }
 
         public void LoadXml(XElement xgestion)
         {
@@ -31,6 +33,8 @@ namespace AppGestion.noyau.model
             tempsWazaAri = XMLTools.LectureInt(xgestion.Attribute("tempsWaza"), 0);
             tempsYuko = XMLTools.LectureInt(xgestion.Attribute("tempsYuko"), 0);
             goldenScore = XMLTools.LectureInt(xgestion.Attribute("tempsGolden"), 0);
+            discipline = XMLTools.LectureString(xgestion.Attribute("discipline"));
+            tempsRecupFinal = XMLTools.LectureInt(xgestion.Attribute("tempsRecupFinal"), 0);
         }
 
         public XElement ToXml()
@@ -44,6 +48,8 @@ namespace AppGestion.noyau.model
             xgestion.SetAttributeValue("tempsWaza", tempsWazaAri.ToString());
             xgestion.SetAttributeValue("tempsYuko", tempsYuko.ToString());
             xgestion.SetAttributeValue("tempsGolden", goldenScore.ToString());
+            xgestion.SetAttributeValue("discipline", discipline);
+            xgestion.SetAttributeValue("tempsRecupFinal", tempsRecupFinal.ToString());
             return xgestion;
         }
     }

@@ -16,6 +16,9 @@ namespace AppGestion.noyau.model
     /// </summary>
     public class Judoka : IDataErrorInfo
     {
+        // Etat et observation d'une inscription (EpreuveJudoka) qui prend part à l'épreuve
+        public const int ETAT_PARTICIPE = 4;
+        public const int OBSERVATION_AUCUN = 0;
         public int id { set; get; }
         public string licence { set; get; }
         public string nom { set; get; }

@@ -10,6 +10,14 @@ namespace AppGestion.noyau.model
 {
     public abstract class Phase
     {
+        // Etats d'une phase : 1 créée, 2 tirage fait, 3 combats commencés, 5 terminée
+        public enum ETAT { creee = 1, enCours = 2 }
+        public enum Etat { Initialise = 1 }
+        public enum enumPhaseEtat { EnAttente = 3, Termine = 5 }
+        // Types d'une phase (typePhase)
+        public enum TypePhase { Poule = 1, Tableau = 2 }
+        public enum enumTypePhase { poule = 1 }
+
         public int id { get; set; }
         public String libelle { get; set; }
         public int typePhase { get; set; }

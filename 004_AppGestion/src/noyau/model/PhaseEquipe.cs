@@ -306,7 +306,7 @@ namespace AppGestion.noyau.model
                     {
                         mt(true, "génération des combats");
                     }
-                    var reference = OutilsTirageCalcul.CalculeRef(niveau, numero);
+                    var reference = OutilsTirageCalcul.CalculeRef(niveau, numero, false);
                     var r1 = "0";
                     var r2 = "0";
                     // First-round sheets have "0" sources and typeSource true, because they are
@@ -404,7 +404,7 @@ namespace AppGestion.noyau.model
                     {
                         mt(true, "génération des combats");
                     }
-                    var reference = OutilsTirageCalcul.CalculeRef(niveau, numero);
+                    var reference = OutilsTirageCalcul.CalculeRef(niveau, numero, false);
                     // Within the repechage range each bout gets two sheets. The ".b" sheet is
                     // played at niveauFeuille. The "2.ref" sheet one level lower takes the ".b"
                     // winner against a main-bracket source.

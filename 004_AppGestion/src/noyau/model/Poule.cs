@@ -1,9 +1,9 @@
-using System;
+using System.Xml.Linq;
 
 namespace AppGestion.noyau.model
 {
     /// <summary>
-    /// Poule d'une phase
+    /// Poule d'une phase. Elément "poule"
     /// </summary>
     public partial class Poule
     {
@@ -12,5 +12,16 @@ namespace AppGestion.noyau.model
         public int phase { get; set; }
         public int etat { get; set; }
         public int nbparticipant { get; set; }
+
+        public XElement ToXml()
+        {
+            XElement xe = new XElement("poule");
+            xe.SetAttributeValue("id", id);
+            xe.SetAttributeValue("numero", numero);
+            xe.SetAttributeValue("phase", phase);
+            xe.SetAttributeValue("etat", etat);
+            xe.SetAttributeValue("nbparticipant", nbparticipant);
+            return xe;
+        }
     }
 }

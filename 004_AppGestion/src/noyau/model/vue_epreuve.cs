@@ -28,6 +28,7 @@ namespace AppGestion.noyau.model
         public string nom_catepoids { get; set; }
         public string nom_compet { get; set; }
         public string remoteId_catepoids { get; set; }
+        public string lib_epreuve_equipe { get; set; }
         public DateTime debut { get; set; }
         public DateTime fin { get; set; }
 

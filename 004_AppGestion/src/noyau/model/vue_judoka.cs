@@ -1,4 +1,7 @@
+using AppGestion.Controles;
+using AppGestion.noyau.Tools;
 using System;
+using System.Linq;
 
 namespace AppGestion.noyau.model
 {
@@ -45,5 +48,77 @@ namespace AppGestion.noyau.model
         public bool modification { get; set; }
         public DateTime naissance { get; set; }
         public decimal poidsMesure { get; set; }
+
+        // Structures du judoka, prises dans les listes du contrôleur
+        public Club Club
+        {
+            get { return DialogControleur.DC.Clubs.FirstOrDefault(o => o.id == this.club); }
+        }
+
+        public Comite Comite
+        {
+            get { return DialogControleur.DC.Comites.FirstOrDefault(o => o.id == Club.comite && o.ligue == Club.ligue); }
+        }
+
+        public Ligue Ligue
+        {
+            get { return DialogControleur.DC.Ligues.FirstOrDefault(o => o.id == Club.ligue); }
+        }
+
+        public Secteur Secteur
+        {
+            get { return DialogControleur.DC.Secteurs.FirstOrDefault(o => o.id == Comite.secteur); }
+        }
+
+        public Pays Pays
+        {
+            // pays contient le code du pays
+            get { return DialogControleur.DC.Pays.FirstOrDefault(o => o.code == this.pays); }
+        }
+
+        /// <summary>
+        /// Le judoka prend part à l'épreuve : inscription validée et sans observation
+        /// </summary>
+        public bool PeuxParticiter()
+        {
+            return etat == Judoka.ETAT_PARTICIPE && observation == Judoka.OBSERVATION_AUCUN;
+        }
+
+        public bool EstPresent()
+        {
+            return present;
+        }
+
+        /// <summary>
+        /// Points restant à marquer : les points demandés moins les points déjà marqués en combat
+        /// </summary>
+        public void CalculeCombatPoint()
+        {
+            nbpoints_restant = points - nbpoints_marques;
+        }
+
+        public Judoka GetJudokaByVueJudoka(JudoEntities DC)
+        {
+            return OutilsInscription.GetJudokaByVueJudoka(this, DC);
+        }
+
+        public vue_judoka Clone()
+        {
+            return (vue_judoka)MemberwiseClone();
+        }
+
+        /// <summary>
+        /// Deux lignes sont égales quand toutes leurs colonnes le sont
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            vue_judoka autre = obj as vue_judoka;
+            return autre != null && typeof(vue_judoka).GetProperties().Where(p => p.CanWrite).All(p => Equals(p.GetValue(this), p.GetValue(autre)));
+        }
+
+        public override int GetHashCode()
+        {
+            return id.GetHashCode();
+        }
     }
 }
