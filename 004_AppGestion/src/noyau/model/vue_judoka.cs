@@ -57,17 +57,29 @@ namespace AppGestion.noyau.model
 
         public Comite Comite
         {
-            get { return DialogControleur.DC.Comites.FirstOrDefault(o => o.id == Club.comite && o.ligue == Club.ligue); }
+            get
+            {
+                Club c = Club;
+                return DialogControleur.DC.Comites.FirstOrDefault(o => o.id == c?.comite && o.ligue == c?.ligue);
+            }
         }
 
         public Ligue Ligue
         {
-            get { return DialogControleur.DC.Ligues.FirstOrDefault(o => o.id == Club.ligue); }
+            get
+            {
+                string ligue = Club?.ligue;
+                return DialogControleur.DC.Ligues.FirstOrDefault(o => o.id == ligue);
+            }
         }
 
         public Secteur Secteur
         {
-            get { return DialogControleur.DC.Secteurs.FirstOrDefault(o => o.id == Comite.secteur); }
+            get
+            {
+                string secteur = Comite?.secteur;
+                return DialogControleur.DC.Secteurs.FirstOrDefault(o => o.id == secteur);
+            }
         }
 
         public Pays Pays
