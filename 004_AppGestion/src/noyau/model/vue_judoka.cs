@@ -33,6 +33,12 @@ namespace AppGestion.noyau.model
         public string licence { get; set; }
         public string club { get; set; }
         public string clubNomCourt { get; set; }
+        public string nomClub { get; set; }
+        public string comite { get; set; }
+        public string comiteNomCourt { get; set; }
+        public string ligue { get; set; }
+        public string ligueNomCourt { get; set; }
+        public string codeIJFPays { get; set; }
         public string lib_equipe { get; set; }
         public string lib_sexe { get; set; }
         public string libepreuve { get; set; }
