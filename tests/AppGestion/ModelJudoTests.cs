@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Data.Entity.Core.Metadata.Edm;
+using System.Data.Entity.Infrastructure;
+using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using AppGestion.noyau.LectureFile;
+using AppGestion.noyau.model;
+using AppGestion.noyau.Tools;
+using Tools.CustomException;
+using Tools.Enum;
+using Tools.Outils;
+using Xunit;
+
+namespace Tests.AppGestion
+{
+    /// <summary>
+    /// Modèle EF6 (ModelJudo.csdl/ssdl/msl) et ressources embarquées de 004. Le modèle se charge sans
+    /// base : chaque requête est traduite en SQL sans ouvrir la connexion (LocalDB ne tourne pas ici).
+    /// </summary>
+    public class ModelJudoTests
+    {
+        private static readonly string Chaine = Outils.CreerChaineDeConnexion(Path.Combine(Path.GetTempPath(), "judo_test.mdf"));
+
+        private static XDocument Ressource(string nom)
+        {
+            using (var flux = typeof(JudoEntities).Assembly.GetManifestResourceStream(nom))
+                return XDocument.Load(flux);
+        }
+
+        /// <summary>
+        /// Blocs d'une ressource de référence retenus pour une date, comme OutilsDataBase.Creer* les choisit.
+        /// </summary>
+        private static List<XElement> Lecture(string ressource, string bloc, string element, DateTime date)
+        {
+            return Ressource(ressource).Descendants(bloc)
+                .Where(c => XMLTools.LectureDate(c.Attribute("date1"), "ddMMyyyy", DateTime.Now) <= date && XMLTools.LectureDate(c.Attribute("date2"), "ddMMyyyy", DateTime.Now) >= date)
+                .SelectMany(c => c.Descendants(element)).ToList();
+        }
+
+        [Fact]
+        public void LeModeleSeChargeEtChaqueEnsembleEstTraduitEnSql()
+        {
+            using (var DC = new JudoEntities(Chaine))
+            {
+                foreach (var p in typeof(JudoEntities).GetProperties().Where(p => p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(DbSet<>)))
+                    Assert.Contains("FROM [dbo].[" + p.Name + "]", ((IQueryable<object>)p.GetValue(DC)).ToString());
+                Assert.Contains("[isEquipe] = 1", DC.Phase.OfType<PhaseEquipe>().ToString());
+                Assert.Contains("[isEquipe] = 0", DC.Phase.OfType<PhaseIndividuelle>().ToString());
+                var conteneur = ((IObjectContextAdapter)DC).ObjectContext.MetadataWorkspace.GetEntityContainer("JudoEntities", DataSpace.CSpace);
+                Assert.Equal(new[] { "GetJudokaEpreuve", "ListeCombat", "ListeTapisPhase", "RemoveCombats", "RemoveParticipants", "RemovePhaseEquipe", "RemovePhaseIndividuelle", "RemovePoule" },
+                    conteneur.FunctionImports.Select(f => f.Name).OrderBy(n => n));
+                // EF 6.4 trouve seul le fournisseur SqlClient : aucun enregistrement n'est nécessaire
+                Assert.IsType<SqlConnection>(DC.Database.Connection);
+            }
+        }
+
+        [Fact]
+        public void LeScriptCreeChaqueTableEtVueDuModeleEtSesProcedures()
+        {
+            string script;
+            using (var lecteur = new StreamReader(typeof(JudoEntities).Assembly.GetManifestResourceStream(ConstantResource.Data_Update)))
+                script = lecteur.ReadToEnd();
+            var lots = script.Split(new string[] { "--GO" }, StringSplitOptions.RemoveEmptyEntries).Where(k => !String.IsNullOrWhiteSpace(k)).ToList();
+            using (var DC = new JudoEntities(Chaine))
+            {
+                var stockage = ((IObjectContextAdapter)DC).ObjectContext.MetadataWorkspace.GetItems<EntityType>(DataSpace.SSpace);
+                foreach (var table in stockage)
+                {
+                    string lot = lots.Single(k => k.Contains("CREATE TABLE [dbo].[" + table.Name + "]") || k.Contains("CREATE VIEW [dbo].[" + table.Name + "]"));
+                    Assert.All(table.Properties, c => Assert.Contains("[" + c.Name + "]", lot));
+                }
+                foreach (var f in ((IObjectContextAdapter)DC).ObjectContext.MetadataWorkspace.GetItems<EdmFunction>(DataSpace.SSpace).Where(f => f.NamespaceName == "JudoModel.Store"))
+                    Assert.Single(lots, k => k.Contains("CREATE PROCEDURE [dbo].[" + f.Name + "] @" + f.Parameters.Single().Name + " int"));
+            }
+        }
+
+        [Fact]
+        public void LesReferencesSontLuesParLeursLecteurs()
+        {
+            var date = new DateTime(2027, 1, 15);
+            var ages = Lecture(ConstantResource.CateAge, "categorieAges", "categorieAge", date).Select(e => { var c = new CategorieAge(); c.LoadXml(e); return c; }).ToList();
+            var cadets = ages.Single(o => o.remoteId == "C");
+            Assert.Equal(new[] { 2010, 2012 }, new[] { cadets.anneeMin, cadets.anneeMax });
+            Assert.Equal(ages.Count, ages.Select(o => o.id).Distinct().Count());
+
+            var poids = Lecture(ConstantResource.CatePoids, "categoriesPoids", "categoriePoids", date).Select(e => { var c = new CategoriePoids(); c.LoadXml(e); return c; }).ToList();
+            int seniors = ages.Single(o => o.remoteId == "S").id;
+            Assert.Equal(new[] { "-60", "-66", "-73", "-81", "-90", "-100", "+100" }, poids.Where(o => o.categorieAge == seniors && o.sexe == 0 && !o.equipe).OrderBy(o => o.ordre).Select(o => o.nom));
+            Assert.All(poids, o => Assert.Contains(ages, a => a.id == o.categorieAge));
+
+            var temps = Lecture(ConstantResource.GestionTemps, "gestionsTemps", "gestionTemps", date).Select(e => { var t = new GestionTemps(); t.LoadXml(e); return t; }).ToList();
+            var tempsSeniors = temps.Single(o => o.CateAge == seniors && o.sexe);
+            Assert.Equal(new[] { 240, 20, 10 }, new[] { tempsSeniors.tempsCombat, tempsSeniors.tempsHippon, tempsSeniors.tempsWazaAri });
+            Assert.Equal(ages.Count * 2, temps.Count);
+
+            var grades = Lecture(ConstantResource.Grades, "ceintures", "ceinture", date).Select(e => { var g = new Ceintures(); g.LoadXml(e); return g; }).ToList();
+            Assert.True(grades.Single(o => o.remoteId == "NO").id < grades.Single(o => o.remoteId == "1D").id && grades.Single(o => o.remoteId == "1D").id < grades.Single(o => o.remoteId == "7D").id);
+
+            var ligues = Ressource(ConstantResource.Ligues).Descendants("ligue").Select(e => { var l = new Ligue(); l.LoadXml(e); return l; }).ToList();
+            var comites = Ressource(ConstantResource.Comites).Descendants("comite").Select(e => { var c = new Comite(); c.LoadXml(e); return c; }).ToList();
+            Assert.Equal("IDF", comites.Single(o => o.id == "75").ligue);
+            Assert.All(comites, c => Assert.Contains(ligues, l => l.id == c.ligue));
+        }
+
+        [Fact]
+        public void LesSchemasEtLesMasquesDImportSontReconnus()
+        {
+            LectureXML.VerifyFormatCompetition(XDocument.Parse("<competition type='I'><information ID='1'><titre>T</titre></information></competition>"));
+            var ex = Assert.Throws<XmlFormatException>(() => LectureXML.VerifyFormatCompetition(XDocument.Parse("<licencies><judokas /><clubs /></licencies>")));
+            Assert.Contains("JUDOKA", ex.Message);
+
+            foreach (var ext in new[] { ".csv", ".xlsx" })
+            {
+                string fichier = Path.Combine(Path.GetTempPath(), "mask_test" + ext);
+                OutilsChargement.CreerMask(fichier);
+                if (ext == ".csv")
+                    LectureCSV.VerifyFormatCompetition(fichier);
+                else
+                    LectureXLSX.VerifyFormatCompetition(fichier);
+                File.Delete(fichier);
+            }
+        }
+    }
+}
