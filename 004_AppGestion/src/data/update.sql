@@ -1033,7 +1033,7 @@ IF OBJECT_ID(N'dbo.GetJudokaEpreuve', N'P') IS NOT NULL DROP PROCEDURE [dbo].[Ge
 -- Judokas inscrits à une épreuve (en équipes : aux épreuves de poids de l'épreuve par équipes)
 CREATE PROCEDURE [dbo].[GetJudokaEpreuve] @epreuve int AS
 BEGIN
-    DECLARE @equipe bit = CASE WHEN (SELECT TOP 1 type FROM [dbo].[Competition] ORDER BY id) = 1 THEN 1 ELSE 0 END;
+    DECLARE @equipe bit = CASE WHEN (SELECT TOP 1 [type] FROM [dbo].[Competition] ORDER BY id) = 1 THEN 1 ELSE 0 END;
     SELECT j.* FROM [dbo].[Judoka] j
     WHERE EXISTS (SELECT 1 FROM [dbo].[EpreuveJudoka] ej INNER JOIN [dbo].[Epreuve] e ON e.id = ej.epreuve
                   WHERE ej.judoka = j.id AND ((@equipe = 0 AND e.id = @epreuve) OR (@equipe = 1 AND e.epreuve_equipe = @epreuve)));
