@@ -200,6 +200,8 @@ CREATE TABLE [dbo].[GestionTemps] (
     [tempsWazaAri] int NOT NULL,
     [tempsYuko] int NOT NULL,
     [goldenScore] int NOT NULL,
+    [discipline] nvarchar(max) NULL,
+    [tempsRecupFinal] int NOT NULL,
     CONSTRAINT [PK_GestionTemps] PRIMARY KEY ([CateAge], [sexe])
 );
 --GO
@@ -456,7 +458,7 @@ CREATE TABLE [dbo].[CategoriePoids] (
     [sexe] int NOT NULL,
     [poidsMin] int NOT NULL,
     [poidsMax] int NOT NULL,
-    [ordre] int NOT NULL,
+    [ordre] nvarchar(max) NULL,
     [nom] nvarchar(max) NULL,
     [remoteId] nvarchar(max) NULL,
     [discipline] nvarchar(max) NULL,
@@ -826,12 +828,14 @@ SELECT
     CAST(cp.nom AS nvarchar(max)) AS [nom_catepoids],
     CAST(co.nom AS nvarchar(max)) AS [nom_compet],
     CAST(cp.remoteId AS nvarchar(max)) AS [remoteId_catepoids],
+    CAST(ee.libelle AS nvarchar(max)) AS [lib_epreuve_equipe],
     CAST(e.debut AS datetime2) AS [debut],
     CAST(e.fin AS datetime2) AS [fin]
 FROM [dbo].[Epreuve] e
     LEFT JOIN [dbo].[CategorieAge] ca ON ca.id = e.categorieAge
     LEFT JOIN [dbo].[CategoriePoids] cp ON cp.id = e.categoriePoids
-    LEFT JOIN [dbo].[Competition] co ON co.id = e.competition;
+    LEFT JOIN [dbo].[Competition] co ON co.id = e.competition
+    LEFT JOIN [dbo].[Epreuve_Equipe] ee ON ee.id = e.epreuve_equipe;
 --GO
 IF OBJECT_ID(N'dbo.vue_epreuve_equipe', N'V') IS NOT NULL DROP VIEW [dbo].[vue_epreuve_equipe];
 --GO
@@ -868,8 +872,8 @@ SELECT
     CAST(c.debut AS datetime2) AS [combat_debut],
     CAST(ISNULL(c.temps, 0) AS float) AS [combat_temps],
     CAST(c.vainqueur AS int) AS [combat_vaiqueur],
-    CAST(c.participant1 AS int) AS [judoka1_id],
-    CAST(c.participant2 AS int) AS [judoka2_id],
+    CAST(ISNULL(c.participant1, 0) AS int) AS [judoka1_id],
+    CAST(ISNULL(c.participant2, 0) AS int) AS [judoka2_id],
     CAST(c.reference AS nvarchar(max)) AS [combat_reference],
     CAST(co.discipline AS nvarchar(max)) AS [combat_discipline],
     CAST(ISNULL(e.nom, ee.libelle) AS nvarchar(max)) AS [epreuve_nom],
@@ -901,8 +905,8 @@ SELECT
     CAST(c.debut AS datetime2) AS [combat_debut],
     CAST(ISNULL(c.temps, 0) AS float) AS [combat_temps],
     CAST(c.vainqueur AS int) AS [combat_vaiqueur],
-    CAST(c.participant1 AS int) AS [judoka1_id],
-    CAST(c.participant2 AS int) AS [judoka2_id],
+    CAST(ISNULL(c.participant1, 0) AS int) AS [judoka1_id],
+    CAST(ISNULL(c.participant2, 0) AS int) AS [judoka2_id],
     CAST(c.reference AS nvarchar(max)) AS [combat_reference],
     CAST(co.discipline AS nvarchar(max)) AS [combat_discipline],
     CAST(ISNULL(e.nom, ee.libelle) AS nvarchar(max)) AS [epreuve_nom],
@@ -935,8 +939,8 @@ SELECT
     CAST(c.debut AS datetime2) AS [combat_debut],
     CAST(ISNULL(c.temps, 0) AS float) AS [combat_temps],
     CAST(c.vainqueur AS int) AS [combat_vaiqueur],
-    CAST(c.participant1 AS int) AS [judoka1_id],
-    CAST(c.participant2 AS int) AS [judoka2_id],
+    CAST(ISNULL(c.participant1, 0) AS int) AS [judoka1_id],
+    CAST(ISNULL(c.participant2, 0) AS int) AS [judoka2_id],
     CAST(c.reference AS nvarchar(max)) AS [combat_reference],
     CAST(co.discipline AS nvarchar(max)) AS [combat_discipline],
     CAST(ISNULL(e.nom, ee.libelle) AS nvarchar(max)) AS [epreuve_nom],
