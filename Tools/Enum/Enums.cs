@@ -171,6 +171,15 @@ namespace Tools.Enum
         Repêchage = 4,
     }
 
+    /// <summary>
+    /// Type de phase des vues vue_combat / vue_groupe (phase_type, entier)
+    /// </summary>
+    public static class PhaseType
+    {
+        public const int poule = (int)TypePhaseEnum.POULE;
+        public const int tableauDirect = (int)TypePhaseEnum.TABLEAU;
+    }
+
     public enum TypePhase
     {
         POULE = TypePhaseEnum.POULE,

@@ -43,12 +43,12 @@ namespace AppGestion.noyau
 					}
 				}
 			});
+			thread.IsBackground = true;
 			thread.Start();
 			bool ok = wait.WaitOne(_second*1000);
 			if (!ok)
 			{
-				// Thread.Abort is used because the blocked query cannot be cancelled otherwise.
-				thread.Abort();
+				// The blocked query cannot be cancelled: the background thread is left to end with the process.
 				throw new TimeoutException("La connexion à la base de données a échoué. Veuillez vérifier l'installation des composants (SQL server 2022 LocalDB).");
 			}
 		}

@@ -19,7 +19,7 @@ namespace AppGestion.noyau.Struct
         {
             vue_judoka j = null;
             // The shared judoka list is locked only while it is searched.
-            using (TimedLock.Lock(DialogControleur.DC.vjudokas.SyncRoot))
+            using (TimedLock.Lock((DialogControleur.DC.vjudokas as System.Collections.ICollection).SyncRoot))
             {
                 j = DialogControleur.DC.vjudokas.FirstOrDefault(o => o.id == p.judoka);
                 // In a team competition the participant id refers to a team, so the lookup is

@@ -65,7 +65,7 @@ namespace AppGestion.noyau.Tools {
                         if (!isShiai) {
                             x.Elements().Where(e => (string)e.Attribute("remoteId") == "TOUS").Remove();
                         }
-                        LectureXML.LectureCategoriesAge(DC, x);
+                        LectureXML.LectureCategoriesAge(DC, x, null);
 
 
                     }
@@ -91,7 +91,7 @@ namespace AppGestion.noyau.Tools {
                     DateTime date1 = XMLTools.LectureDate(c.Attribute("date1"), "ddMMyyyy", DateTime.Now);
                     DateTime date2 = XMLTools.LectureDate(c.Attribute("date2"), "ddMMyyyy", DateTime.Now);
                     if (date1 <= date && date2 >= date) {
-                        LectureXML.LectureCategoriesPoids(DC, c);
+                        LectureXML.LectureCategoriesPoids(DC, c, null);
                     }
                 }
             }
@@ -109,7 +109,7 @@ namespace AppGestion.noyau.Tools {
                     DateTime date1 = XMLTools.LectureDate(c.Attribute("date1"), "ddMMyyyy", DateTime.Now);
                     DateTime date2 = XMLTools.LectureDate(c.Attribute("date2"), "ddMMyyyy", DateTime.Now);
                     if (date1 <= date && date2 >= date) {
-                        LectureXML.LectureGestionTemps(DC, c);
+                        LectureXML.LectureGestionTemps(DC, c, null);
                     }
                 }
             }
@@ -129,7 +129,7 @@ namespace AppGestion.noyau.Tools {
                             DC.Ceintures.Remove(r);
                         }
                         DC.SaveChanges();
-                        LectureXML.LectureGrade(DC, c);
+                        LectureXML.LectureGrade(DC, c, null);
                     }
                 }
             }
@@ -143,7 +143,7 @@ namespace AppGestion.noyau.Tools {
                 var reader = XmlReader.Create(ResourcesTools.GetAssembyResource(ConstantResource.Ligues));
                 var doc = XDocument.Load(reader);
                 foreach (var c in doc.Descendants("ligues")) {
-                    LectureXML.LectureLigue(DC, c);
+                    LectureXML.LectureLigue(DC, c, null);
                 }
             }
         }
@@ -156,7 +156,7 @@ namespace AppGestion.noyau.Tools {
                 var reader = XmlReader.Create(ResourcesTools.GetAssembyResource(ConstantResource.Comites));
                 var doc = XDocument.Load(reader);
                 foreach (var c in doc.Descendants("comites")) {
-                    LectureXML.LectureComite(DC, c);
+                    LectureXML.LectureComite(DC, c, null);
                 }
             }
         }

@@ -1,5 +1,4 @@
 using AppGestion.Controles;
-using AppGestion.Denombre_appli.model.json;
 using AppGestion.IHM.Tools.Deroulement;
 using System;
 using System.Collections;
@@ -7,9 +6,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Linq;
 using AppGestion.noyau.model;
-using AppGestion.IHM.Forms;
-using Tools;
-using AppGestion.Factory;
+using Tools.Enum;
 using System.Windows.Threading;
 
 namespace AppGestion.noyau.Tools

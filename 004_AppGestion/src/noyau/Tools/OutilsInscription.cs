@@ -1009,7 +1009,7 @@ namespace AppGestion.noyau.Tools
 
             DC.SaveChanges();
 
-            phase.CreerCombats(DC);
+            phase.CreerCombats(DC, null);
             phase.AffecterCombat(DC, null, phase.etat == (int)EtatPhase.COMMENCE);
             #endregion
 

@@ -121,7 +121,7 @@ namespace AppGestion.noyau.Tools
 			// Positions must be saved before AffecterCombat reads them from the database.
 			DC.SaveChanges();
 
-			phase.AffecterCombat(DC, DialogControleur.DC.MI_In);
+			phase.AffecterCombat(DC, DialogControleur.DC.MI_In, false);
 			DialogControleur.DC.MI_In(true, "Affichage du tableau");
 		}
 
@@ -332,7 +332,7 @@ namespace AppGestion.noyau.Tools
 				c.Update(DC, f_list, ref combats, ref c_list);
 			}
 			#region On met a jour dans la base de données et on fait toujours le suivant
-			DialogControleur.DC.Update_Combat(c_list, DC);
+			DialogControleur.DC.Update_Combat(c_list, DC, false);
 
 
 			DialogControleur.DC.UpdatePhase(phase, DC);

@@ -279,6 +279,7 @@ namespace AppGestion.noyau.Tirage.Poule
 
             List<int> goodList = new List<int>();
             IDictionary<TirageParticipant, bool> participantInsert = new Dictionary<TirageParticipant, bool>();
+            IList<IList<TirageParticipant>> listes = lists;
             foreach (TirageParticipant participant in _participants.Where(o => o.serie == 0 && o.serie2 != 0))
             {
                 participantInsert.Add(participant, false);
@@ -295,7 +296,7 @@ namespace AppGestion.noyau.Tirage.Poule
                     // skipped here stay in _participants for PlaceAutre.
                     if (e != 1)
                     {
-                        if (goodLists.Where(c => lists.ElementAt(c).Where(o => o.Ecartement1 == p.Ecartement1 && o.serie2 == e % 2 + 1).Count() != 0).Count() == 0 && _participants.Where(o => o.Ecartement1 == p.Ecartement1 && o.serie2 == e % 2 + 1).Count() == 0)
+                        if (goodLists.Where(c => listes.ElementAt(c).Where(o => o.Ecartement1 == p.Ecartement1 && o.serie2 == e % 2 + 1).Count() != 0).Count() == 0 && _participants.Where(o => o.Ecartement1 == p.Ecartement1 && o.serie2 == e % 2 + 1).Count() == 0)
                         {
                             continue;
                         }
