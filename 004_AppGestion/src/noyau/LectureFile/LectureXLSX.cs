@@ -94,8 +94,9 @@ namespace AppGestion.noyau.LectureFile
 
             using (ExcelPackage pck = new ExcelPackage(fileinfo))
             {
-                // Index 1 is taken as the first sheet, following the 1-based indexing of this
-                // EPPlus version.
+                // Index 1 is the first sheet: EPPlus counts sheets from 0 on .NET Core unless told
+                // otherwise.
+                pck.Compatibility.IsWorksheets1Based = true;
                 ExcelWorksheet worksheet = pck.Workbook.Worksheets[1];
 
                 bool isheader = false;
