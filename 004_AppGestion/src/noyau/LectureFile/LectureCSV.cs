@@ -49,9 +49,8 @@ namespace AppGestion.noyau.LectureFile
 
                 comp = new Competition();
                 comp.Init();
-                // The competition is loaded from the text file through the same call used for
-                // workbooks, then given the name from the line.
-                comp.LoadExcel(fichier);
+                // The competition is loaded from the text file, then given the name from the line.
+                comp.LoadCSV(fichier);
                 comp.nom = nomcompet;
                 DC.Competition.Add(comp);
                 DC.SaveChanges();
