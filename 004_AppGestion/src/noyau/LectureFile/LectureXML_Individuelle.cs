@@ -84,7 +84,7 @@ namespace AppGestion.noyau.LectureFile
                         continue;
                     }
                     // Itérer sur les catégories de poids pour cette catégorie d'âge et ce sexe
-                    foreach (CategoriePoids cate_p in DIC.catePoids.Where(o => !o.equipe && o.sexe == sexe && o.categorieAge == cate_age.id && o.discipline == competition.discipline && o.EstPara == competition.EstPara && o.EstUtilise && o.shiai == competition.IsShiai()).OrderBy(o => Int32.Parse(o.ordre)).ToList())
+                    foreach (CategoriePoids cate_p in DIC.catePoids.Where(o => !o.equipe && o.sexe == sexe && o.categorieAge == cate_age.id && o.discipline == competition.discipline && o.EstPara == competition.EstPara && o.EstUtilise && o.shiai == competition.IsShiai()).OrderBy(o => Convert.ToInt32(o.ordre)).ToList())
                     {
                         EpreuveSexeEnum sexeP = (EpreuveSexeEnum)cate_p.sexe;
                         Epreuve epreuve = CreateEpreuve(null, sexeP.ToCode(), cate_age, cate_p, competition, DC);

@@ -154,7 +154,7 @@ namespace AppGestion.noyau.Tools
                     }
                 }
 
-                List<int> idListe = new List<int>();
+                List<int?> idListe = new List<int?>();
                 // -1000 is below any real level, so the first bracket bout always opens a new
                 // round.
                 var niveauActuel = -1000;
@@ -185,7 +185,7 @@ namespace AppGestion.noyau.Tools
                                 listeProfondeur.Add(listprofondeur);
                             }
                             listprofondeur = new List<vue_combat>();
-                            idListe = new List<int>();
+                            idListe = new List<int?>();
                         }
                         idListe.Add(current.judoka1_id);
                         idListe.Add(current.judoka2_id);
