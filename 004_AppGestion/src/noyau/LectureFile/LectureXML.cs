@@ -63,6 +63,7 @@ namespace AppGestion.noyau.LectureFile
 
             switch ((CompetitionTypeEnum)competition.type)
             {
+                case CompetitionTypeEnum.Individuel:
                 case CompetitionTypeEnum.Kata:
                     LectureXML_Individuelle.CreateEpreuves(xdoc, competition, DC, MI);
                     break;
