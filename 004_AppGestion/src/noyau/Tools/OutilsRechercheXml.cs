@@ -121,7 +121,7 @@ namespace AppGestion.noyau.Tools
         public static void ImportWork(object s, DoWorkEventArgs args)
         {
             string fichier = (args.Argument as object[]).FirstOrDefault() as string;
-            if (File.Exists(ConstantFile.Extra_JudokasFile) && DialogControleur.DC.ListJudoka != null)
+            if (File.Exists(ConstantFile.Extra_JudokasFile))
             {
                 XmlDocument xdoc = new XmlDocument();
                 xdoc.Load(fichier);
