@@ -1,5 +1,4 @@
 using AppGestion.Controles;
-using AppGestion.Denombre_appli.model.json;
 using AppGestion.IHM.Tools.Deroulement;
 using System;
 using System.Collections;
@@ -7,9 +6,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Linq;
 using AppGestion.noyau.model;
-using AppGestion.IHM.Forms;
-using Tools;
-using AppGestion.Factory;
+using Tools.Enum;
 using System.Windows.Threading;
 
 namespace AppGestion.noyau.Tools
@@ -157,7 +154,7 @@ namespace AppGestion.noyau.Tools
                     }
                 }
 
-                List<int> idListe = new List<int>();
+                List<int?> idListe = new List<int?>();
                 // -1000 is below any real level, so the first bracket bout always opens a new
                 // round.
                 var niveauActuel = -1000;
@@ -188,7 +185,7 @@ namespace AppGestion.noyau.Tools
                                 listeProfondeur.Add(listprofondeur);
                             }
                             listprofondeur = new List<vue_combat>();
-                            idListe = new List<int>();
+                            idListe = new List<int?>();
                         }
                         idListe.Add(current.judoka1_id);
                         idListe.Add(current.judoka2_id);
