@@ -626,6 +626,7 @@ namespace AppGestion.Controles
             }
 
             DialogControleur.DC.GestionClients.UpdateCombat(null, combats_tap);
+            DialogControleur.DC.GestionJudoTV.AddWork();
             ExportVideo.GenereAll();
         }
 

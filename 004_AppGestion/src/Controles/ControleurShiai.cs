@@ -10,7 +10,6 @@ using AppGestion.IHM.Tools.Deroulement;
 using AppGestion.noyau;
 using AppGestion.noyau.model;
 using AppGestion.noyau.Tools;
-using AppGestion.Tools.Exportation;
 using Microsoft.Win32;
 using SannerBarcode.Tools;
 using System;
@@ -543,6 +542,7 @@ namespace AppGestion.Controles
                 }
             }
             DialogControleur.DC.GestionClients.UpdateCombat(null, combats);
+            DialogControleur.DC.GestionJudoTV.AddWork();
         }
 
         public override void Update_Deroulement()

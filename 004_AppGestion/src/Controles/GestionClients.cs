@@ -361,6 +361,7 @@ namespace AppGestion.Controles
                     // The only commands that use tapis and combats from the queued item; the
                     // others ignore them.
                     case ServerCommandEnum.UPDATE_COMBATS:
+                    case ServerCommandEnum.MAJ_RESULTAT_COMBAT_EN_COURS:
                         AppGestion.Server.Communication.Deroulement.UpdateCombats(DialogControleur.DC.GestionClients.Server, genere.combats, genere.tapis);
                         break;
                     case ServerCommandEnum.UPDATE_TAPIS_COMBATS:

@@ -57,7 +57,12 @@ namespace AppGestion.Server
                 adresses.Add(addr);
             }
 
-            foreach (var addr in _traitement_cs.GetClients())
+            foreach (var addr in _traitement_cs.GetClients(null))
+            {
+                adresses.Add(addr);
+            }
+
+            foreach (var addr in _traitement_pesee.GetClients())
             {
                 adresses.Add(addr);
             }
@@ -545,6 +550,7 @@ namespace AppGestion.Server
             {
                 this._traitement_cs.EndConnection(client);
                 this._traitement_pesee.EndConnection(client);
+                this._traitement_com.EndConnection(client);
                 if (_clients.ContainsKey((OutilsTools.GetAddressClient(client))))
                 {
                     _clients.Remove(OutilsTools.GetAddressClient(client));

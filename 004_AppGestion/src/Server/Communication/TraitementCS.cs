@@ -323,7 +323,7 @@ namespace AppGestion.Server.Communication
                         rencontre.LoadXml(element_rencontre);
                         DC.SaveChanges();
                     }
-                    var combat = rencontre.UpdateCombat(DC);
+                    var combat = rencontre.UpdateCombat(DC, null);
 
                     if (combat != null && combat.vainqueur != null)
                     {

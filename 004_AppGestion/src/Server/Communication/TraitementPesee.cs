@@ -65,6 +65,11 @@ namespace AppGestion.Server.Communication
             }
         }
 
+        public List<string> GetClients()
+        {
+            return _clients.ToList();
+        }
+
         /// <summary>
         /// Saves with overwrite on, then raises OnInscription for each saved judoka only after the
         /// context is disposed, so listeners run after the data is committed.
