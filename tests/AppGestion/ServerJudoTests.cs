@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Xml.Linq;
+using AppGestion.Server;
+using global::JudoClient;
+using global::JudoClient.Communication;
+using Tools.Enum;
+using Tools.Outils;
+using Xunit;
+
+namespace Tests.AppGestion
+{
+    /// <summary>
+    /// Un ClientJudo contre le ServerJudo de 004 sur 127.0.0.1 (les demandes traitées sans WPF ni base)
+    /// </summary>
+    public class ServerJudoTests : IDisposable
+    {
+        private static readonly TimeSpan Delai = TimeSpan.FromSeconds(5);
+        private readonly ServerJudo _server;
+        private readonly ClientJudo _client;
+        private readonly BlockingCollection<string> _recu = new BlockingCollection<string>();
+
+        public ServerJudoTests()
+        {
+            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
+            libre.Start();
+            int port = ((IPEndPoint)libre.LocalEndpoint).Port;
+            libre.Stop();
+            _server = new ServerJudo(IPAddress.Loopback, port);
+            _client = new ClientJudo("127.0.0.1", port);
+        }
+
+        public void Dispose()
+        {
+            _client.Client.Stop();
+            _server.Stop();
+        }
+
+        private void Recoit(string attendu)
+        {
+            Assert.True(_recu.TryTake(out string recu, Delai));
+            Assert.Equal(attendu, recu);
+        }
+
+        private static void Attend(Func<bool> condition)
+        {
+            DateTime fin = DateTime.Now + Delai;
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < fin);
+                Thread.Sleep(10);
+            }
+        }
+
+        [Fact]
+        public void Connexions_RepondusEtStationsSuivies()
+        {
+            _client.TraitementConnexion.OnAcceptConnectionPesee += (s, v) => _recu.Add("pesee");
+            _client.TraitementConnexion.OnAcceptConnectionCS += (s, v) => _recu.Add("cs");
+
+            Connexion.DemandConnectionPesee(_client);
+            Recoit("pesee");
+            string adresse = _server._clients.Keys.Single();
+            // la pesée reçoit les mises à jour
+            Assert.Equal(new[] { adresse }, _server.GetAllClients());
+
+            Connexion.DemandConnectionCS(_client);
+            Recoit("cs");
+            Deroulement.SendChoixTapis(_client, 3);
+            Attend(() => _server.TraitementCS.GetTapis(adresse) == 3);
+            Assert.Equal(new[] { adresse }, _server.TraitementCS.GetClients(3));
+            Assert.Empty(_server.TraitementCS.GetClients(2));
+
+            _client.Send(Common.CreateDocument(ServerCommandEnum.CONNECTION_COMMENTATEUR));
+            Attend(() => _server.TraitementCOM.GetClients().Count == 1);
+            Assert.Equal(new[] { adresse }, _server.GetAllClients());
+
+            _client.Client.Stop();
+            Attend(() => _server._clients.Count == 0);
+            Assert.Null(_server.TraitementCS.GetTapis(adresse));
+            Assert.Empty(_server.GetAllClients());
+        }
+
+        [Fact]
+        public void Demandes_ReponseLeveeChezLeClient()
+        {
+            _client.TraitementDeroulement.OnCombatReceived += (s, id) => _recu.Add("combat " + id);
+            _client.TraitementDeroulement.OnRencontreReceived += (s, id) => _recu.Add("rencontre " + id);
+            _client.TraitementParticipants.OnInscriptionReceived += (s, id) => _recu.Add("judoka " + id);
+            _client.TraitementLogos.OnListeLogos += (s, v) => _recu.Add(v.Element("logos").Name.LocalName);
+            FileAndDirectTools.InitDataDirectories();
+
+            // l'accusé de réception part avant l'enregistrement (qui demande la base)
+            Deroulement.SendResultCombat(_client, new XElement("combat", new XAttribute("id", 5)));
+            Recoit("combat 5");
+            Deroulement.SendResultRencontre(_client, new XElement("rencontre", new XAttribute("id", 8)));
+            Recoit("rencontre 8");
+            _client.SendResultInscrition(new XElement("valeur", new XElement("judoka", new XAttribute("ID", 12))));
+            Recoit("judoka 12");
+            Logos.DemandeLogos(_client);
+            Recoit("logos");
+        }
+    }
+}
