@@ -564,8 +564,8 @@ namespace AppGestion.IHM
             CurrentCompetition.nom = TextBoxNom.Text;
             CurrentCompetition.lieu = TextBoxLieu.Text;
             CurrentCompetition.date = DatePiker1.SelectedDate.Value;
-            // The combo box indexes start at 0 while type and type2 start at 1. For example, "Par
-            // équipes" at index 1 is stored as type 2.
+            // The combo box indexes start at 0 while type and type2 start at 1. For example,
+            // "Individuelle" at index 1 is stored as type 2.
             CurrentCompetition.type = CbxType.SelectedIndex + 1;
             CurrentCompetition.type2 = CbxType2.SelectedIndex + 1;
 
