@@ -21,6 +21,43 @@ namespace Telerik.Windows.Controls
         {
             Items.Refresh();
         }
+
+        private ObservableCollection<object> _selection = null;
+        private bool _synchro = false;
+
+        /// <summary>
+        /// Lignes choisies : comme chez Telerik une ObservableCollection&lt;object&gt;, tenue à jour dans les deux
+        /// sens avec la sélection du DataGrid.
+        /// </summary>
+        public new ObservableCollection<object> SelectedItems
+        {
+            get
+            {
+                if (_selection == null)
+                {
+                    _selection = new ObservableCollection<object>();
+                    foreach (object o in base.SelectedItems) _selection.Add(o);
+                    SelectionChanged += (s, e) => Synchro(() =>
+                    {
+                        foreach (object o in e.RemovedItems) _selection.Remove(o);
+                        foreach (object o in e.AddedItems) if (!_selection.Contains(o)) _selection.Add(o);
+                    });
+                    _selection.CollectionChanged += (s, e) => Synchro(() =>
+                    {
+                        base.SelectedItems.Clear();
+                        foreach (object o in _selection) base.SelectedItems.Add(o);
+                    });
+                }
+                return _selection;
+            }
+        }
+
+        private void Synchro(Action action)
+        {
+            if (_synchro) return;
+            _synchro = true;
+            try { action(); } finally { _synchro = false; }
+        }
     }
 
     /// <summary>

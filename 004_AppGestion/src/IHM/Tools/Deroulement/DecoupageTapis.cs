@@ -102,7 +102,7 @@ namespace AppGestion.IHM.Tools.Deroulement
                         List<vue_combat> vcs = _combats.Where(o => o.combat_groupe == groupe.groupe_id).ToList();
                         List<vue_combat> ncs = new List<vue_combat>();
                         int index_poule = 0;
-                        List<int> judokaIds = new List<int>();
+                        List<int?> judokaIds = new List<int?>();
                         // Takes bouts from the current pool until one repeats a fighter already
                         // seen in this run, then moves to the next pool. With pools A and B, A1 vs
                         // A2 then A1 vs A3 yields A1-A2, B…, A1-A3, giving A1 a rest.
@@ -124,13 +124,13 @@ namespace AppGestion.IHM.Tools.Deroulement
                             if(tmp == null)
                             {
                                 index_poule = (index_poule + 1) % poules.Count;
-                                judokaIds = new List<int>();
+                                judokaIds = new List<int?>();
                                 continue;
                             }
                             if (judokaIds.Contains(tmp.judoka1_id) || judokaIds.Contains(tmp.judoka2_id))
                             {
                                 index_poule = (index_poule + 1) % poules.Count;
-                                judokaIds = new List<int>();
+                                judokaIds = new List<int?>();
                                 continue;
                             }
                             judokaIds.Add(tmp.judoka1_id);

@@ -102,7 +102,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Inscription
             startStopRechercheBinding.Executed += CommandBinding_StartStopRecherche;
             this.CommandBindings.Add(startStopRechercheBinding);
 
-            this.InputBindings.Add(new KeyBinding(Command.StartStopRecherche, Key.Enter));
+            this.InputBindings.Add(new KeyBinding(Command.StartStopRecherche, Key.Enter, ModifierKeys.None));
         }
         #endregion
 

@@ -10,7 +10,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Tools;
 
 namespace AppGestion.IHM.Individuel.Epreuves.Tirage.Poule {
     /// <summary>
@@ -96,7 +95,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Tirage.Poule {
             foreach (KeyValuePair<int, PouleRowStruct> entry in PouleRows) {
                 // The judoka list is shared through the dialog controller, so it is read under a
                 // timed lock on its SyncRoot.
-                using (Outils.TimedLock.Lock(((ICollection)DialogControleur.DC.vjudokas).SyncRoot)) {
+                using (global::Tools.Outils.TimedLock.Lock(((ICollection)DialogControleur.DC.vjudokas).SyncRoot)) {
                     judoka = DialogControleur.DC.vjudokas.FirstOrDefault(o => o.id == entry.Key);
                 }
                 if (judoka == null)
@@ -207,7 +206,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Tirage.Poule {
             PouleRowStruct pouleRow = new PouleRowStruct();
 
             vue_judoka judoka = null;
-            using (Outils.TimedLock.Lock(((ICollection)DialogControleur.DC.vjudokas).SyncRoot)) {
+            using (global::Tools.Outils.TimedLock.Lock(((ICollection)DialogControleur.DC.vjudokas).SyncRoot)) {
                 judoka = DialogControleur.DC.vjudokas.FirstOrDefault(o => o.id == participant.judoka);
             }
 
