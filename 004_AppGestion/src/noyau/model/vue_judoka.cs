@@ -1,4 +1,7 @@
+using AppGestion.Controles;
+using AppGestion.noyau.Tools;
 using System;
+using System.Linq;
 
 namespace AppGestion.noyau.model
 {
@@ -30,6 +33,12 @@ namespace AppGestion.noyau.model
         public string licence { get; set; }
         public string club { get; set; }
         public string clubNomCourt { get; set; }
+        public string nomClub { get; set; }
+        public string comite { get; set; }
+        public string comiteNomCourt { get; set; }
+        public string ligue { get; set; }
+        public string ligueNomCourt { get; set; }
+        public string codeIJFPays { get; set; }
         public string lib_equipe { get; set; }
         public string lib_sexe { get; set; }
         public string libepreuve { get; set; }
@@ -45,5 +54,89 @@ namespace AppGestion.noyau.model
         public bool modification { get; set; }
         public DateTime naissance { get; set; }
         public decimal poidsMesure { get; set; }
+
+        // Structures du judoka, prises dans les listes du contrôleur
+        public Club Club
+        {
+            get { return DialogControleur.DC.Clubs.FirstOrDefault(o => o.id == this.club); }
+        }
+
+        public Comite Comite
+        {
+            get
+            {
+                Club c = Club;
+                return DialogControleur.DC.Comites.FirstOrDefault(o => o.id == c?.comite && o.ligue == c?.ligue);
+            }
+        }
+
+        public Ligue Ligue
+        {
+            get
+            {
+                string ligue = Club?.ligue;
+                return DialogControleur.DC.Ligues.FirstOrDefault(o => o.id == ligue);
+            }
+        }
+
+        public Secteur Secteur
+        {
+            get
+            {
+                string secteur = Comite?.secteur;
+                return DialogControleur.DC.Secteurs.FirstOrDefault(o => o.id == secteur);
+            }
+        }
+
+        public Pays Pays
+        {
+            // pays contient le code du pays
+            get { return DialogControleur.DC.Pays.FirstOrDefault(o => o.code == this.pays); }
+        }
+
+        /// <summary>
+        /// Le judoka prend part à l'épreuve : inscription validée et sans observation
+        /// </summary>
+        public bool PeuxParticiter()
+        {
+            return etat == Judoka.ETAT_PARTICIPE && observation == Judoka.OBSERVATION_AUCUN;
+        }
+
+        public bool EstPresent()
+        {
+            return present;
+        }
+
+        /// <summary>
+        /// Points restant à marquer : les points demandés moins les points déjà marqués en combat
+        /// </summary>
+        public void CalculeCombatPoint()
+        {
+            nbpoints_restant = points - nbpoints_marques;
+        }
+
+        public Judoka GetJudokaByVueJudoka(JudoEntities DC)
+        {
+            return OutilsInscription.GetJudokaByVueJudoka(this, DC);
+        }
+
+        public vue_judoka Clone()
+        {
+            return (vue_judoka)MemberwiseClone();
+        }
+
+        /// <summary>
+        /// Deux lignes sont égales quand toutes leurs colonnes le sont
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            vue_judoka autre = obj as vue_judoka;
+            return autre != null && typeof(vue_judoka).GetProperties().Where(p => p.CanWrite).All(p => Equals(p.GetValue(this), p.GetValue(autre)));
+        }
+
+        public override int GetHashCode()
+        {
+            return id.GetHashCode();
+        }
     }
 }
