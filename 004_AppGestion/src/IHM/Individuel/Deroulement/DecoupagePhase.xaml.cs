@@ -27,7 +27,7 @@ namespace AppGestion.IHM.Individuel.Deroulement
             NumericHoraire.SelectedTime = (DateTime.Now.TimeOfDay);
             // Phase types other than pool and direct elimination match neither branch and keep the
             // XAML defaults.
-            if (_phase.typePhase == (int)TypePhase.Poule)
+            if (_phase.typePhase == (int)Phase.TypePhase.Poule)
             {
                 LabelTableau.Visibility = Visibility.Collapsed;
                 GridTableau.Visibility   = Visibility.Collapsed;
@@ -43,7 +43,7 @@ namespace AppGestion.IHM.Individuel.Deroulement
                 LabelNbTapis.IsEnabled    = false;
                 NumericNbTapis.IsEnabled   = false;
             }
-            else if (_phase.typePhase == (int)TypePhase.Elimination_directe)
+            else if (_phase.typePhase == (int)Phase.TypePhase.Tableau)
             {
                 LabelTableau.Visibility = Visibility.Visible;
                 GridTableau.Visibility   = Visibility.Visible;

@@ -516,7 +516,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Judokas
                 {
                     var setStruct = new OutilsInscription.SetInscriptionStruct(judoka);
                     setStruct.serie = new_val;
-                    setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC);
+                    setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC, true);
                 }
                 DialogControleur.DC.Update_Judoka(new List<Judoka>() { setjudoka }, this);
             }
@@ -556,7 +556,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Judokas
                 {
                     var setStruct = new OutilsInscription.SetInscriptionStruct(judoka);
                     setStruct.serie2 = new_val;
-                    setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC);
+                    setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC, true);
                 }
                 DialogControleur.DC.Update_Judoka(new List<Judoka>() { setjudoka }, this);
             }
@@ -600,7 +600,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Judokas
                 {
                     var setStruct = new OutilsInscription.SetInscriptionStruct(judoka);
                     setStruct.poids = new_val;
-                    setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC);
+                    setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC, true);
                 }
                 DialogControleur.DC.Update_Judoka(new List<Judoka>() { setjudoka }, this);
             }
@@ -721,7 +721,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Judokas
             {
                 var setStruct = new OutilsInscription.SetInscriptionStruct(judoka);
                 setStruct.present = (sender as CheckBox).IsChecked.Value;
-                setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC);
+                setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC, true);
             }
             DialogControleur.DC.Update_Judoka(new List<Judoka>() { setjudoka }, this);
         }
@@ -750,7 +750,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Judokas
             {
                 var setStruct = new OutilsInscription.SetInscriptionStruct(judoka);
                 setStruct.grade = ceinture.id;
-                setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC);
+                setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC, true);
             }
             DialogControleur.DC.Update_Judoka(new List<Judoka>() { setjudoka }, this);
             // The combo is reset to the grade actually stored on the returned record.
@@ -784,7 +784,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Judokas
             {
                 var setStruct = new OutilsInscription.SetInscriptionStruct(judoka);
                 setStruct.observation = idObservation;
-                setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC);
+                setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC, true);
             }
             DialogControleur.DC.Update_Judoka(new List<Judoka>() { setjudoka }, this);
         }

@@ -276,7 +276,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage
                         List<Judoka> JToCheck = context.Judoka.Where(j => judokaIds.Contains(j.id)).ToList();
                         if( JToCheck.Count > 0)
                         {
-                            DialogControleur.DC.Update_Judoka(JToCheck);
+                            DialogControleur.DC.Update_Judoka(JToCheck, this);
                         }
                     }
                 }

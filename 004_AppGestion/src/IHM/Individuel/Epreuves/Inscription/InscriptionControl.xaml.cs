@@ -657,7 +657,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Inscription
             {
                 OutilsInscription.SetInscriptionStruct m_param = new OutilsInscription.SetInscriptionStruct(j);
                 m_param.serie = hasVal;
-                jud = OutilsInscription.SetInscription(j, m_param, this, DC);
+                jud = OutilsInscription.SetInscription(j, m_param, this, DC, true);
             }
             DialogControleur.DC.Update_Judoka(new List<Judoka>() { jud }, this);
         }
@@ -688,7 +688,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Inscription
             {
                 OutilsInscription.SetInscriptionStruct m_param = new OutilsInscription.SetInscriptionStruct(j);
                 m_param.serie2 = hasVal;
-                jud = OutilsInscription.SetInscription(j, m_param, this, DC);
+                jud = OutilsInscription.SetInscription(j, m_param, this, DC, true);
             }
             DialogControleur.DC.Update_Judoka(new List<Judoka>() { jud }, this);
         }
@@ -716,7 +716,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Inscription
             {
                 OutilsInscription.SetInscriptionStruct m_param = new OutilsInscription.SetInscriptionStruct(j);
                 m_param.grade = newCeinture.id;
-                judoka = OutilsInscription.SetInscription(j, m_param, this, DC);
+                judoka = OutilsInscription.SetInscription(j, m_param, this, DC, true);
             }
             DialogControleur.DC.Update_Judoka(new List<Judoka>() { judoka }, this);
 
@@ -763,7 +763,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Inscription
                 OutilsInscription.SetInscriptionStruct m_param = new OutilsInscription.SetInscriptionStruct(j);
                 m_param.epreuve = _epreuve;
                 m_param.poids = (decimal)hasVal;
-                jud = OutilsInscription.SetInscription(j, m_param, this, DC);
+                jud = OutilsInscription.SetInscription(j, m_param, this, DC, true);
             }
             DialogControleur.DC.Update_Judoka(new List<Judoka>() { jud }, this);
         }
@@ -806,7 +806,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Inscription
                 OutilsInscription.SetInscriptionStruct m_param = new OutilsInscription.SetInscriptionStruct(j);
                 m_param.epreuve = _epreuve;
                 m_param.present = (sender as CheckBox).IsChecked.Value;
-                judoka = OutilsInscription.SetInscription(j, m_param, this, DC);
+                judoka = OutilsInscription.SetInscription(j, m_param, this, DC, true);
             }
 
             DialogControleur.DC.Update_Judoka(new List<Judoka>() { judoka }, this);
@@ -833,7 +833,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Inscription
             {
                 OutilsInscription.SetInscriptionStruct m_param = new OutilsInscription.SetInscriptionStruct(j);
                 m_param.observation = hasVal;
-                jud = OutilsInscription.SetInscription(j, m_param, this, DC);
+                jud = OutilsInscription.SetInscription(j, m_param, this, DC, true);
             }
             DialogControleur.DC.Update_Judoka(new List<Judoka>() { jud }, this);
         }
