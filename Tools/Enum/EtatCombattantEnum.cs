@@ -19,7 +19,6 @@ namespace Tools.Enum
         LIBRE = Normal,
         POSITION_DEBOUT = Normal,
         SHIDO = Normal,
-        Blesse = Normal,
         Seiryu = Normal,
         WazaAri = Normal,
 
@@ -45,8 +44,8 @@ namespace Tools.Enum
         Malade = Medical,
         Matte = Medical,
         BLESSE = Medical,
+        Blesse = Medical,
         Blessure = Medical,
-        Disqualifie = Medical,
         Nonpresent = Medical,
 
         /// <summary>H : hors combat</summary>
@@ -73,6 +72,8 @@ namespace Tools.Enum
         Vainqueur = 7,
         Gagnant = Vainqueur,
         E7Disqualifiee = Vainqueur,
+        // Score (003) le compare comme GestionCombat compare E7Disqualifiee : pas d'ippon à l'adversaire
+        Disqualifie = Vainqueur,
         VAINQUEUR = Vainqueur,
         FICTIF = Vainqueur,
         EnAttente = Vainqueur,
@@ -95,8 +96,9 @@ namespace Tools.Enum
     public enum EtatCombatEnum
     {
         PREPARATION,
-        Absent = PREPARATION,
         NORMAL,
         GoldenScore = NORMAL,
+        // seul état du Score de 003 : l'égalité en golden score y est proposée
+        Absent = NORMAL,
     }
 }
