@@ -516,7 +516,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Judokas
                 {
                     var setStruct = new OutilsInscription.SetInscriptionStruct(judoka);
                     setStruct.serie = new_val;
-                    setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC);
+                    setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC, true);
                 }
                 DialogControleur.DC.Update_Judoka(new List<Judoka>() { setjudoka }, this);
             }
@@ -556,7 +556,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Judokas
                 {
                     var setStruct = new OutilsInscription.SetInscriptionStruct(judoka);
                     setStruct.serie2 = new_val;
-                    setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC);
+                    setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC, true);
                 }
                 DialogControleur.DC.Update_Judoka(new List<Judoka>() { setjudoka }, this);
             }
@@ -600,12 +600,24 @@ namespace AppGestion.IHM.Individuel.Accueil.Judokas
                 {
                     var setStruct = new OutilsInscription.SetInscriptionStruct(judoka);
                     setStruct.poids = new_val;
-                    setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC);
+                    setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC, true);
                 }
                 DialogControleur.DC.Update_Judoka(new List<Judoka>() { setjudoka }, this);
             }
         }
 
+
+        /// <summary>
+        /// Haut/Bas/Entrée dans une cellule de saisie : le focus passe à la ligne voisine.
+        /// </summary>
+        private void Nav_KeyUp(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Up || e.Key == Key.Down || e.Key == Key.Enter)
+            {
+                (sender as UIElement).MoveFocus(new TraversalRequest(e.Key == Key.Up ? FocusNavigationDirection.Up : FocusNavigationDirection.Down));
+                e.Handled = true;
+            }
+        }
 
         private void Poids_GotFocus_1(object sender, RoutedEventArgs e)
         {
@@ -709,7 +721,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Judokas
             {
                 var setStruct = new OutilsInscription.SetInscriptionStruct(judoka);
                 setStruct.present = (sender as CheckBox).IsChecked.Value;
-                setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC);
+                setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC, true);
             }
             DialogControleur.DC.Update_Judoka(new List<Judoka>() { setjudoka }, this);
         }
@@ -738,7 +750,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Judokas
             {
                 var setStruct = new OutilsInscription.SetInscriptionStruct(judoka);
                 setStruct.grade = ceinture.id;
-                setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC);
+                setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC, true);
             }
             DialogControleur.DC.Update_Judoka(new List<Judoka>() { setjudoka }, this);
             // The combo is reset to the grade actually stored on the returned record.
@@ -772,7 +784,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Judokas
             {
                 var setStruct = new OutilsInscription.SetInscriptionStruct(judoka);
                 setStruct.observation = idObservation;
-                setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC);
+                setjudoka = OutilsInscription.SetInscription(judoka, setStruct, this, DC, true);
             }
             DialogControleur.DC.Update_Judoka(new List<Judoka>() { setjudoka }, this);
         }

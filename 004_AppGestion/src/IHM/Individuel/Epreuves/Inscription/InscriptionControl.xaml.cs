@@ -102,7 +102,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Inscription
             startStopRechercheBinding.Executed += CommandBinding_StartStopRecherche;
             this.CommandBindings.Add(startStopRechercheBinding);
 
-            this.InputBindings.Add(new KeyBinding(Command.StartStopRecherche, Key.Enter));
+            this.InputBindings.Add(new KeyBinding(Command.StartStopRecherche, Key.Enter, ModifierKeys.None));
         }
         #endregion
 
@@ -657,7 +657,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Inscription
             {
                 OutilsInscription.SetInscriptionStruct m_param = new OutilsInscription.SetInscriptionStruct(j);
                 m_param.serie = hasVal;
-                jud = OutilsInscription.SetInscription(j, m_param, this, DC);
+                jud = OutilsInscription.SetInscription(j, m_param, this, DC, true);
             }
             DialogControleur.DC.Update_Judoka(new List<Judoka>() { jud }, this);
         }
@@ -688,7 +688,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Inscription
             {
                 OutilsInscription.SetInscriptionStruct m_param = new OutilsInscription.SetInscriptionStruct(j);
                 m_param.serie2 = hasVal;
-                jud = OutilsInscription.SetInscription(j, m_param, this, DC);
+                jud = OutilsInscription.SetInscription(j, m_param, this, DC, true);
             }
             DialogControleur.DC.Update_Judoka(new List<Judoka>() { jud }, this);
         }
@@ -716,7 +716,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Inscription
             {
                 OutilsInscription.SetInscriptionStruct m_param = new OutilsInscription.SetInscriptionStruct(j);
                 m_param.grade = newCeinture.id;
-                judoka = OutilsInscription.SetInscription(j, m_param, this, DC);
+                judoka = OutilsInscription.SetInscription(j, m_param, this, DC, true);
             }
             DialogControleur.DC.Update_Judoka(new List<Judoka>() { judoka }, this);
 
@@ -763,12 +763,24 @@ namespace AppGestion.IHM.Individuel.Epreuves.Inscription
                 OutilsInscription.SetInscriptionStruct m_param = new OutilsInscription.SetInscriptionStruct(j);
                 m_param.epreuve = _epreuve;
                 m_param.poids = (decimal)hasVal;
-                jud = OutilsInscription.SetInscription(j, m_param, this, DC);
+                jud = OutilsInscription.SetInscription(j, m_param, this, DC, true);
             }
             DialogControleur.DC.Update_Judoka(new List<Judoka>() { jud }, this);
         }
 
 
+
+        /// <summary>
+        /// Haut/Bas/Entrée dans une cellule de saisie : le focus passe à la ligne voisine.
+        /// </summary>
+        private void Nav_KeyUp(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Up || e.Key == Key.Down || e.Key == Key.Enter)
+            {
+                (sender as UIElement).MoveFocus(new TraversalRequest(e.Key == Key.Up ? FocusNavigationDirection.Up : FocusNavigationDirection.Down));
+                e.Handled = true;
+            }
+        }
 
         private void Poids_GotFocus_1(object sender, RoutedEventArgs e)
         {
@@ -794,7 +806,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Inscription
                 OutilsInscription.SetInscriptionStruct m_param = new OutilsInscription.SetInscriptionStruct(j);
                 m_param.epreuve = _epreuve;
                 m_param.present = (sender as CheckBox).IsChecked.Value;
-                judoka = OutilsInscription.SetInscription(j, m_param, this, DC);
+                judoka = OutilsInscription.SetInscription(j, m_param, this, DC, true);
             }
 
             DialogControleur.DC.Update_Judoka(new List<Judoka>() { judoka }, this);
@@ -821,7 +833,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Inscription
             {
                 OutilsInscription.SetInscriptionStruct m_param = new OutilsInscription.SetInscriptionStruct(j);
                 m_param.observation = hasVal;
-                jud = OutilsInscription.SetInscription(j, m_param, this, DC);
+                jud = OutilsInscription.SetInscription(j, m_param, this, DC, true);
             }
             DialogControleur.DC.Update_Judoka(new List<Judoka>() { jud }, this);
         }
