@@ -4,7 +4,7 @@ namespace AppGestion.IHM.Equipes.Accueil
     /// Home page: one transition panel showing the events list, judokas list, settings or export,
     /// with a pair of buttons per section.
     /// </summary>
-    public class PageAccueil : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector
+    public partial class PageAccueil : System.Windows.Controls.UserControl
     {
         // Fields
         private AppGestion.IHM.Equipes.Accueil.Epreuves.ListeEpreuves _listEpreuves = null;
@@ -15,18 +15,6 @@ namespace AppGestion.IHM.Equipes.Accueil
         private AppGestion.IHM.Equipes.Accueil.Judokas.ListeJudoka _listJudokas = null;
         private AppGestion.IHM.Equipes.Accueil.Parametrage.ParametrageControl _parametrage = null;
         private AppGestion.IHM.Equipes.Accueil.Export.ExportControl _export = null;
-
-        internal System.Windows.Controls.Button ButEpreuve1;
-        internal System.Windows.Controls.Button ButEpreuve2;
-        internal System.Windows.Controls.Button ButJudoKa1;
-        internal System.Windows.Controls.Button ButJudoKa2;
-        internal System.Windows.Controls.Button ButtonParametre1;
-        internal System.Windows.Controls.Button ButtonParametre2;
-        internal System.Windows.Controls.Button ButtonXml1;
-        internal System.Windows.Controls.Button ButtonXml2;
-        internal Telerik.Windows.Controls.RadTransitionControl TransitionPanel;
-
-        private bool _contentLoaded;
 
         // Properties
         public AppGestion.IHM.Equipes.Accueil.Epreuves.ListeEpreuves ListeEpreuves => _listEpreuves;
@@ -126,64 +114,6 @@ namespace AppGestion.IHM.Equipes.Accueil
             this.ButtonParametre1.Visibility = ((button == 5) ? (System.Windows.Visibility.Collapsed) : (System.Windows.Visibility.Visible));
             this.ButtonXml2.Visibility = (visibility4);
             this.ButtonXml1.Visibility = ((button == 6) ? (System.Windows.Visibility.Collapsed) : (System.Windows.Visibility.Visible));
-        }
-
-        [System.Diagnostics.DebuggerNonUserCode, System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocator = new System.Uri("/AppGestion;component/ihm/equipes/accueil/pageaccueil.xaml", System.UriKind.Relative);
-            System.Windows.Application.LoadComponent(this, resourceLocator);
-        }
-
-        [System.Diagnostics.DebuggerNonUserCode, System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0"), System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    this.ButEpreuve1 = (target as System.Windows.Controls.Button);
-                    this.ButEpreuve1.Click += new System.Windows.RoutedEventHandler(ButEpreuve_Click_1);
-                    break;
-                case 2:
-                    this.ButEpreuve2 = (target as System.Windows.Controls.Button);
-                    this.ButEpreuve2.Click += new System.Windows.RoutedEventHandler(ButEpreuve_Click_1);
-                    break;
-                case 3:
-                    this.ButJudoKa1 = (target as System.Windows.Controls.Button);
-                    this.ButJudoKa1.Click += new System.Windows.RoutedEventHandler(ButJudoKa1_Click_1);
-                    break;
-                case 4:
-                    this.ButJudoKa2 = (target as System.Windows.Controls.Button);
-                    this.ButJudoKa2.Click += new System.Windows.RoutedEventHandler(ButJudoKa1_Click_1);
-                    break;
-                case 5:
-                    this.ButtonParametre1 = (target as System.Windows.Controls.Button);
-                    this.ButtonParametre1.Click += new System.Windows.RoutedEventHandler(ButtonParametre1_Click_1);
-                    break;
-                case 6:
-                    this.ButtonParametre2 = (target as System.Windows.Controls.Button);
-                    this.ButtonParametre2.Click += new System.Windows.RoutedEventHandler(ButtonParametre1_Click_1);
-                    break;
-                case 7:
-                    this.ButtonXml1 = (target as System.Windows.Controls.Button);
-                    this.ButtonXml1.Click += new System.Windows.RoutedEventHandler(ButtonXml_Click_1);
-                    break;
-                case 8:
-                    this.ButtonXml2 = (target as System.Windows.Controls.Button);
-                    this.ButtonXml2.Click += new System.Windows.RoutedEventHandler(ButtonXml_Click_1);
-                    break;
-                case 9:
-                    this.TransitionPanel = (target as Telerik.Windows.Controls.RadTransitionControl);
-                    break;
-                default:
-                    this._contentLoaded = true;
-                    break;
-            }
         }
     }
 }

@@ -17,6 +17,7 @@ using AppGestion.IHM.Common;
 using AppGestion.IHM.Equipes.Accueil.Epreuves;
 using AppGestion.IHM.Tools;
 using AppGestion.noyau;
+using AppGestion.noyau.LectureFile;
 using AppGestion.noyau.model;
 using AppGestion.noyau.Tools;
 using static AppGestion.noyau.Tools.OutilsInscription;
@@ -604,6 +605,19 @@ namespace AppGestion.IHM.Equipes.Accueil.Judokas
             }
         }
 
+        /// <summary>
+        /// Flèches haut et bas, ou Entrée : passe à la même cellule de la ligne voisine ; la cellule
+        /// quittée s'enregistre en perdant le focus.
+        /// </summary>
+        private void Nav_KeyUp(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Up || e.Key == Key.Down || e.Key == Key.Enter)
+            {
+                (sender as UIElement).MoveFocus(new TraversalRequest(e.Key == Key.Up ? FocusNavigationDirection.Up : FocusNavigationDirection.Down));
+                e.Handled = true;
+            }
+        }
+
         private void Poids_GotFocus_1(object sender, RoutedEventArgs e)
         {
             if (sender is TextBox)
@@ -1078,8 +1092,31 @@ namespace AppGestion.IHM.Equipes.Accueil.Judokas
             }
         }
 
+        /// <summary>
+        /// Lecture des équipes du fichier (tâche de fond), puis mise à jour des listes sur le thread de l'IHM
+        /// </summary>
         private void ImportWork(object s, DoWorkEventArgs args)
         {
+            DialogControleur.DC.MI_In(true, "Chargement ...");
+            string file = (args.Argument as object[])?.FirstOrDefault() as string;
+            ICollection<Judoka> judokas = new List<Judoka>();
+            using (JudoEntities DC = new JudoEntities(DialogControleur.DC.ChaineConnexion))
+            {
+                try
+                {
+                    List<int> ids = LectureXML_Equipe.LectureEquipes(file, DialogControleur.DC.competition, DC, DialogControleur.DC.MI_Dert).Select(o => o.id).ToList();
+                    judokas = DC.Judoka.Where(o => ids.Contains(o.equipe)).ToList();
+                }
+                catch (Exception ex)
+                {
+                    LogTools.Log(ex, LogTools.Level.ERROR);
+                }
+            }
+
+            OutilsTools.ExecOnUiThread(Application.Current, () =>
+            {
+                DialogControleur.DC.Update_Judoka(judokas, this);
+            }, DispatcherPriority.Background);
         }
 
         private void ImportCompleted(object s, RunWorkerCompletedEventArgs args)

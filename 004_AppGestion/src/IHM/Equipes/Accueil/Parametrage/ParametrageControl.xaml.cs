@@ -4,7 +4,7 @@ namespace AppGestion.IHM.Equipes.Accueil.Parametrage
     /// Settings page whose tabs swap one transition panel between seven views created once in the
     /// constructor.
     /// </summary>
-    public class ParametrageControl : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector
+    public partial class ParametrageControl : System.Windows.Controls.UserControl
     {
         // Fields
         private ParametrageGeneral _general = null;
@@ -14,11 +14,6 @@ namespace AppGestion.IHM.Equipes.Accueil.Parametrage
         private AppGestion.IHM.Equipes.Accueil.Parametrage.Commissaires.ListeCommissaires _commissaire = null;
         private AppGestion.IHM.Equipes.Accueil.Parametrage.Arbitres.ListeArbitres _arbitre = null;
         private AppGestion.IHM.Equipes.Accueil.Parametrage.Delegues.ListeDelegues _delegues = null;
-
-        internal Telerik.Windows.Controls.RadTabControl RadTab1;
-        internal Telerik.Windows.Controls.RadTransitionControl TransitionPanel;
-
-        private bool _contentLoaded;
 
         // Constructor
         public ParametrageControl()
@@ -63,36 +58,6 @@ namespace AppGestion.IHM.Equipes.Accueil.Parametrage
                     break;
                 case 6:
                     this.TransitionPanel.Content = (_temps);
-                    break;
-            }
-        }
-
-        [System.Diagnostics.DebuggerNonUserCode, System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocator = new System.Uri("/AppGestion;component/ihm/equipes/accueil/parametrage/parametragecontrol.xaml", System.UriKind.Relative);
-            System.Windows.Application.LoadComponent(this, resourceLocator);
-        }
-
-        [System.Diagnostics.DebuggerNonUserCode, System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0"), System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    this.RadTab1 = (target as Telerik.Windows.Controls.RadTabControl);
-                    this.RadTab1.SelectionChanged += new Telerik.Windows.Controls.RadSelectionChangedEventHandler(RadTab1_SelectionChanged_1);
-                    break;
-                case 2:
-                    this.TransitionPanel = (target as Telerik.Windows.Controls.RadTransitionControl);
-                    break;
-                default:
-                    this._contentLoaded = true;
                     break;
             }
         }

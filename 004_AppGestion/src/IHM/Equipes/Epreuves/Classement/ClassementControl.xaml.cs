@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using AppGestion.Controles;
 using AppGestion.IHM.Tools;
-using AppGestion.IHM.Tools.Programmation;
 using AppGestion.noyau.model;
 using AppGestion.noyau.Struct;
 using AppGestion.noyau.Tools;

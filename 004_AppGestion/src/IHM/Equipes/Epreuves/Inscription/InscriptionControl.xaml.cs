@@ -744,6 +744,19 @@ namespace AppGestion.IHM.Equipes.Epreuves.Inscription
             }
         }
 
+        /// <summary>
+        /// Flèches haut et bas, ou Entrée : passe à la même cellule de la ligne voisine ; la cellule
+        /// quittée s'enregistre en perdant le focus.
+        /// </summary>
+        private void Nav_KeyUp(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Up || e.Key == Key.Down || e.Key == Key.Enter)
+            {
+                (sender as UIElement).MoveFocus(new TraversalRequest(e.Key == Key.Up ? FocusNavigationDirection.Up : FocusNavigationDirection.Down));
+                e.Handled = true;
+            }
+        }
+
         private void Poids_GotFocus_1(object sender, RoutedEventArgs e)
         {
             if (!(sender is TextBox))

@@ -6,7 +6,6 @@ using Tools.Outils;
 using Telerik.Windows.Data;
 using System.Windows.Input;
 using Telerik.Windows.Controls.GridView;
-using AppGestion.noyau.Controles;
 using System.Windows.Documents;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -4,7 +4,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Animation.Inscription
     /// Lists the teams entered in one team event as tiles in a grid sized to the animation window;
     /// Update rebuilds the tiles in place so existing items keep their identity.
     /// </summary>
-    public class AnimationInscription : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class AnimationInscription : System.Windows.Controls.UserControl
     {
         // Fields
         private System.Collections.ObjectModel.ObservableCollection<AppGestion.IHM.Tools.Animation.InscriptionStruct> _participants = new System.Collections.ObjectModel.ObservableCollection<AppGestion.IHM.Tools.Animation.InscriptionStruct>();
@@ -15,11 +15,6 @@ namespace AppGestion.IHM.Equipes.Epreuves.Animation.Inscription
         private System.Collections.Generic.List<AppGestion.IHM.Tools.Animation.InscriptionStruct> _les_participants = new System.Collections.Generic.List<AppGestion.IHM.Tools.Animation.InscriptionStruct>();
         private AppGestion.noyau.model.vue_epreuve_equipe _epreuve;
         private System.Windows.Controls.Primitives.UniformGrid _item_panel;
-
-        internal System.Windows.Controls.TextBlock Title;
-        internal System.Windows.Controls.ItemsControl ListParticipant;
-
-        private bool _contentLoaded;
 
         // Constructor
         public AnimationInscription(AppGestion.noyau.model.vue_epreuve_equipe epreuve)
@@ -182,44 +177,6 @@ namespace AppGestion.IHM.Equipes.Epreuves.Animation.Inscription
 
         private void Border_Loaded(object sender, System.Windows.RoutedEventArgs e)
         {
-        }
-
-        [System.Diagnostics.DebuggerNonUserCode, System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            System.Uri resourceLocator = new System.Uri("/AppGestion;component/ihm/equipes/epreuves/animation/inscription/animationinscription.xaml", System.UriKind.Relative);
-            System.Windows.Application.LoadComponent(this, resourceLocator);
-        }
-
-        [System.Diagnostics.DebuggerNonUserCode, System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0"), System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    this.Title = (target as System.Windows.Controls.TextBlock);
-                    break;
-                case 2:
-                    this.ListParticipant = (target as System.Windows.Controls.ItemsControl);
-                    break;
-                default:
-                    this._contentLoaded = true;
-                    break;
-            }
-        }
-
-        [System.Diagnostics.DebuggerNonUserCode, System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0"), System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IStyleConnector.Connect(int connectionId, object target)
-        {
-            if (connectionId == 3)
-            {
-                (target as System.Windows.Controls.Primitives.UniformGrid).Loaded += new System.Windows.RoutedEventHandler(UniformGrid1_Loaded);
-            }
         }
     }
 }

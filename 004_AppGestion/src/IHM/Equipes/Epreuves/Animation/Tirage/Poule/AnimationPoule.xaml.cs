@@ -136,7 +136,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Animation.Tirage.Poule
                     double x3 = (Xdecalage - XOrigin)/(viewbox.ActualWidth/AppGestion.IHM.Equipes.Epreuves.Animation.Tirage.Poule.AnimationPoule._width_combat); 
 
                     DoubleAnimationUsingKeyFrames animationx = new DoubleAnimationUsingKeyFrames();
-                    Storyboard.SetTargetName(animationx, canvasTranslate.Name);
+                    Storyboard.SetTargetName(animationx, "canvasTranslate");
                     Storyboard.SetTargetProperty(animationx, new PropertyPath("X"));
                     animationx.KeyFrames.Add(new LinearDoubleKeyFrame() { Value = x1, KeyTime = KeyTime.FromTimeSpan(AnimationTirage.t0) });
                     animationx.KeyFrames.Add(new LinearDoubleKeyFrame() { Value = x1, KeyTime = KeyTime.FromTimeSpan(AnimationTirage.t1) });
@@ -151,7 +151,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Animation.Tirage.Poule
                double y3 = (Ydecalage - YOrigin) / (viewbox.ActualWidth / AppGestion.IHM.Equipes.Epreuves.Animation.Tirage.Poule.AnimationPoule._width_combat); 
 
                DoubleAnimationUsingKeyFrames animationy = new DoubleAnimationUsingKeyFrames();
-               Storyboard.SetTargetName(animationy, canvasTranslate.Name);
+               Storyboard.SetTargetName(animationy, "canvasTranslate");
                Storyboard.SetTargetProperty(animationy, new PropertyPath("Y"));
                animationy.KeyFrames.Add(new LinearDoubleKeyFrame() { Value = y1, KeyTime = KeyTime.FromTimeSpan(AnimationTirage.t0) });
                animationy.KeyFrames.Add(new LinearDoubleKeyFrame() { Value = y2, KeyTime = KeyTime.FromTimeSpan(AnimationTirage.t1) });
@@ -161,7 +161,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Animation.Tirage.Poule
           }
            double scaleorigine = canvasScale.ScaleX;
            DoubleAnimationUsingKeyFrames animationscale = new DoubleAnimationUsingKeyFrames();
-           Storyboard.SetTargetName(animationscale, canvasScale.Name);
+           Storyboard.SetTargetName(animationscale, "canvasScale");
            Storyboard.SetTargetProperty(animationscale, new PropertyPath("(ScaleTransform.ScaleX)"));
            animationscale.KeyFrames.Add(new LinearDoubleKeyFrame() { Value = 0, KeyTime = KeyTime.FromTimeSpan(AnimationTirage.t0) });
            // Integer division: max 3 gives a scale of 4, not 4.5.
@@ -171,7 +171,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Animation.Tirage.Poule
            sb.Children.Add(animationscale);
 
            DoubleAnimationUsingKeyFrames animationscaley = new DoubleAnimationUsingKeyFrames();
-           Storyboard.SetTargetName(animationscaley, canvasScale.Name);
+           Storyboard.SetTargetName(animationscaley, "canvasScale");
            Storyboard.SetTargetProperty(animationscaley, new PropertyPath("(ScaleTransform.ScaleY)"));
            animationscaley.KeyFrames.Add(new LinearDoubleKeyFrame() { Value = 0, KeyTime = KeyTime.FromTimeSpan(AnimationTirage.t0) });
            animationscaley.KeyFrames.Add(new LinearDoubleKeyFrame() { Value = (3 * _max) / 2, KeyTime = KeyTime.FromTimeSpan(AnimationTirage.t1) });
