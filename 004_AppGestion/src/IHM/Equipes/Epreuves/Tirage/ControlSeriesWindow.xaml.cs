@@ -2,6 +2,8 @@ using System.Windows;
 using System.Windows.Controls;
 using Telerik.Windows.Controls;
 using AppGestion.noyau.model;
+using AppGestion.noyau.Tools;
+using static AppGestion.noyau.Tools.OutilsInscription;
 using Tools.Outils;
 using Telerik.Windows.Data;
 using System.Windows.Input;
@@ -285,7 +287,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage
                     list.Add(rj);
                 }
             }
-            Controles.DialogControleur.DC.Update_Judoka(list);
+            Controles.DialogControleur.DC.Update_Judoka(list, null);
 
             // Re-querying may move the team between grids, for example to the lower grid when the
             // seed is set to 0. If the first grid becomes empty, the dialog skips ahead to the
@@ -353,7 +355,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage
                     list.Add(rj);
                 }
             }
-            Controles.DialogControleur.DC.Update_Judoka(list);
+            Controles.DialogControleur.DC.Update_Judoka(list, null);
 
             InitControls();
         }
@@ -384,7 +386,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage
                 SetInscriptionStruct struct1 = new SetInscriptionStruct(j) { observation = obs };
                  rj = OutilsInscription.SetInscription(j, struct1, null, db, true, true);
             }
-            Controles.DialogControleur.DC.Update_Judoka(new List<Judoka>() { rj });
+            Controles.DialogControleur.DC.Update_Judoka(new List<Judoka>() { rj }, null);
 
             InitControls();
         }

@@ -49,7 +49,7 @@ namespace AppGestion.IHM.Equipes.Accueil.Parametrage.Arbitres
 
             // Return fires the same start/stop command as the search button, so a scanner that
             // ends its input with Return triggers a search.
-            this.InputBindings.Add(new KeyBinding(Command.StartStopRecherche, Key.Return));
+            this.InputBindings.Add(new KeyBinding(Command.StartStopRecherche, Key.Return, ModifierKeys.None));
 
             InitialisationControl();
 
