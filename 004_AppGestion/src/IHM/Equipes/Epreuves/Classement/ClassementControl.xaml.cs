@@ -11,6 +11,7 @@ using AppGestion.noyau.Struct;
 using AppGestion.noyau.Tools;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Data;
+using Tools.Enum;
 
 namespace AppGestion.IHM.Equipes.Epreuves.Classement
 {
@@ -33,7 +34,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Classement
 
         public void InitialisationControl()
         {
-            if (_phase.typePhase == (int)PhaseStruct.Typephase.TABLEAU)
+            if (_phase.typePhase == (int)TypePhaseEnum.TABLEAU)
             {
                 column_points.IsVisible = false;
                 column_victoires_ind.IsVisible = false;
@@ -60,7 +61,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Classement
             column_score.IsVisible = false;
             // Bonus ippon, penalties and score are shown only for pool phases of a ProLeague
             // competition.
-            if ( DialogControleur.DC.competition.IsProLeague() && _phase.typePhase == (int)PhaseStruct.Typephase.POULE )
+            if ( DialogControleur.DC.competition.IsProLeague() && _phase.typePhase == (int)TypePhaseEnum.POULE )
 			{
                 column_bonus_ippon.IsVisible = true;
                 column_penalites.IsVisible = true;
@@ -93,7 +94,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Classement
                     ButValiderResult.Visibility = Visibility.Collapsed;
                     RadGridViewPoule.Columns[0].IsVisible = false;
                 }
-                else if (_phase.suivant != 0 && _phase.typePhase == (int)PhaseStruct.Typephase.POULE)
+                else if (_phase.suivant != 0 && _phase.typePhase == (int)TypePhaseEnum.POULE)
 				{
                     // Preselection goes through SelectedItems, so it raises SelectionChanged and
                     // fills _qualifies exactly as a manual tick would.
@@ -102,7 +103,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Classement
                         RadGridViewPoule.SelectedItems.Add(o);
                     }
                 }
-                else if (_phase.suivant != 0 && _phase.typePhase == (int)PhaseStruct.Typephase.TABLEAU)
+                else if (_phase.suivant != 0 && _phase.typePhase == (int)TypePhaseEnum.TABLEAU)
 				{
                     foreach (QualifieStruct o in OutilsClassement.GetQualifieTableau(listParticipant, _phase))
                     {
@@ -136,7 +137,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Classement
                 nextPhase.nbJudoka = _qualifies.Count;
                 // Putting the next phase into TIRAGE with the qualified count, for example 8
                 // ticked teams giving nbJudoka 8, prepares it for its draw.
-                nextPhase.etat = (int)PhaseStruct.Etatphase.TIRAGE;
+                nextPhase.etat = (int)PhaseStatutEnum.INSCRIPTION;
                 judoEntities.SaveChanges();
 
                 var ep = judoEntities.vue_epreuve_equipe
@@ -172,7 +173,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Classement
         private void Export_Click(object sender, RoutedEventArgs e)
         {
             vue_epreuve_equipe epr = DialogControleur.DC.vepreuves_equipe.FirstOrDefault(o => o.id == _phase.epreuve);
-            var fen = new ExportControl((int)ListeExports.CLASSEMENT_EPREUVE);
+            var fen = new ExportControl(3);
             {
                 fen.Epreuve = epr;
                 fen.Phase = _phase;
@@ -190,7 +191,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Classement
         private void PrintButton_Click(object sender, RoutedEventArgs e)
         {
             vue_epreuve_equipe epr = DialogControleur.DC.vepreuves_equipe.FirstOrDefault(o => o.id == _phase.epreuve);
-            var fen = new ExportControl((int)ListeExports.CLASSEMENT_EPREUVE);
+            var fen = new ExportControl(3);
             {
                 fen.Epreuve = epr;
                 fen.Phase = _phase;
