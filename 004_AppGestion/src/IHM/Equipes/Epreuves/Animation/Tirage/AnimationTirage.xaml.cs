@@ -29,17 +29,16 @@ namespace AppGestion.IHM.Equipes.Epreuves.Animation.Tirage
         private List<KeyValuePair<IAnimationTirage, TirageParticipantStruct>> _sequence = new List<KeyValuePair<IAnimationTirage, TirageParticipantStruct>>();
         private int _index = 0;
 
+        private int _duree = -1;
+
         /// <summary>
-        /// duree : secondes par équipe (3 par défaut)
+        /// duree : durée totale en secondes, partagée entre les équipes ; 0 ou moins : 3 s par équipe
         /// </summary>
         public AnimationTirage(Phase phase, int duree)
         {
             InitializeComponent();
             _phase = phase;
-            double d = duree > 0 ? duree : 3;
-            t1 = TimeSpan.FromSeconds(d / 3);
-            t2 = TimeSpan.FromSeconds(2 * d / 3);
-            t3 = TimeSpan.FromSeconds(d);
+            _duree = duree;
         }
 
         public void Draw(JudoEntities DC)
@@ -68,18 +67,19 @@ namespace AppGestion.IHM.Equipes.Epreuves.Animation.Tirage
             }
             else
             {
-                int total = 4;
+                int total = 2;
                 while (total < participants.Max(o => o.position))
                     total *= 2;
-                int nbtab = Math.Min(4, total / 2);
-                quart = total / nbtab;
+                // Un quart montre 8 combats : 2 équipes chacun sous 64 places, 4 au-delà
+                quart = total < 64 ? 16 : 32;
+                int nbtab = (total + quart - 1) / quart;
                 AnimationTableauQuart.positions_total = total;
-                AnimationTableauQuart.nbcontrol_total = Math.Max(1, quart / (total < 64 ? 2 : 4));
+                AnimationTableauQuart.nbcontrol_total = nbtab;
                 for (int tab = 1; tab <= nbtab; tab++)
                 {
                     AnimationTableauQuart anim = new AnimationTableauQuart(tab);
                     anim.Participant = new System.Collections.ObjectModel.ObservableCollection<TirageParticipantStruct>(
-                        Enumerable.Range((tab - 1) * quart + 1, quart).Select(pos => new TirageParticipantStruct { id = 0, position = pos, nom = "" }));
+                        Enumerable.Range((tab - 1) * quart + 1, Math.Min(quart, total)).Select(pos => new TirageParticipantStruct { id = 0, position = pos, nom = "" }));
                     // Tableaux impairs à gauche, pairs à droite
                     Place(anim, (tab - 1) / 2, (tab - 1) % 2);
                     panneaux[tab] = anim;
@@ -102,6 +102,11 @@ namespace AppGestion.IHM.Equipes.Epreuves.Animation.Tirage
                 int cle = _phase.typePhase == (int)TypeTableauEnum.POULE ? p.poule : (p.position - 1) / quart + 1;
                 _sequence.Add(new KeyValuePair<IAnimationTirage, TirageParticipantStruct>(panneaux[cle], s));
             }
+
+            double pas = _duree > 0 ? (double)_duree / _sequence.Count : 3;
+            t1 = TimeSpan.FromSeconds(pas / 3);
+            t2 = TimeSpan.FromSeconds(2 * pas / 3);
+            t3 = TimeSpan.FromSeconds(pas);
         }
 
         private void Place(UserControl anim, int ligne, int colonne)
