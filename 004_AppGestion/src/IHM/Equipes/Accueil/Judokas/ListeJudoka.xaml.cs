@@ -427,7 +427,7 @@ namespace AppGestion.IHM.Equipes.Accueil.Judokas
                 {
                     SetInscriptionStruct set = new SetInscriptionStruct(vjudoka);
                     set.epreuve = epreuve;                    
-                    Judoka judoka_changed = OutilsInscription.SetInscription(vjudoka, set, null, DC);
+                    Judoka judoka_changed = OutilsInscription.SetInscription(vjudoka, set, null, DC, true);
                     JudokaChanged.Add(judoka_changed);                    
                 }
             }
