@@ -11,6 +11,9 @@ using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Data;
 using Tools.Outils;
 using Tools.Windows;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
 using log4net;
 using Microsoft.Win32;
 using System;
@@ -741,6 +744,19 @@ namespace AppGestion.IHM.Equipes.Epreuves.Inscription
 
                 DialogControleur.DC.Update_Judoka(new List<Judoka>() { judoka_modifie }, this);
 
+            }
+        }
+
+        /// <summary>
+        /// Flèches haut et bas, ou Entrée : passe à la même cellule de la ligne voisine ; la cellule
+        /// quittée s'enregistre en perdant le focus.
+        /// </summary>
+        private void Nav_KeyUp(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Up || e.Key == Key.Down || e.Key == Key.Enter)
+            {
+                (sender as UIElement).MoveFocus(new TraversalRequest(e.Key == Key.Up ? FocusNavigationDirection.Up : FocusNavigationDirection.Down));
+                e.Handled = true;
             }
         }
 

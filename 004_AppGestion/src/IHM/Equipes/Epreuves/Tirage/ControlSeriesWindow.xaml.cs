@@ -2,11 +2,12 @@ using System.Windows;
 using System.Windows.Controls;
 using Telerik.Windows.Controls;
 using AppGestion.noyau.model;
+using AppGestion.noyau.Tools;
+using static AppGestion.noyau.Tools.OutilsInscription;
 using Tools.Outils;
 using Telerik.Windows.Data;
 using System.Windows.Input;
 using Telerik.Windows.Controls.GridView;
-using AppGestion.noyau.Controles;
 using System.Windows.Documents;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -286,7 +287,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage
                     list.Add(rj);
                 }
             }
-            Controles.DialogControleur.DC.Update_Judoka(list);
+            Controles.DialogControleur.DC.Update_Judoka(list, null);
 
             // Re-querying may move the team between grids, for example to the lower grid when the
             // seed is set to 0. If the first grid becomes empty, the dialog skips ahead to the
@@ -354,7 +355,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage
                     list.Add(rj);
                 }
             }
-            Controles.DialogControleur.DC.Update_Judoka(list);
+            Controles.DialogControleur.DC.Update_Judoka(list, null);
 
             InitControls();
         }
@@ -385,7 +386,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage
                 SetInscriptionStruct struct1 = new SetInscriptionStruct(j) { observation = obs };
                  rj = OutilsInscription.SetInscription(j, struct1, null, db, true, true);
             }
-            Controles.DialogControleur.DC.Update_Judoka(new List<Judoka>() { rj });
+            Controles.DialogControleur.DC.Update_Judoka(new List<Judoka>() { rj }, null);
 
             InitControls();
         }
