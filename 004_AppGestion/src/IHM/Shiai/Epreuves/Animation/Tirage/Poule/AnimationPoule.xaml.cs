@@ -145,7 +145,7 @@ namespace AppGestion.IHM.Shiai.Epreuves.Animation.Tirage.Poule
                 double oentre = (x1 - x4) / (viewbox.ActualWidth / _width);
 
                 DoubleAnimationUsingKeyFrames decalX = new DoubleAnimationUsingKeyFrames();
-                Storyboard.SetTargetName(decalX, canvasTranslate.Name);
+                Storyboard.SetTargetName(decalX, "canvasTranslate");
                 Storyboard.SetTargetProperty(decalX, new PropertyPath(TranslateTransform.XProperty));
 
                 decalX.KeyFrames.Add(
@@ -183,7 +183,7 @@ namespace AppGestion.IHM.Shiai.Epreuves.Animation.Tirage.Poule
                 double oentre = (y1 - y4) / (viewbox.ActualWidth / _width);
 
                 DoubleAnimationUsingKeyFrames decalY = new DoubleAnimationUsingKeyFrames();
-                Storyboard.SetTargetName(decalY, canvasTranslate.Name);
+                Storyboard.SetTargetName(decalY, "canvasTranslate");
                 Storyboard.SetTargetProperty(decalY, new PropertyPath(TranslateTransform.YProperty));
 
                 decalY.KeyFrames.Add(
@@ -215,7 +215,7 @@ namespace AppGestion.IHM.Shiai.Epreuves.Animation.Tirage.Poule
             }
 
             DoubleAnimationUsingKeyFrames zoomX = new DoubleAnimationUsingKeyFrames();
-            Storyboard.SetTargetName(zoomX, canvasScale.Name);
+            Storyboard.SetTargetName(zoomX, "canvasScale");
             Storyboard.SetTargetProperty(zoomX, new PropertyPath("(ScaleTransform.ScaleX)"));
 
             zoomX.KeyFrames.Add(
@@ -246,7 +246,7 @@ namespace AppGestion.IHM.Shiai.Epreuves.Animation.Tirage.Poule
             stb.Children.Add(zoomX);
 
             DoubleAnimationUsingKeyFrames zoomY = new DoubleAnimationUsingKeyFrames();
-            Storyboard.SetTargetName(zoomY, canvasScale.Name);
+            Storyboard.SetTargetName(zoomY, "canvasScale");
             Storyboard.SetTargetProperty(zoomY, new PropertyPath("(ScaleTransform.ScaleY)"));
 
             zoomY.KeyFrames.Add(
