@@ -77,7 +77,7 @@ namespace AppGestion.IHM.Shiai.Deroulement
             using (JudoEntities entitie = new JudoEntities(DialogControleur.DC.ChaineConnexion))
             {
                 _phase.CreerDecoupage(entitie, nbTapis, nbTableau, nbFinale, horaire);
-                _phase.AffectationGroupeCombat(entitie);
+                _phase.AffectationGroupeCombat(entitie, null);
             }
 
             this.DialogResult = true;

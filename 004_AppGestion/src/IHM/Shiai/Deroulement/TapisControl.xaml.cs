@@ -535,7 +535,7 @@ namespace AppGestion.IHM.Shiai.Deroulement
 			XDocument xml = null;
 			using (var context = new JudoEntities(DialogControleur.DC.ChaineConnexion))
 			{
-				xml = Common.ExportCS(context);
+				xml = Server.Communication.Common.ExportCS(context);
 			}
 			SaveFileDialog dialogue = new SaveFileDialog();
 			dialogue.DefaultExt = ".xml";

@@ -301,7 +301,7 @@ namespace AppGestion.IHM.Shiai.Epreuves
             {
                 // The export is built before the save dialog is shown, so cancelling the dialog
                 // simply discards it.
-                Resultat = Common.ExportPesee(DC);
+                Resultat = Server.Communication.Common.ExportPesee(DC);
             }
             
             var saveFileDialog = new SaveFileDialog();

@@ -535,6 +535,18 @@ namespace AppGestion.IHM.Shiai.Accueil.Judokas
         #endregion
 
         #region Utilisation - GridView
+        /// <summary>
+        /// Haut/Bas/Entrée dans une cellule de saisie : le focus passe à la ligne voisine.
+        /// </summary>
+        private void Nav_KeyUp(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Up || e.Key == Key.Down || e.Key == Key.Enter)
+            {
+                (sender as UIElement).MoveFocus(new TraversalRequest(e.Key == Key.Up ? FocusNavigationDirection.Up : FocusNavigationDirection.Down));
+                e.Handled = true;
+            }
+        }
+
         private void Points_LostFocus_1(object sender, RoutedEventArgs e)
         {
             if (!(sender is TextBox))

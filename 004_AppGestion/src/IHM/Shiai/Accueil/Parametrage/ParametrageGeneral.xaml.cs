@@ -325,4 +325,20 @@ namespace AppGestion.IHM.Shiai.Accueil.Parametrage
             CK_PayanteOui.IsChecked = !CK_PayanteNon.IsChecked.Value;
         }
     }
+
+    /// <summary>
+    /// Un élément de la liste des tapis : la ListBox affiche sa valeur (le numéro du tapis)
+    /// </summary>
+    public class a<T>
+    {
+        public T valeur { get; set; }
+        public a(T valeur)
+        {
+            this.valeur = valeur;
+        }
+        public override string ToString()
+        {
+            return valeur.ToString();
+        }
+    }
 }

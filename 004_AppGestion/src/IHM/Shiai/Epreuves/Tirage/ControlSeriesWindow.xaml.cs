@@ -133,12 +133,12 @@ namespace AppGestion.IHM.Shiai.Epreuves.Tirage
                 {
                     judoka = judoka = OutilsInscription.GetJudokaByVueJudoka(vu, jdE);
                     OutilsInscription.SetInscriptionStruct ds = new OutilsInscription.SetInscriptionStruct(vu) { observation = o };
-                    judoka = OutilsInscription.SetInscription(vu, ds, null, jdE);
+                    judoka = OutilsInscription.SetInscription(vu, ds, null, jdE, true);
                 }
 
                 // The shared cache is refreshed before InitControls rebuilds the grid, so the new
                 // list reflects the change just saved.
-                DC.Update_Judoka(new List<Judoka>() { judoka });
+                DC.Update_Judoka(new List<Judoka>() { judoka }, null);
                 InitControls();
             }
         }
@@ -178,10 +178,10 @@ namespace AppGestion.IHM.Shiai.Epreuves.Tirage
                         {
                             judoka = judoka = OutilsInscription.GetJudokaByVueJudoka(vu, jdE);
                             OutilsInscription.SetInscriptionStruct ds = new OutilsInscription.SetInscriptionStruct(vu) { poids = poids, epreuve = _epreuve };
-                            OutilsInscription.SetInscription(vu, ds, null, jdE);
+                            OutilsInscription.SetInscription(vu, ds, null, jdE, true);
                             jdE.SaveChanges();
                         }
-                        DC.Update_Judoka(new List<Judoka>() { judoka });
+                        DC.Update_Judoka(new List<Judoka>() { judoka }, null);
                         InitControls();
                     }
                 }

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Tools;
 
 namespace AppGestion.IHM.Shiai.Epreuves.Tirage.Poule
 {
@@ -489,7 +488,7 @@ namespace AppGestion.IHM.Shiai.Epreuves.Tirage.Poule
                 int points = 0;
                 // vjudokas is a shared collection, so it is read under a timed lock on its
                 // SyncRoot.
-                using (Outils.TimedLock timedLock = Outils.TimedLock.Lock(((System.Collections.ICollection)DialogControleur.DC.vjudokas).SyncRoot))
+                using (global::Tools.Outils.TimedLock timedLock = global::Tools.Outils.TimedLock.Lock(((System.Collections.ICollection)DialogControleur.DC.vjudokas).SyncRoot))
                 {
                     points = DialogControleur.DC.vjudokas.FirstOrDefault(o => o.id == p1.judoka).points;
                 }
@@ -516,7 +515,7 @@ namespace AppGestion.IHM.Shiai.Epreuves.Tirage.Poule
             if (p2 != null && this.Points.ContainsKey(p2.judoka))
             {
                 int points = 0;
-                using (Outils.TimedLock timedLock = Outils.TimedLock.Lock(((System.Collections.ICollection)DialogControleur.DC.vjudokas).SyncRoot))
+                using (global::Tools.Outils.TimedLock timedLock = global::Tools.Outils.TimedLock.Lock(((System.Collections.ICollection)DialogControleur.DC.vjudokas).SyncRoot))
                 {
                     points = DialogControleur.DC.vjudokas.FirstOrDefault(o => o.id == p2.judoka).points;
                 }
