@@ -100,7 +100,7 @@ namespace AppGestion.IHM.Shiai.Epreuves.Inscription {
             cb.Executed += CommandBinding_StartStopRecherche;
             // Command binding
             this.CommandBindings.Add(cb);
-            this.InputBindings.Add(new KeyBinding(Command.StartStopRecherche, Key.Enter));
+            this.InputBindings.Add(new KeyBinding(Command.StartStopRecherche, Key.Enter, ModifierKeys.None));
             // Grade
             this._ceintures = DialogControleur.DC.Grades.Where(o=>o.id < OutilsTools.Grade7D_ID).OrderBy(o => o.ordre).ToList();
 
