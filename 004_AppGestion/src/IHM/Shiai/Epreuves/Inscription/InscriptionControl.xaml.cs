@@ -475,7 +475,7 @@ namespace AppGestion.IHM.Shiai.Epreuves.Inscription {
                 // judoka is null and the next lines throw.
                 if(origine.Tag != null && (int)origine.Tag == 0) {
                     using (JudoEntities DC = new JudoEntities(DialogControleur.DC.ChaineConnexion)) {
-                        vue_judoka judoka = GridView1.SelectedItems.Cast<object>().FirstOrDefault() as vue_judoka;
+                        vue_judoka judoka = GridView1.SelectedItems.FirstOrDefault() as vue_judoka;
                         noyau.model.CategorieAge cat = DialogControleur.DC.cateAges.FirstOrDefault(o => o.id == judoka.categorie);
                         int idCompet = judoka.idcompet;
                         FenetreEditEpreuve fenetre = new FenetreEditEpreuve(cat, judoka.sexe ? 1 : 0, idCompet, DC);
@@ -1031,7 +1031,7 @@ namespace AppGestion.IHM.Shiai.Epreuves.Inscription {
         private void GridView1_PreviewKeyDown(object sender, KeyEventArgs e) {
             // A J edit
             if (e.Key == Key.Delete) {
-                if (GridView1.SelectedItems.Cast<object>().Count() > 0) {
+                if (GridView1.SelectedItems.Count() > 0) {
                     ConfirmWindow fenetre = new ConfirmWindow(new DialogParameters() {
                         OkButtonContent = "Oui",
                         CancelButtonContent = "Non",
