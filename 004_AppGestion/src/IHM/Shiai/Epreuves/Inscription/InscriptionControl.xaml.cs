@@ -100,7 +100,7 @@ namespace AppGestion.IHM.Shiai.Epreuves.Inscription {
             cb.Executed += CommandBinding_StartStopRecherche;
             // Command binding
             this.CommandBindings.Add(cb);
-            this.InputBindings.Add(new KeyBinding(Command.StartStopRecherche, Key.Enter));
+            this.InputBindings.Add(new KeyBinding(Command.StartStopRecherche, Key.Enter, ModifierKeys.None));
             // Grade
             this._ceintures = DialogControleur.DC.Grades.Where(o=>o.id < OutilsTools.Grade7D_ID).OrderBy(o => o.ordre).ToList();
 
@@ -624,6 +624,18 @@ namespace AppGestion.IHM.Shiai.Epreuves.Inscription {
         /// <summary>
         /// Event Points text lose focus
         /// </summary>
+        /// <summary>
+        /// Haut/Bas/Entrée dans une cellule de saisie : le focus passe à la ligne voisine.
+        /// </summary>
+        private void Nav_KeyUp(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Up || e.Key == Key.Down || e.Key == Key.Enter)
+            {
+                (sender as UIElement).MoveFocus(new TraversalRequest(e.Key == Key.Up ? FocusNavigationDirection.Up : FocusNavigationDirection.Down));
+                e.Handled = true;
+            }
+        }
+
         private void Points_LostFocus_1(object sender, RoutedEventArgs e) {
             if ((sender as TextBox == null)) return;
             vue_judoka vjudoka = (sender as TextBox).Tag as vue_judoka;
