@@ -1,14 +1,14 @@
 extern alias Tools;
 
-using AppPrint.Controles.DialogControleur;
+using static AppPrint.Controles.DialogControleur;
 using Telerik.Windows.Controls;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Windows;
 using System.Windows.Controls;
-using Tools::Enum;
-using Tools::Outils;
+using Tools::Tools.Enum;
+using Tools::Tools.Outils;
 
 namespace AppPrint.IHM
 {
