@@ -156,36 +156,35 @@ namespace AppGestion.Controles
         /// </summary>
         private void Exporter(GenereExportStruct genere)
         {
-            Exportation export = new Exportation();
-
-            // Epreuves sélectionnées
+            AppPrint.Export.Exportation export = new AppPrint.Export.Exportation();
             export.Competition = null;
-            if (genere.epreuve != null)
-            {
-                export.Epreuves.Add(genere.epreuve);
-            }
-
-            // Phases sélectionnées
-            if (genere.phase != null)
-            {
-                export.Phases.Add(genere.phase);
-            }
 
             // Caractéristiques de l'export
             export.Landscape = false;
             export.WithLogo = false;
             export.Tapis = genere.tapis;
-            // CLASSEMENT_FINAL_HTML is run as CLASSEMENT_FINAL_PDF; all other types pass through
-            // unchanged.
-            export.Type = genere.type == ExportEnum.CLASSEMENT_FINAL_HTML ? ExportEnum.CLASSEMENT_FINAL_PDF : genere.type;
+            // CLASSEMENT_FINAL_HTML is run as CLASSEMENT_FINAL_PDF, then every type as the document of
+            // Exportation that answers it.
+            export.Type = ExportWorker.TypeExportation(genere.type == ExportEnum.CLASSEMENT_FINAL_HTML ? ExportEnum.CLASSEMENT_FINAL_PDF : genere.type, false);
             // Background regeneration always rebuilds, whatever files already exist.
             export.ForceRegeneration = true;
             export.Background = true;
 
             try
             {
+                // Epreuve et phase sélectionnées, prises dans la compétition lue dans la base
+                KernelImpl.JudoData data = ExportWorker.LectureJudoData();
+                if (genere.epreuve != null)
+                {
+                    export.Epreuves.Add(ExportWorker.Epreuve(data, genere.epreuve));
+                }
+                if (genere.phase != null)
+                {
+                    export.Phases.Add(data.Deroulement.Phases.FirstOrDefault(o => o.id == genere.phase.id));
+                }
+
                 // Export
-                export.Exporter();
+                export.Exporter(data);
             }
             catch (Exception e)
             {

@@ -144,39 +144,8 @@ namespace AppGestion.IHM.Individuel.Epreuves
                     s.Tapis = _tapis;
                     s.Print = _print;
 
-                    Exportation export = new Exportation();
-                    ExportEnum type = s.Selected;
-                    // The selected type is mapped to a variant from the Diplomepart and
-                    // CompetitionXML flags; here these are left at their defaults.
-                    if (s.Selected == ExportEnum.DIPLOME_PARTICIPATION && s.Diplomepart)
-                    {
-                        type = ExportEnum.DIPLOME_PARTICIPATION1;
-                    }
-                    if (s.Selected == ExportEnum.COMPETITION_XML && !s.CompetitionXML)
-                    {
-                        type = ExportEnum.COMPETITION_XML1;
-                    }
-                    if (s.Selected == ExportEnum.COMPETITION_XML && s.CompetitionXML)
-                    {
-                        type = ExportEnum.COMPETITION_XML2;
-                    }
-                    export.Type = type;
-                    export.WithLogo = s.WithLogo;
-                    export.Landscape = s.Landscape;
-                    export.Competition = s.Competition;
-                    if (s.Epreuves.FirstOrDefault() != null)
-                    {
-                        // The events are sorted by lib_sexe only when the first entry is not null.
-                        export.Epreuves = s.Epreuves.OrderBy(o => o.lib_sexe).Cast<vue_epreuve_interface>().ToList();
-                    }
-                    export.Phases = s.Phases;
-                    export.Tapis = s.Tapis;
-                    export.TypePesee = s.Type_pesee;
-                    export.Login = s.Login;
-                    export.Mdp = s.Mdp;
-                    export.Structure = s.Structure;
-                    export.Fond = s.Fond;
-                    s.ResultPDF = export.Exporter();
+                    // Même export que le worker (types, épreuves et phases pris dans la compétition lue)
+                    s.ResultPDF = ExportWorker.Exporter(s);
 
 
                     // Print sends the PDF to the printer; otherwise it is opened for viewing.
