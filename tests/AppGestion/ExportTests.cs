@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using AppGestion.noyau.Export;
+using KernelImpl;
+using Tools.Enum;
+using Tools.Export;
+using Xunit;
+
+namespace Tests.AppGestion
+{
+    /// <summary>
+    /// Exports de 004 : la compétition lue comme la lisent les clients, rendue par les classes de 001
+    /// </summary>
+    public class ExportTests
+    {
+        /// <summary>
+        /// Élément valeur tel que l'écrit le serveur (Common.ExportCS) : 2 tapis, un combat à venir
+        /// et un combat joué sur le tapis 1
+        /// </summary>
+        private static readonly XElement Valeur = XElement.Parse(
+            "<valeur><clubs><club ID='C1' nom='Judo Club' ligue='L1'/></clubs>" +
+            "<ligues><ligue ID='L1' nom='Ligue Une' nomCourt='LU'/></ligues>" +
+            "<competitions><competition ID='1' tapis='2' type='2' date='14122026'><titre>Open de test</titre><lieu>Dojo</lieu></competition></competitions>" +
+            "<epreuves><epreuve ID='5' nom='Seniors -73' competition='1'/></epreuves>" +
+            "<judokas><judoka ID='11' nom='MARTIN' prenom='Paul' club='C1'/><judoka ID='12' nom='DURAND' prenom='Luc' club='C1'/>" +
+            "<judoka ID='13' nom='PETIT' prenom='Jean' club='C1'/></judokas>" +
+            "<combats><combat id='100' niveau='1' epreuve='5' tapis='1'><score judoka='11'/><score judoka='12'/></combat>" +
+            "<combat id='101' niveau='1' epreuve='5' tapis='1' vainqueur='13'><score judoka='13'/><score judoka='12'/></combat></combats></valeur>");
+
+        [Fact]
+        public void JudoTV_UnFichierParTapis_CombatsAVenir()
+        {
+            JudoData data = ExportWorker.LectureJudoData(Valeur);
+            string dossier = Path.Combine(Path.GetTempPath(), "judotv_" + Guid.NewGuid().ToString("N")) + "/";
+            Directory.CreateDirectory(dossier);
+            AppPrint.Export.ExportVideo.ExportDirectory = dossier;
+
+            AppPrint.Export.ExportVideo.GenereElement3_Individuel(data);
+
+            string[] tapis1 = File.ReadAllLines(dossier + "tapis 01.txt");
+            Assert.StartsWith("Open de test", tapis1[0]);
+            Assert.Equal(2, tapis1.Length);
+            Assert.Contains("MARTIN", tapis1[1]);
+            Assert.Contains("DURAND", tapis1[1]);
+            Assert.Contains("LU", tapis1[1]);
+            Assert.Contains("-73kg", tapis1[1]);
+            Assert.DoesNotContain("PETIT", tapis1[1]);
+            Assert.Single(File.ReadAllLines(dossier + "tapis 02.txt"));
+        }
+
+        /// <summary>
+        /// Chaque export proposé par une page devient un document que Exportation sait faire, un
+        /// tableur ou le fichier XML de la compétition
+        /// </summary>
+        [Fact]
+        public void TypesDesPages_DocumentsConnus()
+        {
+            ExportEnum[] connus = { ExportEnum.ParticipantGroupes, ExportEnum.PeseeClub, ExportEnum.ParticipantEpreuve, ExportEnum.PeseeEpreuve,
+                ExportEnum.RepartitionPouleEpreuve, ExportEnum.RepartitionPouleCompetition, ExportEnum.RepartitionRepartition, ExportEnum.FeuilleCombat,
+                ExportEnum.ResultatShiaijo, ExportEnum.ResultatPouleEpreuve, ExportEnum.ResultatPouleShiaijoEpreuve, ExportEnum.ResultatTableauEpreuve,
+                ExportEnum.ResultatAll, ExportEnum.ClassementFinalEpreuve, ExportEnum.ClassementFinalCompetition, ExportEnum.ClassementPouleEpreuve,
+                ExportEnum.DiplomeEpreuve, ExportEnum.ParticipationEpreuve, ExportEnum.Dispatch, ExportEnum.RapportAdmin, ExportEnum.RapportSportif,
+                ExportEnum.RapportSelection, ExportEnum.GradeChampion, ExportEnum.Excel, ExportEnum.ExportErreurFile, ExportEnum.ToExtranet,
+                ExportEnum.COMPETITION_XML };
+            CompetitionTypeEnum[] types = { CompetitionTypeEnum.Individuel, CompetitionTypeEnum.Equipe, CompetitionTypeEnum.SHIAI };
+            var pages = types.SelectMany(t => new int?[] { null, 1, 4, 2 }.SelectMany(f => new[] { TypePhaseEnum.Poule, TypePhaseEnum.ELIMINATOIRE }
+                .SelectMany(p => ExportTools.GetExportItem(t, f, p))));
+            foreach (var item in pages)
+            {
+                Assert.Contains(ExportWorker.TypeExportation((ExportEnum)item.Value, false), connus);
+            }
+            Assert.Equal(ExportEnum.ParticipationEpreuve, ExportWorker.TypeExportation(ExportEnum.DIPLOME_EPREUVE, true));
+            Assert.Equal(ExportEnum.DiplomeEpreuve, ExportWorker.TypeExportation(ExportEnum.DIPLOME_EPREUVE, false));
+        }
+    }
+}
