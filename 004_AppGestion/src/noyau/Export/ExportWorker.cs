@@ -139,6 +139,8 @@ namespace AppGestion.noyau.Export
                 case ExportEnum.FEUILLE_MATCHS_BRACKET:
                 case ExportEnum.MatchB:
                 case ExportEnum.MatchR:
+                case ExportEnum.PLANNING_TAPIS:
+                case ExportEnum.TAPIS_HTML:
                     return ExportEnum.FeuilleCombat;
                 case ExportEnum.TABLEAU_HTML:
                 case ExportEnum.TABLEAU_HTML_LANDSCAPE:
@@ -165,8 +167,6 @@ namespace AppGestion.noyau.Export
                     return ExportEnum.ClassementFinalCompetition;
                 case ExportEnum.STATS_EPREUVE:
                     return ExportEnum.RapportSportif;
-                case ExportEnum.PLANNING_TAPIS:
-                case ExportEnum.TAPIS_HTML:
                 case ExportEnum.IndiceTapisEquipePDF:
                 case ExportEnum.ConvocationTapis:
                 case ExportEnum.ConvocationTapisByCat:
