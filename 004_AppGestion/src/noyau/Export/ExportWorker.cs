@@ -101,7 +101,7 @@ namespace AppGestion.noyau.Export
             if (type == ExportEnum.COMPETITION_XML)
             {
                 fichier += ".xml";
-                global::Tools.Export.ExportXML.ExportCompetition(data, export.Competition ?? data.competition).Save(fichier);
+                AppPrint.Export.ExportXML.ExportCompetition(data, export.Competition ?? data.competition).Save(fichier);
                 return fichier;
             }
             return export.Exporter(data);

@@ -4,7 +4,7 @@ using AppGestion.noyau.model;
 namespace AppGestion.noyau.Export
 {
     /// <summary>
-    /// Documents XML de la compétition de la base : ceux de Tools.Export.ExportXML, faits sur la
+    /// Documents XML de la compétition de la base : ceux de AppPrint.Export.ExportXML, faits sur la
     /// compétition lue comme la lisent les clients
     /// </summary>
     public static class ExportXML
@@ -14,7 +14,7 @@ namespace AppGestion.noyau.Export
         /// </summary>
         public static XmlDocument ExportCompetitionJudoTV(JudoEntities DC)
         {
-            return global::Tools.Export.ExportXML.ExportCompetitionJudoTV(ExportWorker.LectureJudoData(DC));
+            return AppPrint.Export.ExportXML.ExportCompetitionJudoTV(ExportWorker.LectureJudoData(DC));
         }
     }
 }
