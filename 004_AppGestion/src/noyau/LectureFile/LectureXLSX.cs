@@ -94,8 +94,7 @@ namespace AppGestion.noyau.LectureFile
 
             using (ExcelPackage pck = new ExcelPackage(fileinfo))
             {
-                // Index 1 is the first sheet: EPPlus counts sheets from 0 on .NET Core unless told
-                // otherwise.
+                // La feuille 1 est la première : EPPlus compte à partir de 0 sous .NET Core sinon
                 pck.Compatibility.IsWorksheets1Based = true;
                 ExcelWorksheet worksheet = pck.Workbook.Worksheets[1];
 

@@ -188,6 +188,7 @@ namespace AppGestion.noyau.model
             FileInfo existingFile = new FileInfo(file);
             using (ExcelPackage excelPackage = new ExcelPackage(existingFile))
             {
+                excelPackage.Compatibility.IsWorksheets1Based = true;
                 ExcelWorksheet worksheet = excelPackage.Workbook.Worksheets[1];
                 nom = worksheet.Cells[1, 1].Text.Trim();
                 lieu = worksheet.Cells[2, 1].Text.Trim();

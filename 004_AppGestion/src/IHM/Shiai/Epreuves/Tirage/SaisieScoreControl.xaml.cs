@@ -165,7 +165,7 @@ namespace AppGestion.IHM.Shiai.Epreuves.Tirage {
                     else {
                         A2.IsChecked = false;
                     }
-                    if (_combat.etatJ1 == (int)EtatCombattantEnum.Disqualifie) {
+                    if (_combat.etatJ1 == (int)EtatCombattantEnum.Medical) {
                         M1.IsChecked = true;
                         ShidoText1.Text = "M";
                         IpponText2.Text = "1";
@@ -173,7 +173,7 @@ namespace AppGestion.IHM.Shiai.Epreuves.Tirage {
                     else {
                         M1.IsChecked = false;
                     }
-                    if (_combat.etatJ2 == (int)EtatCombattantEnum.Disqualifie) {
+                    if (_combat.etatJ2 == (int)EtatCombattantEnum.Medical) {
                         M2.IsChecked = true;
                         ShidoText2.Text = "M";
                         IpponText1.Text = "1";
@@ -528,11 +528,11 @@ namespace AppGestion.IHM.Shiai.Epreuves.Tirage {
             }
             if (M1.IsChecked.Value)
             {
-                etatJ1 = EtatCombattantEnum.Disqualifie;
+                etatJ1 = EtatCombattantEnum.Medical;
             }
             if (M2.IsChecked.Value)
             {
-                etatJ2 = EtatCombattantEnum.Disqualifie;
+                etatJ2 = EtatCombattantEnum.Medical;
             }
             if (F1.IsChecked.Value)
             {
