@@ -4,8 +4,10 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Xml.Linq;
+using AppPrint.Controles;
 using AppPrint.Export;
 using iTextSharp.text.pdf;
 using KernelImpl;
@@ -13,6 +15,7 @@ using KernelImpl.Noyau.Organisation;
 using Tools.Enum;
 using Tools.Export;
 using Tools.Outils;
+using OfficeOpenXml;
 using Xunit;
 
 namespace Tests.AppPrint
@@ -78,6 +81,28 @@ namespace Tests.AppPrint
             Assert.Contains("DURAND", html);
             Assert.Contains(resultat, html);
             Assert.True(new PdfReader(pdf).NumberOfPages >= 1);
+        }
+
+        /// <summary>
+        /// Le classeur de la compétition : une ligne par inscrit, classé d'après le classement final, club lu dans ServerData
+        /// </summary>
+        [Fact]
+        public void ExportXLS_ClasseurRelu()
+        {
+            JudoData DC = Competition();
+            DialogControleur.DC = (DialogControleur)RuntimeHelpers.GetUninitializedObject(typeof(DialogControleur));
+            DialogControleur.DC.ServerData = DC;
+            string fichier = Directory.CreateTempSubdirectory().FullName + "/competition.xlsx";
+            ExportXLS.exportation(ExportXML.ExportCompetition(DC, null), fichier);
+            using (ExcelPackage classeur = new ExcelPackage(new FileInfo(fichier)))
+            {
+                ExcelWorksheet feuille = classeur.Workbook.Worksheets["Judokas"];
+                List<string> colonnes = Enumerable.Range(1, feuille.Dimension.End.Column).Select(c => feuille.Cells[1, c].Value?.ToString()).ToList();
+                string Cellule(int ligne, string colonne) => feuille.Cells[ligne, colonnes.IndexOf(colonne) + 1].Value?.ToString();
+                Assert.Equal(3, feuille.Dimension.End.Row);
+                Assert.Equal(("MARTIN", "1", "Judo Club Paris", "Seniors -73"), (Cellule(2, "Nom"), Cellule(2, "Classement"), Cellule(2, "Nom_Club"), Cellule(2, "Epreuve1")));
+                Assert.Equal(("DURAND", "2"), (Cellule(3, "Nom"), Cellule(3, "Classement")));
+            }
         }
 
         [Fact]
