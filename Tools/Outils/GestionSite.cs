@@ -24,6 +24,17 @@ namespace Tools.Outils
         /// </summary>
         public void GenereAll()
         {
+            // appelée par plusieurs exports à la fois : une page d'accueil écrite à la fois
+            lock (_verrou)
+            {
+                GenereAccueil();
+            }
+        }
+
+        private readonly object _verrou = new object();
+
+        private void GenereAccueil()
+        {
             string dossier = ExportTools.getDirectory();
             StringBuilder html = new StringBuilder("<html><head><meta charset=\"utf-8\"/></head><body><h1>" + WebUtility.HtmlEncode(ExportTools.default_competition) + "</h1><ul>");
             foreach (string f in Directory.GetFiles(dossier, "*.*", SearchOption.AllDirectories).Where(o => (o.EndsWith(".html") || o.EndsWith(".pdf")) && !o.EndsWith("_header.html") && !o.EndsWith("_footer.html") && !o.EndsWith("index.html")).OrderBy(o => o))
@@ -136,7 +147,7 @@ namespace Tools.Outils
     public class ServerHTTP
     {
         private TcpListener _listener = null;
-        private IPAddress _ip = Dns.GetHostAddresses(Dns.GetHostName()).FirstOrDefault(o => o.AddressFamily == AddressFamily.InterNetwork) ?? IPAddress.Loopback;
+        private IPAddress _ip = AdresseLocale();
 
         public int Port { get; set; } = 8080;
 
@@ -181,6 +192,21 @@ namespace Tools.Outils
                     // serveur arrêté
                 }
             });
+        }
+
+        /// <summary>
+        /// Première adresse IPv4 du poste (boucle locale si le nom du poste ne se résout pas)
+        /// </summary>
+        private static IPAddress AdresseLocale()
+        {
+            try
+            {
+                return Dns.GetHostAddresses(Dns.GetHostName()).FirstOrDefault(o => o.AddressFamily == AddressFamily.InterNetwork) ?? IPAddress.Loopback;
+            }
+            catch (SocketException)
+            {
+                return IPAddress.Loopback;
+            }
         }
 
         public void Stop()
