@@ -11,7 +11,8 @@ namespace Tools.TCP_Tools.Server
 {
     /// <summary>
     /// Serveur TCP : accepte les clients et échange avec eux du texte UTF-8.
-    /// Les octets reçus d'un client sont signalés par OnDataRecieve dès que le flux n'a plus rien en attente.
+    /// Le texte reçu d'un client est signalé par OnDataRecieve en trames entières : jusqu'à la dernière
+    /// fin de trame reçue, la suite attend les lectures suivantes.
     /// </summary>
     public class ServerGenerique
     {
@@ -24,6 +25,8 @@ namespace Tools.TCP_Tools.Server
         public event OnDataRecieveHandler OnDataRecieve;
         public event OnDataSentHandler OnDataSent;
         public event OnEndConnectionHandler OnEndConnection;
+
+        private const string FinTrame = "</serverjudo>";
 
         private readonly TcpListener _listener;
         private readonly List<TcpClient> _clients = new List<TcpClient>();
@@ -119,11 +122,16 @@ namespace Tools.TCP_Tools.Server
                 int lus;
                 while ((lus = flux.Read(tampon, 0, tampon.Length)) > 0)
                 {
-                    donnees.Append(caracteres, 0, decodeur.GetChars(tampon, 0, lus, caracteres, 0));
-                    if (!flux.DataAvailable)
+                    int nb = decodeur.GetChars(tampon, 0, lus, caracteres, 0);
+                    donnees.Append(caracteres, 0, nb);
+                    // Une fin de trame ne peut finir que dans ce qui vient d'arriver
+                    int debut = Math.Max(0, donnees.Length - nb - FinTrame.Length);
+                    int fin = donnees.ToString(debut, donnees.Length - debut).LastIndexOf(FinTrame, StringComparison.Ordinal);
+                    if (fin >= 0)
                     {
-                        OnDataRecieve?.Invoke(this, client, donnees.ToString());
-                        donnees.Clear();
+                        fin += debut + FinTrame.Length;
+                        OnDataRecieve?.Invoke(this, client, donnees.ToString(0, fin));
+                        donnees.Remove(0, fin);
                     }
                 }
             }
