@@ -21,6 +21,12 @@ namespace AppGestion.noyau.Export
     public static class ExportWorker
     {
         /// <summary>
+        /// Documents qui se font sans épreuve (toute la compétition, ou par tapis)
+        /// </summary>
+        private static readonly ExportEnum[] SansEpreuve = { ExportEnum.ParticipantEpreuve, ExportEnum.PeseeEpreuve, ExportEnum.PeseeClub, ExportEnum.FeuilleCombat,
+            ExportEnum.Dispatch, ExportEnum.RapportAdmin, ExportEnum.RapportSportif, ExportEnum.ToExtranet, ExportEnum.COMPETITION_XML };
+
+        /// <summary>
         /// DoWork : e.Argument est l'ExportStruct, rendu en e.Result avec le fichier produit
         /// </summary>
         public static void ExportWork(object sender, DoWorkEventArgs e)
@@ -86,6 +92,13 @@ namespace AppGestion.noyau.Export
             export.Competition = s.Competition == null ? null : data.Organisation.Competitions.FirstOrDefault(o => o.id == s.Competition.id);
             // Les épreuves sont classées par sexe
             export.Epreuves = s.Epreuves.Where(o => o != null).OrderBy(o => (o as vue_epreuve)?.lib_sexe).Select(o => Epreuve(data, o)).Where(o => o != null).ToList();
+            // Sans épreuve choisie, les documents faits par épreuve portent sur toutes celles de la compétition
+            if (export.Epreuves.Count == 0 && !SansEpreuve.Contains(type))
+            {
+                export.Epreuves = DialogControleur.DC.competition.IsEquipe()
+                    ? data.Organisation.vepreuves_equipe.Cast<KOrganisation.i_vue_epreuve_interface>().ToList()
+                    : data.Organisation.vepreuves.Where(o => s.Competition == null || data.Organisation.Epreuves.Any(e => e.id == o.id && e.competition == s.Competition.id)).Cast<KOrganisation.i_vue_epreuve_interface>().ToList();
+            }
             export.Phases = s.Phases.Where(o => o != null).Select(p => data.Deroulement.Phases.FirstOrDefault(o => o.id == p.id)).Where(o => o != null).ToList();
             export.Tapis = s.Tapis;
             export.ListTapis = s.ListTapis;
