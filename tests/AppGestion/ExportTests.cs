@@ -36,9 +36,9 @@ namespace Tests.AppGestion
             JudoData data = ExportWorker.LectureJudoData(Valeur);
             string dossier = Path.Combine(Path.GetTempPath(), "judotv_" + Guid.NewGuid().ToString("N")) + "/";
             Directory.CreateDirectory(dossier);
-            AppPrint.Export.ExportVideo.ExportDirectory = dossier;
+            global::AppPrint.Export.ExportVideo.ExportDirectory = dossier;
 
-            AppPrint.Export.ExportVideo.GenereElement3_Individuel(data);
+            global::AppPrint.Export.ExportVideo.GenereElement3_Individuel(data);
 
             string[] tapis1 = File.ReadAllLines(dossier + "tapis 01.txt");
             Assert.StartsWith("Open de test", tapis1[0]);
@@ -67,10 +67,10 @@ namespace Tests.AppGestion
                 "<phases><phase id='20' epreuve='5' typePhase='1' etat='5' suivant='0'/></phases>" +
                 "<participants><participant ID='1' judoka='12' phase='20' classementFinal='2'/><participant ID='2' judoka='11' phase='20' classementFinal='1'/></participants></valeur>");
             JudoData data = ExportWorker.LectureJudoData(valeur);
-            AppPrint.Controles.DialogControleur.DC = new AppPrint.Controles.DialogControleur { ServerData = data };
+            global::AppPrint.Controles.DialogControleur.DC = new global::AppPrint.Controles.DialogControleur { ServerData = data };
             string fichier = Path.Combine(Path.GetTempPath(), "tableur_" + Guid.NewGuid().ToString("N") + ".xlsx");
 
-            AppPrint.Export.ExportXLS.exportation(AppPrint.Export.ExportXML.ExportCompetition(data, null), fichier);
+            global::AppPrint.Export.ExportXLS.exportation(global::AppPrint.Export.ExportXML.ExportCompetition(data, null), fichier);
 
             using (ExcelPackage package = new ExcelPackage(new FileInfo(fichier)))
             {
