@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using AppGestion.noyau.Export;
 using KernelImpl;
@@ -67,7 +68,9 @@ namespace Tests.AppGestion
                 "<phases><phase id='20' epreuve='5' typePhase='1' etat='5' suivant='0'/></phases>" +
                 "<participants><participant ID='1' judoka='12' phase='20' classementFinal='2'/><participant ID='2' judoka='11' phase='20' classementFinal='1'/></participants></valeur>");
             JudoData data = ExportWorker.LectureJudoData(valeur);
-            global::AppPrint.Controles.DialogControleur.DC = new global::AppPrint.Controles.DialogControleur { ServerData = data };
+            // Sans son constructeur (son GestionExport et ses sites lancent des fils) : seules les données servent ici
+            global::AppPrint.Controles.DialogControleur.DC = (global::AppPrint.Controles.DialogControleur)RuntimeHelpers.GetUninitializedObject(typeof(global::AppPrint.Controles.DialogControleur));
+            global::AppPrint.Controles.DialogControleur.DC.ServerData = data;
             string fichier = Path.Combine(Path.GetTempPath(), "tableur_" + Guid.NewGuid().ToString("N") + ".xlsx");
 
             global::AppPrint.Export.ExportXLS.exportation(global::AppPrint.Export.ExportXML.ExportCompetition(data, null), fichier);
