@@ -86,6 +86,18 @@ namespace Tests.AppGestion
         }
 
         [Fact]
+        public void TrameEnDeuxEnvois_TraiteeEntiere()
+        {
+            _client.TraitementConnexion.OnAcceptConnectionPesee += (s, v) => _recu.Add("pesee");
+            string trame = Common.CreateDocument(ServerCommandEnum.CONNECTION_PESEE).ToString(SaveOptions.None);
+
+            _client.Client.Write(trame.Substring(0, trame.Length / 2));
+            Thread.Sleep(200);
+            _client.Client.Write(trame.Substring(trame.Length / 2));
+            Recoit("pesee");
+        }
+
+        [Fact]
         public void Demandes_ReponseLeveeChezLeClient()
         {
             _client.TraitementDeroulement.OnCombatReceived += (s, id) => _recu.Add("combat " + id);
