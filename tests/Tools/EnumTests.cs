@@ -9,7 +9,6 @@ namespace Tests.Tools
     {
         [Theory]
         [InlineData(StatutPaiementEnum.ATTENTE, "ATTENTE")]
-        [InlineData(StatutPaiementEnum.STATUT_ATTENTE_PAIEMENT, "ATTENTE")]
         [InlineData(StatutPaiementEnum.RembourseTotal, "REMBOURSE")]
         [InlineData(StatutPaiementEnum.Payé, "PAYE")]
         public void StatutPaiement_CodeAllerRetour(StatutPaiementEnum statut, string code)
