@@ -842,7 +842,6 @@ namespace AppGestion.Controles
             // Passing null as the mat id sends the whole batch to clients as well as the per-mat
             // updates above.
             DialogControleur.DC.GestionClients.UpdateCombat(null, new_combats);
-            DialogControleur.DC.GestionJudoTV.AddWork();
             if (updatePoule)
             {
                 DialogControleur.DC.GestionClients.UpdatePhases();

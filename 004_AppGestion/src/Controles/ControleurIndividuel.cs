@@ -626,7 +626,6 @@ namespace AppGestion.Controles
             }
 
             DialogControleur.DC.GestionClients.UpdateCombat(null, combats_tap);
-            DialogControleur.DC.GestionJudoTV.AddWork();
             ExportVideo.GenereAll();
         }
 
