@@ -3,6 +3,7 @@ using System.Text;
 using System.Xml.Linq;
 using Tools.Enum;
 using Tools.Outils;
+using Tools.TCP_Tools;
 
 namespace JudoClient
 {
@@ -13,7 +14,6 @@ namespace JudoClient
     /// </summary>
     public class ClientJudo
     {
-        private const string FIN_TRAME = "</serverjudo>";
         private readonly StringBuilder _recu = new StringBuilder();
 
         public ClientGenerique Client { get; }
@@ -53,20 +53,15 @@ namespace JudoClient
 
         private void client_OnDataRecieve(object sender, string donnees)
         {
-            // La fin de trame peut être coupée entre deux lectures : on la cherche aussi dans la fin
-            // de ce qui attendait
-            int garde = Math.Min(_recu.Length, FIN_TRAME.Length - 1);
-            string nouveau = _recu.ToString(_recu.Length - garde, garde) + donnees;
-            _recu.Append(donnees);
-            if (!nouveau.Contains(FIN_TRAME))
+            string entieres = Trames.Entieres(_recu, donnees);
+            if (entieres == null)
             {
                 return;
             }
-            string[] trames = _recu.ToString().Split(FIN_TRAME);
-            _recu.Clear().Append(trames[trames.Length - 1]);
+            string[] trames = entieres.Split(Trames.FinTrame);
             for (int i = 0; i < trames.Length - 1; i++)
             {
-                Traite(trames[i] + FIN_TRAME);
+                Traite(trames[i] + Trames.FinTrame);
             }
         }
 

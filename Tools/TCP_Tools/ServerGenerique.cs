@@ -26,8 +26,6 @@ namespace Tools.TCP_Tools.Server
         public event OnDataSentHandler OnDataSent;
         public event OnEndConnectionHandler OnEndConnection;
 
-        private const string FinTrame = "</serverjudo>";
-
         private readonly TcpListener _listener;
         private readonly List<TcpClient> _clients = new List<TcpClient>();
 
@@ -122,16 +120,10 @@ namespace Tools.TCP_Tools.Server
                 int lus;
                 while ((lus = flux.Read(tampon, 0, tampon.Length)) > 0)
                 {
-                    int nb = decodeur.GetChars(tampon, 0, lus, caracteres, 0);
-                    donnees.Append(caracteres, 0, nb);
-                    // Une fin de trame ne peut finir que dans ce qui vient d'arriver
-                    int debut = Math.Max(0, donnees.Length - nb - FinTrame.Length);
-                    int fin = donnees.ToString(debut, donnees.Length - debut).LastIndexOf(FinTrame, StringComparison.Ordinal);
-                    if (fin >= 0)
+                    string entieres = Trames.Entieres(donnees, new string(caracteres, 0, decodeur.GetChars(tampon, 0, lus, caracteres, 0)));
+                    if (entieres != null)
                     {
-                        fin += debut + FinTrame.Length;
-                        OnDataRecieve?.Invoke(this, client, donnees.ToString(0, fin));
-                        donnees.Remove(0, fin);
+                        OnDataRecieve?.Invoke(this, client, entieres);
                     }
                 }
             }
