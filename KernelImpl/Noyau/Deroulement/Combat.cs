@@ -118,12 +118,12 @@ namespace KernelImpl.Noyau.Deroulement
                     continue;
                 }
                 bool change = false;
-                if (Source(feuille, suivante, suivante.ref1) is bool vaGagnant1)
+                if (Source(feuille.reference, feuille.repechage, suivante.repechage, suivante.ref1) is bool vaGagnant1)
                 {
                     combat.participant1 = vaGagnant1 ? gagnant : perdant;
                     change = true;
                 }
-                if (Source(feuille, suivante, suivante.ref2) is bool vaGagnant2)
+                if (Source(feuille.reference, feuille.repechage, suivante.repechage, suivante.ref2) is bool vaGagnant2)
                 {
                     combat.participant2 = vaGagnant2 ? gagnant : perdant;
                     change = true;
@@ -137,18 +137,19 @@ namespace KernelImpl.Noyau.Deroulement
         }
 
         /// <summary>
-        /// La source "source" de la case "suivante" désigne-t-elle la case "feuille" ? null si non,
-        /// vrai pour son vainqueur, faux pour son perdant. Une case du repêchage qui désigne une case
-        /// du tableau principal en prend le perdant.
+        /// La source "source" d'une case suivante désigne-t-elle la case de référence "reference" ? null
+        /// si non, vrai pour son vainqueur, faux pour son perdant ("perdant.&lt;référence&gt;.&lt;niveau&gt;").
+        /// Une case du repêchage qui désigne une case du tableau principal en prend le perdant.
+        /// Règle commune au serveur (004) et aux clients.
         /// </summary>
-        private static bool? Source(Feuille feuille, Feuille suivante, string source)
+        public static bool? Source(string reference, bool repechage, bool suivanteRepechage, string source)
         {
-            if (source == feuille.reference)
+            if (source == reference)
             {
-                return !(suivante.repechage && !feuille.repechage);
+                return !(suivanteRepechage && !repechage);
             }
             if (source != null && source.StartsWith("perdant.") && source.LastIndexOf('.') > 8
-                && source.Substring(8, source.LastIndexOf('.') - 8) == feuille.reference)
+                && source.Substring(8, source.LastIndexOf('.') - 8) == reference)
             {
                 return false;
             }

@@ -104,8 +104,8 @@ namespace AppGestion.noyau.model
                 {
                     continue;
                 }
-                bool? source1 = Source(feuille, suivante, suivante.ref1);
-                bool? source2 = Source(feuille, suivante, suivante.ref2);
+                bool? source1 = KernelImpl.Noyau.Deroulement.Combat.Source(feuille.reference, feuille.repechage, suivante.repechage, suivante.ref1);
+                bool? source2 = KernelImpl.Noyau.Deroulement.Combat.Source(feuille.reference, feuille.repechage, suivante.repechage, suivante.ref2);
                 if (source1 != null)
                 {
                     combat.participant1 = source1.Value ? gagnant : perdant;
@@ -124,25 +124,6 @@ namespace AppGestion.noyau.model
             {
                 DC.SaveChanges();
             }
-        }
-
-        /// <summary>
-        /// La source de la feuille "suivante" désigne-t-elle la feuille "feuille" ? null si non, vrai
-        /// pour son vainqueur, faux pour son perdant ("perdant.&lt;référence&gt;.&lt;niveau&gt;"). Une
-        /// feuille du repêchage qui désigne une feuille du tableau principal en prend le perdant.
-        /// </summary>
-        private static bool? Source(Feuille feuille, Feuille suivante, string source)
-        {
-            if (source == feuille.reference)
-            {
-                return !(suivante.repechage && !feuille.repechage);
-            }
-            if (source != null && source.StartsWith("perdant.") && source.LastIndexOf('.') > 8
-                && source.Substring(8, source.LastIndexOf('.') - 8) == feuille.reference)
-            {
-                return false;
-            }
-            return null;
         }
 
         /// <summary>
