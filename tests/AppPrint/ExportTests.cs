@@ -26,7 +26,7 @@ namespace Tests.AppPrint
     /// </summary>
     public class ExportTests
     {
-        private static JudoData Competition()
+        internal static JudoData Competition()
         {
             XElement v = XElement.Parse(@"<valeur>
   <clubs><club ID='C1' comite='75' ligue='IDF'><nomCourt>JCP</nomCourt><nom>Judo Club Paris</nom></club></clubs>

@@ -22,7 +22,8 @@ namespace AppGestion.noyau.LectureFile
     {
         /// <summary>
         /// Structures lues dans les ressources des ligues et des comités (sans base ouverte). La ligue "FFJ" est la
-        /// fédération ; l'identifiant d'un comité est précédé de celui de sa ligue.
+        /// fédération ; l'identifiant d'un comité est précédé de celui de sa ligue complété de tirets à quatre caractères :
+        /// ces quatre caractères retirés (NewCompetition), l'extranet reçoit l'identifiant du comité.
         /// </summary>
         public static IList<Structure> GetStructures()
         {
@@ -43,7 +44,7 @@ namespace AppGestion.noyau.LectureFile
                 {
                     Comite comite = new Comite();
                     comite.LoadXml(item);
-                    structures.Add(new Structure { id = comite.ligue + comite.id, nom = comite.nom, type = TypeStructureEnum.Comite, ordre = (int)TypeStructureEnum.Comite });
+                    structures.Add(new Structure { id = comite.ligue.PadRight(4, '-') + comite.id, nom = comite.nom, type = TypeStructureEnum.Comite, ordre = (int)TypeStructureEnum.Comite });
                 }
             }
             return structures;
