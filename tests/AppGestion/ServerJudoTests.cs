@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Xml.Linq;
 using AppGestion.Server;
@@ -26,10 +25,7 @@ namespace Tests.AppGestion
 
         public ServerJudoTests()
         {
-            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
-            libre.Start();
-            int port = ((IPEndPoint)libre.LocalEndpoint).Port;
-            libre.Stop();
+            int port = Tests.Tools.ReseauTests.PortLibre();
             _server = new ServerJudo(IPAddress.Loopback, port);
             _client = new ClientJudo("127.0.0.1", port);
         }

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Xml.Linq;
@@ -129,10 +128,7 @@ namespace Tests.AppPrint
             ExportTools.default_competition = DC.competition.nom;
             GestionSite site = new GestionSite();
             site.GenereAll();
-            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
-            libre.Start();
-            site.MiniSite.ServerHTTP.Port = ((IPEndPoint)libre.LocalEndpoint).Port;
-            libre.Stop();
+            site.MiniSite.ServerHTTP.Port = Tests.Tools.ReseauTests.PortLibre();
             site.MiniSite.ServerHTTP.IpAddress = IPAddress.Loopback;
             site.MiniSite.StartSite();
             try

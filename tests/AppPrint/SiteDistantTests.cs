@@ -1,6 +1,4 @@
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using FubarDev.FtpServer;
 using FubarDev.FtpServer.FileSystem.DotNet;
@@ -23,10 +21,7 @@ namespace Tests.AppPrint
             Directory.CreateDirectory(site + "/10_Seniors");
             File.WriteAllText(site + "/index.html", "accueil");
             File.WriteAllText(site + "/10_Seniors/resultat.html", "MARTIN");
-            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
-            libre.Start();
-            int port = ((IPEndPoint)libre.LocalEndpoint).Port;
-            libre.Stop();
+            int port = Tests.Tools.ReseauTests.PortLibre();
 
             ServiceCollection services = new ServiceCollection();
             services.Configure<DotNetFileSystemOptions>(o => o.RootPath = racine);

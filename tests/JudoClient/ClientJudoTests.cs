@@ -28,10 +28,7 @@ namespace Tests.JudoClient
 
         public ClientJudoTests()
         {
-            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
-            libre.Start();
-            int port = ((IPEndPoint)libre.LocalEndpoint).Port;
-            libre.Stop();
+            int port = Tests.Tools.ReseauTests.PortLibre();
 
             _server = new ServerGenerique(IPAddress.Loopback, port);
             _server.OnConnection += (s, c) => { _distant = c; _connecte.Set(); };

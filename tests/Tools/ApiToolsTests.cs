@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Schema;
@@ -31,10 +29,7 @@ namespace Tests.Tools
             {
                 File.Copy(fichier, Path.Combine(Dossier, Path.GetFileName(fichier)));
             }
-            TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
-            libre.Start();
-            int port = ((IPEndPoint)libre.LocalEndpoint).Port;
-            libre.Stop();
+            int port = Tests.Tools.ReseauTests.PortLibre();
             NetworkTools.MelnerixApi_URL = "http://127.0.0.1:" + port + "/api/";
             _serveur = new ServeurApi(Dossier, NetworkTools.MelnerixApi_URL);
             _serveur.Start();

@@ -12,7 +12,7 @@ namespace Tests.Tools
 {
     public class ReseauTests
     {
-        private static int PortLibre()
+        internal static int PortLibre()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
