@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Threading;
 using log4net.Config;
 using Telerik.Windows.Controls;
+using Tools.Enum;
 using Tools.Outils;
 
 namespace AppGestion
@@ -27,6 +28,9 @@ namespace AppGestion
             // DialogControleur est abstrait : un contrôleur concret sert l'accueil et NewCompetition ;
             // LoadWork le remplace par celui du type de la compétition chargée.
             DialogControleur.DC = new ControleurIndividuel();
+            // NewCompetition part de cette compétition : valeurs d'une nouvelle compétition, en judo.
+            DialogControleur.DC.competition.Init();
+            DialogControleur.DC.competition.discipline = CompetitionDisciplineEnum.JUDO.ToString2();
         }
 
         private static DispatcherOperationCallback exitFrameCallback = ExitFrame;
