@@ -5,7 +5,7 @@ namespace Tools.Windows
     /// </summary>
     public enum UISelect
     {
-        Accueil,
+        Accueil = 1,
         Epreuves,
         Decoupage,
     }
