@@ -25,7 +25,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Tirage
         private JudoEntities _dc = null;
 
         /// <summary>
-        /// Null tant que rien n'est enregistré ; après Valider, les combats que la mise à jour de la phase a changés.
+        /// Null tant que rien n'est enregistré ; après Valider, le combat saisi puis les combats que la mise à jour de la phase a changés.
         /// </summary>
         public IList<Combat> updated_combats = null;
 
@@ -120,6 +120,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Tirage
             IList<Feuille> feuilles = _dc.Feuille.Where(o => o.phase == c.phase).ToList();
             IList<Combat> updated = new List<Combat>();
             c = combats.FirstOrDefault(o => o.id == _combat.id);
+            updated.Add(c);
             c.Update(_dc, feuilles, ref combats, ref updated);
             updated_combats = updated;
             _combat = c;

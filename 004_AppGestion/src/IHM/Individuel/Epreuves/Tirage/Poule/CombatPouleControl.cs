@@ -398,7 +398,6 @@ namespace AppGestion.IHM.Individuel.Epreuves.Tirage.Poule {
                         // The entry window may change other fights as well; they are refreshed
                         // together with the edited one, all through the same context.
                         IList<Combat> termine_combats = saisieScore.updated_combats;
-                        termine_combats.Add(saisieScore.Combat);
                         DialogControleur.DC.Update_Combat(termine_combats, model, true);
                         // The phase is refreshed after the fights so it sees their new results;
                         // the schedule is then updated fight by fight.
