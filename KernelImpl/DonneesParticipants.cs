@@ -17,7 +17,8 @@ namespace KernelImpl
         public Liste<vue_judoka> vjudokas { get; } = new Liste<vue_judoka>();
 
         /// <summary>
-        /// Vues des judokas par épreuve ; chaque épreuve connue a son entrée, même vide
+        /// Vues des judokas par épreuve (par épreuve par équipes en compétition par équipes) ; chaque
+        /// épreuve connue a son entrée, même vide
         /// </summary>
         public Dictionary<int, List<vue_judoka>> vjudokas_epreuve { get; private set; } = new Dictionary<int, List<vue_judoka>>();
 
@@ -70,10 +71,17 @@ namespace KernelImpl
                     }
                     vjudokas.AddRange(ejs.Select(ej => new vue_judoka(j, ej, DC)));
                 }
-                Dictionary<int, List<vue_judoka>> parEpreuve = DC.Organisation.Epreuves.ToDictionary(o => o.id, o => new List<vue_judoka>());
-                foreach (vue_judoka v in vjudokas.Where(o => parEpreuve.ContainsKey(o.idepreuve)))
+                // En compétition par équipes, comme au serveur, l'entrée est l'épreuve par équipes, avec les
+                // inscrits de ses épreuves de poids
+                bool equipe = DC.competition.IsEquipe();
+                Dictionary<int, List<vue_judoka>> parEpreuve = (equipe ? DC.Organisation.EpreuveEquipes.Select(o => o.id) : DC.Organisation.Epreuves.Select(o => o.id)).ToDictionary(o => o, o => new List<vue_judoka>());
+                foreach (vue_judoka v in vjudokas)
                 {
-                    parEpreuve[v.idepreuve].Add(v);
+                    int cle = equipe ? DC.Organisation.Epreuves.FirstOrDefault(o => o.id == v.idepreuve)?.epreuve_equipe ?? 0 : v.idepreuve;
+                    if (parEpreuve.ContainsKey(cle))
+                    {
+                        parEpreuve[cle].Add(v);
+                    }
                 }
                 vjudokas_epreuve = parEpreuve;
             }

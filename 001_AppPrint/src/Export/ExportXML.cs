@@ -143,8 +143,16 @@ namespace AppPrint.Export
         {
             XElement x = new XElement("participant", new XAttribute("judoka", p.judoka), new XAttribute("poule", p.poule), new XAttribute("position", p.position),
                 new XAttribute("classementFinal", p.classementFinal), new XAttribute("nbVictoires", p.nbVictoires), new XAttribute("cumulPoints", p.cumulPoints), new XAttribute("qualifie", p.qualifie));
+            Equipe e = DC.competition.IsEquipe() ? DC.Participants.Equipes.FirstOrDefault(o => o.id == p.judoka) : null;
             Judoka j = p.Judoka1(DC);
-            if (j != null)
+            if (e != null)
+            {
+                // Participant d'une phase par équipes : l'équipe, avec ses judokas
+                x.SetAttributeValue("nom", e.libelle);
+                x.SetAttributeValue("club", e.club);
+                x.Add(JudokasEquipe(e, DC));
+            }
+            else if (j != null)
             {
                 x.SetAttributeValue("nom", j.nom);
                 x.SetAttributeValue("prenom", j.prenom);
@@ -154,14 +162,23 @@ namespace AppPrint.Export
         }
 
         /// <summary>
-        /// Les combats, puis les judokas qu'ils opposent (noms lus par l'ID)
+        /// Les combats, puis les judokas qu'ils opposent (noms lus par l'ID) ; en compétition par équipes,
+        /// les équipes qu'ils opposent, écrites comme des judokas, chacune avec ses judokas
         /// </summary>
         private static void AjouteCombats(XElement racine, JudoData DC, IEnumerable<Combat> combats)
         {
             List<Combat> liste = combats.ToList();
             racine.Add(new XElement("combats", liste.Select(o => o.ToXml(DC))));
             List<int?> ids = liste.Select(o => o.participant1).Concat(liste.Select(o => o.participant2)).Distinct().ToList();
-            racine.Add(new XElement("judokas", DC.Participants.vjudokas.Where(o => ids.Contains(o.id)).GroupBy(o => o.id).Select(g => Judoka(g.First()))));
+            racine.Add(new XElement("judokas", DC.competition.IsEquipe()
+                ? DC.Participants.Equipes.Where(o => ids.Contains(o.id)).Select(o => new XElement("judoka", new XAttribute("ID", o.id), new XAttribute("nom", o.libelle ?? ""),
+                    new XAttribute("club", o.club ?? ""), new XAttribute("clubNomCourt", DC.Structures.Clubs.FirstOrDefault(c => c.id == o.club)?.nomCourt ?? ""), JudokasEquipe(o, DC)))
+                : DC.Participants.vjudokas.Where(o => ids.Contains(o.id)).GroupBy(o => o.id).Select(g => Judoka(g.First()))));
+        }
+
+        private static IEnumerable<XElement> JudokasEquipe(Equipe e, JudoData DC)
+        {
+            return DC.Participants.vjudokas.Where(o => o.equipe == e.id).GroupBy(o => o.id).Select(g => Judoka(g.First()));
         }
 
         private static XElement Judoka(vue_judoka j)
