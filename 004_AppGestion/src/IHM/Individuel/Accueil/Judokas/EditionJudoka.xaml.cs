@@ -6,6 +6,7 @@ using System;
 using System.Collections;
 using System.Linq;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -14,12 +15,23 @@ using Tools.Outils;
 
 namespace AppGestion.IHM.Individuel.Accueil.Judokas
 {
-    public partial class EditionJudoka : Telerik.Windows.Controls.RadWindow
+    public partial class EditionJudoka : Telerik.Windows.Controls.RadWindow, INotifyPropertyChanged
     {
         public Judoka Judoka { get { return _judoka; } }
         Judoka _judoka = null;
         IList<vue_epreuve> _epreuves = new List<vue_epreuve>();
         vue_epreuve _epreuve = null;
+
+        /// <summary>
+        /// Valeurs saisies montrées par l'affichage public du Shiai (AffichageEditionJudoka)
+        /// </summary>
+        public string NomPrenomSaisie { get { return TBNom.Text + ", " + TBPrenom.Text; } }
+        public string DateNaissanceSaisie { get { return DPnaissance.Text; } }
+        public string GradeSaisie { get { return (CBGrade.SelectedItem as Ceintures)?.nom; } }
+        public string EpreuveSaisie { get { return (CBEpreuve.SelectedItem as vue_epreuve)?.nom; } }
+        public string PoidsSaisie { get { return TBPoidsMes.Text + " kg"; } }
+        public string PointsRestantsSaisie { get; private set; }
+        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// Opens for a new competitor when pers is null, or for editing an existing one. epreuve,
@@ -127,7 +139,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Judokas
                         CBEpreuve.SelectedItem = cm;
                         CBCompetition.SelectedValue = cm.competition;
                     }
-                    CBObservation.SelectedValue = vj.observation;
+                    CBObservation.SelectedIndex = vj.observation;
                 }
                 // poidsMesure is stored in grams. Example: 73450 is shown as "73.5" (the decimal
                 // separator follows the current culture). This assignment replaces the text of the
@@ -137,6 +149,43 @@ namespace AppGestion.IHM.Individuel.Accueil.Judokas
             }
             CBPresent.IsChecked = pers != null ? pers.present : present;
             TBLicence.IsReadOnly = (pers != null && !string.IsNullOrWhiteSpace(pers.licence));
+        }
+
+        /// <summary>
+        /// Shiai : pour un judoka existant, la saisie est aussi montrée sur le second écran s'il y en a un
+        /// </summary>
+        public EditionJudoka(Judoka pers, Epreuve epreuve, bool present) : this(pers, epreuve, present, false)
+        {
+            if (pers == null || System.Windows.Forms.Screen.AllScreens.Length < 2)
+                return;
+            vue_judoka vj = null;
+            using (TimedLock.Lock(((ICollection)DialogControleur.DC.vjudokas).SyncRoot))
+            {
+                vj = DialogControleur.DC.vjudokas.FirstOrDefault(o => o.id == pers.id);
+            }
+            PointsRestantsSaisie = (vj != null ? vj.points : 0) + " pts";
+
+            System.Drawing.Rectangle zone = System.Windows.Forms.Screen.AllScreens.First(o => !o.Primary).WorkingArea;
+            var affichage = new Shiai.Accueil.Judokas.AffichageEditionJudoka(this);
+            affichage.WindowStartupLocation = WindowStartupLocation.Manual;
+            affichage.Top = zone.Top;
+            affichage.Left = zone.Left;
+            affichage.Show();
+            affichage.WindowState = WindowState.Maximized;
+            // L'affichage public se ferme avec la fenêtre, quelle que soit la sortie
+            Closed += (s, e) => affichage.Close();
+
+            TBNom.TextChanged += Saisie_Changed;
+            TBPrenom.TextChanged += Saisie_Changed;
+            DPnaissance.SelectedDateChanged += Saisie_Changed;
+            CBGrade.SelectionChanged += Saisie_Changed;
+            CBEpreuve.SelectionChanged += Saisie_Changed;
+            TBPoidsMes.TextChanged += Saisie_Changed;
+        }
+
+        private void Saisie_Changed(object sender, RoutedEventArgs e)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(string.Empty));
         }
 
         private bool VerifyCoherance()
@@ -330,9 +379,9 @@ namespace AppGestion.IHM.Individuel.Accueil.Judokas
                 bool bprese = CBPresent.IsChecked.Value;
 
                 int observation = 0;
-                if (CBObservation.SelectedValue != null)
+                if (CBObservation.SelectedIndex >= 0)
                 {
-                    observation = Convert.ToInt32(CBObservation.SelectedValue);
+                    observation = CBObservation.SelectedIndex;
                 }
 
                 vue_epreuve ep = null;

@@ -1,6 +1,7 @@
 using log4net;
 using Telerik.Windows.Controls;
 using Tools.Outils;
+using EditionJudoka = AppGestion.IHM.Individuel.Accueil.Judokas.EditionJudoka;
 
 namespace AppGestion.IHM.Shiai.Accueil.Judokas
 {

@@ -28,6 +28,7 @@ using System.Collections.ObjectModel;
 using Tools.Enum;
 using Tools.Outils;
 using Tools.Windows;
+using EditionJudoka = AppGestion.IHM.Individuel.Accueil.Judokas.EditionJudoka;
 
 namespace AppGestion.IHM.Shiai.Accueil.Judokas
 {

@@ -26,6 +26,7 @@ using AppGestion.Server.Communication;
 using Tools.Outils;
 using Tools.Windows;
 using AppGestion.IHM.Shiai.Accueil.Judokas;
+using EditionJudoka = AppGestion.IHM.Individuel.Accueil.Judokas.EditionJudoka;
 using AppGestion.IHM.Shiai.Accueil.Epreuves;
 using Tools.Enum;
 
