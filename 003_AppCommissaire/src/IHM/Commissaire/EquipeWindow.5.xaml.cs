@@ -36,9 +36,9 @@ namespace AppCommissaire.IHM.Commissaire
             if (judoka1 == null || judoka2 == null)
                 judokaExist = false;
             String judoka1_nom = judoka1?.nom.ToUpper();
-            String judoka1_prenom = gf(judoka1?.prenom);
+            String judoka1_prenom = FormatPrenom(judoka1?.prenom);
             String judoka2_nom = judoka2?.nom.ToUpper();
-            String judoka2_prenom = gf(judoka2?.prenom);
+            String judoka2_prenom = FormatPrenom(judoka2?.prenom);
             String judoka1_libelle = judoka1_nom + " " + judoka1_prenom;
             String judoka2_libelle = judoka2_nom + " " + judoka2_prenom;
             // score1 is packed as three decimal digits: hundreds are ippon, tens are waza-ari,
@@ -64,8 +64,8 @@ namespace AppCommissaire.IHM.Commissaire
             }
             // The displayed score is the three digits, a dash, then the state and penalty text
             // from GenerateScoreForController. For example "010-" followed by that text.
-            String score1 = score1_ipon.ToString() + score1_wazaari.ToString() + score1_yuko.ToString() + "-" + gg(rencontre.etatJ1, rencontre.penalite1);
-            String score2 = score2_ipon.ToString() + score2_wazaari.ToString() + score2_yuko.ToString() + "-" + gg(rencontre.etatJ2, rencontre.penalite2);
+            String score1 = score1_ipon.ToString() + score1_wazaari.ToString() + score1_yuko.ToString() + "-" + GenerateScoreForController(rencontre.etatJ1, rencontre.penalite1);
+            String score2 = score2_ipon.ToString() + score2_wazaari.ToString() + score2_yuko.ToString() + "-" + GenerateScoreForController(rencontre.etatJ2, rencontre.penalite2);
             int colorsInt = -1; // -1 = egalite, 1 = vainqueur judoka 1, 2 = vainqueur judoka 2
             // The colour index is compared with the Judoka objects, and it stays -1 when a judoka
             // is missing. The points above compare with the raw ids in the Rencontre instead.
@@ -97,11 +97,11 @@ namespace AppCommissaire.IHM.Commissaire
                 grid_combat.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(100) }); // score1 libelle
                 grid_combat.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(100) }); // score2 libelle
             }
-            grid_combat.Children.Add(gh(rencontre, epreuve, 0, estDecisif ? Brushes.Yellow : Brushes.White, 25));
+            grid_combat.Children.Add(createItemTextBlockScore(rencontre, epreuve, 0, estDecisif ? Brushes.Yellow : Brushes.White, 25));
             // Each child is placed through Children[Count - 1]. The column must be set right after
             // its own Add, before the next child is added.
             Grid.SetColumn(grid_combat.Children[grid_combat.Children.Count - 1], 0);
-            grid_combat.Children.Add(gh(rencontre, judoka1_libelle, 1, colorsInt == -1 ? (SolidColorBrush)this.FindResource("FGEquipeEgalite") : (colorsInt == 1 ? (SolidColorBrush)this.FindResource("FGEquipeVainqueur") : (SolidColorBrush)this.FindResource("FGEquipePerdante")), 20)); // colonne Equipe 1
+            grid_combat.Children.Add(createItemTextBlockScore(rencontre, judoka1_libelle, 1, colorsInt == -1 ? (SolidColorBrush)this.FindResource("FGEquipeEgalite") : (colorsInt == 1 ? (SolidColorBrush)this.FindResource("FGEquipeVainqueur") : (SolidColorBrush)this.FindResource("FGEquipePerdante")), 20)); // colonne Equipe 1
             Grid.SetColumn(grid_combat.Children[grid_combat.Children.Count - 1], 1);
             Grid grid_score1 = new Grid();
             grid_score1.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(120) });
@@ -115,21 +115,21 @@ namespace AppCommissaire.IHM.Commissaire
             }
             if (judokaExist)
             {
-                grid_score1.Children.Add(gh(rencontre, score1, 2, estDecisif ? Brushes.Yellow : Brushes.White, 25, TextBlockScore_MouseLeftButtonDown)); // colonne score de l'equipe 1
+                grid_score1.Children.Add(createItemTextBlockScore(rencontre, score1, 2, estDecisif ? Brushes.Yellow : Brushes.White, 25, TextBlockScore_MouseLeftButtonDown)); // colonne score de l'equipe 1
             }
             else
             {
-                grid_score1.Children.Add(gh(rencontre, score1, 2, estDecisif ? Brushes.Yellow : Brushes.White, 25)); // colonne score de l'equipe 1
+                grid_score1.Children.Add(createItemTextBlockScore(rencontre, score1, 2, estDecisif ? Brushes.Yellow : Brushes.White, 25)); // colonne score de l'equipe 1
             }
             Grid.SetColumn(grid_score1.Children[grid_score1.Children.Count - 1], 0);
 
             if(judokaExist)
             {
-                grid_score1.Children.Add(gh(rencontre, score2, 3, estDecisif ? Brushes.Yellow : Brushes.White, 25, TextBlockScore_MouseLeftButtonDown)); // colonne score de l'equipe 2
+                grid_score1.Children.Add(createItemTextBlockScore(rencontre, score2, 3, estDecisif ? Brushes.Yellow : Brushes.White, 25, TextBlockScore_MouseLeftButtonDown)); // colonne score de l'equipe 2
             }
             else
             {
-                grid_score1.Children.Add(gh(rencontre, score2, 3, estDecisif ? Brushes.Yellow : Brushes.White, 25)); // colonne score de l'equipe 2
+                grid_score1.Children.Add(createItemTextBlockScore(rencontre, score2, 3, estDecisif ? Brushes.Yellow : Brushes.White, 25)); // colonne score de l'equipe 2
             }
             Grid.SetColumn(grid_score1.Children[grid_score1.Children.Count - 1], 1);
 
@@ -148,13 +148,13 @@ namespace AppCommissaire.IHM.Commissaire
             grid_score1.Children.Add(imageEdit);
             Grid.SetColumn(grid_score1.Children[grid_score1.Children.Count - 1], 1);
 
-            grid_combat.Children.Add(gh(rencontre, judoka2_libelle, 3, colorsInt == -1 ? (SolidColorBrush)this.FindResource("FGEquipeEgalite") : (colorsInt == 2 ? (SolidColorBrush)this.FindResource("FGEquipeVainqueur") : (SolidColorBrush)this.FindResource("FGEquipePerdante")), 20)); // colonne Equipe 2
+            grid_combat.Children.Add(createItemTextBlockScore(rencontre, judoka2_libelle, 3, colorsInt == -1 ? (SolidColorBrush)this.FindResource("FGEquipeEgalite") : (colorsInt == 2 ? (SolidColorBrush)this.FindResource("FGEquipeVainqueur") : (SolidColorBrush)this.FindResource("FGEquipePerdante")), 20)); // colonne Equipe 2
             Grid.SetColumn(grid_combat.Children[grid_combat.Children.Count - 1], 3);
             if (DialogControleur.DC.ServerData.competition.reglementEquipe == 0)
             {
-                grid_combat.Children.Add(gh(rencontre, scorePoints1.ToString(), 5, estDecisif ? Brushes.Yellow : Brushes.White, 25)); // score1 points
+                grid_combat.Children.Add(createItemTextBlockScore(rencontre, scorePoints1.ToString(), 5, estDecisif ? Brushes.Yellow : Brushes.White, 25)); // score1 points
                 Grid.SetColumn(grid_combat.Children[grid_combat.Children.Count - 1], 4);
-                grid_combat.Children.Add(gh(rencontre, scorePoints2.ToString(), 6, estDecisif ? Brushes.Yellow : Brushes.White, 25)); // score2 points
+                grid_combat.Children.Add(createItemTextBlockScore(rencontre, scorePoints2.ToString(), 6, estDecisif ? Brushes.Yellow : Brushes.White, 25)); // score2 points
                 Grid.SetColumn(grid_combat.Children[grid_combat.Children.Count - 1], 5);
             }
             return grid_combat;

@@ -102,7 +102,7 @@ namespace AppCommissaire.IHM.Commissaire {
         /// Shortens a name to a dot followed by its first character. Null and empty input give an
         /// empty string, so Substring never sees an empty string.
         /// </summary>
-        internal static string gf(string p) {
+        internal static string FormatPrenom(string p) {
             if (p == null)
                 return string.Empty;
             if (p.Length == 0)
@@ -117,7 +117,7 @@ namespace AppCommissaire.IHM.Commissaire {
         /// Maps a bout state to its letter code. Any other state, including 0 and 1, shows the
         /// penalty count as a number instead.
         /// </summary>
-        internal static string gg(int etat, int penalite) {
+        internal static string GenerateScoreForController(int etat, int penalite) {
             switch (etat) {
                 case 2: return "A";
                 case 3: return "F"; // forfait
@@ -133,7 +133,7 @@ namespace AppCommissaire.IHM.Commissaire {
         /// is always 25. The bout is stored in Tag only when a click handler is given, so a handler
         /// can read the bout back from the sender.
         /// </summary>
-        internal static TextBlock gh(Rencontre r, string text, int column, Brush foreground, int size = 25, MouseButtonEventHandler clickHandler = null) {
+        internal static TextBlock createItemTextBlockScore(Rencontre r, string text, int column, Brush foreground, int size = 25, MouseButtonEventHandler clickHandler = null) {
             var _x = new TextBlock() {
                 Text = text,
                 FontSize = 25,
