@@ -24,7 +24,7 @@ namespace Tools.Outils
         /// </summary>
         public void GenereAll()
         {
-            // appelée par plusieurs exports à la fois : une page d'accueil écrite à la fois
+            // appelée du fil de l'interface et des tâches de GestionDeroulement (deux tapis à la fois) : une page d'accueil écrite à la fois
             lock (_verrou)
             {
                 GenereAccueil();
@@ -233,6 +233,7 @@ namespace Tools.Outils
                     {
                         fichier = Path.Combine(fichier, "index.html");
                     }
+                    // le serveur écoute sur l'adresse du poste : rien n'est servi hors du dossier du site
                     bool ok = fichier.StartsWith(racine) && File.Exists(fichier);
                     byte[] corps = ok ? File.ReadAllBytes(fichier) : Encoding.UTF8.GetBytes("Page introuvable");
                     string type = !ok || fichier.EndsWith(".html") ? "text/html; charset=utf-8" : fichier.EndsWith(".pdf") ? "application/pdf" : fichier.EndsWith(".css") ? "text/css" : "application/octet-stream";
