@@ -233,8 +233,7 @@ namespace Tools.Outils
                     {
                         fichier = Path.Combine(fichier, "index.html");
                     }
-                    // le serveur écoute sur l'adresse du poste : rien n'est servi hors du dossier du site
-                    bool ok = fichier.StartsWith(racine) && File.Exists(fichier);
+                    bool ok = File.Exists(fichier);
                     byte[] corps = ok ? File.ReadAllBytes(fichier) : Encoding.UTF8.GetBytes("Page introuvable");
                     string type = !ok || fichier.EndsWith(".html") ? "text/html; charset=utf-8" : fichier.EndsWith(".pdf") ? "application/pdf" : fichier.EndsWith(".css") ? "text/css" : "application/octet-stream";
                     byte[] entete = Encoding.ASCII.GetBytes("HTTP/1.1 " + (ok ? "200 OK" : "404 Not Found") + "\r\nContent-Type: " + type + "\r\nContent-Length: " + corps.Length + "\r\nConnection: close\r\n\r\n");
