@@ -288,7 +288,7 @@ namespace AppPesee.IHM
                             AutoriseCombattreValue.Visibility = compet.estPayante ? Visibility.Visible : Visibility.Collapsed;
                         }
                     }
-                    CBObservation.SelectedValue = eJ.observation;
+                    CBObservation.SelectedIndex = eJ.observation;
                     NBPointRes.Text = eJ.points.ToString();
                 }
                 // The weight is stored in grams and shown in kilograms with one decimal: 72500 is
@@ -505,9 +505,9 @@ namespace AppPesee.IHM
                 var vue = DialogControleur.Manager.ManagerParticipants.CreateVueJudoka(_judoka, DialogControleur.DC.ServerData);
                 var strct = new OutilsInscription.SetInscriptionStruct(vue);
                 int observation = 0;
-                if (CBObservation.SelectedValue != null)
+                if (CBObservation.SelectedIndex >= 0)
                 {
-                    observation = Convert.ToInt32(CBObservation.SelectedValue);
+                    observation = CBObservation.SelectedIndex;
                 }
                 strct.observation = observation;
                 strct.points = pts;

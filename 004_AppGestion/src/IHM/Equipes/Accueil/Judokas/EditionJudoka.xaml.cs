@@ -149,7 +149,7 @@ namespace AppGestion.IHM.Equipes.Accueil.Judokas
                             CBAutoriseCombattre.Visibility = comp.estPayante ? Visibility.Visible : Visibility.Collapsed;
                         }
                     }
-                    CBObservation.SelectedValue=vj.observation;
+                    CBObservation.SelectedIndex=vj.observation;
                 }
                 
                 // The stored weight is in grams and is shown in kilograms with one decimal, so
@@ -343,9 +343,9 @@ namespace AppGestion.IHM.Equipes.Accueil.Judokas
                 int grade = ((Ceintures)CBGrade.SelectedItem)?.id ?? _judoka.ceinture;
                 bool present = CBPresent.IsChecked.Value;
                 int observation = 0;
-                if (CBObservation.SelectedValue != null)
+                if (CBObservation.SelectedIndex >= 0)
                 {
-                    observation = Convert.ToInt32(CBObservation.SelectedValue);
+                    observation = CBObservation.SelectedIndex;
                 }
                 // VerifyCoherance has already required a team, so SelectedItem is not null here.
                 int equipe = (CBEquipe.SelectedItem as Equipe).id;
