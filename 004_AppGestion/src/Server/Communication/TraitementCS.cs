@@ -372,6 +372,7 @@ namespace AppGestion.Server.Communication
             }
             combat.Save(setVianiqueur, score1, score2, kinza1, kinza2, pen1, pen2, nb1,nb2, etat1, etat2, DC, forceFirstLevel: true);
 
+            updated_combats.Add(combat);
             combat.Update(DC, datas_phase, ref combats_phase, ref updated_combats);
             DC.SaveChanges();
 

@@ -180,10 +180,11 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage
             // land on the objects held in allCombats.
             com = allCombats.FirstOrDefault(o => o.id == _combat.id);
 
+            updated.Add(com);
             com.Update(_dc, allFeuilles, ref allCombats, ref updated);
 
-            // Callers read updated_combats after the dialog closes to refresh the matches that
-            // Update changed.
+            // Callers read updated_combats after the dialog closes to refresh the scored match and
+            // the matches that Update changed.
             updated_combats = updated;
 
             _combat = com;

@@ -645,8 +645,9 @@ namespace AppGestion.IHM.Shiai.Epreuves.Tirage {
             c.Save(vainqueur, scoreJ1, scoreJ2, 0, 0, encJ1, encJ2, 0, 0, etatJ1, etatJ2, _dc, true);
 
             // Every bout of the same phase is loaded so that Update can carry this result through
-            // the phase. Bouts it changes are added to updated_combats for the caller.
+            // the phase. updated_combats gets the scored bout, then the bouts it changes.
             IList<Combat> epreuve = _dc.Combat.Where(o => o.phase == c.phase).ToList();
+            updated_combats.Add(c);
             c.Update(_dc, new List<Feuille>(), ref epreuve, ref updated_combats);
             // The result is set only after the save and the phase update, so the caller sees true
             // only for a bout that was recorded.
