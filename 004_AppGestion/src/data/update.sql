@@ -753,6 +753,32 @@ SET IDENTITY_INSERT [dbo].[Pays] OFF;
 IF NOT EXISTS (SELECT 1 FROM [dbo].[Secteur] WHERE id = N'FFJ')
 INSERT INTO [dbo].[Secteur] ([id], [nom], [nomCourt]) VALUES (N'FFJ', N'Fédération Française de Judo', N'FFJ');
 --GO
+-- Formules proposées au choix de la formule d'une épreuve ; maxJudoka 0 : sans limite.
+-- 5 est la formule choisie par défaut et la seule pour un judoka seul : une poule
+SET IDENTITY_INSERT [dbo].[MetaFormule] ON;
+INSERT INTO [dbo].[MetaFormule] ([id], [libelle], [minJudoka], [maxJudoka], [ordre])
+SELECT v.id, v.libelle, v.minJudoka, v.maxJudoka, v.ordre FROM (VALUES
+    (3, N'Poules de 4 puis tableau', 7, 0, 3),
+    (4, N'Tableau avec repêchage', 6, 0, 2),
+    (5, N'Poule unique', 1, 5, 1)
+) AS v (id, libelle, minJudoka, maxJudoka, ordre)
+WHERE NOT EXISTS (SELECT 1 FROM [dbo].[MetaFormule] m WHERE m.id = v.id);
+SET IDENTITY_INSERT [dbo].[MetaFormule] OFF;
+--GO
+-- Phases des formules, dans l'ordre : typePhase 1 poules de nbJudokaParPoule (1000 : une seule poule)
+-- dont nbQualifies par poule passent à la phase suivante, 2 tableau ; niveauRechage et niveauRepeches
+-- 1000 : repêchage sur tout le tableau, 0 : sans repêchage
+SET IDENTITY_INSERT [dbo].[MetaPhase] ON;
+INSERT INTO [dbo].[MetaPhase] ([id], [metaFormule], [typePhase], [ordre], [nbJudokaParPoule], [nbQualifies], [niveauRechage], [bresilien], [niveauRepeches], [pouleClassement])
+SELECT v.id, v.metaFormule, v.typePhase, v.ordre, v.nbJudokaParPoule, v.nbQualifies, v.niveauRechage, v.bresilien, v.niveauRepeches, v.pouleClassement FROM (VALUES
+    (1, 3, 1, 1, 4, 2, 0, 0, 0, 0),
+    (2, 3, 2, 2, 0, 0, 0, 0, 0, 0),
+    (3, 4, 2, 1, 0, 0, 1000, 0, 1000, 0),
+    (4, 5, 1, 1, 1000, 0, 0, 0, 0, 0)
+) AS v (id, metaFormule, typePhase, ordre, nbJudokaParPoule, nbQualifies, niveauRechage, bresilien, niveauRepeches, pouleClassement)
+WHERE NOT EXISTS (SELECT 1 FROM [dbo].[MetaPhase] m WHERE m.id = v.id);
+SET IDENTITY_INSERT [dbo].[MetaPhase] OFF;
+--GO
 IF OBJECT_ID(N'dbo.vue_judoka', N'V') IS NOT NULL DROP VIEW [dbo].[vue_judoka];
 --GO
 CREATE VIEW [dbo].[vue_judoka] AS

@@ -10,8 +10,8 @@ namespace AppGestion.noyau.model
 {
     public abstract class Phase
     {
-        // Etats d'une phase : 1 créée, 2 tirage fait, 3 combats commencés, 5 terminée
-        public enum ETAT { creee = 1, enCours = 2 }
+        // Etats d'une phase : 1 créée, 2 tirage fait, 3 combats commencés, 5 terminée (classement établi)
+        public enum ETAT { creee = 1, enCours = 5 }
         public enum Etat { Initialise = 1 }
         public enum enumPhaseEtat { EnAttente = 3, Termine = 5 }
         // Types d'une phase (typePhase)
