@@ -13,7 +13,8 @@ namespace AppGestion.noyau.model
         public int phase_type { get; set; }
         public int phase_etat { get; set; }
         public int nb_combats_restant { get; set; }
-        public int nb_combats_restant1 { get; set; }
+        // Le même compteur, sous le nom que le déroulement met à jour
+        public int nb_combats_restant1 { get { return nb_combats_restant; } set { nb_combats_restant = value; } }
         public Nullable<DateTime> groupe_debut { get; set; }
         public Nullable<DateTime> groupe_fin { get; set; }
         public Nullable<int> epreuve_id { get; set; }
