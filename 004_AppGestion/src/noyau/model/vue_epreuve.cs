@@ -32,7 +32,8 @@ namespace AppGestion.noyau.model
         public DateTime debut { get; set; }
         public DateTime fin { get; set; }
 
-        // Compteurs et phases calculés par le contrôleur (hors base)
+        // Judokas inscrits et judokas qui peuvent combattre, comptés par la vue ; phases calculées
+        // par le contrôleur (hors base)
         public int nbjudoka { get; set; }
         public int nbparticipant { get; set; }
         public IList<vue_epreuve_phase> phases { get; set; } = new List<vue_epreuve_phase>();

@@ -33,12 +33,14 @@ namespace AppGestion.noyau.model
         public string licence { get; set; }
         public string club { get; set; }
         public string clubNomCourt { get; set; }
-        public string nomClub { get; set; }
-        public string comite { get; set; }
-        public string comiteNomCourt { get; set; }
-        public string ligue { get; set; }
-        public string ligueNomCourt { get; set; }
-        public string codeIJFPays { get; set; }
+        // Colonnes de la liste des judokas, prises des structures du judoka : les noms, ou les noms
+        // courts (le comité se montre par son code)
+        public string nomClub { get { return Club?.nom; } }
+        public string comite { get { return Comite?.nom; } }
+        public string comiteNomCourt { get { return Club?.comite; } }
+        public string ligue { get { return Ligue?.nom; } }
+        public string ligueNomCourt { get { return Ligue?.nomCourt; } }
+        public string codeIJFPays { get { return Pays?.abr3; } }
         public string lib_equipe { get; set; }
         public string lib_sexe { get; set; }
         public string libepreuve { get; set; }
@@ -54,6 +56,7 @@ namespace AppGestion.noyau.model
         public bool modification { get; set; }
         public DateTime naissance { get; set; }
         public decimal poidsMesure { get; set; }
+        public int poidsMin { get; set; }
 
         // Structures du judoka, prises dans les listes du contrôleur
         public Club Club
