@@ -753,6 +753,32 @@ SET IDENTITY_INSERT [dbo].[Pays] OFF;
 IF NOT EXISTS (SELECT 1 FROM [dbo].[Secteur] WHERE id = N'FFJ')
 INSERT INTO [dbo].[Secteur] ([id], [nom], [nomCourt]) VALUES (N'FFJ', N'Fédération Française de Judo', N'FFJ');
 --GO
+-- Formules proposées au choix de la formule d'une épreuve ; maxJudoka 0 : sans limite.
+-- 5 est la formule choisie par défaut et la seule pour un judoka seul : une poule
+SET IDENTITY_INSERT [dbo].[MetaFormule] ON;
+INSERT INTO [dbo].[MetaFormule] ([id], [libelle], [minJudoka], [maxJudoka], [ordre])
+SELECT v.id, v.libelle, v.minJudoka, v.maxJudoka, v.ordre FROM (VALUES
+    (3, N'Poules de 4 puis tableau', 7, 0, 3),
+    (4, N'Tableau avec repêchage', 6, 0, 2),
+    (5, N'Poule unique', 1, 5, 1)
+) AS v (id, libelle, minJudoka, maxJudoka, ordre)
+WHERE NOT EXISTS (SELECT 1 FROM [dbo].[MetaFormule] m WHERE m.id = v.id);
+SET IDENTITY_INSERT [dbo].[MetaFormule] OFF;
+--GO
+-- Phases des formules, dans l'ordre : typePhase 1 poules de nbJudokaParPoule (1000 : une seule poule)
+-- dont nbQualifies par poule passent à la phase suivante, 2 tableau ; niveauRechage et niveauRepeches
+-- 1000 : repêchage sur tout le tableau, 0 : sans repêchage
+SET IDENTITY_INSERT [dbo].[MetaPhase] ON;
+INSERT INTO [dbo].[MetaPhase] ([id], [metaFormule], [typePhase], [ordre], [nbJudokaParPoule], [nbQualifies], [niveauRechage], [bresilien], [niveauRepeches], [pouleClassement])
+SELECT v.id, v.metaFormule, v.typePhase, v.ordre, v.nbJudokaParPoule, v.nbQualifies, v.niveauRechage, v.bresilien, v.niveauRepeches, v.pouleClassement FROM (VALUES
+    (1, 3, 1, 1, 4, 2, 0, 0, 0, 0),
+    (2, 3, 2, 2, 0, 0, 0, 0, 0, 0),
+    (3, 4, 2, 1, 0, 0, 1000, 0, 1000, 0),
+    (4, 5, 1, 1, 1000, 0, 0, 0, 0, 0)
+) AS v (id, metaFormule, typePhase, ordre, nbJudokaParPoule, nbQualifies, niveauRechage, bresilien, niveauRepeches, pouleClassement)
+WHERE NOT EXISTS (SELECT 1 FROM [dbo].[MetaPhase] m WHERE m.id = v.id);
+SET IDENTITY_INSERT [dbo].[MetaPhase] OFF;
+--GO
 IF OBJECT_ID(N'dbo.vue_judoka', N'V') IS NOT NULL DROP VIEW [dbo].[vue_judoka];
 --GO
 CREATE VIEW [dbo].[vue_judoka] AS
@@ -771,10 +797,11 @@ SELECT
     CAST(ISNULL(ej.serie, 0) AS int) AS [serie],
     CAST(ISNULL(ej.serie2, 0) AS int) AS [serie2],
     CAST(ISNULL(j.qualifieE1, 0) AS int) AS [qualifie1],
-    CAST(ISNULL((SELECT COUNT(*) FROM [dbo].[Combat] x WHERE x.vainqueur IS NOT NULL AND (x.participant1 = j.id OR x.participant2 = j.id)), 0) AS int) AS [nbcombat],
-    CAST(ISNULL((SELECT SUM(CASE WHEN x.participant1 = j.id THEN x.score1 ELSE x.score2 END) FROM [dbo].[Combat] x WHERE x.vainqueur IS NOT NULL AND (x.participant1 = j.id OR x.participant2 = j.id)), 0) AS int) AS [nbpoints_marques],
+    CAST(ISNULL((SELECT COUNT(*) FROM [dbo].[Combat] x INNER JOIN [dbo].[Phase] xp ON xp.id = x.phase AND xp.isEquipe = 0 WHERE x.vainqueur IS NOT NULL AND (x.participant1 = j.id OR x.participant2 = j.id)), 0) AS int) AS [nbcombat],
+    CAST(ISNULL((SELECT SUM(CASE WHEN x.participant1 = j.id THEN x.score1 ELSE x.score2 END) FROM [dbo].[Combat] x INNER JOIN [dbo].[Phase] xp ON xp.id = x.phase AND xp.isEquipe = 0 WHERE x.vainqueur IS NOT NULL AND (x.participant1 = j.id OR x.participant2 = j.id)), 0) AS int) AS [nbpoints_marques],
     CAST(ISNULL(ej.points, 0) AS int) AS [nbpoints_restant],
     CAST(ISNULL(j.pays, 0) AS int) AS [pays],
+    CAST(ISNULL(e.poidsMin, 0) AS int) AS [poidsMin],
     CAST(j.nom AS nvarchar(max)) AS [nom],
     CAST(j.prenom AS nvarchar(max)) AS [prenom],
     CAST(j.licence AS nvarchar(max)) AS [licence],
@@ -820,6 +847,8 @@ SELECT
     CAST(ISNULL(e.categoriePoids, 0) AS int) AS [categoriePoids],
     CAST(ISNULL(e.competition, 0) AS int) AS [competition],
     CAST(NULLIF(e.epreuve_equipe, 0) AS int) AS [id_epreuve_equipe],
+    CAST(ISNULL((SELECT COUNT(*) FROM [dbo].[EpreuveJudoka] x WHERE x.epreuve = e.id), 0) AS int) AS [nbjudoka],
+    CAST(ISNULL((SELECT COUNT(*) FROM [dbo].[EpreuveJudoka] x INNER JOIN [dbo].[Judoka] y ON y.id = x.judoka WHERE x.epreuve = e.id AND y.etat = 4 AND x.observation = 0), 0) AS int) AS [nbparticipant],
     CAST((SELECT MIN(x.id) FROM [dbo].[Phase] x WHERE x.isEquipe = 0 AND x.epreuve = e.id) AS int) AS [phase1],
     CAST((SELECT MIN(x.id) FROM [dbo].[Phase] x WHERE x.isEquipe = 0 AND x.epreuve = e.id AND x.id > (SELECT MIN(y.id) FROM [dbo].[Phase] y WHERE y.isEquipe = 0 AND y.epreuve = e.id)) AS int) AS [phase2],
     CAST(e.nom AS nvarchar(max)) AS [nom],
