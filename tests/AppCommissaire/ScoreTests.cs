@@ -56,7 +56,7 @@ namespace Tests.AppCommissaire
         [InlineData(EtatCombattantEnum.VAINQUEUR, 0, "000-0", "000-0")]   // case vainqueur cochée
         public void EtatOuTroisiemeShido_DonnentLIpponALAdversaire(EtatCombattantEnum etat2, int shidos2, string public1, string score2)
         {
-            // La même règle, écrite avec E1Normal et E7Disqualifiee, fait le score enregistré (GestionCombat)
+            // Le score enregistré en Pro League (getScoresProLeague, que GestionCombat.SaveRencontre appelle) suit la même règle
             Assert.Equal(public1 == "100-0", OutilsTools.getScoresProLeague(0, 0, 0, 0, EtatCombattantEnum.Normal, 0, 0, 0, shidos2, etat2)[0] == 100);
             using (var table = new TableDeMarque(new Competition { type = 2 }))
             {

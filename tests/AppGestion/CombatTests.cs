@@ -8,14 +8,6 @@ namespace Tests.AppGestion
 {
     public class CombatTests
     {
-        /// <summary>
-        /// Contexte sans base : SaveChanges n'écrit rien
-        /// </summary>
-        private class SansBase : JudoEntities
-        {
-            public override int SaveChanges() { return 0; }
-        }
-
         [Theory]
         [InlineData(null, 10, 0, 0, 0, false, 11)]
         [InlineData(null, 10, 10, 0, 0, false, null)]          // égalité : pas de vainqueur

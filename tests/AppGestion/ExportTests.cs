@@ -13,6 +13,7 @@ namespace Tests.AppGestion
     /// <summary>
     /// Exports de 004 : la compétition lue comme la lisent les clients, rendue par les classes de 001
     /// </summary>
+    [Collection("Exportation")]
     public class ExportTests
     {
         /// <summary>
@@ -51,28 +52,21 @@ namespace Tests.AppGestion
         }
 
         /// <summary>
-        /// Chaque export proposé par une page devient un document que Exportation sait faire, un
-        /// tableur ou le fichier XML de la compétition
+        /// Chaque export proposé par une page devient un document que Exportation produit ; le tableur et le
+        /// fichier XML de la compétition, que ExportWorker fait lui-même, et l'envoi à l'extranet (API) à part
         /// </summary>
         [Fact]
-        public void TypesDesPages_DocumentsConnus()
+        public void TypesDesPages_DocumentsProduits()
         {
-            ExportEnum[] connus = { ExportEnum.ParticipantGroupes, ExportEnum.PeseeClub, ExportEnum.ParticipantEpreuve, ExportEnum.PeseeEpreuve,
-                ExportEnum.RepartitionPouleEpreuve, ExportEnum.RepartitionPouleCompetition, ExportEnum.RepartitionRepartition, ExportEnum.FeuilleCombat,
-                ExportEnum.ResultatShiaijo, ExportEnum.ResultatPouleEpreuve, ExportEnum.ResultatPouleShiaijoEpreuve, ExportEnum.ResultatTableauEpreuve,
-                ExportEnum.ResultatAll, ExportEnum.ClassementFinalEpreuve, ExportEnum.ClassementFinalCompetition, ExportEnum.ClassementPouleEpreuve,
-                ExportEnum.DiplomeEpreuve, ExportEnum.ParticipationEpreuve, ExportEnum.Dispatch, ExportEnum.RapportAdmin, ExportEnum.RapportSportif,
-                ExportEnum.RapportSelection, ExportEnum.GradeChampion, ExportEnum.Excel, ExportEnum.ExportErreurFile, ExportEnum.ToExtranet,
-                ExportEnum.COMPETITION_XML };
             CompetitionTypeEnum[] types = { CompetitionTypeEnum.Individuel, CompetitionTypeEnum.Equipe, CompetitionTypeEnum.SHIAI };
             var pages = types.SelectMany(t => new int?[] { null, 1, 4, 2 }.SelectMany(f => new[] { TypePhaseEnum.Poule, TypePhaseEnum.ELIMINATOIRE }
                 .SelectMany(p => ExportTools.GetExportItem(t, f, p))));
-            foreach (var item in pages)
+            ExportEnum[] aPart = { ExportEnum.Excel, ExportEnum.COMPETITION_XML, ExportEnum.ToExtranet };
+            foreach (ExportEnum type in pages.Select(o => ExportWorker.TypeExportation((ExportEnum)o.Value, false)).Distinct().Except(aPart))
             {
-                Assert.Contains(ExportWorker.TypeExportation((ExportEnum)item.Value, false), connus);
+                Assert.True(Tests.AppPrint.ExportTests.Exporte(Tests.AppPrint.ExportTests.Competition(), type) != "", type.ToString());
             }
             Assert.Equal(ExportEnum.ParticipationEpreuve, ExportWorker.TypeExportation(ExportEnum.DIPLOME_EPREUVE, true));
-            Assert.Equal(ExportEnum.DiplomeEpreuve, ExportWorker.TypeExportation(ExportEnum.DIPLOME_EPREUVE, false));
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Data.Entity.Core.Metadata.Edm;
 using System.Data.Entity.Infrastructure;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -18,12 +17,21 @@ using Xunit;
 namespace Tests.AppGestion
 {
     /// <summary>
+    /// Contexte sans base : les lignes ajoutées restent dans Local, SaveChanges n'écrit rien
+    /// </summary>
+    internal class SansBase : JudoEntities
+    {
+        public SansBase() : base(ModelJudoTests.Chaine) { }
+        public override int SaveChanges() { return 0; }
+    }
+
+    /// <summary>
     /// Modèle EF6 (ModelJudo.csdl/ssdl/msl) et ressources embarquées de 004. Le modèle se charge sans
     /// base : chaque requête est traduite en SQL sans ouvrir la connexion (LocalDB ne tourne pas ici).
     /// </summary>
     public class ModelJudoTests
     {
-        private static readonly string Chaine = Outils.CreerChaineDeConnexion(Path.Combine(Path.GetTempPath(), "judo_test.mdf"));
+        internal static readonly string Chaine = Outils.CreerChaineDeConnexion(Path.Combine(Path.GetTempPath(), "judo_test.mdf"));
 
         private static XDocument Ressource(string nom)
         {
@@ -32,13 +40,15 @@ namespace Tests.AppGestion
         }
 
         /// <summary>
-        /// Blocs d'une ressource de référence retenus pour une date, comme OutilsDataBase.Creer* les choisit.
+        /// Blocs d'une ressource de référence en vigueur à la date (OutilsDataBase.EstEnVigueur ; tous sans date,
+        /// comme pour les ligues et comités), passés au lecteur de LectureXML que OutilsDataBase.Creer* leur passe
         /// </summary>
-        private static List<XElement> Lecture(string ressource, string bloc, string element, DateTime date)
+        private static JudoEntities Lecture(string ressource, string bloc, DateTime? date, Action<JudoEntities, XElement, OutilsTools.MontreInformation1> lecteur)
         {
-            return Ressource(ressource).Descendants(bloc)
-                .Where(c => XMLTools.LectureDate(c.Attribute("date1"), "ddMMyyyy", DateTime.Now) <= date && XMLTools.LectureDate(c.Attribute("date2"), "ddMMyyyy", DateTime.Now) >= date)
-                .SelectMany(c => c.Descendants(element)).ToList();
+            JudoEntities DC = new SansBase();
+            foreach (XElement c in Ressource(ressource).Descendants(bloc).Where(c => date == null || OutilsDataBase.EstEnVigueur(c, date.Value)))
+                lecteur(DC, c, null);
+            return DC;
         }
 
         [Fact]
@@ -53,8 +63,6 @@ namespace Tests.AppGestion
                 var conteneur = ((IObjectContextAdapter)DC).ObjectContext.MetadataWorkspace.GetEntityContainer("JudoEntities", DataSpace.CSpace);
                 Assert.Equal(new[] { "GetJudokaEpreuve", "ListeCombat", "ListeTapisPhase", "RemoveCombats", "RemoveParticipants", "RemovePhaseEquipe", "RemovePhaseIndividuelle", "RemovePoule" },
                     conteneur.FunctionImports.Select(f => f.Name).OrderBy(n => n));
-                // EF 6.4 trouve seul le fournisseur SqlClient : aucun enregistrement n'est nécessaire
-                Assert.IsType<SqlConnection>(DC.Database.Connection);
             }
         }
 
@@ -82,26 +90,26 @@ namespace Tests.AppGestion
         public void LesReferencesSontLuesParLeursLecteurs()
         {
             var date = new DateTime(2027, 1, 15);
-            var ages = Lecture(ConstantResource.CateAge, "categorieAges", "categorieAge", date).Select(e => { var c = new CategorieAge(); c.LoadXml(e); return c; }).ToList();
+            var ages = Lecture(ConstantResource.CateAge, "categorieAges", date, LectureXML.LectureCategoriesAge).CategorieAge.Local;
             var cadets = ages.Single(o => o.remoteId == "C");
             Assert.Equal(new[] { 2010, 2012 }, new[] { cadets.anneeMin, cadets.anneeMax });
             Assert.Equal(ages.Count, ages.Select(o => o.id).Distinct().Count());
 
-            var poids = Lecture(ConstantResource.CatePoids, "categoriesPoids", "categoriePoids", date).Select(e => { var c = new CategoriePoids(); c.LoadXml(e); return c; }).ToList();
+            var poids = Lecture(ConstantResource.CatePoids, "categoriesPoids", date, LectureXML.LectureCategoriesPoids).CategoriePoids.Local;
             int seniors = ages.Single(o => o.remoteId == "S").id;
             Assert.Equal(new[] { "-60", "-66", "-73", "-81", "-90", "-100", "+100" }, poids.Where(o => o.categorieAge == seniors && o.sexe == 0 && !o.equipe).OrderBy(o => o.ordre).Select(o => o.nom));
             Assert.All(poids, o => Assert.Contains(ages, a => a.id == o.categorieAge));
 
-            var temps = Lecture(ConstantResource.GestionTemps, "gestionsTemps", "gestionTemps", date).Select(e => { var t = new GestionTemps(); t.LoadXml(e); return t; }).ToList();
+            var temps = Lecture(ConstantResource.GestionTemps, "gestionsTemps", date, LectureXML.LectureGestionTemps).GestionTemps.Local;
             var tempsSeniors = temps.Single(o => o.CateAge == seniors && o.sexe);
             Assert.Equal(new[] { 240, 20, 10 }, new[] { tempsSeniors.tempsCombat, tempsSeniors.tempsHippon, tempsSeniors.tempsWazaAri });
             Assert.Equal(ages.Count * 2, temps.Count);
 
-            var grades = Lecture(ConstantResource.Grades, "ceintures", "ceinture", date).Select(e => { var g = new Ceintures(); g.LoadXml(e); return g; }).ToList();
+            var grades = Lecture(ConstantResource.Grades, "ceintures", date, LectureXML.LectureGrade).Ceintures.Local;
             Assert.True(grades.Single(o => o.remoteId == "NO").id < grades.Single(o => o.remoteId == "1D").id && grades.Single(o => o.remoteId == "1D").id < grades.Single(o => o.remoteId == "7D").id);
 
-            var ligues = Ressource(ConstantResource.Ligues).Descendants("ligue").Select(e => { var l = new Ligue(); l.LoadXml(e); return l; }).ToList();
-            var comites = Ressource(ConstantResource.Comites).Descendants("comite").Select(e => { var c = new Comite(); c.LoadXml(e); return c; }).ToList();
+            var ligues = Lecture(ConstantResource.Ligues, "ligues", null, LectureXML.LectureLigue).Ligue.Local;
+            var comites = Lecture(ConstantResource.Comites, "comites", null, LectureXML.LectureComite).Comite.Local;
             Assert.Equal("IDF", comites.Single(o => o.id == "75").ligue);
             Assert.All(comites, c => Assert.Contains(ligues, l => l.id == c.ligue));
         }

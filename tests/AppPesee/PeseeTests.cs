@@ -1,8 +1,12 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Data.Entity;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -15,6 +19,7 @@ using System.Xml.Linq;
 using AppPesee.Controles;
 using AppPesee.noyau;
 using AppPesee.Tools;
+using AppGestion.Server.Communication;
 using global::JudoClient;
 using KernelImpl;
 using KernelImpl.Noyau.Participants;
@@ -22,6 +27,9 @@ using KernelManager;
 using Tools.Enum;
 using Tools.Outils;
 using Xunit;
+using Base = global::AppGestion.noyau.model;
+using SansBase = Tests.AppGestion.SansBase;
+using Gestion = global::AppGestion.Controles;
 
 namespace Tests.AppPesee
 {
@@ -30,7 +38,9 @@ namespace Tests.AppPesee
     /// DialogControleur crée le minuteur WPF de GestionConnection : le contrôleur est pris sans
     /// constructeur, ses données posées à la main. Les refus (sexe, âge, grade, paiement bloqué)
     /// passent par LogTools.Alert, qui nomme System.Windows.Application : ils ne tournent pas ici.
+    /// Les contrôleurs sont statiques : ces tests ne tournent pas en parallèle de ceux de la table de marque.
     /// </summary>
+    [Collection("DialogControleur")]
     public class PeseeTests
     {
         private static DialogControleur Controleur(int poidsMax = 73, bool mineur = false, string statut = "", bool inscrit = true)
@@ -74,20 +84,20 @@ namespace Tests.AppPesee
         }
 
         [Theory]
-        [InlineData(73, false, "", false, null, 3)]         // absent
-        [InlineData(73, false, "", true, 70.0, 4)]          // dans la catégorie
-        [InlineData(73, false, "", true, 74.0, 5)]          // hors poids
-        [InlineData(73, false, "", false, 70.0, 4)]         // un premier poids vaut présence
-        [InlineData(73, true, "", true, 73.0625, 4)]        // moins de 18 ans : 100 g de tolérance
-        [InlineData(73, false, "", true, 73.0625, 5)]       // adulte : pas de tolérance
-        [InlineData(0, false, "", true, 90.0, 4)]           // catégorie ouverte vers le haut
-        [InlineData(73, false, "ATTENTE", true, 70.0, 4)]   // non payé mais autorisé à combattre
-        public void SetEpreuveJudoka_DonneLEtat(int poidsMax, bool mineur, string statut, bool present, double? poids, int etat)
+        [InlineData(73, false, "", false, null, 3, 0)]              // absent
+        [InlineData(73, false, "", true, 70.0, 4, 70000)]           // dans la catégorie
+        [InlineData(73, false, "", true, 74.0, 5, 74000)]           // hors poids
+        [InlineData(73, false, "", false, 70.0, 4, 70000)]          // un premier poids vaut présence
+        [InlineData(73, true, "", true, 73.0625, 4, 73062)]         // moins de 18 ans : 100 g de tolérance
+        [InlineData(73, false, "", true, 73.0625, 5, 73062)]        // adulte : pas de tolérance
+        [InlineData(0, false, "", true, 90.0, 4, 90000)]            // catégorie ouverte vers le haut
+        [InlineData(73, false, "ATTENTE", true, 70.0, 4, 70000)]    // non payé mais autorisé à combattre
+        public void SetEpreuveJudoka_DonneLEtat(int poidsMax, bool mineur, string statut, bool present, double? poids, int etat, int grammes)
         {
             DialogControleur dc = Controleur(poidsMax, mineur, statut);
             Assert.Equal(etat, Pese(dc, present, poids));
             Judoka j = dc.ServerData.Participants.Judokas.Single();
-            Assert.Equal((etat, etat != 3, (int)((float)(poids ?? 0) * 1000)), (dc.ServerData.Participants.EJS.Single().etat, j.present, j.poidsMesure));
+            Assert.Equal((etat, etat != 3, grammes), (dc.ServerData.Participants.EJS.Single().etat, j.present, j.poidsMesure));
         }
 
         [Fact]
@@ -164,11 +174,27 @@ namespace Tests.AppPesee
         }
 
         /// <summary>
-        /// La pesée part au serveur en trame INSCRIPTION, relue comme la relit TraitementPesee de 004,
-        /// et reste dans le fichier des inscriptions, non transmise tant que le serveur n'a pas répondu
+        /// Table de la base de 004 tenue en mémoire : ses requêtes (FirstOrDefault) lisent la liste
+        /// </summary>
+        private class Table<T> : DbSet<T>, IQueryable<T> where T : class
+        {
+            private readonly ObservableCollection<T> _lignes = new ObservableCollection<T>();
+            public override T Add(T entity) { _lignes.Add(entity); return entity; }
+            public override ObservableCollection<T> Local => _lignes;
+            Type IQueryable.ElementType => typeof(T);
+            Expression IQueryable.Expression => _lignes.AsQueryable().Expression;
+            IQueryProvider IQueryable.Provider => _lignes.AsQueryable().Provider;
+            IEnumerator<T> IEnumerable<T>.GetEnumerator() => _lignes.GetEnumerator();
+            IEnumerator IEnumerable.GetEnumerator() => _lignes.GetEnumerator();
+        }
+
+        /// <summary>
+        /// La pesée part au serveur en trame INSCRIPTION, que TraitementPesee de 004 enregistre dans sa base
+        /// (le judoka et son inscription à l'épreuve, le club, son comité et sa ligue qu'il ne connaissait pas) ;
+        /// elle reste dans le fichier des inscriptions, non transmise tant que le serveur n'a pas répondu
         /// </summary>
         [Fact]
-        public void SaveInscription_RelueCommeTraitementPesee()
+        public void SaveInscription_EnregistreeParTraitementPesee()
         {
             DialogControleur dc = Controleur();
             Pese(dc, true, 70);
@@ -179,6 +205,7 @@ namespace Tests.AppPesee
             ClientJudo client = new ClientJudo("127.0.0.1", ((IPEndPoint)serveur.LocalEndpoint).Port);
             typeof(GestionConnection).GetField("_client", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(connexion, client);
             typeof(DialogControleur).GetField("_connection", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(dc, connexion);
+            XElement trame;
             try
             {
                 using (TcpClient distant = serveur.AcceptTcpClient())
@@ -192,17 +219,7 @@ namespace Tests.AppPesee
                     {
                         recu.Append((char)c);
                     }
-                    XElement trame = XElement.Parse(recu.ToString());
-                    Assert.Equal((int)ServerCommandEnum.INSCRIPTION, int.Parse(trame.Element("command").Value));
-
-                    XElement valeur = trame.Element("valeur");
-                    JudoData lu = Manager.manager.m_JudoData;
-                    Judoka j = lu.Participants.LectureJudoka(valeur, null).Single();
-                    EpreuveJudoka ej = lu.Participants.LectureEpreuveJudokas(valeur, null).Single();
-                    Assert.Equal((5, true, 70000, 4, "R1"), (j.id, j.present, j.poidsMesure, j.etat, valeur.Element("judoka").Attribute("competitionRemoteId").Value));
-                    Assert.Equal((7, 10, 4), (ej.id, ej.epreuve, ej.etat));
-                    Assert.Equal(("C1", "75", "IDF"), (lu.Structures.LectureClubs(valeur, null).Single().id, lu.Structures.LectureComites(valeur, null).Single().id,
-                        lu.Structures.LectureLigues(valeur, null).Single().id));
+                    trame = XElement.Parse(recu.ToString());
                 }
                 Assert.False(dc.results.Single().transmis);
                 XElement fichier = XElement.Load(ConstantFile.SavePeseeDirectory + "/" + ConstantFile.FileInscription + ConstantFile.ExtensionXML);
@@ -212,6 +229,30 @@ namespace Tests.AppPesee
             {
                 client.Client.Stop();
                 serveur.Stop();
+            }
+
+            // 004 : le judoka et son inscription existent, le club est inconnu du contrôleur
+            Base.Judoka judoka = new Base.Judoka { id = 5, licence = "M010190MARTI01", nom = "MARTIN" };
+            Base.EpreuveJudoka inscription = new Base.EpreuveJudoka { id = 7, judoka = 5, epreuve = 10, etat = 3 };
+            SansBase DC = new SansBase { Competition = new Table<Base.Competition>(), Judoka = new Table<Base.Judoka>(), EpreuveJudoka = new Table<Base.EpreuveJudoka>(), Equipe = new Table<Base.Equipe>() };
+            DC.Competition.Add(new Base.Competition { remoteId = "R1" });
+            DC.Judoka.Add(judoka);
+            DC.EpreuveJudoka.Add(inscription);
+            Gestion.DialogControleur gestion = (Gestion.DialogControleur)RuntimeHelpers.GetUninitializedObject(typeof(Gestion.ControleurIndividuel));
+            (gestion.Clubs, gestion.Comites, gestion.Ligues, gestion.Pays, gestion.cateAges) = (new List<Base.Club>(), new List<Base.Comite>(), new List<Base.Ligue>(), new List<Base.Pays>(), new List<Base.CategorieAge>());
+            Gestion.DialogControleur.DC = gestion;
+            try
+            {
+                Assert.Equal((int)ServerCommandEnum.INSCRIPTION, int.Parse(trame.Element("command").Value));
+                IList<Base.Judoka> enregistres = new List<Base.Judoka>();
+                new TraitementPesee(null).SaveResultatInscription(trame, DC, ref enregistres, true);
+                Assert.Same(judoka, enregistres.Single());
+                Assert.Equal((true, 70000, 4, 4), (judoka.present, judoka.poidsMesure, judoka.etat, inscription.etat));
+                Assert.Equal(("C1", "75", "IDF"), (DC.Club.Local.Single().id, DC.Comite.Local.Single().id, DC.Ligue.Local.Single().id));
+            }
+            finally
+            {
+                Gestion.DialogControleur.DC = null;
             }
         }
 

@@ -22,7 +22,9 @@ namespace Tests.AppPrint
     /// <summary>
     /// Exports de 001 sur une petite compétition : une épreuve, une poule finie de deux judokas
     /// (MARTIN bat DURAND), classement final MARTIN 1er, DURAND 2e
+    /// Les exports écrivent dans le dossier du site : ces tests et ceux de 004 ne tournent pas en même temps.
     /// </summary>
+    [Collection("Exportation")]
     public class ExportTests
     {
         internal static JudoData Competition()
@@ -52,7 +54,7 @@ namespace Tests.AppPrint
             return DC;
         }
 
-        private static string Exporte(JudoData DC, ExportEnum type)
+        internal static string Exporte(JudoData DC, ExportEnum type)
         {
             Exportation export = new Exportation { Type = type, Competition = DC.competition, ForceRegeneration = true, Background = true };
             export.Epreuves.Add(DC.Organisation.vepreuves.Single());

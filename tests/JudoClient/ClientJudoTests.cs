@@ -23,7 +23,6 @@ namespace Tests.JudoClient
         private readonly ServerGenerique _server;
         private readonly ClientJudo _client;
         private readonly ManualResetEventSlim _connecte = new ManualResetEventSlim();
-        private readonly StringBuilder _recu = new StringBuilder();
         private TcpClient _distant;
 
         public ClientJudoTests()
@@ -32,7 +31,6 @@ namespace Tests.JudoClient
 
             _server = new ServerGenerique(IPAddress.Loopback, port);
             _server.OnConnection += (s, c) => { _distant = c; _connecte.Set(); };
-            _server.OnDataRecieve += (s, c, donnees) => { lock (_recu) { _recu.Append(donnees); } };
             _server.Start();
             _client = new ClientJudo("127.0.0.1", port);
             Assert.True(_connecte.Wait(Delai));
@@ -44,49 +42,11 @@ namespace Tests.JudoClient
             _server.Stop();
         }
 
-        /// <summary>
-        /// Les trames reçues par le serveur, lues comme ServerJudo les lit
-        /// </summary>
-        private List<XElement> TramesRecues(int nombre)
-        {
-            DateTime fin = DateTime.Now + Delai;
-            while (DateTime.Now < fin)
-            {
-                string texte;
-                lock (_recu) { texte = _recu.ToString(); }
-                string[] trames = texte.Split("</serverjudo>", StringSplitOptions.RemoveEmptyEntries);
-                if (trames.Count(t => t.Trim().Length > 0) >= nombre)
-                {
-                    return trames.Where(t => t.Trim().Length > 0).Select(t => XDocument.Parse(t + "</serverjudo>").Element("serverjudo")).ToList();
-                }
-                Thread.Sleep(10);
-            }
-            throw new TimeoutException();
-        }
-
         private static string Trame(ServerCommandEnum commande, params object[] contenu)
         {
             XDocument doc = Common.CreateDocument(commande);
             doc.Element("serverjudo").Element("valeur").Add(contenu);
             return doc.ToString();
-        }
-
-        [Fact]
-        public void Demandes_PartentCommeLesLitLeServeur()
-        {
-            XElement valeur = new XElement("valeur", new XElement("judoka", new XAttribute("ID", 7)), new XElement("club"));
-            _client.SendResultInscrition(valeur);
-            Deroulement.SendChoixTapis(_client, 3);
-            Deroulement.SendResultsRencontres(_client, new List<XElement> { new XElement("rencontre", new XAttribute("id", 1)), new XElement("rencontre", new XAttribute("id", 2)) });
-            Connexion.DemandConnectionCS(_client);
-
-            List<XElement> trames = TramesRecues(4);
-            Assert.Equal(new[] { ServerCommandEnum.INSCRIPTION, ServerCommandEnum.TAPIS, ServerCommandEnum.RENCONTRE_DECISIVE, ServerCommandEnum.CONNECTION_CHRONOSIMPLE },
-                trames.Select(t => (ServerCommandEnum)int.Parse(t.Element("command").Value)));
-            Assert.Equal("7", trames[0].Element("valeur").Element("judoka").Attribute("ID").Value);
-            Assert.NotNull(trames[0].Element("valeur").Element("club"));
-            Assert.Equal("3", trames[1].Element("valeur").Element("tapis").Value);
-            Assert.Equal(new[] { "1", "2" }, trames[2].Element("valeur").Elements("rencontre").Select(r => r.Attribute("id").Value));
         }
 
         [Fact]

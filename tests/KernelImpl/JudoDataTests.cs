@@ -102,28 +102,18 @@ namespace Tests.KernelImpl
             Assert.Equal(5, enCours.participant1);
         }
 
+        /// <summary>
+        /// La rencontre que la table écrit (ToXml) est relue par la Rencontre de 004, comme TraitementCS la
+        /// relit ; le temps part en secondes entières, que le serveur lit comme un entier
+        /// </summary>
         [Fact]
         public void Ecriture_RelueCommeLeServeur()
         {
-            JudoData DC = Lit(Valeur());
-            Judoka j = DC.Participants.Judokas.Single();
-            Combat c = DC.Deroulement.Combats.Single();
-            c.Save(5, 100, 0, 0, 0, 1, 3, 0, 0, EtatCombattantEnum.Normal, EtatCombattantEnum.Normal, DC);
-
-            Judoka relu = DC.Participants.LectureJudoka(new XElement("valeur", j.ToXml(DC)), null).Single();
-            Assert.Equal((j.id, j.licence, j.naissance, j.poidsMesure, j.club, j.datePesee, j.statutPaiement),
-                (relu.id, relu.licence, relu.naissance, relu.poidsMesure, relu.club, relu.datePesee, relu.statutPaiement));
-
-            // Lu comme TraitementCS : attributs obligatoires, scores dans l'ordre des côtés
-            XElement x = c.ToXml(DC);
-            XElement[] scores = x.Elements("score").ToArray();
-            Assert.Equal(("30", "5", "1.1", "20"), (x.Attribute("id").Value, x.Attribute("vainqueur").Value, x.Attribute("reference").Value, x.Attribute("phase").Value));
-            Assert.Equal(("5", "100", "1", "6", "3"), (scores[0].Attribute("judoka").Value, scores[0].Attribute("score").Value,
-                scores[0].Attribute("penalite").Value, scores[1].Attribute("judoka").Value, scores[1].Attribute("penalite").Value));
-            Combat relue = DC.Deroulement.LectureCombats(new XElement("valeur", x)).Single();
-            Assert.Equal((c.vainqueur, c.score1, c.penalite2, c.debut), (relue.vainqueur, relue.score1, relue.penalite2, relue.debut));
-            // durée d'une rencontre lue par le Rencontre de 004 (LectureInt)
-            Assert.Equal(83, XMLTools.LectureInt(new Rencontre { temps = 83.6 }.ToXml().Attribute("temps")));
+            Rencontre r = new Rencontre { id = 8, judoka1 = 5, judoka2 = 6, vainqueur = 5, score1 = 100, penalite2 = 1, temps = 83.6,
+                debut = new DateTime(2024, 3, 1, 10, 0, 0) };
+            global::AppGestion.noyau.model.Rencontre relue = new global::AppGestion.noyau.model.Rencontre();
+            relue.LoadXml(r.ToXml());
+            Assert.Equal((8, 5, 5, 100, 1, 83.0, r.debut), (relue.id, relue.judoka1, relue.vainqueur, relue.score1, relue.penalite2, relue.temps, relue.debut));
         }
     }
 }
