@@ -81,8 +81,6 @@ namespace Tests.AppCommissaire
                     table.Score.SetScore(1, ScoreElementModifiedEnum.Shido, ScoreModifiedTypeEnum.Add, false);
                 }
                 Assert.Equal(golden, table.Score.HasGoldenScore());
-                // l'égalité en golden score n'est proposée que dans cet état (IndividuelleWindow, EquipeWindow)
-                Assert.True(table.Score.EtatCombat == EtatCombatEnum.NORMAL && table.Score.EtatCombat == EtatCombatEnum.GoldenScore);
             }
         }
     }

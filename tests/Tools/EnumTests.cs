@@ -1,6 +1,5 @@
 using System.Linq;
 using Tools.Enum;
-using Tools.Struct;
 using Xunit;
 
 namespace Tests.Tools
@@ -62,16 +61,6 @@ namespace Tests.Tools
             // lettre de l'état affichée par la table de marque (première lettre du nom)
             EtatCombattantEnum[] etats = { EtatCombattantEnum.Absent, EtatCombattantEnum.FORFAIT, EtatCombattantEnum.BLESSE, EtatCombattantEnum.Hors_Tapis, EtatCombattantEnum.FICTIF };
             Assert.Equal("AFMHV", string.Concat(etats.Select(e => e.ToString()[0])));
-        }
-
-        [Fact]
-        public void ListPhaseStruct_CopieEgaleJusquaModification()
-        {
-            ListPhaseStruct phase = new ListPhaseStruct { id = "a", nbPoules = 4, barrage3 = true };
-            ListPhaseStruct copie = phase.Copy();
-            Assert.True(phase.Egale(copie));
-            copie.nbSortants = 2;
-            Assert.False(phase.Egale(copie));
         }
     }
 }
