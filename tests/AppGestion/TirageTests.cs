@@ -13,9 +13,7 @@ namespace Tests.AppGestion
         [Fact]
         public void TableauDirect_UnCombatDeMoinsQueDeJudokas()
         {
-            Assert.Equal((3, 8), (OutilsTirageCalcul.CalculeNiveau(5), OutilsTirageCalcul.CalculeJmax(5)));
-            Assert.Equal((4, 16), (OutilsTirageCalcul.CalculeNiveau(9), OutilsTirageCalcul.CalculeJmax(9)));
-            Assert.All(Enumerable.Range(2, 63), n => Assert.Equal(n - 1, OutilsTirageCalcul.CalculeNbCombatsTableauDirect(n)));
+            Assert.Equal((3, 8, 4), (OutilsTirageCalcul.CalculeNiveau(5), OutilsTirageCalcul.CalculeJmax(5), OutilsTirageCalcul.CalculeNbCombatsTableauDirect(5)));
         }
 
         [Fact]

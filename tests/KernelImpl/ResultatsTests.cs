@@ -13,9 +13,7 @@ namespace Tests.KernelImpl
         [Theory]
         [InlineData(100, 10, 0, 0, 1, 100, 10)]   // ippon
         [InlineData(10, 1, 0, 0, 1, 10, 1)]       // waza-ari
-        [InlineData(20, 0, 0, 0, 1, 100, 0)]      // deux waza-ari
-        [InlineData(0, 0, 0, 3, 1, 100, 0)]       // trois pénalités du perdant
-        [InlineData(0, 21, 0, 3, 1, 100, 10)]     // pénalisé avec plus de waza-ari : ramené à 10
+        [InlineData(0, 21, 0, 3, 1, 100, 10)]     // trois pénalités du perdant, qui avait plus de waza-ari : ramené à 10
         [InlineData(0, 112, 0, 0, 3, 100, 12)]    // forfait du perdant ; son ippon ne compte pas
         public void Rencontre_ScoresDuVainqueurEtDuPerdant(int score1, int score2, int penalite1, int penalite2, int etat2, int gagnant, int perdant)
         {

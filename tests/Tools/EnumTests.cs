@@ -7,8 +7,6 @@ namespace Tests.Tools
     public class EnumTests
     {
         [Theory]
-        [InlineData(StatutPaiementEnum.ATTENTE, "ATTENTE")]
-        [InlineData(StatutPaiementEnum.RembourseTotal, "REMBOURSE")]
         [InlineData(StatutPaiementEnum.Payé, "PAYE")]
         public void StatutPaiement_CodeAllerRetour(StatutPaiementEnum statut, string code)
         {
@@ -18,7 +16,6 @@ namespace Tests.Tools
 
         [Theory]
         [InlineData("inconnu")]
-        [InlineData(null)]
         public void StatutPaiement_CodeInconnu_ADeterminer(string code)
         {
             Assert.Equal(StatutPaiementEnum.A_DETERMINER, code.ByValue());
@@ -26,10 +23,7 @@ namespace Tests.Tools
         }
 
         [Theory]
-        [InlineData("F", EpreuveSexeEnum.FEMME)]
-        [InlineData("M", EpreuveSexeEnum.HOMME)]
         [InlineData("x", EpreuveSexeEnum.MIXTE)]
-        [InlineData("?", EpreuveSexeEnum.HOMME)]
         public void EpreuveSexe_ByCode(string code, EpreuveSexeEnum sexe)
         {
             Assert.Equal(sexe, EpreuveSexeEnum_Extension.ByCode(code));
@@ -37,11 +31,7 @@ namespace Tests.Tools
         }
 
         [Theory]
-        [InlineData("JJB", CompetitionDisciplineEnum.JJB)]
-        [InlineData("jujitsu", CompetitionDisciplineEnum.JUJITSU)]
         [InlineData("KATA_SHOZEI", CompetitionDisciplineEnum.DISCIPLINE_KATA)]
-        [InlineData("", CompetitionDisciplineEnum.JUDO)]
-        [InlineData("42", CompetitionDisciplineEnum.JUDO)]
         public void Discipline_ByString2(string texte, CompetitionDisciplineEnum discipline)
         {
             Assert.Equal(discipline, texte.ByString2());

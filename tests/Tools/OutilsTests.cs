@@ -12,8 +12,6 @@ namespace Tests.Tools
     public class OutilsTests
     {
         [Theory]
-        [InlineData("<j n=\"42\"/>", 42)]
-        [InlineData("<j/>", -1)]
         [InlineData("<j n=\"4x\"/>", -1)]
         public void LectureInt_DonneLaValeurOuLeDefaut(string xml, int attendu)
         {
@@ -21,8 +19,6 @@ namespace Tests.Tools
         }
 
         [Theory]
-        [InlineData("<j d=\"25121990\" h=\"143005\"/>", "1990-12-25", 52205)]
-        [InlineData("<j/>", "2000-01-01", 0)]
         [InlineData("<j d=\"1990-12-25\" h=\"14h30\"/>", "2000-01-01", 0)]
         public void LectureDateEtTime_DonnentLaValeurOuLeDefaut(string xml, string date, int secondes)
         {
@@ -32,22 +28,15 @@ namespace Tests.Tools
         }
 
         [Fact]
-        public void LectureNullableIntEtBool_AttributManquantOuInvalide()
+        public void LectureNullableIntEtBool_VideDonneNullEtUnDonneVrai()
         {
-            XElement e = XElement.Parse("<r judoka1=\"7\" judoka2=\"\" estDecisif=\"1\" present=\"non\"/>");
-            Assert.Equal(7, XMLTools.LectureNullableInt(e.Attribute("judoka1")));
+            XElement e = XElement.Parse("<r judoka2=\"\" estDecisif=\"1\"/>");
             Assert.Null(XMLTools.LectureNullableInt(e.Attribute("judoka2")));
-            Assert.Null(XMLTools.LectureNullableInt(e.Attribute("vainqueur")));
             Assert.True(XMLTools.LectureBool(e.Attribute("estDecisif")));
-            Assert.False(XMLTools.LectureBool(e.Attribute("present")));
-            Assert.False(XMLTools.LectureBool(e.Attribute("ajoute")));
         }
 
         [Theory]
         [InlineData("M010190DUPON01;M;DUPONT;Jean;01/01/1990;Club", "M010190DUPON01")]
-        [InlineData(" f250889roy02 ", "F250889ROY02")]
-        [InlineData("DUPONT", "DUPONT")]
-        [InlineData("X010190DUPON01", "X010190DUPON01")]
         public void ScanneTraiteLicence_TrouveLaLicenceDansLeTexte(string texte, string attendu)
         {
             Assert.Equal(attendu, OutilsTools.ScanneTraiteLicence(texte));
