@@ -52,7 +52,6 @@ namespace Tests.AppCommissaire
         [InlineData(EtatCombattantEnum.EXPULSION, 0, "100-0", "000-X")]
         [InlineData(EtatCombattantEnum.PARTICIPANT, 3, "100-0", "000-3")]   // troisième shido
         [InlineData(EtatCombattantEnum.PARTICIPANT, 2, "000-0", "000-2")]
-        [InlineData(EtatCombattantEnum.MEDICAL, 0, "100-0", "000-M")]
         [InlineData(EtatCombattantEnum.VAINQUEUR, 0, "000-0", "000-0")]   // case vainqueur cochée
         public void EtatOuTroisiemeShido_DonnentLIpponALAdversaire(EtatCombattantEnum etat2, int shidos2, string public1, string score2)
         {

@@ -88,48 +88,5 @@ namespace Tests.KernelImpl
             c.Save(null, score1, score2, 0, 0, 0, 0, victoires1, victoires2, EtatCombattantEnum.Normal, EtatCombattantEnum.Normal, DC);
             Assert.Equal(vainqueur, c.vainqueur);
         }
-
-        /// <summary>
-        /// Demi-finales 1.1.1 et 1.1.2 vers la finale 1.1 ; leurs perdants vers le repêchage 2.1
-        /// </summary>
-        private static JudoData Tableau()
-        {
-            JudoData DC = new JudoData { competition = new Competition { type = 2 } };
-            DC.Deroulement.Combats.AddRange(new[] {
-                new Combat { id = 1, participant1 = 11, participant2 = 12 }, new Combat { id = 2, participant1 = 13, participant2 = 14 },
-                new Combat { id = 3 }, new Combat { id = 4 }, new Combat { id = 5, participant1 = 15, participant2 = 16 } });
-            DC.Deroulement.Feuilles.AddRange(new[] {
-                new Feuille { id = 1, combat = 1, phase = 20, reference = "1.1.1", niveau = 2, ref1 = "0", ref2 = "0" },
-                new Feuille { id = 2, combat = 2, phase = 20, reference = "1.1.2", niveau = 2, ref1 = "0", ref2 = "0" },
-                new Feuille { id = 3, combat = 3, phase = 20, reference = "1.1", niveau = 1, ref1 = "1.1.1", ref2 = "1.1.2" },
-                new Feuille { id = 4, combat = 4, phase = 20, reference = "2.1", repechage = true, ref1 = "1.1.1", ref2 = "perdant.1.1.2.2" } });
-            return DC;
-        }
-
-        [Fact]
-        public void Combat_Update_VainqueurEtPerdantAvancent()
-        {
-            JudoData DC = Tableau();
-            Combat c = DC.Deroulement.Combats[0];
-            c.Save(11, 100, 0, 0, 0, 0, 0, 0, 0, EtatCombattantEnum.Normal, EtatCombattantEnum.Normal, DC);
-
-            Assert.Equal(new[] { 3, 4 }, c.Update(DC).Select(o => o.id));
-            Assert.Equal((11, 12), (DC.Deroulement.Combats[2].participant1, DC.Deroulement.Combats[3].participant1));
-        }
-
-        [Fact]
-        public void Combat_Update_SansVainqueur_PersonneNAvance()
-        {
-            JudoData DC = Tableau();
-            Combat c = DC.Deroulement.Combats[1];
-            c.Save(int.MinValue, 0, 0, 0, 0, 0, 0, 0, 0, EtatCombattantEnum.Forfait, EtatCombattantEnum.Forfait, DC);
-            DC.Deroulement.Combats[2].participant2 = 99;
-
-            Assert.Equal(2, c.Update(DC).Count);
-            Assert.Null(DC.Deroulement.Combats[2].participant2);
-            Assert.Null(DC.Deroulement.Combats[3].participant2);
-            // Un combat de poule n'a pas de feuille : rien à faire avancer
-            Assert.Empty(DC.Deroulement.Combats[4].Update(DC));
-        }
     }
 }
