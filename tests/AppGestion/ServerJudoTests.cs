@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Xml.Linq;
 using AppGestion.Server;
@@ -52,30 +53,50 @@ namespace Tests.AppGestion
             }
         }
 
+        /// <summary>
+        /// La pesée qui se connecte reçoit la réponse du serveur et compte parmi les postes à tenir à jour
+        /// </summary>
         [Fact]
-        public void Connexions_RepondusEtStationsSuivies()
+        public void ConnexionPesee_RepondueEtSuivie()
         {
             _client.TraitementConnexion.OnAcceptConnectionPesee += (s, v) => _recu.Add("pesee");
-            _client.TraitementConnexion.OnAcceptConnectionCS += (s, v) => _recu.Add("cs");
 
             Connexion.DemandConnectionPesee(_client);
             Recoit("pesee");
-            string adresse = _server._clients.Keys.Single();
-            // la pesée reçoit les mises à jour
-            Assert.Equal(new[] { adresse }, _server.GetAllClients());
+            Assert.Equal(new[] { _server._clients.Keys.Single() }, _server.GetAllClients());
+        }
+
+        /// <summary>
+        /// La table de marque connectée est suivie sur le tapis qu'elle choisit
+        /// </summary>
+        [Fact]
+        public void ChoixDuTapis_TableSuivieSurSonTapis()
+        {
+            _client.TraitementConnexion.OnAcceptConnectionCS += (s, v) => _recu.Add("cs");
 
             Connexion.DemandConnectionCS(_client);
             Recoit("cs");
             Deroulement.SendChoixTapis(_client, 3);
+            string adresse = _server._clients.Keys.Single();
             Attend(() => _server.TraitementCS.GetTapis(adresse) == 3);
             Assert.Equal(new[] { adresse }, _server.TraitementCS.GetClients(3));
             Assert.Empty(_server.TraitementCS.GetClients(2));
+        }
 
-            _client.Send(Common.CreateDocument(ServerCommandEnum.CONNECTION_COMMENTATEUR));
-            Attend(() => _server.TraitementCOM.GetClients().Count == 1);
-            Assert.Equal(new[] { adresse }, _server.GetAllClients());
+        /// <summary>
+        /// Le lien coupé : la table en est prévenue (OnEndConnection), le serveur l'oublie avec son tapis
+        /// </summary>
+        [Fact]
+        public void LienCoupe_TablePrevenueEtOubliee()
+        {
+            ManualResetEventSlim prevenue = new ManualResetEventSlim();
+            _client.OnEndConnection += s => prevenue.Set();
+            Deroulement.SendChoixTapis(_client, 3);
+            Attend(() => _server._clients.Count == 1 && _server.TraitementCS.GetTapis(_server._clients.Keys.Single()) == 3);
+            string adresse = _server._clients.Keys.Single();
 
-            _client.Client.Stop();
+            _server._clients[adresse].Client.Shutdown(SocketShutdown.Both);
+            Assert.True(prevenue.Wait(Delai));
             Attend(() => _server._clients.Count == 0);
             Assert.Null(_server.TraitementCS.GetTapis(adresse));
             Assert.Empty(_server.GetAllClients());

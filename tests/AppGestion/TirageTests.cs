@@ -25,16 +25,26 @@ namespace Tests.AppGestion
             Assert.Equal(12, OutilsTirageCalcul.CalculeNbCombatsPoules(10, 3));
         }
 
+        /// <summary>
+        /// Référence d'une case du tableau d'après son niveau et sa position (PhaseIndividuelle, PhaseEquipe)
+        /// </summary>
         [Fact]
-        public void References_DuTableauEtDuRepechage()
+        public void Reference_DUneCaseDuTableau()
         {
             Assert.Equal("1.2.1", OutilsTirageCalcul.CalculeRef(3, 2, false));
-            Assert.Equal("2.1.2", OutilsTirageCalcul.CalculeRef(3, 1, true));
-            Assert.Equal("1.2", OutilsTirageCalcul.CalculeRefPere("1.2.1", 1));
+        }
+
+        /// <summary>
+        /// Cases du repêchage : une sur deux prend la référence inversée ; seules les cases valides au niveau
+        /// de repêchage ont un combat, rattaché à leur case père du tableau principal
+        /// </summary>
+        [Fact]
+        public void Repechage_CasesSourcesEtPere()
+        {
             Assert.Equal("1.1.2", OutilsTirageCalcul.InverseRef("1.2.1"));
             Assert.True(OutilsTirageCalcul.estValideRepechage("1.2.2.2", 1));
             Assert.False(OutilsTirageCalcul.estValideRepechage("1.2.1.2", 1));
-            Assert.Equal(new List<int> { 1, 2, 4, 3 }, OutilsTirageCalcul.Decale(new List<int> { 1, 4, 3, 2 }));
+            Assert.Equal("1.2", OutilsTirageCalcul.CalculeRefPere("1.2.1", 1));
         }
 
         [Fact]

@@ -68,18 +68,41 @@ namespace Tests.KernelImpl
             Assert.Equal("Open", DC.competition.nom);
             Assert.Equal("IDF", DC.Structures.Comites.Single().ligue);
             Assert.Equal(3, DC.GetCategorie(1990));
-            // grades repérés comme 004 les repère (refus des changements de grade dan, 002)
-            Assert.Equal((8, 14, 1), (OutilsTools.Grade1D_ID, OutilsTools.Grade7D_ID, OutilsTools.GradeNO_ID));
             Judoka j = DC.Participants.Judokas.Single();
             Assert.Equal(72.5f, j.poidsKg);
             Assert.Equal(new DateTime(2024, 3, 1, 9, 30, 0), j.datePesee);
-            vue_judoka v = DC.Participants.vjudokas_epreuve[10].Single();
-            Assert.Equal(("JCP", "75", "IDF", 3, 66), (v.clubNomCourt, v.comiteNomCourt, v.ligueNomCourt, v.points, v.poidsMin));
-            // Epreuve payante, paiement en attente, combat non autorisé
-            Assert.False(v.PeuxParticiter());
             Combat c = DC.Deroulement.Combats.Single();
             Assert.Equal((5, 6, 10, (int?)null), (c.participant1, c.participant2, c.epreuve, c.vainqueur));
             Assert.Equal(30, DC.Deroulement.Feuilles.Single().combat);
+        }
+
+        /// <summary>
+        /// Les grades lus sont repérés comme 004 les repère (002 refuse les changements de grade dan)
+        /// </summary>
+        [Fact]
+        public void Lecture_GradesReperes()
+        {
+            Lit(Valeur());
+            Assert.Equal((8, 14, 1), (OutilsTools.Grade1D_ID, OutilsTools.Grade7D_ID, OutilsTools.GradeNO_ID));
+        }
+
+        /// <summary>
+        /// La vue d'un inscrit porte son club, son comité, sa ligue, ses points et le poids de son épreuve
+        /// </summary>
+        [Fact]
+        public void VueJudoka_StructuresEtEpreuve()
+        {
+            vue_judoka v = Lit(Valeur()).Participants.vjudokas_epreuve[10].Single();
+            Assert.Equal(("JCP", "75", "IDF", 3, 66), (v.clubNomCourt, v.comiteNomCourt, v.ligueNomCourt, v.points, v.poidsMin));
+        }
+
+        /// <summary>
+        /// Epreuve payante, paiement en attente, combat non autorisé : l'inscrit ne peut pas combattre
+        /// </summary>
+        [Fact]
+        public void VueJudoka_PaiementEnAttente_NePeutPasCombattre()
+        {
+            Assert.False(Lit(Valeur()).Participants.vjudokas_epreuve[10].Single().PeuxParticiter());
         }
 
         [Fact]

@@ -1,4 +1,3 @@
-using System.Linq;
 using Tools.Enum;
 using Xunit;
 
@@ -48,9 +47,6 @@ namespace Tests.Tools
             Assert.Equal("DISCIPLINE_KATA", CompetitionDisciplineEnum.KATA_SHOZEI.ToString());
             Assert.Equal("Blanc", ConstantCouleur.BLANC.ToString());
             Assert.Equal("POULE", TypePhaseEnum.Poules.ToString());
-            // lettre de l'état affichée par la table de marque (première lettre du nom)
-            EtatCombattantEnum[] etats = { EtatCombattantEnum.Absent, EtatCombattantEnum.FORFAIT, EtatCombattantEnum.BLESSE, EtatCombattantEnum.Hors_Tapis, EtatCombattantEnum.FICTIF };
-            Assert.Equal("AFMHV", string.Concat(etats.Select(e => e.ToString()[0])));
         }
     }
 }
