@@ -23,7 +23,6 @@ using AppGestion.Server.Communication;
 using global::JudoClient;
 using KernelImpl;
 using KernelImpl.Noyau.Participants;
-using KernelManager;
 using Tools.Enum;
 using Tools.Outils;
 using Xunit;

@@ -4,7 +4,6 @@ using System.Xml.Linq;
 using KernelImpl;
 using KernelImpl.Noyau.Deroulement;
 using KernelImpl.Noyau.Participants;
-using Tools.Enum;
 using Tools.Outils;
 using Xunit;
 
