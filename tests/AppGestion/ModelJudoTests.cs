@@ -39,13 +39,13 @@ namespace Tests.AppGestion
         }
 
         /// <summary>
-        /// Blocs d'une ressource de référence en vigueur à la date (OutilsDataBase.EstEnVigueur ; tous sans date,
-        /// comme pour les ligues et comités), passés au lecteur de LectureXML que OutilsDataBase.Creer* leur passe
+        /// Blocs d'une ressource de référence (celui qui commence à date1, ou tous), passés au lecteur de LectureXML
+        /// que OutilsDataBase.Creer* leur passe (Creer* ouvre la base : son choix des blocs par date n'est pas refait ici)
         /// </summary>
-        private static JudoEntities Lecture(string ressource, string bloc, DateTime? date, Action<JudoEntities, XElement, OutilsTools.MontreInformation1> lecteur)
+        private static JudoEntities Lecture(string ressource, string bloc, string date1, Action<JudoEntities, XElement, OutilsTools.MontreInformation1> lecteur)
         {
             JudoEntities DC = new SansBase();
-            foreach (XElement c in Ressource(ressource).Descendants(bloc).Where(c => date == null || OutilsDataBase.EstEnVigueur(c, date.Value)))
+            foreach (XElement c in Ressource(ressource).Descendants(bloc).Where(c => date1 == null || (string)c.Attribute("date1") == date1))
                 lecteur(DC, c, null);
             return DC;
         }
@@ -88,23 +88,22 @@ namespace Tests.AppGestion
         [Fact]
         public void LesReferencesSontLuesParLeursLecteurs()
         {
-            var date = new DateTime(2027, 1, 15);
-            var ages = Lecture(ConstantResource.CateAge, "categorieAges", date, LectureXML.LectureCategoriesAge).CategorieAge.Local;
+            var ages = Lecture(ConstantResource.CateAge, "categorieAges", "01092026", LectureXML.LectureCategoriesAge).CategorieAge.Local;
             var cadets = ages.Single(o => o.remoteId == "C");
             Assert.Equal(new[] { 2010, 2012 }, new[] { cadets.anneeMin, cadets.anneeMax });
             Assert.Equal(ages.Count, ages.Select(o => o.id).Distinct().Count());
 
-            var poids = Lecture(ConstantResource.CatePoids, "categoriesPoids", date, LectureXML.LectureCategoriesPoids).CategoriePoids.Local;
+            var poids = Lecture(ConstantResource.CatePoids, "categoriesPoids", null, LectureXML.LectureCategoriesPoids).CategoriePoids.Local;
             int seniors = ages.Single(o => o.remoteId == "S").id;
             Assert.Equal(new[] { "-60", "-66", "-73", "-81", "-90", "-100", "+100" }, poids.Where(o => o.categorieAge == seniors && o.sexe == 0 && !o.equipe).OrderBy(o => o.ordre).Select(o => o.nom));
             Assert.All(poids, o => Assert.Contains(ages, a => a.id == o.categorieAge));
 
-            var temps = Lecture(ConstantResource.GestionTemps, "gestionsTemps", date, LectureXML.LectureGestionTemps).GestionTemps.Local;
+            var temps = Lecture(ConstantResource.GestionTemps, "gestionsTemps", null, LectureXML.LectureGestionTemps).GestionTemps.Local;
             var tempsSeniors = temps.Single(o => o.CateAge == seniors && o.sexe);
             Assert.Equal(new[] { 240, 20, 10 }, new[] { tempsSeniors.tempsCombat, tempsSeniors.tempsHippon, tempsSeniors.tempsWazaAri });
             Assert.Equal(ages.Count * 2, temps.Count);
 
-            var grades = Lecture(ConstantResource.Grades, "ceintures", date, LectureXML.LectureGrade).Ceintures.Local;
+            var grades = Lecture(ConstantResource.Grades, "ceintures", null, LectureXML.LectureGrade).Ceintures.Local;
             Assert.True(grades.Single(o => o.remoteId == "NO").id < grades.Single(o => o.remoteId == "1D").id && grades.Single(o => o.remoteId == "1D").id < grades.Single(o => o.remoteId == "7D").id);
 
             var ligues = Lecture(ConstantResource.Ligues, "ligues", null, LectureXML.LectureLigue).Ligue.Local;

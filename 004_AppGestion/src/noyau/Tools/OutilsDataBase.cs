@@ -34,16 +34,6 @@ namespace AppGestion.noyau.Tools {
             }
         }
 
-        /// <summary>
-        /// A reference block (date1 to date2, ddMMyyyy) applies to the dates of its window. A missing
-        /// or invalid date attribute defaults to now, so the window still covers the current day.
-        /// </summary>
-        public static bool EstEnVigueur(XElement bloc, DateTime date) {
-            DateTime date1 = XMLTools.LectureDate(bloc.Attribute("date1"), "ddMMyyyy", DateTime.Now);
-            DateTime date2 = XMLTools.LectureDate(bloc.Attribute("date2"), "ddMMyyyy", DateTime.Now);
-            return date1 <= date && date2 >= date;
-        }
-
         public static void CreerCateAge(DateTime date, string chaine,bool isShiai=false) {
             using (var DC = new JudoEntities(chaine)) {
                 XDocument doc;
@@ -60,9 +50,13 @@ namespace AppGestion.noyau.Tools {
                     }
                 }
                 foreach (var c in doc.Descendants("categorieAges")) {
+                    // A missing or invalid date attribute defaults to now, so the date1 to date2
+                    // window that is read still covers the current day.
+                    DateTime date1 = XMLTools.LectureDate(c.Attribute("date1"), "ddMMyyyy", DateTime.Now);
+                    DateTime date2 = XMLTools.LectureDate(c.Attribute("date2"), "ddMMyyyy", DateTime.Now);
                     // Every block whose window contains the given date is loaded, so overlapping
                     // windows add their categories together.
-                    if (EstEnVigueur(c, date)) {
+                    if (date1 <= date && date2 >= date) {
                         //il faut créer toutes les catég
                         //et si l'utilisateurn en veut pas bah on affichera pas
                         var x = new XElement(c);
@@ -94,7 +88,9 @@ namespace AppGestion.noyau.Tools {
                 }
 
                 foreach (var c in doc.Descendants("categoriesPoids")) {
-                    if (EstEnVigueur(c, date)) {
+                    DateTime date1 = XMLTools.LectureDate(c.Attribute("date1"), "ddMMyyyy", DateTime.Now);
+                    DateTime date2 = XMLTools.LectureDate(c.Attribute("date2"), "ddMMyyyy", DateTime.Now);
+                    if (date1 <= date && date2 >= date) {
                         LectureXML.LectureCategoriesPoids(DC, c, null);
                     }
                 }
@@ -110,7 +106,9 @@ namespace AppGestion.noyau.Tools {
                 var reader = XmlReader.Create(ResourcesTools.GetAssembyResource(ConstantResource.GestionTemps));
                 var doc = XDocument.Load(reader);
                 foreach (var c in doc.Descendants("gestionsTemps")) {
-                    if (EstEnVigueur(c, date)) {
+                    DateTime date1 = XMLTools.LectureDate(c.Attribute("date1"), "ddMMyyyy", DateTime.Now);
+                    DateTime date2 = XMLTools.LectureDate(c.Attribute("date2"), "ddMMyyyy", DateTime.Now);
+                    if (date1 <= date && date2 >= date) {
                         LectureXML.LectureGestionTemps(DC, c, null);
                     }
                 }
@@ -122,7 +120,9 @@ namespace AppGestion.noyau.Tools {
                 var reader = XmlReader.Create(ResourcesTools.GetAssembyResource(ConstantResource.Grades));
                 var doc = XDocument.Load(reader);
                 foreach (var c in doc.Descendants("ceintures")) {
-                    if (EstEnVigueur(c, date)) {
+                    DateTime date1 = XMLTools.LectureDate(c.Attribute("date1"), "ddMMyyyy", DateTime.Now);
+                    DateTime date2 = XMLTools.LectureDate(c.Attribute("date2"), "ddMMyyyy", DateTime.Now);
+                    if (date1 <= date && date2 >= date) {
                         //on efface toutes les grades actuels
                         var rates = DC.Ceintures.ToList();
                         foreach (var r in rates) {
