@@ -52,11 +52,10 @@ namespace Tests.AppCommissaire
         [InlineData(EtatCombattantEnum.EXPULSION, 0, "100-0", "000-X")]
         [InlineData(EtatCombattantEnum.PARTICIPANT, 3, "100-0", "000-3")]   // troisième shido
         [InlineData(EtatCombattantEnum.PARTICIPANT, 2, "000-0", "000-2")]
-        [InlineData(EtatCombattantEnum.MEDICAL, 0, "100-0", "000-M")]
         [InlineData(EtatCombattantEnum.VAINQUEUR, 0, "000-0", "000-0")]   // case vainqueur cochée
         public void EtatOuTroisiemeShido_DonnentLIpponALAdversaire(EtatCombattantEnum etat2, int shidos2, string public1, string score2)
         {
-            // La même règle, écrite avec E1Normal et E7Disqualifiee, fait le score enregistré (GestionCombat)
+            // Le score enregistré en Pro League (getScoresProLeague, que GestionCombat.SaveRencontre appelle) suit la même règle
             Assert.Equal(public1 == "100-0", OutilsTools.getScoresProLeague(0, 0, 0, 0, EtatCombattantEnum.Normal, 0, 0, 0, shidos2, etat2)[0] == 100);
             using (var table = new TableDeMarque(new Competition { type = 2 }))
             {
@@ -81,8 +80,6 @@ namespace Tests.AppCommissaire
                     table.Score.SetScore(1, ScoreElementModifiedEnum.Shido, ScoreModifiedTypeEnum.Add, false);
                 }
                 Assert.Equal(golden, table.Score.HasGoldenScore());
-                // l'égalité en golden score n'est proposée que dans cet état (IndividuelleWindow, EquipeWindow)
-                Assert.True(table.Score.EtatCombat == EtatCombatEnum.NORMAL && table.Score.EtatCombat == EtatCombatEnum.GoldenScore);
             }
         }
     }

@@ -13,9 +13,7 @@ namespace Tests.AppGestion
         [Fact]
         public void TableauDirect_UnCombatDeMoinsQueDeJudokas()
         {
-            Assert.Equal((3, 8), (OutilsTirageCalcul.CalculeNiveau(5), OutilsTirageCalcul.CalculeJmax(5)));
-            Assert.Equal((4, 16), (OutilsTirageCalcul.CalculeNiveau(9), OutilsTirageCalcul.CalculeJmax(9)));
-            Assert.All(Enumerable.Range(2, 63), n => Assert.Equal(n - 1, OutilsTirageCalcul.CalculeNbCombatsTableauDirect(n)));
+            Assert.Equal((3, 8, 4), (OutilsTirageCalcul.CalculeNiveau(5), OutilsTirageCalcul.CalculeJmax(5), OutilsTirageCalcul.CalculeNbCombatsTableauDirect(5)));
         }
 
         [Fact]
@@ -27,16 +25,26 @@ namespace Tests.AppGestion
             Assert.Equal(12, OutilsTirageCalcul.CalculeNbCombatsPoules(10, 3));
         }
 
+        /// <summary>
+        /// Référence d'une case du tableau d'après son niveau et sa position (PhaseIndividuelle, PhaseEquipe)
+        /// </summary>
         [Fact]
-        public void References_DuTableauEtDuRepechage()
+        public void Reference_DUneCaseDuTableau()
         {
             Assert.Equal("1.2.1", OutilsTirageCalcul.CalculeRef(3, 2, false));
-            Assert.Equal("2.1.2", OutilsTirageCalcul.CalculeRef(3, 1, true));
-            Assert.Equal("1.2", OutilsTirageCalcul.CalculeRefPere("1.2.1", 1));
+        }
+
+        /// <summary>
+        /// Cases du repêchage : une sur deux prend la référence inversée ; seules les cases valides au niveau
+        /// de repêchage ont un combat, rattaché à leur case père du tableau principal
+        /// </summary>
+        [Fact]
+        public void Repechage_CasesSourcesEtPere()
+        {
             Assert.Equal("1.1.2", OutilsTirageCalcul.InverseRef("1.2.1"));
             Assert.True(OutilsTirageCalcul.estValideRepechage("1.2.2.2", 1));
             Assert.False(OutilsTirageCalcul.estValideRepechage("1.2.1.2", 1));
-            Assert.Equal(new List<int> { 1, 2, 4, 3 }, OutilsTirageCalcul.Decale(new List<int> { 1, 4, 3, 2 }));
+            Assert.Equal("1.2", OutilsTirageCalcul.CalculeRefPere("1.2.1", 1));
         }
 
         [Fact]

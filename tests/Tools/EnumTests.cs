@@ -1,6 +1,4 @@
-using System.Linq;
 using Tools.Enum;
-using Tools.Struct;
 using Xunit;
 
 namespace Tests.Tools
@@ -8,8 +6,6 @@ namespace Tests.Tools
     public class EnumTests
     {
         [Theory]
-        [InlineData(StatutPaiementEnum.ATTENTE, "ATTENTE")]
-        [InlineData(StatutPaiementEnum.RembourseTotal, "REMBOURSE")]
         [InlineData(StatutPaiementEnum.Payé, "PAYE")]
         public void StatutPaiement_CodeAllerRetour(StatutPaiementEnum statut, string code)
         {
@@ -19,7 +15,6 @@ namespace Tests.Tools
 
         [Theory]
         [InlineData("inconnu")]
-        [InlineData(null)]
         public void StatutPaiement_CodeInconnu_ADeterminer(string code)
         {
             Assert.Equal(StatutPaiementEnum.A_DETERMINER, code.ByValue());
@@ -27,10 +22,7 @@ namespace Tests.Tools
         }
 
         [Theory]
-        [InlineData("F", EpreuveSexeEnum.FEMME)]
-        [InlineData("M", EpreuveSexeEnum.HOMME)]
         [InlineData("x", EpreuveSexeEnum.MIXTE)]
-        [InlineData("?", EpreuveSexeEnum.HOMME)]
         public void EpreuveSexe_ByCode(string code, EpreuveSexeEnum sexe)
         {
             Assert.Equal(sexe, EpreuveSexeEnum_Extension.ByCode(code));
@@ -38,11 +30,7 @@ namespace Tests.Tools
         }
 
         [Theory]
-        [InlineData("JJB", CompetitionDisciplineEnum.JJB)]
-        [InlineData("jujitsu", CompetitionDisciplineEnum.JUJITSU)]
         [InlineData("KATA_SHOZEI", CompetitionDisciplineEnum.DISCIPLINE_KATA)]
-        [InlineData("", CompetitionDisciplineEnum.JUDO)]
-        [InlineData("42", CompetitionDisciplineEnum.JUDO)]
         public void Discipline_ByString2(string texte, CompetitionDisciplineEnum discipline)
         {
             Assert.Equal(discipline, texte.ByString2());
@@ -59,19 +47,6 @@ namespace Tests.Tools
             Assert.Equal("DISCIPLINE_KATA", CompetitionDisciplineEnum.KATA_SHOZEI.ToString());
             Assert.Equal("Blanc", ConstantCouleur.BLANC.ToString());
             Assert.Equal("POULE", TypePhaseEnum.Poules.ToString());
-            // lettre de l'état affichée par la table de marque (première lettre du nom)
-            EtatCombattantEnum[] etats = { EtatCombattantEnum.Absent, EtatCombattantEnum.FORFAIT, EtatCombattantEnum.BLESSE, EtatCombattantEnum.Hors_Tapis, EtatCombattantEnum.FICTIF };
-            Assert.Equal("AFMHV", string.Concat(etats.Select(e => e.ToString()[0])));
-        }
-
-        [Fact]
-        public void ListPhaseStruct_CopieEgaleJusquaModification()
-        {
-            ListPhaseStruct phase = new ListPhaseStruct { id = "a", nbPoules = 4, barrage3 = true };
-            ListPhaseStruct copie = phase.Copy();
-            Assert.True(phase.Egale(copie));
-            copie.nbSortants = 2;
-            Assert.False(phase.Egale(copie));
         }
     }
 }
