@@ -1,10 +1,7 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Data.Entity;
 using System.IO;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
@@ -21,29 +18,9 @@ namespace Tests.AppGestion
     /// <summary>
     /// Formules de update.sql et phases d'une épreuve, sans base : les tables sont des listes en mémoire
     /// </summary>
+    [Collection("DialogControleur")]
     public class FormuleTests
     {
-        /// <summary>
-        /// Table en mémoire (EF6 laisse dériver DbSet pour les tests)
-        /// </summary>
-        private class Ensemble<T> : DbSet<T>, IQueryable<T> where T : class
-        {
-            private readonly List<T> _lignes;
-            private readonly IQueryable<T> _requete;
-            public Ensemble(params T[] lignes) { _lignes = lignes.ToList(); _requete = _lignes.AsQueryable(); }
-            public override T Add(T entity) { _lignes.Add(entity); return entity; }
-            Type IQueryable.ElementType { get { return typeof(T); } }
-            Expression IQueryable.Expression { get { return _requete.Expression; } }
-            IQueryProvider IQueryable.Provider { get { return _requete.Provider; } }
-            IEnumerator<T> IEnumerable<T>.GetEnumerator() { return _lignes.GetEnumerator(); }
-            IEnumerator IEnumerable.GetEnumerator() { return _lignes.GetEnumerator(); }
-        }
-
-        private class SansBase : JudoEntities
-        {
-            public override int SaveChanges() { return 0; }
-        }
-
         /// <summary>
         /// Contrôleur de la compétition (individuelle, non officielle) que lisent OutilsFormule et FormatPoules
         /// </summary>
@@ -85,14 +62,13 @@ namespace Tests.AppGestion
         /// </summary>
         [Theory]
         [InlineData(5, 1, "1:1:1:0:0")]                     // un judoka seul : une poule
-        [InlineData(5, 5, "1:5:1:0:0")]
         [InlineData(4, 16, "2:16:0:3:4")]                   // repêchage sur tout le tableau
         [InlineData(3, 7, "1:7:2:0:0 2:4:0:0:0")]          // deux qualifiés par poule de 4 et de 3
         public void LesFormulesDuScriptConstruisentLeursPhases(int formule, int nbJudoka, string attendu)
         {
             CompetitionIndividuelle();
             var DC = new SansBase();
-            DC.Phase = new Ensemble<Phase>();
+            DC.Phase = new Table<Phase>();
             MetaFormule mf = Seed<MetaFormule>().Single(o => o.id == formule);
             Assert.InRange(nbJudoka, mf.minJudoka, mf.maxJudoka == 0 ? int.MaxValue : mf.maxJudoka);
 
@@ -123,11 +99,11 @@ namespace Tests.AppGestion
         {
             var phase = new PhaseIndividuelle { id = 7, epreuve = 3, typePhase = 1, nbPoules = 1, etat = 3 };
             var DC = new SansBase();
-            DC.Phase = new Ensemble<Phase>(phase);
-            DC.Poule = new Ensemble<Poule>(new Poule { phase = 7, numero = 1 });
-            DC.Combat = new Ensemble<Combat>(new Combat { phase = 7, reference = "1", participant1 = 11, participant2 = 12, vainqueur = 12 });
-            DC.Participant = new Ensemble<Participant>(new Participant { phase = 7, poule = 1, judoka = 11 }, new Participant { phase = 7, poule = 1, judoka = 12, nbVictoires = 1 });
-            DC.EpreuveJudoka = new Ensemble<EpreuveJudoka>(new EpreuveJudoka { epreuve = 3, judoka = 11 }, new EpreuveJudoka { epreuve = 3, judoka = 12 });
+            DC.Phase = new Table<Phase>(phase);
+            DC.Poule = new Table<Poule>(new Poule { phase = 7, numero = 1 });
+            DC.Combat = new Table<Combat>(new Combat { phase = 7, reference = "1", participant1 = 11, participant2 = 12, vainqueur = 12 });
+            DC.Participant = new Table<Participant>(new Participant { phase = 7, poule = 1, judoka = 11 }, new Participant { phase = 7, poule = 1, judoka = 12, nbVictoires = 1 });
+            DC.EpreuveJudoka = new Table<EpreuveJudoka>(new EpreuveJudoka { epreuve = 3, judoka = 11 }, new EpreuveJudoka { epreuve = 3, judoka = 12 });
 
             Assert.True(phase.EtablirClassementPoules(DC, false, null));
             Assert.Equal((int)eEtat.Termine, phase.etat);

@@ -1,9 +1,13 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Data.Entity;
 using System.Data.Entity.Core.Metadata.Edm;
 using System.Data.Entity.Infrastructure;
 using System.IO;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Xml.Linq;
 using AppGestion.noyau.LectureFile;
 using AppGestion.noyau.model;
@@ -22,6 +26,22 @@ namespace Tests.AppGestion
     {
         public SansBase() : base(ModelJudoTests.Chaine) { }
         public override int SaveChanges() { return 0; }
+    }
+
+    /// <summary>
+    /// Table de la base de 004 tenue en mémoire : ses requêtes lisent la liste, Add y ajoute
+    /// </summary>
+    internal class Table<T> : DbSet<T>, IQueryable<T> where T : class
+    {
+        private readonly ObservableCollection<T> _lignes;
+        public Table(params T[] lignes) { _lignes = new ObservableCollection<T>(lignes); }
+        public override T Add(T entity) { _lignes.Add(entity); return entity; }
+        public override ObservableCollection<T> Local => _lignes;
+        Type IQueryable.ElementType => typeof(T);
+        Expression IQueryable.Expression => _lignes.AsQueryable().Expression;
+        IQueryProvider IQueryable.Provider => _lignes.AsQueryable().Provider;
+        IEnumerator<T> IEnumerable<T>.GetEnumerator() => _lignes.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => _lignes.GetEnumerator();
     }
 
     /// <summary>

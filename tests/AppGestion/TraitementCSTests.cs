@@ -1,9 +1,6 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Data.Entity;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Xml.Linq;
 using AppGestion.noyau.model;
 using AppGestion.Server.Communication;
@@ -14,25 +11,6 @@ namespace Tests.AppGestion
     public class TraitementCSTests
     {
         /// <summary>
-        /// Ensemble en mémoire à la place d'une table (LocalDB ne tourne pas ici)
-        /// </summary>
-        private class Ensemble<T> : DbSet<T>, IQueryable<T> where T : class
-        {
-            private readonly IQueryable<T> _liste;
-            public Ensemble(params T[] lignes) { _liste = lignes.AsQueryable(); }
-            Type IQueryable.ElementType => _liste.ElementType;
-            Expression IQueryable.Expression => _liste.Expression;
-            IQueryProvider IQueryable.Provider => _liste.Provider;
-            IEnumerator<T> IEnumerable<T>.GetEnumerator() => _liste.GetEnumerator();
-            IEnumerator IEnumerable.GetEnumerator() => _liste.GetEnumerator();
-        }
-
-        private class SansBase : JudoEntities
-        {
-            public override int SaveChanges() { return 0; }
-        }
-
-        /// <summary>
         /// Résultat d'une demi-finale venu d'une table de marque : le combat saisi, puis la finale où
         /// passe son vainqueur, partent vers les clients, le planning et les exports
         /// </summary>
@@ -40,10 +18,10 @@ namespace Tests.AppGestion
         public void SaveResultatCombats_RendLeCombatSaisiEtLaSuite()
         {
             var DC = new SansBase();
-            DC.Combat = new Ensemble<Combat>(new Combat { id = 1, phase = 20, tapis = 2, participant1 = 11, participant2 = 12 }, new Combat { id = 3, phase = 20, tapis = 2 });
-            DC.Feuille = new Ensemble<Feuille>(new Feuille { id = 1, combat = 1, phase = 20, reference = "1.1.1", ref1 = "0", ref2 = "0" },
+            DC.Combat = new Table<Combat>(new Combat { id = 1, phase = 20, tapis = 2, participant1 = 11, participant2 = 12 }, new Combat { id = 3, phase = 20, tapis = 2 });
+            DC.Feuille = new Table<Feuille>(new Feuille { id = 1, combat = 1, phase = 20, reference = "1.1.1", ref1 = "0", ref2 = "0" },
                 new Feuille { id = 3, combat = 3, phase = 20, reference = "1.1", ref1 = "1.1.1", ref2 = "1.1.2" });
-            DC.Participant = new Ensemble<Participant>();
+            DC.Participant = new Table<Participant>();
             var resultat = XElement.Parse("<serverjudo><valeur><combat id='1' vainqueur='11' phase='20' reference='1.1.1'>" +
                 "<score judoka='11' score='100' penalite='0' etat='0' nbvictoire='0' kinza='0'/><score judoka='12' score='0' penalite='0' etat='0' nbvictoire='0' kinza='0'/></combat></valeur></serverjudo>");
             IList<Combat> combats = new List<Combat>();

@@ -1,12 +1,8 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.Data.Entity;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
-using System.Linq.Expressions;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -173,21 +169,6 @@ namespace Tests.AppPesee
         }
 
         /// <summary>
-        /// Table de la base de 004 tenue en mémoire : ses requêtes (FirstOrDefault) lisent la liste
-        /// </summary>
-        private class Table<T> : DbSet<T>, IQueryable<T> where T : class
-        {
-            private readonly ObservableCollection<T> _lignes = new ObservableCollection<T>();
-            public override T Add(T entity) { _lignes.Add(entity); return entity; }
-            public override ObservableCollection<T> Local => _lignes;
-            Type IQueryable.ElementType => typeof(T);
-            Expression IQueryable.Expression => _lignes.AsQueryable().Expression;
-            IQueryProvider IQueryable.Provider => _lignes.AsQueryable().Provider;
-            IEnumerator<T> IEnumerable<T>.GetEnumerator() => _lignes.GetEnumerator();
-            IEnumerator IEnumerable.GetEnumerator() => _lignes.GetEnumerator();
-        }
-
-        /// <summary>
         /// La pesée part au serveur en trame INSCRIPTION, que TraitementPesee de 004 enregistre dans sa base
         /// (le judoka et son inscription à l'épreuve, le club, son comité et sa ligue qu'il ne connaissait pas) ;
         /// elle reste dans le fichier des inscriptions, non transmise tant que le serveur n'a pas répondu
@@ -233,7 +214,7 @@ namespace Tests.AppPesee
             // 004 : le judoka et son inscription existent, le club est inconnu du contrôleur
             Base.Judoka judoka = new Base.Judoka { id = 5, licence = "M010190MARTI01", nom = "MARTIN" };
             Base.EpreuveJudoka inscription = new Base.EpreuveJudoka { id = 7, judoka = 5, epreuve = 10, etat = 3 };
-            SansBase DC = new SansBase { Competition = new Table<Base.Competition>(), Judoka = new Table<Base.Judoka>(), EpreuveJudoka = new Table<Base.EpreuveJudoka>(), Equipe = new Table<Base.Equipe>() };
+            SansBase DC = new SansBase { Competition = new Tests.AppGestion.Table<Base.Competition>(), Judoka = new Tests.AppGestion.Table<Base.Judoka>(), EpreuveJudoka = new Tests.AppGestion.Table<Base.EpreuveJudoka>(), Equipe = new Tests.AppGestion.Table<Base.Equipe>() };
             DC.Competition.Add(new Base.Competition { remoteId = "R1" });
             DC.Judoka.Add(judoka);
             DC.EpreuveJudoka.Add(inscription);

@@ -14,6 +14,7 @@ namespace Tests.AppPrint
     /// de poids, les équipes Paris A (3 : MARTIN, DURAND) et Lyon B (4 : PETIT, LEROY), dont les ids sont
     /// aussi ceux de judokas ; une poule finie où Paris A bat Lyon B
     /// </summary>
+    [Collection("Exportation")]
     public class ExportEquipeTests
     {
         private static JudoData Competition()
