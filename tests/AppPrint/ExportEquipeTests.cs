@@ -41,7 +41,7 @@ namespace Tests.AppPrint
 
         /// <summary>
         /// Documents de l'épreuve par équipes (classement, diplômes, attestations, listes) et de ses combats
-        /// (dispatch, classement de poule) : ils se font, les équipes y portent leur nom, les listes leurs judokas
+        /// (dispatch, classement de poule), rapport sportif : ils se font, les équipes y portent leur nom, les listes leurs judokas
         /// </summary>
         [Theory]
         [InlineData(ExportEnum.ClassementFinalEpreuve, "Paris A", "Lyon B", "MARTIN")]
@@ -51,6 +51,7 @@ namespace Tests.AppPrint
         [InlineData(ExportEnum.PeseeEpreuve, "PETIT", "Paris A", null)]
         [InlineData(ExportEnum.Dispatch, "Paris A", "Lyon B", "MARTIN")]
         [InlineData(ExportEnum.ClassementPouleEpreuve, "Paris A", "Lyon B", "MARTIN")]
+        [InlineData(ExportEnum.RapportSportif, "Paris A", "Lyon B", "Seniors -73")]
         public void Exporter_EpreuveParEquipes(ExportEnum type, string present1, string present2, string absent)
         {
             JudoData DC = Competition();

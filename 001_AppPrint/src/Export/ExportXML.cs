@@ -83,15 +83,18 @@ namespace AppPrint.Export
 
         /// <summary>
         /// La compétition entière : ses épreuves avec leurs inscrits (judoka et inscription) et leur classement
-        /// (forme que lit ExportXLS et que reçoit l'extranet)
+        /// (forme que lit ExportXLS et que reçoit l'extranet) ; en compétition par équipes, les épreuves par équipes,
+        /// avec les inscrits de leurs épreuves de poids et le classement de leurs phases (les équipes)
         /// </summary>
         public static XmlDocument ExportCompetition(JudoData DC, Competition competition)
         {
             XElement xcompetition = Competition(competition ?? DC.competition);
             XElement xepreuves = new XElement("epreuves");
-            foreach (Epreuve ep in DC.Organisation.Epreuves)
+            bool equipe = DC.competition.IsEquipe();
+            foreach (var ep in equipe ? DC.Organisation.EpreuveEquipes.Select(o => new { o.id, nom = o.libelle, o.categorieAge })
+                : DC.Organisation.Epreuves.Select(o => new { o.id, o.nom, o.categorieAge }))
             {
-                List<EpreuveJudoka> ejs = DC.Participants.EJS.Where(o => o.epreuve == ep.id).ToList();
+                List<EpreuveJudoka> ejs = DC.Participants.EJS.Where(o => equipe ? DC.Organisation.Epreuves.Any(e => e.id == o.epreuve && e.epreuve_equipe == ep.id) : o.epreuve == ep.id).ToList();
                 xepreuves.Add(new XElement("epreuve", new XAttribute("ID", ep.id), new XAttribute("nom", ep.nom ?? ""),
                     new XAttribute("nom_cateage", DC.Categories.CAges.FirstOrDefault(o => o.id == ep.categorieAge)?.nom ?? ""),
                     new XElement("inscrits", DC.Participants.Judokas.Where(j => ejs.Any(o => o.judoka == j.id)).Select(j => j.ToXml(DC)), ejs.Select(o => o.ToXml())),

@@ -141,11 +141,11 @@ namespace KernelImpl.Noyau.Structures
         }
 
         /// <summary>
-        /// Drapeau du pays : l'image abr3.png du dossier des drapeaux, null s'il n'y en a pas
+        /// Drapeau du pays : l'image abr3.svg_800.png du dossier des drapeaux, null s'il n'y en a pas
         /// </summary>
         public ImageSource GetFlag()
         {
-            string fichier = ConstantFile.MediaFlags_dir + abr3 + ".png";
+            string fichier = ConstantFile.MediaFlags_dir + abr3 + ".svg_800.png";
             return File.Exists(fichier) ? new BitmapImage(new System.Uri(fichier)) : null;
         }
 
