@@ -1,10 +1,13 @@
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Xml.Linq;
+using AppPrint.Controles;
 using AppPrint.Export;
 using KernelImpl;
 using Tools.Enum;
 using Tools.Outils;
+using OfficeOpenXml;
 using Xunit;
 
 namespace Tests.AppPrint
@@ -64,6 +67,27 @@ namespace Tests.AppPrint
             if (absent != null)
             {
                 Assert.DoesNotContain(absent, html);
+            }
+        }
+
+        /// <summary>
+        /// Le classeur d'une compétition par équipes : chaque judoka a la place de son équipe, et non celle de l'équipe de même id
+        /// </summary>
+        [Fact]
+        public void ExportXLS_JudokaALaPlaceDeSonEquipe()
+        {
+            JudoData DC = Competition();
+            DialogControleur.DC = (DialogControleur)RuntimeHelpers.GetUninitializedObject(typeof(DialogControleur));
+            DialogControleur.DC.ServerData = DC;
+            string fichier = Directory.CreateTempSubdirectory().FullName + "/competition.xlsx";
+            ExportXLS.exportation(ExportXML.ExportCompetition(DC, null), fichier);
+            using (ExcelPackage classeur = new ExcelPackage(new FileInfo(fichier)))
+            {
+                ExcelWorksheet feuille = classeur.Workbook.Worksheets["Judokas"];
+                int nom = Enumerable.Range(1, feuille.Dimension.End.Column).First(c => feuille.Cells[1, c].Value?.ToString() == "Nom");
+                int classement = Enumerable.Range(1, feuille.Dimension.End.Column).First(c => feuille.Cells[1, c].Value?.ToString() == "Classement");
+                Assert.Equal(new[] { "MARTIN 1", "DURAND 1", "PETIT 2", "LEROY 2" },
+                    Enumerable.Range(2, feuille.Dimension.End.Row - 1).Select(l => feuille.Cells[l, nom].Value + " " + feuille.Cells[l, classement].Value));
             }
         }
 

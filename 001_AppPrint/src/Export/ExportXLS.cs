@@ -27,9 +27,10 @@ namespace AppPrint.Export
 
         /// <summary>
         /// {0} is filled with the athlete's ID attribute text, unquoted, so the comparison is
-        /// numeric or by node-set depending on that text.
+        /// numeric or by node-set depending on that text. A team's participant carries its judokas,
+        /// and ranks them with the team's place.
         /// </summary>
-        private static string xpathClassement = "./classement/participant[@judoka ={0}]";
+        private static string xpathClassement = "./classement/participant[not(judoka) and @judoka ={0} or judoka/@ID ={0}]";
         private static string xpathEJ = "./inscrits/epreuvejudoka[@judoka ={0}]";
         private static string xpathScore = "//score[@judoka ={0}]";
 
