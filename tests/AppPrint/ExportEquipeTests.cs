@@ -1,8 +1,6 @@
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Xml.Linq;
-using AppPrint.Controles;
 using AppPrint.Export;
 using KernelImpl;
 using Tools.Enum;
@@ -76,12 +74,7 @@ namespace Tests.AppPrint
         [Fact]
         public void ExportXLS_JudokaALaPlaceDeSonEquipe()
         {
-            JudoData DC = Competition();
-            DialogControleur.DC = (DialogControleur)RuntimeHelpers.GetUninitializedObject(typeof(DialogControleur));
-            DialogControleur.DC.ServerData = DC;
-            string fichier = Directory.CreateTempSubdirectory().FullName + "/competition.xlsx";
-            ExportXLS.exportation(ExportXML.ExportCompetition(DC, null), fichier);
-            using (ExcelPackage classeur = new ExcelPackage(new FileInfo(fichier)))
+            using (ExcelPackage classeur = ExportTests.Classeur(Competition()))
             {
                 ExcelWorksheet feuille = classeur.Workbook.Worksheets["Judokas"];
                 int nom = Enumerable.Range(1, feuille.Dimension.End.Column).First(c => feuille.Cells[1, c].Value?.ToString() == "Nom");

@@ -90,12 +90,7 @@ namespace Tests.AppPrint
         [Fact]
         public void ExportXLS_ClasseurRelu()
         {
-            JudoData DC = Competition();
-            DialogControleur.DC = (DialogControleur)RuntimeHelpers.GetUninitializedObject(typeof(DialogControleur));
-            DialogControleur.DC.ServerData = DC;
-            string fichier = Directory.CreateTempSubdirectory().FullName + "/competition.xlsx";
-            ExportXLS.exportation(ExportXML.ExportCompetition(DC, null), fichier);
-            using (ExcelPackage classeur = new ExcelPackage(new FileInfo(fichier)))
+            using (ExcelPackage classeur = Classeur(Competition()))
             {
                 ExcelWorksheet feuille = classeur.Workbook.Worksheets["Judokas"];
                 List<string> colonnes = Enumerable.Range(1, feuille.Dimension.End.Column).Select(c => feuille.Cells[1, c].Value?.ToString()).ToList();
@@ -104,6 +99,18 @@ namespace Tests.AppPrint
                 Assert.Equal(("MARTIN", "1", "Judo Club Paris", "Seniors -73"), (Cellule(2, "Nom"), Cellule(2, "Classement"), Cellule(2, "Nom_Club"), Cellule(2, "Epreuve1")));
                 Assert.Equal(("DURAND", "2"), (Cellule(3, "Nom"), Cellule(3, "Classement")));
             }
+        }
+
+        /// <summary>
+        /// Le classeur de la compétition, exporté comme 004 l'exporte (clubs lus dans ServerData), puis relu
+        /// </summary>
+        internal static ExcelPackage Classeur(JudoData DC)
+        {
+            DialogControleur.DC = (DialogControleur)RuntimeHelpers.GetUninitializedObject(typeof(DialogControleur));
+            DialogControleur.DC.ServerData = DC;
+            string fichier = Directory.CreateTempSubdirectory().FullName + "/competition.xlsx";
+            ExportXLS.exportation(ExportXML.ExportCompetition(DC, null), fichier);
+            return new ExcelPackage(new FileInfo(fichier));
         }
 
         [Fact]
