@@ -103,9 +103,14 @@ namespace AppPrint.Controles
                 }
                 if (!worker.CancellationPending)
                 {
-                    // Reset comes after the list has been drained. If AddWork sets the event
-                    // between the drain and this reset, that item waits until the next AddWork.
-                    _modif_event.Reset();
+                    // Reset comes after the list has been drained. It is done under the lock and
+                    // only when the list is still empty, so an item added meanwhile keeps the event set.
+                    _lock_list_modif.WaitOne();
+                    if (_list_modif.Count == 0)
+                    {
+                        _modif_event.Reset();
+                    }
+                    _lock_list_modif.ReleaseMutex();
                     _modif_event.WaitOne();
                     // The pause lets a burst of phase changes pile up, so the duplicate check in
                     // AddWork can merge them before the next drain.
