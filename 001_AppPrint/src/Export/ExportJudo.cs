@@ -133,9 +133,9 @@ namespace AppPrint.Export
 
             using (TimedLock lo = TimedLock.Lock((DC.Participants.vjudokas as ICollection).SyncRoot))
             {
-                // Only the reference is taken under the lock; the actual enumeration happens
-                // further down, after the lock has been released.
-                judokas = DC.Participants.vjudokas;
+                // The list is copied under the lock, so the enumeration further down works on
+                // a snapshot once the lock has been released.
+                judokas = DC.Participants.vjudokas.ToList();
             }
 
             if (vue_epreuves.Count > 0)
