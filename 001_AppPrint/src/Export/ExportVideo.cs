@@ -101,7 +101,10 @@ namespace AppPrint.Export
                 if (!worker.CancellationPending)
                 {
                     _busy.Reset();
-                    _busy.WaitOne();
+                    if (ListToWork.Count == 0)
+                    {
+                        _busy.WaitOne();
+                    }
                 }
             }
         }
@@ -121,7 +124,10 @@ namespace AppPrint.Export
                 JudoTvWorker.RunWorkerAsync();
             }
             // The request is queued before Set so the woken worker finds it in ListToWork.
-            ListToWork.Add(true);
+            using (global::Tools.Outils.TimedLock.Lock(((System.Collections.ICollection)ListToWork).SyncRoot))
+            {
+                ListToWork.Add(true);
+            }
             _busy.Set();
         }
 
