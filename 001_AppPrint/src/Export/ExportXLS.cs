@@ -32,7 +32,7 @@ namespace AppPrint.Export
         /// </summary>
         private static string xpathClassement = "./classement/participant[not(judoka) and @judoka ={0} or judoka/@ID ={0}]";
         private static string xpathEJ = "./inscrits/epreuvejudoka[@judoka ={0}]";
-        private static string xpathScore = "//score[@judoka ={0}]";
+        private static string xpathScore = ".//score[@judoka ={0}]";
 
         /// <summary>
         /// Enum declaration order sets the column order on every sheet; column = index + 1, because
@@ -114,8 +114,8 @@ namespace AppPrint.Export
 
                 int nGrCh = 0;
 
-                // xpathScore starts with "//", so it searches the whole document and not just this
-                // event; every score for the athlete is summed, and a missing or non-numeric
+                // xpathScore starts with ".//", so it searches only within this event; every score
+                // for the athlete in it is summed, and a missing or non-numeric
                 // pointsGRCH throws.
                 foreach (XmlNode xscore in xepreuve.SelectNodes(String.Format(xpathScore, xjudoka.Attributes["ID"].Value)))
                 {
