@@ -28,7 +28,7 @@ namespace AppPrint.IHM
             CK_Local.IsChecked = true;
             CK_Send.IsChecked = true;
             CK_Site.IsChecked = DC.GestionSite.MiniSite.Actif;
-            CK_Local.IsChecked = false;
+            CK_Local.IsChecked = DC.GestionSite.MiniSite.Actif && DC.GestionSite.MiniSite.Local;
             CK_Send.IsChecked = !DC.GestionSite.MiniSite.Local;
             TT_FTP.Text = DC.GestionSite.MiniSite.FTP;
             TT_FTPLog.Text = DC.GestionSite.MiniSite.FTP_Login;
@@ -51,11 +51,11 @@ namespace AppPrint.IHM
 
             if (NetworkTools.FTPS_USED)
             {
-                TT_FTPLog.Text = NetworkTools.FTPS_REAL_TIME_DATA_LOG;
+                TT_FTPLog.Text = string.IsNullOrWhiteSpace(TT_FTPLog.Text) ? NetworkTools.FTPS_REAL_TIME_DATA_LOG : TT_FTPLog.Text;
             }
             else
             {
-                TT_FTPLog.Text = NetworkTools.FTP_REAL_TIME_DATA_LOG;
+                TT_FTPLog.Text = string.IsNullOrWhiteSpace(TT_FTPLog.Text) ? NetworkTools.FTP_REAL_TIME_DATA_LOG : TT_FTPLog.Text;
             }
         }
 
