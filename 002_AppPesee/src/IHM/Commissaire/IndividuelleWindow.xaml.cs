@@ -567,10 +567,19 @@ namespace AppPesee.IHM.Commissaire
                 string f = dlg.FileName;
 
                 // Donne le résultat simplement
-                using (System.IO.FileStream fs = new System.IO.FileStream(f, System.IO.FileMode.Open))
+                using (System.IO.FileStream fs = new System.IO.FileStream(f, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
 
-                    XDocument d = XDocument.Load(fs);
+                    XDocument d;
+                    try
+                    {
+                        d = XDocument.Load(fs);
+                    }
+                    catch (System.Xml.XmlException)
+                    {
+                        LogTools.Alert("Le format de fichier est incorect !", "Imporation", "OK");
+                        return;
+                    }
                     XElement valeur = d.Descendants("valeur").FirstOrDefault();
                     // A file without a "valeur" element is refused with a message and nothing is
                     // imported.
