@@ -471,7 +471,7 @@ namespace AppPesee.IHM
                 // The box may hold a comma decimal, because it was filled with the current culture
                 // at load time; the invariant parse needs a dot. For example, "72,5" becomes 72500
                 // g.
-                string mes = TBPoidsMes.Text.Replace(",", ".");
+                string mes = TBPoidsMes.Text.Replace("KG", "").Trim().Replace(",", ".");
                 _judoka.poidsMesure = (int)(float.Parse(mes, CultureInfo.InvariantCulture.NumberFormat) * 1000);
                 _judoka.poidsKg = float.Parse(mes, CultureInfo.InvariantCulture.NumberFormat);
             }
