@@ -61,6 +61,7 @@ namespace AppPesee.IHM
                 string titre = "PORT COM";
                 LogTools.Alert(txt, titre, "OK");
                 LogTools.Trace(ex, LogTools.Level.ERROR);
+                sp.Close();
                 return;
             }
             DialogResult = true;
