@@ -53,7 +53,8 @@ namespace AppPesee.IHM
                 if (ej != null)
                 {
                     Epreuve ve = DialogControleur.DC.ServerData.Organisation.Epreuves.FirstOrDefault(o => o.id == ej.epreuve);
-                    CBEpreuve.SelectedItem = DialogControleur.DC.ServerData.Organisation.EpreuveEquipes.FirstOrDefault(o => o.id == ve.epreuve_equipe);
+                    if (ve != null)
+                        CBEpreuve.SelectedItem = DialogControleur.DC.ServerData.Organisation.EpreuveEquipes.FirstOrDefault(o => o.id == ve.epreuve_equipe);
                 }
             }
 
@@ -141,7 +142,7 @@ namespace AppPesee.IHM
                 {
                     id--;
                 }
-                comite.id = CBComite.SearchText;
+                comite.id = id.ToString();
                 comite.nom = CBComite.SearchText;
                 // This relies on ligue having been resolved above.
                 comite.ligue = ligue.id;
