@@ -80,7 +80,7 @@ namespace AppPesee.IHM
                 {
                     id--;
                 }
-                comite.id = CBComite.SearchText;
+                comite.id = id.ToString();
                 comite.nom = CBComite.SearchText;
                 comite.ligue = ligue.id;
                 DialogControleur.DC.ServerData.Structures.Comites.Add(comite);
