@@ -21,7 +21,7 @@ namespace AppPesee.Tools
 		private double getInsctit(System.Collections.Generic.IEnumerable<KernelImpl.Noyau.Participants.vue_judoka> source)
 		{
 			int count = (source != null) ? source.Count() : 0;
-			if (count > 1)
+			if (count > 0)
 			{
 				if (Controles.DialogControleur.DC.ServerData.Organisation.Competitions.FirstOrDefault().type == 1)
 				{
@@ -48,7 +48,7 @@ namespace AppPesee.Tools
 		private double getPresent(System.Collections.Generic.IEnumerable<KernelImpl.Noyau.Participants.vue_judoka> source)
 		{
 			int count = (source != null) ? source.Count() : 0;
-			if (count > 1)
+			if (count > 0)
 			{
 				if (Controles.DialogControleur.DC.ServerData.Organisation.Competitions.FirstOrDefault().type == 1)
 				{
