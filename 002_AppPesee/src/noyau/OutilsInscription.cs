@@ -120,6 +120,10 @@ namespace AppPesee.noyau
             judoka.poidsKg = (float)inscription.poids;
 
             //Verification du judoka par rapport a epreuve
+            if (judoka.etat == 6)
+            {
+                judoka.etat = 0;
+            }
 
             //Verification du sexe
             if (ve != null)
@@ -235,9 +239,9 @@ namespace AppPesee.noyau
                 }
                 else
                 {
-                    // A max of 0 means open upward: only the lower bound applies, and it is
-                    // exclusive.
-                    if (ve.poidsMax == 0 && ve.poidsMin * 1000 < judoka.poidsMesure)
+                    // Without an event no weight limit applies. A max of 0 means open upward:
+                    // only the lower bound applies, and it is exclusive.
+                    if (ve == null || ve.poidsMax == 0 && ve.poidsMin * 1000 < judoka.poidsMesure)
                     {
                         EJ.etat = 4;
                     }
