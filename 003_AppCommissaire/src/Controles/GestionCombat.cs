@@ -485,6 +485,7 @@ namespace AppCommissaire.Controles
         {
 
             var rencontres = DialogControleur.CS.Rencontres.ToList();
+            ConnexionException erreur_connexion = null;
             bool update_combat = false ;
 
             foreach (Rencontre rencontre in rencontres)
@@ -562,7 +563,7 @@ namespace AppCommissaire.Controles
                     if (non_transmi == 0)
                     {
                         non_transmi++;
-                        throw new ConnexionException("Connection perdue", ex);
+                        erreur_connexion = new ConnexionException("Connection perdue", ex);
                     }
                 }
                 finally
@@ -617,6 +618,7 @@ namespace AppCommissaire.Controles
                 }
             }
 
+            if (erreur_connexion != null) throw erreur_connexion;
         }
 
         public void SaveRencontre(int? vainqueur)
@@ -703,8 +705,8 @@ namespace AppCommissaire.Controles
 
                 using (TimedLock lock_participants = TimedLock.Lock(((ICollection)DialogControleur.DC.ServerData.Deroulement.Participants).SyncRoot))
                 {
-                    p1 = DialogControleur.DC.ServerData.Deroulement.Participants.FirstOrDefault(o => o.judoka == select_combat.participant1 && o.phase == select_combat.phase);
-                    p2 = DialogControleur.DC.ServerData.Deroulement.Participants.FirstOrDefault(o => o.judoka == select_combat.participant2 && o.phase == select_combat.phase);
+                    p1 = DialogControleur.DC.ServerData.Deroulement.Participants.FirstOrDefault(o => o.judoka == combat.participant1 && o.phase == combat.phase);
+                    p2 = DialogControleur.DC.ServerData.Deroulement.Participants.FirstOrDefault(o => o.judoka == combat.participant2 && o.phase == combat.phase);
                 }
 
                 DateTime date = DateTime.Now;
