@@ -105,6 +105,7 @@ namespace AppCommissaire.Controles
             if (DialogControleur.DC.ResultsRencontres.Values.Contains(false))
             {
                 var element = new System.Collections.Generic.List<System.Xml.Linq.XElement>();
+                var envoyes = new System.Collections.Generic.List<object>();
                 // The pending items are copied under the lock and sent outside it, so the network
                 // call doesn't hold the collection.
                 using (TimedLock l = TimedLock.Lock(((System.Collections.ICollection)DialogControleur.DC.ResultsRencontres).SyncRoot))
@@ -113,7 +114,10 @@ namespace AppCommissaire.Controles
                     foreach (var r in rencs)
                     {
                         if (!DialogControleur.DC.ResultsRencontres[r])
+                        {
                             element.Add(r.ToXml());
+                            envoyes.Add(r);
+                        }
                     }
                 }
 
@@ -126,7 +130,7 @@ namespace AppCommissaire.Controles
                     // Flags switch to true only after the send has returned without an exception.
                     using (TimedLock l = TimedLock.Lock(((System.Collections.ICollection)DialogControleur.DC.ResultsRencontres).SyncRoot))
                     {
-                        var rencs = DialogControleur.DC.ResultsRencontres.Where(o => o.Value == false).Select(o => o.Key).ToList();
+                        var rencs = DialogControleur.DC.ResultsRencontres.Where(o => o.Value == false && envoyes.Contains(o.Key)).Select(o => o.Key).ToList();
                         foreach (var r in rencs)
                         {
                             DialogControleur.DC.ResultsRencontres[r] = true;
@@ -143,6 +147,7 @@ namespace AppCommissaire.Controles
             if (DialogControleur.DC.ResultsCombats.Values.Contains(false))
             {
                 var element = new System.Collections.Generic.List<System.Xml.Linq.XElement>();
+                var envoyes = new System.Collections.Generic.List<object>();
                 using (TimedLock l = TimedLock.Lock(((System.Collections.ICollection)DialogControleur.DC.ResultsCombats).SyncRoot))
                 {
                     // Locks are taken as ResultsCombats then Feuilles. Other code taking both must
@@ -154,7 +159,10 @@ namespace AppCommissaire.Controles
                         foreach (var combat in combats)
                         {
                             if (!DialogControleur.DC.ResultsCombats[combat])
+                            {
                                 element.Add(combat.ToXml(DialogControleur.DC.ServerData));
+                                envoyes.Add(combat);
+                            }
                         }
                     }
                 }
@@ -165,7 +173,7 @@ namespace AppCommissaire.Controles
 
                     using (TimedLock l = TimedLock.Lock(((System.Collections.ICollection)DialogControleur.DC.ResultsCombats).SyncRoot))
                     {
-                        var combats = DialogControleur.DC.ResultsCombats.Where(o => o.Value == false).Select(o => o.Key).ToList();
+                        var combats = DialogControleur.DC.ResultsCombats.Where(o => o.Value == false && envoyes.Contains(o.Key)).Select(o => o.Key).ToList();
                         foreach (var combat in combats)
                         {
                             DialogControleur.DC.ResultsCombats[combat] = true;
