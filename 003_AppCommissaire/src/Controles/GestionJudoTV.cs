@@ -200,10 +200,11 @@ public class GestionJudoTV
       Phase phase = DialogControleur.DC.ServerData.Deroulement.Phases.FirstOrDefault<Phase>((Func<Phase, bool>) (o => o.id == combat.phase));
       if (phase != null)
       {
-        // For individual events, the competition is looked up using the phase's epreuve id, and
-        // only when that epreuve exists.
-        if (DialogControleur.DC.ServerData.Organisation.Epreuves.FirstOrDefault<Epreuve>((Func<Epreuve, bool>) (o => o.id == phase.epreuve)) != null)
-          competition = DialogControleur.DC.ServerData.Organisation.Competitions.FirstOrDefault<Competition>((Func<Competition, bool>) (o => o.id == phase.epreuve));
+        // For individual events, the competition is looked up using the competition id of the
+        // phase's epreuve, and only when that epreuve exists.
+        Epreuve epreuve = DialogControleur.DC.ServerData.Organisation.Epreuves.FirstOrDefault<Epreuve>((Func<Epreuve, bool>) (o => o.id == phase.epreuve));
+        if (epreuve != null)
+          competition = DialogControleur.DC.ServerData.Organisation.Competitions.FirstOrDefault<Competition>((Func<Competition, bool>) (o => o.id == epreuve.competition));
         // A team epreuve with the same id overrides the individual match and points to its own
         // competition.
         Epreuve_Equipe epreuveEquipe = DialogControleur.DC.ServerData.Organisation.EpreuveEquipes.FirstOrDefault<Epreuve_Equipe>((Func<Epreuve_Equipe, bool>) (o => o.id == phase.epreuve));
@@ -453,7 +454,7 @@ public class GestionJudoTV
       string entete = "" + DialogControleur.DC.Tapis.ToString("00") + "," + "MODIF" + "," + DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss") + "," + this.getScorePublicRencontre(rencontreModifiee.score1, rencontreModifiee.penalite1, rencontreModifiee.etatJ1) + "," + this.getScorePublicRencontre(rencontreModifiee.score2, rencontreModifiee.penalite2, rencontreModifiee.etatJ2) + "," + this.GetTrameInformationsCombat(combat) + this.GetTrameCombat(competition.IsEquipe(), combat, rencontreModifiee) + this.GetTrameEquipe(combat.participant1.Value) + this.GetTrameEquipe(combat.participant2.Value);
       // The team score is recalculated from stored encounters, because a combat is passed in.
       // scoreWithDecisif decides whether the deciding encounter counts.
-      string trame = (!rencontreModifiee.judoka1.HasValue ? entete + this.GetTrameParticipantInd(0) : entete + this.GetTrameParticipantInd(rencontreModifiee.judoka1.Value)) + (!rencontreModifiee.judoka2.HasValue ? this.GetTrameParticipantInd(0) : this.GetTrameParticipantInd(rencontreModifiee.judoka2.Value)) + this.getBonusIpponAndPointsEquipes(combat, rencontreModifiee) + this.getPointsDetailsCombattants() + this.GetTime(TimeSpan.FromSeconds(0.0), TimeSpan.FromSeconds((double) combat.tempsCombat)) + this.GetTrameCategorie(combat, rencontreModifiee) + "," + this.GetTrameScoreEquipe(rencontreModifiee.vainqueur, combat, scoreWithDecisif);
+      string trame = (!rencontreModifiee.judoka1.HasValue ? entete + this.GetTrameParticipantInd(0) : entete + this.GetTrameParticipantInd(rencontreModifiee.judoka1.Value)) + (!rencontreModifiee.judoka2.HasValue ? this.GetTrameParticipantInd(0) : this.GetTrameParticipantInd(rencontreModifiee.judoka2.Value)) + this.getBonusIpponAndPointsEquipes(combat, rencontreModifiee) + this.getPointsDetailsCombattants(combat, rencontreModifiee) + this.GetTime(TimeSpan.FromSeconds(0.0), TimeSpan.FromSeconds((double) combat.tempsCombat)) + this.GetTrameCategorie(combat, rencontreModifiee) + "," + this.GetTrameScoreEquipe(rencontreModifiee.vainqueur, combat, scoreWithDecisif);
       if (this._envoieScore)
         this._clientVideo.Send(trame);
     }
