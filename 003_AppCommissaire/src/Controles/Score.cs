@@ -645,7 +645,7 @@ namespace AppCommissaire.Controles
                                     _shido1++;
                                 }
                             }
-                            else if (type == ScoreModifiedTypeEnum.Substract && Shido1 > 0)
+                            else if (type == ScoreModifiedTypeEnum.Substract && (tmp ? Shido1_tmp : Shido1) > 0)
                             {
                                 if (tmp)
                                 {
@@ -669,7 +669,7 @@ namespace AppCommissaire.Controles
                                     _shido2++;
                                 }
                             }
-                            else if (type == ScoreModifiedTypeEnum.Substract && Shido2 > 0)
+                            else if (type == ScoreModifiedTypeEnum.Substract && (tmp ? Shido2_tmp : Shido2) > 0)
                             {
                                 if (tmp)
                                 {
@@ -735,7 +735,7 @@ namespace AppCommissaire.Controles
                 case 1:
                     if (_ippon1_tmp > 0)
                     {
-                        for (int i = 0; i < _ippon1_tmp; i++)
+                        for (int i = _ippon1_tmp; i > 0; i--)
                         {
                             SetScore(1, ScoreElementModifiedEnum.Ippon, ScoreModifiedTypeEnum.Substract, true);
                             if (valid)
@@ -746,7 +746,7 @@ namespace AppCommissaire.Controles
                     }
                     if (_waza1_tmp > 0)
                     {
-                        for (int i = 0; i < _waza1_tmp; i++)
+                        for (int i = _waza1_tmp; i > 0; i--)
                         {
                             SetScore(1, ScoreElementModifiedEnum.WazaAri, ScoreModifiedTypeEnum.Substract, true);
                             if (valid)
@@ -779,7 +779,7 @@ namespace AppCommissaire.Controles
                     }
                     if (_yuko1_tmp > 0)
                     {
-                        for (int i = 0; i < _yuko1_tmp; i++)
+                        for (int i = _yuko1_tmp; i > 0; i--)
                         {
                             SetScore(1, ScoreElementModifiedEnum.Yuko, ScoreModifiedTypeEnum.Substract, true);
                             if (valid)
@@ -790,7 +790,7 @@ namespace AppCommissaire.Controles
                     }
                     if (_shido1_tmp > 0)
                     {
-                        for (int i = 0; i < _shido1_tmp; i++)
+                        for (int i = _shido1_tmp; i > 0; i--)
                         {
                             SetScore(1, ScoreElementModifiedEnum.Shido, ScoreModifiedTypeEnum.Substract, true);
                             if (valid)
@@ -803,7 +803,7 @@ namespace AppCommissaire.Controles
                 case 2:
                     if (_ippon2_tmp > 0)
                     {
-                        for (int i = 0; i < _ippon2_tmp; i++)
+                        for (int i = _ippon2_tmp; i > 0; i--)
                         {
                             SetScore(2, ScoreElementModifiedEnum.Ippon, ScoreModifiedTypeEnum.Substract, true);
                             if (valid)
@@ -814,7 +814,7 @@ namespace AppCommissaire.Controles
                     }
                     if (_waza2_tmp > 0)
                     {
-                        for (int i = 0; i < _waza2_tmp; i++)
+                        for (int i = _waza2_tmp; i > 0; i--)
                         {
                             SetScore(2, ScoreElementModifiedEnum.WazaAri, ScoreModifiedTypeEnum.Substract, true);
                             if (valid)
@@ -839,7 +839,7 @@ namespace AppCommissaire.Controles
                     }
                     if (_yuko2_tmp > 0)
                     {
-                        for (int i = 0; i < _yuko2_tmp; i++)
+                        for (int i = _yuko2_tmp; i > 0; i--)
                         {
                             SetScore(2, ScoreElementModifiedEnum.Yuko, ScoreModifiedTypeEnum.Substract, true);
                             if (valid)
@@ -850,7 +850,7 @@ namespace AppCommissaire.Controles
                     }
                     if (_shido2_tmp > 0)
                     {
-                        for (int i = 0; i < _shido2_tmp; i++)
+                        for (int i = _shido2_tmp; i > 0; i--)
                         {
                             SetScore(2, ScoreElementModifiedEnum.Shido, ScoreModifiedTypeEnum.Substract, true);
                             if (valid)
