@@ -2174,7 +2174,7 @@ namespace AppCommissaire.Controles
                                     _shido1 = _shido1 < 6 ? _shido1 + 1 : _shido1;
                                 }
                             }
-                            else if (type == ScoreModifiedTypeEnum.Substract && this.Shido1 > 0) //enleve 1
+                            else if (type == ScoreModifiedTypeEnum.Substract && (tmp ? this.Shido1_tmp > 0 : this.Shido1 > 0)) //enleve 1
                             {
                                 // gestion temporaire
                                 if (tmp)
@@ -2202,7 +2202,7 @@ namespace AppCommissaire.Controles
                                     _shido2 = _shido2 < 6 ? _shido2 + 1 : _shido2;
                                 }
                             }
-                            else if (type == ScoreModifiedTypeEnum.Substract && this.Shido2 > 0) //enleve 1
+                            else if (type == ScoreModifiedTypeEnum.Substract && (tmp ? this.Shido2_tmp > 0 : this.Shido2 > 0)) //enleve 1
                             {
                                 // gestion temporaire
                                 if (tmp)
@@ -2320,7 +2320,7 @@ namespace AppCommissaire.Controles
                                 // gestion temporaire
                                 if (tmp)
                                 {
-                                    _avantages1 = _avantages1_tmp < 1 ? _avantages1_tmp + 1 : _avantages1_tmp;
+                                    _avantages1_tmp = _avantages1_tmp < 1 ? _avantages1_tmp + 1 : _avantages1_tmp;
                                 }
                                 else
                                 {
@@ -2345,7 +2345,7 @@ namespace AppCommissaire.Controles
                                 // gestion temporaire
                                 if (tmp)
                                 {
-                                    _avantages2 = _avantages2_tmp < 1 ? _avantages2_tmp + 1 : _avantages2_tmp;
+                                    _avantages2_tmp = _avantages2_tmp < 1 ? _avantages2_tmp + 1 : _avantages2_tmp;
                                 }
                                 else
                                 {
@@ -2377,7 +2377,7 @@ namespace AppCommissaire.Controles
                                 // gestion temporaire
                                 if (tmp)
                                 {
-                                    _points2_1 = _points2_1_tmp < 1 ? _points2_1_tmp + 1 : _points2_1_tmp;
+                                    _points2_1_tmp = _points2_1_tmp < 1 ? _points2_1_tmp + 1 : _points2_1_tmp;
                                 }
                                 else
                                 {
@@ -2402,7 +2402,7 @@ namespace AppCommissaire.Controles
                                 // gestion temporaire
                                 if (tmp)
                                 {
-                                    _points2_2 = _points2_2_tmp < 1 ? _points2_2_tmp + 1 : _points2_2_tmp;
+                                    _points2_2_tmp = _points2_2_tmp < 1 ? _points2_2_tmp + 1 : _points2_2_tmp;
                                 }
                                 else
                                 {
@@ -2434,7 +2434,7 @@ namespace AppCommissaire.Controles
                                 // gestion temporaire
                                 if (tmp)
                                 {
-                                    _points3_1 = _points3_1_tmp < 1 ? _points3_1_tmp + 1 : _points3_1_tmp;
+                                    _points3_1_tmp = _points3_1_tmp < 1 ? _points3_1_tmp + 1 : _points3_1_tmp;
                                 }
                                 else
                                 {
@@ -2459,7 +2459,7 @@ namespace AppCommissaire.Controles
                                 // gestion temporaire
                                 if (tmp)
                                 {
-                                    _points3_2 = _points3_2_tmp < 1 ? _points3_2_tmp + 1 : _points3_2_tmp;
+                                    _points3_2_tmp = _points3_2_tmp < 1 ? _points3_2_tmp + 1 : _points3_2_tmp;
                                 }
                                 else
                                 {
@@ -2491,7 +2491,7 @@ namespace AppCommissaire.Controles
                                 // gestion temporaire
                                 if (tmp)
                                 {
-                                    _points4_1 = _points4_1_tmp < 1 ? _points4_1_tmp + 1 : _points4_1_tmp;
+                                    _points4_1_tmp = _points4_1_tmp < 1 ? _points4_1_tmp + 1 : _points4_1_tmp;
                                 }
                                 else
                                 {
@@ -2516,7 +2516,7 @@ namespace AppCommissaire.Controles
                                 // gestion temporaire
                                 if (tmp)
                                 {
-                                    _points4_2 = _points4_2_tmp < 1 ? _points4_2_tmp + 1 : _points4_2_tmp;
+                                    _points4_2_tmp = _points4_2_tmp < 1 ? _points4_2_tmp + 1 : _points4_2_tmp;
                                 }
                                 else
                                 {
@@ -2548,7 +2548,7 @@ namespace AppCommissaire.Controles
                                 // gestion temporaire
                                 if (tmp)
                                 {
-                                    _ippon1 = _ippon1_tmp < 1 ? _ippon1_tmp + 1 : _ippon1_tmp;
+                                    _ippon1_tmp = _ippon1_tmp < 1 ? _ippon1_tmp + 1 : _ippon1_tmp;
                                 }
                                 else
                                 {
@@ -2559,7 +2559,7 @@ namespace AppCommissaire.Controles
                             {
                                 if (tmp && this.Ippon1_tmp > 0)
                                 {
-                                    _ippon1--;
+                                    _ippon1_tmp--;
                                 }
                                 else if (this.Ippon1 > 0)
                                 {
@@ -2573,7 +2573,7 @@ namespace AppCommissaire.Controles
                                 // gestion temporaire
                                 if (tmp)
                                 {
-                                    _ippon2 = _ippon2_tmp < 1 ? _ippon2_tmp + 1 : _ippon2_tmp;
+                                    _ippon2_tmp = _ippon2_tmp < 1 ? _ippon2_tmp + 1 : _ippon2_tmp;
                                 }
                                 else
                                 {
@@ -2584,7 +2584,7 @@ namespace AppCommissaire.Controles
                             {
                                 if (tmp && this.Ippon2_tmp > 0)
                                 {
-                                    _ippon2--;
+                                    _ippon2_tmp--;
                                 }
                                 else if (this.Ippon2 > 0)
                                 {
@@ -2605,7 +2605,7 @@ namespace AppCommissaire.Controles
                                 // gestion temporaire
                                 if (tmp)
                                 {
-                                    _penalites1 = _penalites1_tmp < 1 ? _penalites1_tmp + 1 : _penalites1_tmp;
+                                    _penalites1_tmp = _penalites1_tmp < 1 ? _penalites1_tmp + 1 : _penalites1_tmp;
                                 }
                                 else
                                 {
@@ -2628,7 +2628,7 @@ namespace AppCommissaire.Controles
                             {
                                 if (tmp && this.Penalites1_tmp > 0)
                                 {
-                                    _penalites1--;
+                                    _penalites1_tmp--;
                                 }
                                 else if (this.Penalites1 > 0)
                                 {
@@ -2642,7 +2642,7 @@ namespace AppCommissaire.Controles
                                 // gestion temporaire
                                 if (tmp)
                                 {
-                                    _penalites2 = _penalites2_tmp < 1 ? _penalites2_tmp + 1 : _penalites2_tmp;
+                                    _penalites2_tmp = _penalites2_tmp < 1 ? _penalites2_tmp + 1 : _penalites2_tmp;
                                 }
                                 else
                                 {
@@ -2663,7 +2663,7 @@ namespace AppCommissaire.Controles
                             {
                                 if (tmp && this.Penalites2_tmp > 0)
                                 {
-                                    _penalites2--;
+                                    _penalites2_tmp--;
                                 }
                                 else if (this.Penalites2 > 0)
                                 {
@@ -2703,7 +2703,7 @@ namespace AppCommissaire.Controles
                 case 1:
                     if(_ippon1_1_1_tmp > 0)
                     {
-                        for (int i = 0; i < _ippon1_1_1_tmp; i++)
+                        for (int i = _ippon1_1_1_tmp; i > 0; i--)
                         {
                             SetScore(
                                 judoka, 
@@ -2729,7 +2729,7 @@ namespace AppCommissaire.Controles
 
                     if (_ippon1_1_2_tmp > 0)
                     {
-                        for (int i = 0; i < _ippon1_1_2_tmp; i++)
+                        for (int i = _ippon1_1_2_tmp; i > 0; i--)
                         {
                             SetScore(
                                 judoka,
@@ -2752,7 +2752,7 @@ namespace AppCommissaire.Controles
 
                     if (_ippon1_2_1_tmp > 0)
                     {
-                        for (int i = 0; i < _ippon1_2_1_tmp; i++)
+                        for (int i = _ippon1_2_1_tmp; i > 0; i--)
                         {
                             SetScore(
                                 judoka,
@@ -2775,7 +2775,7 @@ namespace AppCommissaire.Controles
 
                     if (_ippon1_2_2_tmp > 0)
                     {
-                        for (int i = 0; i < _ippon1_2_2_tmp; i++)
+                        for (int i = _ippon1_2_2_tmp; i > 0; i--)
                         {
                             SetScore(
                                 judoka,
@@ -2798,7 +2798,7 @@ namespace AppCommissaire.Controles
 
                     if (_ippon1_3_1_tmp > 0)
                     {
-                        for (int i = 0; i < _ippon1_3_1_tmp; i++)
+                        for (int i = _ippon1_3_1_tmp; i > 0; i--)
                         {
                             SetScore(
                                 judoka,
@@ -2821,7 +2821,7 @@ namespace AppCommissaire.Controles
 
                     if (_ippon1_3_2_tmp > 0)
                     {
-                        for (int i = 0; i < _ippon1_3_2_tmp; i++)
+                        for (int i = _ippon1_3_2_tmp; i > 0; i--)
                         {
                             SetScore(
                                 judoka,
@@ -2844,7 +2844,7 @@ namespace AppCommissaire.Controles
 
                     if (_waza1_tmp > 0)
                     {
-                        for (int i = 0; i < _waza1_tmp; i++)
+                        for (int i = _waza1_tmp; i > 0; i--)
                         {
                             SetScore(
                                 judoka,
@@ -2867,7 +2867,7 @@ namespace AppCommissaire.Controles
 
                     if (_shido1_tmp > 0)
                     {
-                        for (int i = 0; i < _shido1_tmp; i++)
+                        for (int i = _shido1_tmp; i > 0; i--)
                         {
                             SetScore(
                                 judoka,
@@ -2890,7 +2890,7 @@ namespace AppCommissaire.Controles
 
                     if (_chui1_tmp > 0)
                     {
-                        for (int i = 0; i < _chui1_tmp; i++)
+                        for (int i = _chui1_tmp; i > 0; i--)
                         {
                             SetScore(
                                 judoka,
@@ -2915,7 +2915,7 @@ namespace AppCommissaire.Controles
                 case 2:
                     if (_ippon2_1_1_tmp > 0)
                     {
-                        for (int i = 0; i < _ippon2_1_1_tmp; i++)
+                        for (int i = _ippon2_1_1_tmp; i > 0; i--)
                         {
                             SetScore(
                                 judoka,
@@ -2938,7 +2938,7 @@ namespace AppCommissaire.Controles
 
                     if (_ippon2_1_2_tmp > 0)
                     {
-                        for (int i = 0; i < _ippon2_1_2_tmp; i++)
+                        for (int i = _ippon2_1_2_tmp; i > 0; i--)
                         {
                             SetScore(
                                 judoka,
@@ -2961,7 +2961,7 @@ namespace AppCommissaire.Controles
 
                     if (_ippon2_2_1_tmp > 0)
                     {
-                        for (int i = 0; i < _ippon2_2_1_tmp; i++)
+                        for (int i = _ippon2_2_1_tmp; i > 0; i--)
                         {
                             SetScore(
                                 judoka,
@@ -2984,7 +2984,7 @@ namespace AppCommissaire.Controles
 
                     if (_ippon2_2_2_tmp > 0)
                     {
-                        for (int i = 0; i < _ippon2_2_2_tmp; i++)
+                        for (int i = _ippon2_2_2_tmp; i > 0; i--)
                         {
                             SetScore(
                                 judoka,
@@ -3007,7 +3007,7 @@ namespace AppCommissaire.Controles
 
                     if (_ippon2_3_1_tmp > 0)
                     {
-                        for (int i = 0; i < _ippon2_3_1_tmp; i++)
+                        for (int i = _ippon2_3_1_tmp; i > 0; i--)
                         {
                             SetScore(
                                 judoka,
@@ -3030,7 +3030,7 @@ namespace AppCommissaire.Controles
 
                     if (_ippon2_3_2_tmp > 0)
                     {
-                        for (int i = 0; i < _ippon2_3_2_tmp; i++)
+                        for (int i = _ippon2_3_2_tmp; i > 0; i--)
                         {
                             SetScore(
                                 judoka,
@@ -3053,7 +3053,7 @@ namespace AppCommissaire.Controles
 
                     if (_waza2_tmp > 0)
                     {
-                        for (int i = 0; i < _waza2_tmp; i++)
+                        for (int i = _waza2_tmp; i > 0; i--)
                         {
                             SetScore(
                                 judoka,
@@ -3076,7 +3076,7 @@ namespace AppCommissaire.Controles
 
                     if (_shido2_tmp > 0)
                     {
-                        for (int i = 0; i < _shido2_tmp; i++)
+                        for (int i = _shido2_tmp; i > 0; i--)
                         {
                             SetScore(
                                 judoka,
@@ -3099,7 +3099,7 @@ namespace AppCommissaire.Controles
 
                     if (_chui2_tmp > 0)
                     {
-                        for (int i = 0; i < _chui2_tmp; i++)
+                        for (int i = _chui2_tmp; i > 0; i--)
                         {
                             SetScore(
                                 judoka,
@@ -3339,7 +3339,7 @@ namespace AppCommissaire.Controles
                     vainq = DialogControleur.DC.GestionCombat.Judoka2.id;
                 }
 
-                if (Penalites2 >= penalitesMax)
+                else if (Penalites2 >= penalitesMax)
                 {
                     vainq = DialogControleur.DC.GestionCombat.Judoka1.id;
                 }
