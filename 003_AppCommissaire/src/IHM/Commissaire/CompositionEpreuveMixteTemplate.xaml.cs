@@ -89,7 +89,7 @@ namespace AppCommissaire.IHM.Commissaire
                     // Checking one athlete unchecks every other in the category, and each
                     // unchecked one is re-enabled elsewhere by the recursive call with false,
                     // which does not recurse further.
-                    if (sel.judoka != judoka)
+                    if (sel.judoka != judoka && sel.estSelect)
                     {
                         sel.estSelect = false;
                         UpdateAllJudoka(compo_combat, epreuve, sel.judoka, false, num);
