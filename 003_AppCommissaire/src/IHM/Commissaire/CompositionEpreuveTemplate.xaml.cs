@@ -93,7 +93,7 @@ namespace AppCommissaire.IHM.Commissaire
             {
                 foreach (SelectJudokaStruct cc in epreuveEquipe.composition)
                 {
-                    if (cc.judoka != judoka)
+                    if (cc.judoka != judoka && cc.estSelect)
                     {
                         cc.estSelect = false;
                         this.UpdateAllJudoka(compo_combat, epreuve, cc.judoka, false, num);
