@@ -113,7 +113,7 @@ namespace AppCommissaire.IHM.Commissaire
 
         /// <summary>
         /// Returns the category just below the given one for the same sex: candidates with a
-        /// positive max weight, names sorted descending and those containing "-" moved to the end,
+        /// positive max weight, max weights sorted descending and names containing "-" moved to the end,
         /// then the first whose max weight is at or under the given min weight. Returns null when
         /// none fits, for example for the lightest category.
         /// </summary>
@@ -122,7 +122,7 @@ namespace AppCommissaire.IHM.Commissaire
             Epreuve childEpreuve = null;
             var childs_ep = Enumerable.Cast<Epreuve>(from o in epreuves
                                                      where o.sexe == epreuve.sexe && o.poidsMax > 0
-                                                     orderby o.nom descending
+                                                     orderby o.poidsMax descending
                                                      select o).OrderBy(o => o.nom.IndexOf("-") != -1).ToList();
             childEpreuve = childs_ep.FirstOrDefault(o => o.poidsMax <= epreuve.poidsMin);
             
@@ -243,10 +243,12 @@ namespace AppCommissaire.IHM.Commissaire
             }
             dc.CompositionCombat.Add(compo_combat);
 
+            GR_CompositionEquipe.Children.Clear();
+            GR_CompositionEquipe.RowDefinitions.Clear();
             int row = 0;
             // Each category takes two grid rows: a header and a row holding the team-1 list in
-            // column 0 and the team-2 list in column 1. Row definitions are added to the existing
-            // grid without being cleared first.
+            // column 0 and the team-2 list in column 1. The grid is cleared first, then row
+            // definitions are added.
             for (int i = 0; i < Math.Max(composition_epreuve_equipe1.Count, composition_epreuve_equipe2.Count); i++)
             {
                 String categorieName = String.Empty;
@@ -329,6 +331,7 @@ namespace AppCommissaire.IHM.Commissaire
                 compo_combat.equipe1.FirstOrDefault(o => o.epreuve == epreuve.id) :
                 compo_combat.equipe2.FirstOrDefault(o => o.epreuve == epreuve.id);
 
+            List<int?> anciens = new List<int?>();
             if (statusJudoka)
             {
                 // Only runs when the judoka is being selected; unticking leaves the other choices
@@ -336,7 +339,11 @@ namespace AppCommissaire.IHM.Commissaire
                 foreach (SelectJudokaStruct sel in compo_eq.composition)
                 {
                     if (sel.judoka != judoka)
+                    {
+                        if (sel.estSelect)
+                            anciens.Add(sel.judoka);
                         sel.estSelect = false;
+                    }
                 }
             }
 
@@ -350,6 +357,8 @@ namespace AppCommissaire.IHM.Commissaire
                 {
                     if (sel.judoka == judoka)
                         sel.estActif = !statusJudoka;
+                    else if (anciens.Contains(sel.judoka))
+                        sel.estActif = true;
                 }
             }
         }
@@ -402,12 +411,11 @@ namespace AppCommissaire.IHM.Commissaire
             // The checkbox Tag is bound to the judoka id of its SelectJudokaStruct, so a null Tag
             // throws on this cast.
             int judoka = (int)chBox.Tag;
-            bool equipe1 = true;
-            bool equipe2 = true;
+            bool equipe1 = compo_combat.equipe1.FirstOrDefault(o => o.epreuve == epreuve.id).composition.Any(o => o.judoka == judoka);
+            bool equipe2 = !equipe1;
 
-            // Both flags are always true, so one click is applied to the team-1 and the team-2
-            // composition of the category, in that order; the Tag checked may belong to either
-            // team.
+            // The click is applied to the team whose composition of the category holds the
+            // judoka of the Tag checked.
             if (equipe1)
             {
                 ChangeCompoEpreuve(compo_combat, epreuve, judoka, chBox.IsChecked.Value, 1);
