@@ -346,7 +346,7 @@ namespace AppCommissaire.IHM.Commissaire
             dlg.DefaultExt = ".xml";
             dlg.Filter = "Fichier de sauvegarde |*.xml";
 
-            var Result = dlg.ShowDialog();
+            var Result = Dispatcher.Invoke<bool?>(() => dlg.ShowDialog());
             if (Result == true)
             {
                 string filename = dlg.FileName;
@@ -399,7 +399,7 @@ namespace AppCommissaire.IHM.Commissaire
             Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
             dlg.DefaultExt = ".xml";
             dlg.Filter = "Fichier de sauvegarde |*.xml";
-            var Result = dlg.ShowDialog();
+            var Result = Dispatcher.Invoke<bool?>(() => dlg.ShowDialog());
             if (Result == true)
             {
                 string filename = dlg.FileName;
