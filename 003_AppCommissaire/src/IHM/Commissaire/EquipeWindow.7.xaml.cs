@@ -300,25 +300,25 @@ namespace AppCommissaire.IHM.Commissaire
             setPointModificationRencontre(judoka, element, type);
         }
         /// <summary>
-        /// Applies one button's change to the bout being edited. It reads the current values back
-        /// from the text boxes, changes one element for one fighter, and repacks the points into
-        /// score1/score2. Any text that does not parse as a number counts as 0. This includes a
-        /// status letter such as "A" or "X" shown in the shido box, so after a status is set the
-        /// next edit reads that fighter's shido as 0.
+        /// Applies one button's change to the bout being edited. It reads ippon from score1/score2
+        /// and the other current values back from the text boxes, changes one element for one
+        /// fighter, and repacks the points into score1/score2. Any text that does not parse as a
+        /// number counts as 0, except a status letter such as "A" or "X" shown in the shido box,
+        /// where the stored penalite1/penalite2 is used instead.
         /// </summary>
         void setPointModificationRencontre(int judoka, ScoreElementModifiedEnum element, ScoreModifiedTypeEnum type)
         {
             if (_rencontreToEdit == null) return;
 
-            int scorej1 = 0; int.TryParse(ModifierRencontre_IpponText1.Text, out scorej1);
+            int scorej1 = _rencontreToEdit.score1 / 100;
             int scorek1 = 0; int.TryParse(ModifierRencontre_WazaText1.Text, out scorek1);
             int scorel1 = 0; int.TryParse(ModifierRencontre_YukoText1.Text, out scorel1);
-            int shido1 = 0; int.TryParse(ModifierRencontre_ShidoText1.Text, out shido1);
+            int shido1 = 0; if (!int.TryParse(ModifierRencontre_ShidoText1.Text, out shido1)) shido1 = _rencontreToEdit.penalite1;
 
-            int scorej2 = 0; int.TryParse(ModifierRencontre_IpponText2.Text, out scorej2);
+            int scorej2 = _rencontreToEdit.score2 / 100;
             int scorek2 = 0; int.TryParse(ModifierRencontre_WazaText2.Text, out scorek2);
             int scorel2 = 0; int.TryParse(ModifierRencontre_YukoText2.Text, out scorel2);
-            int shido2 = 0; int.TryParse(ModifierRencontre_ShidoText2.Text, out shido2);
+            int shido2 = 0; if (!int.TryParse(ModifierRencontre_ShidoText2.Text, out shido2)) shido2 = _rencontreToEdit.penalite2;
 
             switch (element)
             {
@@ -448,6 +448,12 @@ namespace AppCommissaire.IHM.Commissaire
                             {
                                 shido1 -= 1;
                             }
+                            else if (type == ScoreModifiedTypeEnum.Zero)
+                            {
+                                // Correction pass for a fourth shido: a status letter reads back
+                                // the stored count, so the count is set back to 3 here.
+                                shido1 = 3;
+                            }
 
                             break;
                         case 2:
@@ -458,6 +464,10 @@ namespace AppCommissaire.IHM.Commissaire
                             else if (type == ScoreModifiedTypeEnum.Substract && shido2 > 0)
                             {
                                 shido2 -= 1;
+                            }
+                            else if (type == ScoreModifiedTypeEnum.Zero)
+                            {
+                                shido2 = 3;
                             }
                             break;
                     }
