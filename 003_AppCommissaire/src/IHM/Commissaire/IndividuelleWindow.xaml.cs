@@ -1363,8 +1363,8 @@ namespace AppCommissaire.IHM.Commissaire
 			}
 			catch (Exception ex)
 			{
-				// A lost server connection gets a visible alert; other errors are only logged. In
-				// both cases the next bout is still selected.
+				// A lost server connection gets a visible alert and the next bout is still
+				// selected; other errors are logged and the current bout stays selected.
 				if (ex is ConnexionException)
 				{
 					string text = "La connexion au serveur à été perdue.\n"
@@ -1375,6 +1375,7 @@ namespace AppCommissaire.IHM.Commissaire
 				else
 				{
 					LogTools.Log(ex, LogTools.Level.ERROR);
+					return;
 				}
 			}
 
