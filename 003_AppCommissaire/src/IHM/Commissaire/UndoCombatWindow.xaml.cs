@@ -226,6 +226,8 @@ namespace AppCommissaire.IHM.Commissaire
             F2.IsChecked = (etat2 == 3);
             H2.IsChecked = (etat2 == 5);
             X2.IsChecked = (etat2 == 6);
+            this.etat1 = etat1 == 7 ? EtatCombattantEnum.Gagnant : etat1 == 2 ? EtatCombattantEnum.Abstention : etat1 == 4 ? EtatCombattantEnum.Medical : etat1 == 3 ? EtatCombattantEnum.Forfait : etat1 == 5 ? EtatCombattantEnum.Hors_Combat : etat1 == 6 ? EtatCombattantEnum.Exclusion : EtatCombattantEnum.Combat;
+            this.etat2 = etat2 == 7 ? EtatCombattantEnum.Gagnant : etat2 == 2 ? EtatCombattantEnum.Abstention : etat2 == 4 ? EtatCombattantEnum.Medical : etat2 == 3 ? EtatCombattantEnum.Forfait : etat2 == 5 ? EtatCombattantEnum.Hors_Combat : etat2 == 6 ? EtatCombattantEnum.Exclusion : EtatCombattantEnum.Combat;
             // Kinzas are kept only when the competition displays them. Otherwise 0 is stored, and
             // Save then writes 0.
             if (Controles.DialogControleur.DC.ServerData.competition.afficheKinzas)
