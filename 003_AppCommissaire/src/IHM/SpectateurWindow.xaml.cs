@@ -221,6 +221,8 @@ namespace AppCommissaire.IHM
         public async void LancerTirage()
         {
             loadCategory();
+            if (epreuvesTirage.Count == 0)
+                return;
 
 
             // Désactiver le bouton pendant le tirage
