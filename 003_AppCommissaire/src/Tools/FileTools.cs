@@ -63,6 +63,15 @@ namespace AppCommissaire.Tools
                 // duplicate key.
                 notSave.Remove(fileType);
 
+                // A full save supersedes any part documents still pending.
+                if (fileType == ConstantFile.FileCSAll)
+                {
+                    foreach (var part in new[] { ConstantFile.FileStructures, ConstantFile.FileCategories, ConstantFile.FileLogos, ConstantFile.FileOrganisation, ConstantFile.FileEquipes, ConstantFile.FileJudokas, ConstantFile.FilePhases, ConstantFile.FileCombats })
+                    {
+                        notSave.Remove(part);
+                    }
+                }
+
                 notSave.Add(fileType, document);
 
                 // The keys are copied first because entries are removed inside the loop.
