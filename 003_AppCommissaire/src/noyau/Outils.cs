@@ -350,11 +350,11 @@ namespace AppCommissaire.noyau
 
                     if (previousCombat != null)
                     {
-                        cateOrdonnees = getOrdreCombatsProLeague2(epreuves, ReferenceTirage, previousCombat);
+                        cateOrdonnees = getOrdreCombatsProLeague2(epreuvesTotal, ReferenceTirage, previousCombat);
                     }
                     else
                     {
-                        cateOrdonnees = getOrdreCombatsProLeague2(epreuves, ReferenceTirage);
+                        cateOrdonnees = getOrdreCombatsProLeague2(epreuvesTotal, ReferenceTirage);
                     }
                     //transformer la liste en dictionnary pour trier la collection générale
                     foreach (Epreuve epreuve in cateOrdonnees)
@@ -677,7 +677,7 @@ namespace AppCommissaire.noyau
 
             List<Epreuve> liste = new List<Epreuve>();
 
-            for (int i = 0; i < femmes.Count; i++)
+            for (int i = 0; i < Math.Max(femmes.Count, hommes.Count); i++)
             {
                 if (firstList.First().sexe == 1) //masculin commence
                 {
