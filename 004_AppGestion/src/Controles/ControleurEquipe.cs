@@ -416,9 +416,11 @@ namespace AppGestion.Controles
                     foreach (vue_judoka oldVJEpreuve in vjudokas_equipe_epreuve)
                     {
                         vue_judoka newVJEpreuve = vjudokas_equipe.FirstOrDefault(o => o.id == oldVJEpreuve.id);
+                        // If the judoka is no longer in the refreshed view, the existing row is
+                        // left untouched; removal is handled by Remove_Judoka.
+                        if (newVJEpreuve == null)
+                            continue;
                         int index = vjudokas_epreuve[inscription.Epreuve.id].IndexOf(oldVJEpreuve);
-                        // If the judoka is no longer in the refreshed view, newVJEpreuve is null
-                        // and a null entry is stored at this position.
                         vjudokas_epreuve[inscription.Epreuve.id][index] = newVJEpreuve;
                     }
                 }
@@ -470,7 +472,7 @@ namespace AppGestion.Controles
                 List<Phase> phases = null;
 
                 // The context stays open only while the draw and ranking refreshes are queued. The
-                // queued delegates receive DC but run later, after it has been disposed.
+                // queued delegates run later and open their own context.
                 using (JudoEntities DC = new JudoEntities(DialogControleur.DC.ChaineConnexion))
                 {
                     phases = DC.Phase.Where(o => o.epreuve == vepeq.id).ToList();
@@ -483,7 +485,10 @@ namespace AppGestion.Controles
                             cTirage.Dispatcher.BeginInvoke((c == cTirage) ? System.Windows.Threading.DispatcherPriority.Normal : System.Windows.Threading.DispatcherPriority.Background,
                                 new System.Windows.Threading.DispatcherOperationCallback(delegate
                                 {
-                                    cTirage.UpdateAffichageTirage(DC);
+                                    using (JudoEntities DCTirage = new JudoEntities(DialogControleur.DC.ChaineConnexion))
+                                    {
+                                        cTirage.UpdateAffichageTirage(DCTirage);
+                                    }
                                     if (c == cTirage)
                                     {
                                         // Only the screen that started the change clears the busy
@@ -500,7 +505,10 @@ namespace AppGestion.Controles
                             cClassement.Dispatcher.BeginInvoke((c == cClassement) ? DispatcherPriority.Normal : DispatcherPriority.Background,
                                 new DispatcherOperationCallback(delegate
                                 {
-                                    cClassement.UpdateAffichageClassement(DC);
+                                    using (JudoEntities DCClassement = new JudoEntities(DialogControleur.DC.ChaineConnexion))
+                                    {
+                                        cClassement.UpdateAffichageClassement(DCClassement);
+                                    }
                                     if (c == cClassement)
                                     {
                                         DialogControleur.DC.MI_In(false, "Mise à jour IHM ...");
