@@ -399,7 +399,10 @@ namespace AppGestion.Controles
                         {
                             cTirage.Dispatcher.BeginInvoke(c == cTirage ? DispatcherPriority.Normal : DispatcherPriority.Background, new DispatcherOperationCallback(delegate
                             {
-                                cTirage.UpdateAffichageTirage(DC);
+                                using (JudoEntities DC2 = new JudoEntities(DialogControleur.DC.ChaineConnexion))
+                                {
+                                    cTirage.UpdateAffichageTirage(DC2);
+                                }
                                 if (c == cTirage)
                                 {
                                     DialogControleur.DC.MI_In(false, "Mise à jour IHM ...");
@@ -413,7 +416,10 @@ namespace AppGestion.Controles
                         {
                             cClassement.Dispatcher.BeginInvoke(c == cClassement ? DispatcherPriority.Normal : DispatcherPriority.Background, new DispatcherOperationCallback(delegate
                         {
-                            cClassement.UpdateAffichageClassement(DC);
+                            using (JudoEntities DC2 = new JudoEntities(DialogControleur.DC.ChaineConnexion))
+                            {
+                                cClassement.UpdateAffichageClassement(DC2);
+                            }
                             if (c == cClassement)
                             {
                                 DialogControleur.DC.MI_In(false, "Mise à jour IHM ...");
