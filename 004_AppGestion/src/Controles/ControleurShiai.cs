@@ -368,7 +368,7 @@ namespace AppGestion.Controles
             {
                 IList<Phase> phases = null;
                 // The context stays open until the draw controls' dispatched updates have been
-                // queued, and those callbacks use it.
+                // queued. Each callback opens its own context.
                 using (JudoEntities DC = new JudoEntities(DialogControleur.DC.ChaineConnexion))
                 {
                     phases = DC.Phase.Where(o => o.epreuve == vep.id).ToList();
@@ -381,7 +381,10 @@ namespace AppGestion.Controles
                             cTirage.Dispatcher.BeginInvoke((c == cTirage ? DispatcherPriority.Normal : DispatcherPriority.Background),
                                 new DispatcherOperationCallback(delegate
                                 {
-                                    cTirage.UpdateAffichageTirage(DC);
+                                    using (JudoEntities DCT = new JudoEntities(DialogControleur.DC.ChaineConnexion))
+                                    {
+                                        cTirage.UpdateAffichageTirage(DCT);
+                                    }
                                     if (c == cTirage)
                                     {
                                         DialogControleur.DC.MI_In(false, "Mise à jour IHM ...");
@@ -503,6 +506,8 @@ namespace AppGestion.Controles
                 // appear in several of them.
                 foreach (int? i in combats.Select(o => o.participant1).Concat(combats.Select(o => o.participant2)).Distinct().ToList())
                 {
+                    if (!i.HasValue)
+                        continue;
                     int id = i.Value;
                     vue_judoka vj = DialogControleur.DC.vjudokas.FirstOrDefault(o => o.id == id);
                     if (vj == null)
@@ -661,7 +666,7 @@ namespace AppGestion.Controles
             using (JudoEntities DC = new JudoEntities(DialogControleur.DC.ChaineConnexion))
             {
                 DialogControleur.DC.Update_Epreuve(DC);
-                DialogControleur.DC.Update_Judoka(args.Result as ICollection<Judoka>, null);
+                DialogControleur.DC.Update_Judoka(args.Result as ICollection<Judoka> ?? new List<Judoka>(), null);
                 DialogControleur.DC.MI_In(false, "Création de la poule de rattrapage ...");
             }
         }
