@@ -324,12 +324,11 @@ namespace AppGestion.Controles
             {
 
                 byte[] file = null;
-                // Polls every 100 ms until GetByteFile returns data. If it never does, this call
-                // never returns and the pass stalls.
-                while (file == null)
+                // A file that cannot be read is skipped. The next pass tries it again.
+                file = FTPTools.GetByteFile(fullname);
+                if (file == null)
                 {
-                    file = FTPTools.GetByteFile(fullname);
-                    System.Threading.Thread.Sleep(100);
+                    return;
                 }
 
                 // The local export prefix is replaced by urlFtp. For example, ExportSite_dir +
@@ -588,8 +587,7 @@ namespace AppGestion.Controles
                 }
                 else
                 {
-                    JudoEntities DC = new JudoEntities(ChaineConnexion);
-                    _competition = DC.Competition.FirstOrDefault(o => o.remoteId == id);
+                    _competition = context.Competition.FirstOrDefault(o => o.remoteId == id);
 
                 }
 
