@@ -145,9 +145,11 @@ namespace AppGestion.Controles
                 // without another wait.
                 if (worker.CancellationPending) return;
 
-                // Reset then wait: an AddWork between the inner loop's last Count check and this
-                // Reset would leave its item queued until the next add.
-                _modif_event.Reset();
+                // Reset under the lock only when the queue is still empty, then wait, so an item
+                // added after the inner loop's last Count check keeps the event set.
+                _lock_list_modif.WaitOne();
+                if (_list_modif.Count == 0) _modif_event.Reset();
+                _lock_list_modif.ReleaseMutex();
                 _modif_event.WaitOne();
                 // Short pause after waking so several quickly added items are picked up in one
                 // pass.
