@@ -123,7 +123,10 @@ namespace AppGestion.Controles
 
                 if (worker.CancellationPending) return;
 
-                _modif_event.Reset();
+                _lock_list_modif.WaitOne();
+                if (!ToWork)
+                    _modif_event.Reset();
+                _lock_list_modif.ReleaseMutex();
                 _modif_event.WaitOne();
                 Thread.Sleep(300);
             }
