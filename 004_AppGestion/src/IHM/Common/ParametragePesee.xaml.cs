@@ -53,6 +53,7 @@ namespace AppGestion.IHM.Common
             }
             catch (Exception ex)
             {
+                portCOM.Close();
                 string errormsg = "Ce port n'est pas correct !";
                 string msgtitle = "PORT COM";
                 LogTools.Alert(errormsg, msgtitle, "OK");
