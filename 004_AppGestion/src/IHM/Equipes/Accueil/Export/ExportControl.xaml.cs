@@ -137,6 +137,7 @@ namespace AppGestion.IHM.Equipes.Accueil.Export
                     PanelDiplome.Visibility = Visibility.Visible;
                     break;
                 case ExportEnum.PeseeEquipe:
+                    PanelPesee.Visibility = Visibility.Visible;
                     PanelParam.Visibility = Visibility.Visible;
                     break;
                 case ExportEnum.DiplomeIndividuelEquipe:
