@@ -166,6 +166,8 @@ namespace AppGestion.IHM.Equipes.Accueil.Judokas
                     {
                         eq.pays = p.code;
                     }
+                    eq.comite = ((ComiteStruct)CBComite.SelectedItem).id;
+                    eq.ligue = ((Ligue)CBLigue.SelectedItem).id;
 
                     DC.SaveChanges();
                     DialogResult = true;
