@@ -29,6 +29,7 @@ namespace AppGestion.IHM.Equipes.Accueil.Judokas
         public Judoka Judoka => _judoka;
         private Judoka _judoka = null;
         private IList<vue_epreuve> _epreuves = new List<vue_epreuve>();
+        private Epreuve_Equipe _epEquipe = null;
 
         /// <summary>
         /// Edits an existing competitor when pers is non-null, otherwise creates one on Valider.
@@ -67,6 +68,7 @@ namespace AppGestion.IHM.Equipes.Accueil.Judokas
                 CBCompetition.ItemsSource = competitions;
             }
             
+            _epEquipe = ep_eq;
             if(ep_eq != null)
             {
                 _epreuves = DialogControleur.DC.vepreuves.Where(o => o.id_epreuve_equipe == ep_eq.id).ToList();
@@ -409,8 +411,8 @@ namespace AppGestion.IHM.Equipes.Accueil.Judokas
             var sexe = RadioFemmes.IsChecked.Value ? 1 : 0;
 
             // The events are filtered by the selected sex and, when a competition is chosen, by
-            // that competition. This replaces any ep_eq filter applied in the constructor.
-            _epreuves = DialogControleur.DC.vepreuves.Where(o => o.sexe == sexe).ToList();
+            // that competition. Any ep_eq filter given to the constructor is kept.
+            _epreuves = DialogControleur.DC.vepreuves.Where(o => o.sexe == sexe && (_epEquipe == null || o.id_epreuve_equipe == _epEquipe.id)).ToList();
             if (competition_id != 0)
             {
                 _epreuves = _epreuves.Where(o => o.competition == competition_id).ToList();
@@ -461,8 +463,8 @@ namespace AppGestion.IHM.Equipes.Accueil.Judokas
             //après retour si un objet club existe l'integré
             if (edit.Club != null)
             {
-                // The club is reselected from DC.Clubs by id, so it only shows when the new club
-                // is already in that list.
+                // The combo list is reloaded from DC.Clubs, so the new club can be reselected by id.
+                CBClub.ItemsSource = DialogControleur.DC.Clubs.OrderBy(o => o.nom).ToList();
                 CBClub.SelectedItem = DialogControleur.DC.Clubs.FirstOrDefault(o => o.id == edit.Club.id);
             }
 
@@ -475,17 +477,15 @@ namespace AppGestion.IHM.Equipes.Accueil.Judokas
                 return;
 
             // A team with a negative id is an entry for creating a new team. It opens the team
-            // editor, and if that editor is cancelled, the negative entry itself is added and
-            // selected again.
+            // editor, and if that editor is cancelled, the previous selection is restored.
             if (t.id < 0)
             {
                 //creation nom nom nomequipe;
                 vue_judoka vj = null;
                 using (TimedLock.Lock(((ICollection)DialogControleur.DC.vjudokas).SyncRoot))
                 {
-                    // With no edited competitor, _judoka is null here and dereferencing its id
-                    // throws.
-                    vj = DialogControleur.DC.vjudokas.FirstOrDefault(o => o.id == _judoka.id);
+                    // With no edited competitor, _judoka is null here and no view row is looked up.
+                    vj = _judoka == null ? null : DialogControleur.DC.vjudokas.FirstOrDefault(o => o.id == _judoka.id);
                 }
 
                 EditEquipe editEquipe = new EditEquipe(null, vj);
@@ -493,9 +493,13 @@ namespace AppGestion.IHM.Equipes.Accueil.Judokas
                 if (editEquipe.DialogResult != null && editEquipe.DialogResult.Value)
                 {
                     t = editEquipe.equipe;
+                    CBEquipe.Items.Add(t);
+                    CBEquipe.SelectedItem = t;
                 }
-                CBEquipe.Items.Add(t);
-                CBEquipe.SelectedItem = t;
+                else
+                {
+                    CBEquipe.SelectedItem = e.RemovedItems.Count > 0 ? e.RemovedItems[0] : null;
+                }
             }
         }
     }
