@@ -131,6 +131,12 @@ namespace AppGestion.IHM.Equipes.Accueil.Parametrage.Commissaires
                 // has not changed.
                 _commissaire.categorie = LectureXML.GetCategorie(naiss.Year);
                 _commissaire.present = CBPresent.IsChecked.Value;
+                var clubChoisi = DialogControleur.DC.Clubs.FirstOrDefault(o => object.Equals(o, CBClub.SelectedItem));
+                if (clubChoisi != null && _commissaire.club != clubChoisi.id)
+                {
+                    _commissaire.modification = true;
+                    _commissaire.club = clubChoisi.id;
+                }
 
                 bdd.SaveChanges();
             }
