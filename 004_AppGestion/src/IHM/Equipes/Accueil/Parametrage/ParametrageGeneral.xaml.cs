@@ -178,7 +178,7 @@ namespace AppGestion.IHM.Equipes.Accueil.Parametrage
                         updatejudoka = !(org.estPayante == (bool)CK_PayanteOui.IsChecked);
                     }
                     org.lieu = TextBoxLieu.Text;
-                    org.date = DatePiker1.SelectedDate.Value;
+                    org.date = DatePiker1.SelectedDate ?? org.date;
                     org.nbTapis = (int)TBTapis.Value;
                     org.niveau = (int)((ComboBoxItem)CbxEcart.SelectedItem).Tag;
                     org.formule = (int)((ComboBoxItem)CbxFormule.SelectedItem).Tag;
