@@ -258,12 +258,10 @@ namespace AppGestion.IHM.Equipes.Competitions.Tirage.Tableau
 
                             if (EstCombatDecisif)
                             {
-                                // "(V)" goes on the side whose participant won; score 1 is
-                                // labelled from participant1 and score 2 from participant2.
-                                if (combat_Prec.vainqueur == combat_Prec.participant1)
+                                // "(V)" goes on the winner's side; score 1 always holds the
+                                // winner's score.
+                                if (combat_Prec.vainqueur == combat_Prec.participant1 || combat_Prec.vainqueur == combat_Prec.participant2)
                                     txtScore_1.Text += " (V)";
-                                if (combat_Prec.vainqueur == combat_Prec.participant2)
-                                    txtScore_2.Text += " (V)";
                             }
                         }
                     }
@@ -308,10 +306,8 @@ namespace AppGestion.IHM.Equipes.Competitions.Tirage.Tableau
 
                             if (EstCombatDecisif)
                             {
-                                if (_combat.vainqueur == _combat.participant1)
+                                if (_combat.vainqueur == _combat.participant1 || _combat.vainqueur == _combat.participant2)
                                     txtScore_1.Text += " (V)";
-                                if (_combat.vainqueur == _combat.participant2)
-                                    txtScore_2.Text += " (V)";
                             }
                         }
                     }
