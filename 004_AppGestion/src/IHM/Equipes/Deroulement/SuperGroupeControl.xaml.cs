@@ -86,7 +86,8 @@ namespace AppGestion.IHM.Equipes.Deroulement
             item.IsInTapis = true;
             item.indexSuperGroupe = superGroupeIndex;
             item.indexGroupe = groupeIndex;
-            item.tapis = currentTapis.numero;
+            if (currentTapis != null)
+                item.tapis = currentTapis.numero;
 
             // The payload is stored under "ID", the key every other handler here reads back.
             payload.SetData("ID", item);
@@ -156,6 +157,8 @@ namespace AppGestion.IHM.Equipes.Deroulement
         private void Groupes_MouseDoubleClick_1(object sender, MouseButtonEventArgs e)
         {
             int index = GetIndexBypoint<vue_groupe>(sender as ListBox, e);
+            if (index >= _supergroupe.groupes.Count)
+                return;
             int idphase = _supergroupe.groupes.ElementAt(index).phase_id;
             AppGestion.noyau.model.Phase phase = null;
             
