@@ -355,16 +355,16 @@ public partial class TapisControl {
 	}
 
 	/// <summary>
-	/// Runs on the BackgroundWorker thread but opens a file dialog there. The loading indicator is
-	/// hidden again by RunWorkerCompleted.
+	/// Runs on the BackgroundWorker thread; the file dialog is opened on the UI thread. The loading
+	/// indicator is hidden again by RunWorkerCompleted.
 	/// </summary>
 	private void Importer(object? sender, DoWorkEventArgs args) {
 		_ = (sender as BackgroundWorker);
-		Controles.DialogControleur.DC.MI_In(true, "Chargement ...");
+		Dispatcher.Invoke(() => Controles.DialogControleur.DC.MI_In(true, "Chargement ..."));
 		OpenFileDialog dlg = new OpenFileDialog();
 		dlg.DefaultExt = ".xml"; // Default file extension
 		dlg.Filter = "Fichier de sauvegarde |*.xml"; // Filter files by extension
-		if (dlg.ShowDialog().GetValueOrDefault()) {
+		if (Dispatcher.Invoke(() => dlg.ShowDialog().GetValueOrDefault())) {
 			string path = dlg.FileName;
 			// Opens an existing file; FileMode.Open throws if the file is missing.
 			using (FileStream fic = new FileStream(path, FileMode.Open)) {
@@ -403,7 +403,7 @@ public partial class TapisControl {
 
 	private void Exporter(object? sender, DoWorkEventArgs args) {
 		_ = (sender as BackgroundWorker);
-		Controles.DialogControleur.DC.MI_In(true, "Chargement ...");
+		Dispatcher.Invoke(() => Controles.DialogControleur.DC.MI_In(true, "Chargement ..."));
 		XDocument doc;
 		using (var context1 = new JudoEntities(Controles.DialogControleur.DC.ChaineConnexion)) {
 			// The whole XML export is built before the save dialog opens, so cancelling the dialog
@@ -414,7 +414,7 @@ public partial class TapisControl {
 		dlg.DefaultExt = ".xml";
 		dlg.Filter = "Fichier de sauvegarde |*.xml";
 
-		bool? result = dlg.ShowDialog();
+		bool? result = Dispatcher.Invoke(() => dlg.ShowDialog());
 
 		if (result == true) {
 			string path = dlg.FileName;
