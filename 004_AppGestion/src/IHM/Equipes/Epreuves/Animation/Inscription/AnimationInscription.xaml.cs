@@ -74,8 +74,8 @@ namespace AppGestion.IHM.Equipes.Epreuves.Animation.Inscription
                     item.nom = equipe.libelle;
                     item.serie = AppGestion.IHM.Tools.Animation.AnimationTools.GetTextSerie(System.Linq.Enumerable.FirstOrDefault(list, (AppGestion.noyau.model.vue_judoka o) => o.equipe == equipe.id));
                     item.isSerie = vue_judoka.serie > 0;
-                    // The flag is left as it was when the country has no three-letter code.
-                    if (vue_judoka.Pays.abr3 != null)
+                    // The flag is left as it was when there is no country or no three-letter code.
+                    if (vue_judoka.Pays != null && vue_judoka.Pays.abr3 != null)
                     {
                         item.flag = new System.Windows.Media.Imaging.BitmapImage(new System.Uri(global::Tools.Enum.ConstantFile.MediaFlags_dir + vue_judoka.Pays.abr3 + ".svg_800.png"));
                     }
@@ -99,7 +99,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Animation.Inscription
                             serie = AppGestion.IHM.Tools.Animation.AnimationTools.GetTextSerie(judoka),
                             isSerie = judoka.serie > 0,
                             decoration = "",
-                            flag = new System.Windows.Media.Imaging.BitmapImage(new System.Uri(global::Tools.Enum.ConstantFile.MediaFlags_dir + item2.Pays.abr3 + ".svg_800.png"))
+                            flag = (item2.Pays == null || item2.Pays.abr3 == null) ? null : new System.Windows.Media.Imaging.BitmapImage(new System.Uri(global::Tools.Enum.ConstantFile.MediaFlags_dir + item2.Pays.abr3 + ".svg_800.png"))
                         });
                     }
                 }
