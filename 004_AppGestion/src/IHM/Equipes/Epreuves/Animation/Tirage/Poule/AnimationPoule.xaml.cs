@@ -267,12 +267,12 @@ namespace AppGestion.IHM.Equipes.Epreuves.Animation.Tirage.Poule
 
         /// <summary>
         /// Hides the flag box when the team has no flag, keeping its space so names stay aligned.
-        /// The DataContext must be a TirageParticipantStruct.
+        /// A DataContext that is not a TirageParticipantStruct hides the box as well.
         /// </summary>
         private void Border_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             TirageParticipantStruct data = e.NewValue as TirageParticipantStruct;
-            if (data.flag == null)
+            if (data == null || data.flag == null)
             {
                 ((Border)sender).Visibility = Visibility.Hidden;
             }
