@@ -380,8 +380,9 @@ namespace AppGestion.IHM.Equipes.Epreuves.Formule
             else if (((CheckBox)sender).Name == Specifique.Name)
             {
                 // Unticking Specifique moves to the Double preset, unless repechage as a whole was
-                // just turned off (niveauRepeches is 0).
-                if (_phase.niveauRepeches != 0)
+                // just turned off (niveauRepeches is 0) or another preset was just chosen.
+                if (_phase.niveauRepeches != 0 && Simple.IsChecked != true && Quart.IsChecked != true
+                    && Integrale.IsChecked != true && Double.IsChecked != true)
                 {
                     _phase.niveauRepeches = 1000;
                     _phase.niveauRepechage = 2;
@@ -446,11 +447,11 @@ namespace AppGestion.IHM.Equipes.Epreuves.Formule
         private void NumericNbQualifie_ValueChanged(object sender, RadRangeBaseValueChangedEventArgs e)
         {
             _phase_tmp = _phase.Copy();
-            // Without a selected pool layout the values are ignored. This also applies to
-            // brackets, where ListPoule may hold no selection.
-            if (ListPoule.SelectedItem != null)
+            // Without a selected pool layout the values are ignored for pools. Brackets do not
+            // use the pool layout, so ListPoule may hold no selection there.
+            if (ListPoule.SelectedItem != null || _phase.typePhase == 2)
             {
-                ListPouleStruct poule = (ListPouleStruct)ListPoule.SelectedItem;
+                ListPouleStruct poule = ListPoule.SelectedItem != null ? (ListPouleStruct)ListPoule.SelectedItem : new ListPouleStruct();
 
                 if ((sender as RadNumericUpDown).Name == NumericNbQualifie1.Name && _phase.nbQualifiesMax != (int)e.NewValue.Value)
                 {
