@@ -1233,13 +1233,16 @@ namespace AppGestion.IHM.Equipes.Epreuves.Inscription
                                 // (index_col 2), second judoka (idx_judoka 1): 9 + 1 + 8 - 1 = 17.
                                 int row = 9 + idx_judoka + index_col * 4 - 1;
                                 // Columns 4 and 5 of the row hold the surname and first name; the
-                                // row is used when either one is filled. ReadEngagement only keeps
-                                // cells that are present in the file, so the index is the cell
-                                // position in the row, not the letter of its column.
-                                if (!String.IsNullOrWhiteSpace(dt_engagement.ElementAt(row)[4]) || !String.IsNullOrWhiteSpace(dt_engagement.ElementAt(row)[5]))
+                                // row is used when either one is filled. ReadEngagement places
+                                // each cell at the position of its column letter, and a missing
+                                // row or cell reads as empty.
+                                string[] ligne = row < dt_engagement.Count ? dt_engagement.ElementAt(row) : new string[0];
+                                string nom = ligne.Length > 4 ? ligne[4] : "";
+                                string prenom = ligne.Length > 5 ? ligne[5] : "";
+                                if (!String.IsNullOrWhiteSpace(nom) || !String.IsNullOrWhiteSpace(prenom))
                                 {
-                                    judoka.nom = dt_engagement.ElementAt(row)[4];
-                                    judoka.prenom = dt_engagement.ElementAt(row)[5];
+                                    judoka.nom = nom;
+                                    judoka.prenom = prenom;
                                     DC.SaveChanges();
                                     judoka_modifie.Add(judoka);
                                 }
@@ -1267,8 +1270,16 @@ namespace AppGestion.IHM.Equipes.Epreuves.Inscription
                 foreach (WorksheetPart worksheetPart in workbookPart.WorksheetParts)
                 {
                     SheetData sheetData = worksheetPart.Worksheet.Elements<SheetData>().FirstOrDefault();
+                    int baseRow = vlist.Count;
                     foreach (Row r in sheetData.Elements<Row>())
                     {
+                        // Rows left out of the file are added as empty rows so list positions
+                        // follow the sheet row numbers.
+                        if (r.RowIndex != null)
+                        {
+                            while (vlist.Count < baseRow + (long)r.RowIndex.Value - 1)
+                                vlist.Add(new string[0]);
+                        }
                         var l = r.Elements<Cell>().ToList();
                         string[] liste = new string[l.Count];
                         int i = 0;
@@ -1298,11 +1309,36 @@ namespace AppGestion.IHM.Equipes.Epreuves.Inscription
                             }
                             i++;
                         }
-                        vlist.Add(liste);
+                        // Cells are placed at the position of their column letter; missing cells
+                        // leave empty strings.
+                        int[] colonnes = new int[l.Count];
+                        int suivante = 0;
+                        for (int k = 0; k < l.Count; k++)
+                        {
+                            int col = l[k].CellReference != null ? ColonneIndex(l[k].CellReference.Value) : suivante;
+                            colonnes[k] = Math.Max(col, suivante);
+                            suivante = colonnes[k] + 1;
+                        }
+                        string[] ligneCellules = Enumerable.Repeat("", suivante).ToArray();
+                        for (int k = 0; k < l.Count; k++)
+                            ligneCellules[colonnes[k]] = liste[k];
+                        vlist.Add(ligneCellules);
                     }
                 }
             }
             return vlist;
+        }
+
+        private static int ColonneIndex(string reference)
+        {
+            int col = 0;
+            foreach (char ch in reference ?? "")
+            {
+                if (!char.IsLetter(ch))
+                    break;
+                col = col * 26 + (char.ToUpperInvariant(ch) - 'A' + 1);
+            }
+            return col - 1;
         }
 
         private void PresentEquipe_Click(object sender, RoutedEventArgs e)
