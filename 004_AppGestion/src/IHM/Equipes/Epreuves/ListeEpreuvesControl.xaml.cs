@@ -232,7 +232,9 @@ namespace AppGestion.IHM.Equipes.Epreuves {
                         if (vep != null) {
                             ((System.Collections.ObjectModel.ObservableCollection<vue_epreuve_equipe>)ics2.listBox.ItemsSource).Remove(vep);
                             Epreuve_Equipe ct= DC.Epreuve_Equipe.FirstOrDefault<Epreuve_Equipe>((Func<Epreuve_Equipe, bool>)(Epreuve_Equipe => Epreuve_Equipe.id == vep.id));
-                            DC.Epreuve_Equipe.Remove(ct);
+                            if (delete && ct != null) {
+                                DC.Epreuve_Equipe.Remove(ct);
+                            }
                         }
                     }
                 }
@@ -296,7 +298,7 @@ namespace AppGestion.IHM.Equipes.Epreuves {
             Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
             dlg.DefaultExt = ".xml";
             dlg.Filter = "Fichier de sauvegarde |*.xml";
-            if (dlg.ShowDialog() == true) {
+            if ((bool?)Dispatcher.Invoke(new Func<bool?>(() => dlg.ShowDialog())) == true) {
                 string fileName = dlg.FileName;
                 using(System.IO.Stream stream = new System.IO.FileStream(fileName, System.IO.FileMode.Open)) {
                         System.Xml.Linq.XDocument doc = System.Xml.Linq.XDocument.Load(stream);
@@ -308,7 +310,7 @@ namespace AppGestion.IHM.Equipes.Epreuves {
                     if (ele == null) {
                         string msg = "Le format de fichier est incorect !";
                         string caption = "Imporation";
-                        LogTools.Alert(msg, caption, "OK");
+                        Dispatcher.Invoke(new Action(() => LogTools.Alert(msg, caption, "OK")));
                         return;
                     }
 
@@ -328,6 +330,9 @@ namespace AppGestion.IHM.Equipes.Epreuves {
             // This ends the busy indicator started by Importer or Exporter. It runs even when the
             // user cancels the file dialog.
             DialogControleur.DC.MI_In(false, "Chargement ...");
+            if (args.Error != null) {
+                LogTools.Alert("Erreur : " + args.Error.Message, "Erreur", "OK");
+            }
         }
 
         private void ButImporter_Click_1(object sender, RoutedEventArgs e) {
@@ -360,7 +365,7 @@ namespace AppGestion.IHM.Equipes.Epreuves {
             dlg.DefaultExt = ".xml";
             dlg.Filter = "Fichier de sauvegarde |*.xml";
 
-            if (dlg.ShowDialog() == true) {
+            if ((bool?)Dispatcher.Invoke(new Func<bool?>(() => dlg.ShowDialog())) == true) {
                 string fileName = dlg.FileName;
                 // FileMode.Create overwrites an existing file.
                 using (System.IO.Stream stream = new System.IO.FileStream(fileName, System.IO.FileMode.Create)) {
