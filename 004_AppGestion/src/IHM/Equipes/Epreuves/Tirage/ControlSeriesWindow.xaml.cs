@@ -405,9 +405,15 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage
             }
             else
             {
-                // CbxEcartement always has a selected item, because the constructor marks at least
-                // one item selected.
-                Ecartement =(EchelonEnum) (CbxEcartement.SelectedItem as ComboBoxItem).Tag;
+                // CbxEcartement may have no selected item when no item matches the niveau; the
+                // user must then pick one before the dialog closes.
+                ComboBoxItem itemEcartement = CbxEcartement.SelectedItem as ComboBoxItem;
+                if (itemEcartement == null)
+                {
+                    CbxEcartement.Focus();
+                    return;
+                }
+                Ecartement =(EchelonEnum) itemEcartement.Tag;
 
                 int nombre;
                 if (int.TryParse(TxbDuree.Text, out nombre))
