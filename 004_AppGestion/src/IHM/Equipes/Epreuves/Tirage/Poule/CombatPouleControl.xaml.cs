@@ -54,8 +54,8 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage.Poule
             public TextBlock TBNomClub;
         }
         /// <summary>
-        /// Never cleared in InitialisationControl, unlike the other dictionaries, so a second call
-        /// adds the same judoka keys again and throws.
+        /// Cleared in InitialisationControl, like the other dictionaries, before the rows are
+        /// drawn again.
         /// </summary>
         IDictionary<int, PouleRowStruct> PouleRows = new Dictionary<int, PouleRowStruct>();
 
@@ -81,6 +81,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage.Poule
 
             Victoires.Clear();
             Scores.Clear();
+            PouleRows.Clear();
             
             Poule.RowDefinitions.Clear();
             Poule.ColumnDefinitions.Clear();
@@ -333,10 +334,9 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage.Poule
                     if (c != null)
                     {
                         // Takes an arbitrary bout of the phase, with no ordering, to reach its
-                        // first_rencontre. If the phase has no bout, first_rencontre is null and
-                        // the next line throws.
+                        // first_rencontre. If the phase has no bout, no weight class is shown.
                         Combat first_rencontre = DC.Combat.FirstOrDefault(o => o.phase == _phase.id);
-                        vue_epreuve firstEpreuve = DialogControleur.DC.vepreuves.FirstOrDefault(o => o.id == first_rencontre.first_rencontre);
+                        vue_epreuve firstEpreuve = first_rencontre == null ? null : DialogControleur.DC.vepreuves.FirstOrDefault(o => o.id == first_rencontre.first_rencontre);
                         if (firstEpreuve != null)
                         {
                             CategoriePoids cp = DialogControleur.DC.catePoids.FirstOrDefault(o => o.id == firstEpreuve.categoriePoids);
@@ -586,7 +586,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage.Poule
 
             using (JudoEntities DC = new JudoEntities(DialogControleur.DC.ChaineConnexion))
             {
-                Participant p1 = DC.Participant.FirstOrDefault(o => o.judoka == combat.participant1);
+                Participant p1 = DC.Participant.FirstOrDefault(o => o.judoka == combat.participant1 && o.phase == combat.phase);
                 Phase phase = DC.Phase.FirstOrDefault(o => o.id == combat.phase);
                 // ProLeague bonus is recomputed over all bouts of the phase, not only this pool's.
                 var combats = DC.Combat.Where(o => o.phase == phase.id).ToList();
@@ -613,7 +613,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage.Poule
                         
                 }
 
-                Participant p2 = DC.Participant.FirstOrDefault(o => o.judoka == combat.participant2);
+                Participant p2 = DC.Participant.FirstOrDefault(o => o.judoka == combat.participant2 && o.phase == combat.phase);
 
                 if (p2 != null && Victoires.ContainsKey(p2.judoka))
                 {
