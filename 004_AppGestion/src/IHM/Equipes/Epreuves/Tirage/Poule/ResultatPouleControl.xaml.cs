@@ -166,6 +166,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage.Poule
                             Score1.Text += " (V)";
                     }
                 }
+                ScoreGrid.Background = fond2;
                 Score1.Foreground = Brushes.White;
                 Score2.Foreground = Brushes.White;
             }
