@@ -65,10 +65,9 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage.Poule
 
             //Calcul du nb de judoka par poule
 
-            for (int poule = 1; poule <= lstPoule.Count; poule++)
+            foreach (int poule in lstPoule)
             {
-                // Loops 1 to N, so with a pool 0 present the highest pool is not counted and pool
-                // 0 is counted instead.
+                // Loops over the pool numbers actually present, whatever their numbering.
                 int nb = lstParticipantPoule.Count(o => o.poule == poule);
 
                 // The first pool sets both sizes; any later pool with a different count becomes
