@@ -122,6 +122,10 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage
             int nb1 = this.nbVictoire1;
             int nb2 = this.nbVictoire2;
 
+            int points1, points2;
+            if (!int.TryParse(PointsText1.Text, out points1) || !int.TryParse(PointsText2.Text, out points2))
+                return;
+
             int? vainqueur = null;
             
             if (nb1 > nb2)
@@ -132,7 +136,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage
             {
                 // Bouts are level, so points decide; equal points fall through to participant2
                 // here, and the draw check below replaces that choice.
-                if (int.Parse(PointsText1.Text) > int.Parse(PointsText2.Text))
+                if (points1 > points2)
                 {
                     vainqueur = com.participant1;
                 }
@@ -145,7 +149,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage
 
             // Exact tie on bouts and points: a draw needs explicit confirmation; if refused, the
             // handler returns before anything is saved and the dialog stays open.
-            if (nb1 == nb2 && int.Parse(PointsText1.Text) == int.Parse(PointsText2.Text))
+            if (nb1 == nb2 && points1 == points2)
             {
                 Telerik.Windows.Controls.DialogParameters param = new Telerik.Windows.Controls.DialogParameters();
 
@@ -165,7 +169,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage
                     return;
             }
 
-            com.Save(vainqueur, int.Parse(PointsText1.Text), int.Parse(PointsText2.Text), 0,0,0,0,nb1,nb2,
+            com.Save(vainqueur, points1, points2, 0,0,0,0,nb1,nb2,
                 global::Tools.Enum.EtatCombattantEnum.Present,
             global::Tools.Enum.EtatCombattantEnum.Present
             , _dc, true);
