@@ -223,7 +223,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage.Tableau
         /// </summary>
         public void DrawScore(IList<Feuille> feuilles, IList<Combat> combats)
         {
-            if (_score == null)
+            if (_score == null || _feuille == null)
             {
                 return;
             }
