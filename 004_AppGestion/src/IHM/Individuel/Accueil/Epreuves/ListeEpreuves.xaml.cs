@@ -439,6 +439,15 @@ namespace AppGestion.IHM.Individuel.Accueil.Epreuves
 	 private void GroupeMorphCompleted(object s, RunWorkerCompletedEventArgs args)
 	 {
 		 DialogControleur.DC.MI_In(false, "Chargement ...");
+		 if (args.Error != null)
+		 {
+			 global::Tools.Outils.LogTools.Log(args.Error, global::Tools.Outils.LogTools.Level.ERROR);
+			 using (JudoEntities DC = new JudoEntities(DialogControleur.DC.ChaineConnexion))
+				 DialogControleur.DC.Update_Epreuve(DC);
+			 string message = "Une erreur est survenue lors de la création des groupes morphologiques.\nCertaines épreuves ont pu être créées partiellement.";
+			 string title = "Groupes morphologiques";
+			 global::Tools.Outils.LogTools.Alert(message, title, "OK");
+		 }
 	 }
 
 	 private void BT_AV_Click(object sender, RoutedEventArgs e)
