@@ -153,6 +153,12 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage.Arbitres
                         _arbitre.naissance = date.Date;
                     }
                     _arbitre.present = CBPresent.IsChecked.Value;
+                    var clubChoisi = DialogControleur.DC.Clubs.AsEnumerable().FirstOrDefault(o => Equals(o, CBClub.SelectedItem));
+                    if (clubChoisi != null && _arbitre.club != clubChoisi.id)
+                    {
+                        _arbitre.modification = true;
+                        _arbitre.club = clubChoisi.id;
+                    }
                     context.SaveChanges();
                 }
 
@@ -173,6 +179,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage.Arbitres
             {
                 // The club is looked up again in DC.Clubs so the selected item is an instance from
                 // the combo's list.
+                CBClub.ItemsSource = DialogControleur.DC.Clubs.OrderBy(o => o.nom).ToList();
                 CBClub.SelectedItem = DialogControleur.DC.Clubs.FirstOrDefault(o => o.id == edit.Club.id);
             }
         }
