@@ -120,6 +120,12 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage.Commissaires
                 // The category is recomputed from the birth year on every save, including the 1900
                 // default.
                 _commissaire.categorie = noyau.LectureFile.LectureXML.GetCategorie(naissance.Year);
+                var clubChoisi = DialogControleur.DC.Clubs.FirstOrDefault(o => o.Equals(CBClub.SelectedItem));
+                if (clubChoisi != null && _commissaire.club != clubChoisi.id)
+                {
+                    _commissaire.modification = true;
+                    _commissaire.club = clubChoisi.id;
+                }
                 _commissaire.present = this.CBPresent.IsChecked.Value;
                 bd.SaveChanges();
             }
