@@ -191,11 +191,12 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage
             {
                 // on ajoute la file dans la liste des fichiers. on commence à 2 pour ne pas recopier le principal
                 string[] listefichiers = Directory.GetFiles(ConstantFile.Logo3_dir);
-                // Sponsor files are numbered from 1, so with 3 files present the new one is saved
-                // as "4" plus its extension.
+                // Sponsor files are numbered from 1, and the new one takes the number after the
+                // highest one present, plus its extension.
                 foreach (string file in listefichiers)
                 {
-                    index++;
+                    int n;
+                    if (int.TryParse(Path.GetFileNameWithoutExtension(file), out n) && n >= index) index = n + 1;
 
                 }
                 SaveMemoryStream(MS, ConstantFile.Logo3_dir + index.ToString() + extension);
@@ -260,7 +261,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage
             if (ListSponsor.SelectedItem != null)
             {
                 // Deletion leaves a gap in the numbering, for example 1, 3, 4 after removing "2";
-                // later additions count files rather than use the highest number.
+                // later additions use the number after the highest one.
                 FileAndDirectTools.DeleteFile(((Sponsor)ListSponsor.SelectedItem).uri);
                 DialogControleur.DC.GestionClients.UpdateLogos();
                 InitContol();
@@ -286,6 +287,14 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage
             }
             fileInfo.CopyTo(p, true);
             return p;
+        }
+
+        private static double SponsorOrder(string file)
+        {
+            string[] parts = Path.GetFileNameWithoutExtension(file).Split('-');
+            int v;
+            int.TryParse(parts[0], out v);
+            return parts.Length > 1 ? v + 0.5 : v;
         }
 
 
@@ -358,13 +367,12 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage
                 {
                     index--;
                     // Moving left renames the file, for example "3.png" to "1-2.png"; a descending
-                    // name sort then places it just before the old "2" and the loop renumbers from
+                    // numeric sort then places it just after the old "2" and the loop renumbers from
                     // the count downwards.
                     File.Move(s.uri, ConstantFile.Logo3_dir + (index - 1).ToString() + "-" + index.ToString() + extension);
                     int indexfin = Directory.GetFiles(ConstantFile.Logo3_dir).Count();
-                    // Names are compared as text, so the ordering matches numeric order only while
-                    // all numbers have the same digit count.
-                    foreach (var file in Directory.GetFiles(ConstantFile.Logo3_dir).OrderByDescending(f => f))
+                    // Names are compared by their number, a "a-b" name sitting just above "a".
+                    foreach (var file in Directory.GetFiles(ConstantFile.Logo3_dir).OrderByDescending(f => SponsorOrder(f)))
                     {
 
                         FileInfo fileInfo2 = new FileInfo(file);
@@ -380,7 +388,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage
                     // "3", so renumbering from 1 upwards puts it in position 3.
                     File.Move(s.uri, ConstantFile.Logo3_dir  + index.ToString() +"-2" + extension);
                     int indexfin = 1;
-                    foreach (var file in Directory.GetFiles(ConstantFile.Logo3_dir).OrderBy(f => f))
+                    foreach (var file in Directory.GetFiles(ConstantFile.Logo3_dir).OrderBy(f => SponsorOrder(f)))
                     {
 
                         FileInfo fileInfo2 = new FileInfo(file);
