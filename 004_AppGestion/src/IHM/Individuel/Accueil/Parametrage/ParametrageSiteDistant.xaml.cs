@@ -64,9 +64,8 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage
                 TextBoxLoginDistant.Text = NetworkTools.FTP_REAL_TIME_DATA_LOG;
             }
             TextBoxSiteDistant.Text = NetworkTools.HTTP_SUIVI_URL;
-            // This always overwrites the login set in either branch above, so the FTPS login never
-            // stays.
-            TextBoxLoginDistant.Text = NetworkTools.FTP_REAL_TIME_DATA_LOG;
+            // The login matches the FTP mode in use, as set in either branch above.
+            TextBoxLoginDistant.Text = NetworkTools.FTPS_USED ? NetworkTools.FTPS_REAL_TIME_DATA_LOG : NetworkTools.FTP_REAL_TIME_DATA_LOG;
 
             TextBlocUrlDistant.Visibility = Visibility.Visible;
             TextBoxUrlDistant.Visibility = Visibility.Visible;
