@@ -143,17 +143,17 @@ namespace AppGestion.IHM.Individuel.Competitions.Tirage.Tableau
                                 _judoka = _combat.vainqueur;
                                 _participant = participants.FirstOrDefault(o => o.judoka == _judoka);
                             }
-                            else if (combat.participant1 != null)
+                            else if (_combat.participant1 != null)
                             {
-                                _judoka = combat.participant1;
+                                _judoka = _combat.participant1;
                                 _participant = participants.FirstOrDefault(o => o.judoka == _judoka);
                             }
                             break;
 
                         case 2:
-                            if (combat.participant2 != null)
+                            if (_combat.participant2 != null)
                             {
-                                _judoka = combat.participant2;
+                                _judoka = _combat.participant2;
                                 _participant = participants.FirstOrDefault(o => o.judoka == _judoka);
                             }
                             break;
@@ -182,8 +182,8 @@ namespace AppGestion.IHM.Individuel.Competitions.Tirage.Tableau
             }
             else
             {
-                // Only a non-null _feuille reaches the ref1/ref2 lookup; the other branch still
-                // dereferences _feuille.
+                // A cell without a sheet has no feeding bout to show.
+                if (_feuille == null) return;
                 string reference = _feuille != null?_position == 1? _feuille.ref1: _feuille.ref2:_feuille.reference;
                 feuille_Prec = feuilles.FirstOrDefault(o => o.reference == reference && o.phase == _feuille.phase);
             }
@@ -292,9 +292,10 @@ namespace AppGestion.IHM.Individuel.Competitions.Tirage.Tableau
         {
             using (JudoEntities ctx = new JudoEntities(DialogControleur.DC.ChaineConnexion))
             {
+                if (_feuille == null) return;
                 Phase phase = ctx.Phase.FirstOrDefault(o => o.id == _feuille.phase);
                 Combat combat = _feuille.getCombat1(ctx);
-                if (phase.etat < 3 || (combat.participant1 == null && combat.participant2 == null))
+                if (combat == null || phase.etat < 3 || (combat.participant1 == null && combat.participant2 == null))
                 {
                     return;
                 }
