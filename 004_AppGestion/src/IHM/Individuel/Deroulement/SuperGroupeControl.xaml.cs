@@ -73,6 +73,12 @@ namespace AppGestion.IHM.Individuel.Deroulement
                     }
                 }
             }
+            // A group whose mat is not in the list gets no payload, since the drop could not move
+            // its bouts.
+            if (decoupage == null)
+            {
+                return;
+            }
             GroupeDraggedItem datagroup = new GroupeDraggedItem();
             datagroup.groupes = draggedGroupe;
             datagroup.dropInSuperGroupe = false;
@@ -160,6 +166,7 @@ namespace AppGestion.IHM.Individuel.Deroulement
         private void Groupes_MouseDoubleClick_1(object sender, MouseButtonEventArgs e)
         {
             int index = GetIndexBypoint<vue_groupe>(sender as ListBox, e);
+            if (index >= _supergroupe.groupes.Count) { return; }
             var groupe = _supergroupe.groupes.ElementAt(index);
             var phase_id = groupe.phase_id;
             Phase phase = null;
