@@ -202,6 +202,11 @@ namespace AppGestion.IHM.Individuel.Deroulement
                 using (global::Tools.Outils.TimedLock.Lock(((ICollection)_context.liste_superGroupe).SyncRoot))
                 {
                     _context.liste_superGroupe.Insert(index, sg);
+                    if (gdi.tapis == nb_tap && index <= gdi.indexSuperGroupe)
+                    {
+                        gdi.indexSuperGroupe++;
+                        ((DataObject)args.Data).SetData("ID", gdi);
+                    }
                 }
             }
 
@@ -308,9 +313,9 @@ namespace AppGestion.IHM.Individuel.Deroulement
             if (!cdi.dropCompleted)
             {
                 // The drag was not accepted: bouts dropped by the reorder behaviour are put back
-                // at their recorded positions. Each index is used as stored, so restoring several
-                // bouts depends on inserting them in their original order.
-                for (int i = 0; i < cdi.combats.Count; i++)
+                // at their recorded positions. Each index is used as stored, so the bouts are
+                // inserted in ascending order of their recorded positions.
+                foreach (int i in Enumerable.Range(0, cdi.combats.Count).OrderBy(k => cdi.index.ElementAt(k)))
                 {
                     if (!_context.combats.Contains(cdi.combats.ElementAt(i)))
                     {
@@ -477,23 +482,27 @@ namespace AppGestion.IHM.Individuel.Deroulement
         private void RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs args)
         {
             DialogControleur.DC.MI_In(false, "Chargement ...");
+            if (args.Error != null)
+            {
+                global::Tools.Outils.LogTools.Alert(args.Error.Message, "Erreur", "OK");
+            }
         }
 
         /// <summary>
-        /// This runs on a BackgroundWorker thread yet opens a file dialog. The file is valid only
+        /// This runs on a BackgroundWorker thread and shows its file dialog through the dispatcher. The file is valid only
         /// if it contains a "serverjudo" element; otherwise an alert is shown and nothing is saved.
         /// </summary>
         private void Importer(object sender, DoWorkEventArgs args)
         {
             BackgroundWorker bw = (sender as BackgroundWorker);
-            DialogControleur.DC.MI_In(true, "Chargement ...");
+            Dispatcher.Invoke(new Action(() => DialogControleur.DC.MI_In(true, "Chargement ...")));
 
             OpenFileDialog dialog = new OpenFileDialog
             {
                 DefaultExt = ".xml",
                 Filter = "Fichier de sauvegarde |*.xml"
             };
-            if (dialog.ShowDialog() == true)
+            if ((bool?)Dispatcher.Invoke(new Func<bool?>(() => dialog.ShowDialog())) == true)
             {
 
                 string _uri_fichier = dialog.FileName;
@@ -544,7 +553,7 @@ namespace AppGestion.IHM.Individuel.Deroulement
         private void Exporter(object sender, DoWorkEventArgs args)
         {
             BackgroundWorker bw = (sender as BackgroundWorker);
-            DialogControleur.DC.MI_In(true, "Chargement ...");
+            Dispatcher.Invoke(new Action(() => DialogControleur.DC.MI_In(true, "Chargement ...")));
 
             // The export document is built from the database before the file dialog opens, so
             // cancelling the dialog still costs the full query.
@@ -559,7 +568,7 @@ namespace AppGestion.IHM.Individuel.Deroulement
                 DefaultExt = ".xml",
                 Filter = "Fichier de sauvegarde |*.xml"
             };
-            if (dialog.ShowDialog() == true)
+            if ((bool?)Dispatcher.Invoke(new Func<bool?>(() => dialog.ShowDialog())) == true)
             {
                 string _uri_fichier = dialog.FileName;
                 // FileMode.Create overwrites an existing file with the chosen name.
