@@ -101,7 +101,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Animation.Inscription
                         serie = AnimationTools.GetTextSerie(participant),
                         isSerie = participant.serie > 0,
                         decoration = "",
-                        flag = new System.Windows.Media.Imaging.BitmapImage(new Uri(ConstantFile.MediaFlags_dir + participant.Pays.abr3 + ".svg_800.png"))
+                        flag = (participant.Pays.abr3 != null) ? new System.Windows.Media.Imaging.BitmapImage(new Uri(ConstantFile.MediaFlags_dir + participant.Pays.abr3 + ".svg_800.png")) : null
                     });
                 }
             }
