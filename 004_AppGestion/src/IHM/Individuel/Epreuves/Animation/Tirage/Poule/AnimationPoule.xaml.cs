@@ -285,6 +285,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Animation.Tirage.Poule
         {
             // Items reused with a new participant pass through here; a null flag hides the empty
             // image slot.
+            if (!(e.NewValue is TirageParticipantStruct)) return;
             if ((e.NewValue as TirageParticipantStruct).flag == null)
             {
                 (sender as Border).Visibility = Visibility.Collapsed;
