@@ -182,7 +182,7 @@ namespace AppGestion.IHM.Individuel.Epreuves
             {
                 // Phases are ordered by their precedent value, which sets the left-to-right order
                 // of the phase buttons.
-                phases = DC.Phase.Where(o => o.epreuve == _epreuve.id).OrderBy(o => o.precedent).ToList();
+                phases = DC.Phase.Where(o => o.epreuve == epreuve.id).OrderBy(o => o.precedent).ToList();
             }
 
             foreach (var ph in phases)
