@@ -482,9 +482,9 @@ namespace AppGestion.IHM.Individuel.Epreuves.Formule
         {
             _phase_tmp = _phase.Copy();
 
-            // Changes are ignored while no pool layout is selected. The selected layout is needed
-            // for the pool counts used below.
-            if (ListPoule.SelectedItem != null)
+            // For pools, changes are ignored while no pool layout is selected. The selected layout
+            // is needed for the pool counts used below.
+            if (ListPoule.SelectedItem != null || _phase.typePhase == (int)TypePhaseEnum.TABLEAU)
             {
                 ListPouleStruct poules = (ListPouleStruct)ListPoule.SelectedItem;
 
