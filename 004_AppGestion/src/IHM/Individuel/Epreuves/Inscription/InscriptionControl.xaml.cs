@@ -497,14 +497,15 @@ namespace AppGestion.IHM.Individuel.Epreuves.Inscription
             using (var DC = new JudoEntities(DialogControleur.DC.ChaineConnexion))
             {
                 // A menu item's Tag is either a vue_epreuve or the int 0. The int 0 means the user
-                // asked to create a new event, seeded with the first selected entrant's age
-                // category, sex and competition. If the dialog is cancelled, or the item is any
+                // asked to create a new event, seeded with the first selected entrant's (or, with
+                // no selection, the clicked row's) age category, sex and competition. If the
+                // dialog is cancelled, or the item is any
                 // other kind, nothing happens.
                 if (epreuve == null)
                 {
                     if (item != null && item.Tag != null && (int)item.Tag == 0)
                     {
-                        vue_judoka vj = GridView1.SelectedItems.FirstOrDefault() as vue_judoka;
+                        vue_judoka vj = (GridView1.SelectedItems.FirstOrDefault() ?? _clickedelement) as vue_judoka;
                         CategorieAge ce = DialogControleur.DC.cateAges.FirstOrDefault(o => o.id == vj.categorie);
 
                         // The sex flag is passed as 1 when true and 0 otherwise.
