@@ -246,7 +246,7 @@ namespace AppGestion.IHM.Individuel.Epreuves
             dlg.DefaultExt = ".xml";
             dlg.Filter = "Fichier de sauvegarde |*.xml";
             // Show open file dialog box
-            Nullable<bool> result = dlg.ShowDialog();
+            Nullable<bool> result = (Nullable<bool>)Dispatcher.Invoke(new Func<Nullable<bool>>(() => dlg.ShowDialog()));
 
             // Process open file dialog box results
             if (result == true)
@@ -286,6 +286,10 @@ namespace AppGestion.IHM.Individuel.Epreuves
             // Shared by import and export. It hides the loading indicator that DoWork showed, and
             // runs even when DoWork returned early or the dialog was cancelled.
             DialogControleur.DC.MI_In(false, "Chargement ...");
+            if (args.Error != null)
+            {
+                LogTools.Alert(args.Error.Message, "Chargement ...", "OK");
+            }
 
         }
 
@@ -317,7 +321,7 @@ namespace AppGestion.IHM.Individuel.Epreuves
             dlg.DefaultExt = ".xml";
             dlg.Filter = "Fichier de sauvegarde |*.xml";
             // Show save file dialog box
-            Nullable<bool> result = dlg.ShowDialog();
+            Nullable<bool> result = (Nullable<bool>)Dispatcher.Invoke(new Func<Nullable<bool>>(() => dlg.ShowDialog()));
 
             // Process save file dialog box results
             if (result == true)
