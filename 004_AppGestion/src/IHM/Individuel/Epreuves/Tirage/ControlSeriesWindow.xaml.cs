@@ -46,7 +46,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Tirage
             Competition c = DialogControleur.DC.competition;
             // The preselected level follows the competition level: 3 selects Comité, 9 Secteur, 4
             // Ligue, 5 Pays and 7 morphological pools. Club is the fallback for the other levels.
-            CbxEcartement.Items.Add(new ComboBoxItem() { Content = "Club", Tag = EchelonEnum.CLUB, IsSelected = c.niveau!=3 && c.niveau != 4 && c.niveau != 7 && c.niveau!=9});
+            CbxEcartement.Items.Add(new ComboBoxItem() { Content = "Club", Tag = EchelonEnum.CLUB, IsSelected = c.niveau!=3 && c.niveau != 4 && (c.niveau != 7 || phase.typePhase != (int)TypePhase.POULE) && c.niveau!=9});
             CbxEcartement.Items.Add(new ComboBoxItem() { Content = "Comité", Tag = EchelonEnum.COMITE, IsSelected = c.niveau == 3 });
             CbxEcartement.Items.Add(new ComboBoxItem() { Content = "Secteur", Tag = EchelonEnum.SECTEUR, IsSelected = c.niveau == 9 });
             CbxEcartement.Items.Add(new ComboBoxItem() { Content = "Ligue", Tag = EchelonEnum.LIGUE, IsSelected = c.niveau == 4 });
