@@ -451,7 +451,7 @@ public partial class TirageControl : UserControl, InterfaceUserControl
         cv.Width = (cv.Width / scale) * (scale + 0.1);
         cv.UpdateLayout();
 
-        // Zoom in is disabled past scale 5.0, and zoom out below 0.001.
+        // Zoom in is disabled past scale 5.0, and zoom out once its next step would fall below 0.001.
         if (scale + 0.1 > 5.0)
         {
             ButZoomIn.IsEnabled = false;
@@ -503,7 +503,7 @@ public partial class TirageControl : UserControl, InterfaceUserControl
         {
             ButZoomIn.IsEnabled = true;
         }
-        if (scale - 0.1 < 0.001)
+        if (scale - 0.2 < 0.001)
         {
             ButZoomOut.IsEnabled = false;
         }
@@ -542,7 +542,7 @@ public partial class TirageControl : UserControl, InterfaceUserControl
         ConfirmWindow confirmeDialog = new ConfirmWindow(dialogParameters);
         confirmeDialog.ShowDialog(); //Display the RadWindow as specified window modal dialog window
                                      // the result is available in the DialogResult property
-        if (confirmeDialog.DialogResult.HasValue && !confirmeDialog.DialogResult.Value)
+        if (confirmeDialog.DialogResult != true)
         {
             return;
         }
