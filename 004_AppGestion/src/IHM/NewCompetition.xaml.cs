@@ -29,6 +29,9 @@ namespace AppGestion.IHM
         private BackgroundWorker _worker1 = null;
         private BackgroundWorker _worker2 = null;
         private BackgroundWorker _worker3 = null;
+        // A selection made while its worker is busy is run again once that worker completes.
+        private bool _relanceWorker1 = false;
+        private bool _relanceWorker2 = false;
         public Competition CurrentCompetition = new Competition();
         public string FileName = "";
 
@@ -248,6 +251,11 @@ namespace AppGestion.IHM
                 competId = int.Parse(((Event)CB_Competition.SelectedItem).id);
 
                 // Chargement des données de cette compétition
+                if (_worker2.IsBusy)
+                {
+                    _relanceWorker2 = true;
+                    return;
+                }
                 _worker2.RunWorkerAsync(new object[] { competId });
             }
             else
@@ -266,9 +274,12 @@ namespace AppGestion.IHM
             {
                 structureId = ((Structure)CB_Structure.SelectedItem).id;
             }
-            // Attend qu'il n'y a pas d'autre tâche
-            while (_worker1.IsBusy)
-                Thread.Sleep(500);
+            // Attend qu'il n'y a pas d'autre tâche : relancé par LoginCompleted
+            if (_worker1.IsBusy)
+            {
+                _relanceWorker1 = true;
+                return;
+            }
             _worker1.RunWorkerAsync(new object[] { login, mdp, structureId });
         }
 
@@ -311,6 +322,12 @@ namespace AppGestion.IHM
 
             // When the call failed, Result is null and is passed on as is.
             CB_Competition.ItemsSource = LectureEvent.GetEventsFromCompetitions(docVal).OrderBy(o => o.date);
+
+            if (_relanceWorker1)
+            {
+                _relanceWorker1 = false;
+                CB_Structure_SelectionChanged(null, null);
+            }
         }
 
         /// <summary>
@@ -346,6 +363,12 @@ namespace AppGestion.IHM
             // si out: on remplie la liste
             string filename = args.Result as string;
             LoadCompet(filename);
+
+            if (_relanceWorker2)
+            {
+                _relanceWorker2 = false;
+                CB_Competition_SelectionChanged(null, null);
+            }
         }
 
         /// <summary>
@@ -550,6 +573,12 @@ namespace AppGestion.IHM
             // On retire le busyIndicate
             loading.IsBusy = false;
 
+            if (args.Error != null)
+            {
+                LogTools.Alert(args.Error.Message, "Erreur", "OK");
+                return;
+            }
+
             // The file is reloaded on the UI thread after the worker finishes. A load failure is
             // ignored, and ListJudoka is then left as a new empty document.
             if (File.Exists(ConstantFile.Extra_JudokasFile))
@@ -563,7 +592,7 @@ namespace AppGestion.IHM
             // On remet à jour les données de competitions temporaire
             CurrentCompetition.nom = TextBoxNom.Text;
             CurrentCompetition.lieu = TextBoxLieu.Text;
-            CurrentCompetition.date = DatePiker1.SelectedDate.Value;
+            CurrentCompetition.date = DatePiker1.SelectedDate ?? CurrentCompetition.date;
             // The combo box indexes start at 0 while type and type2 start at 1. For example,
             // "Individuelle" at index 1 is stored as type 2.
             CurrentCompetition.type = CbxType.SelectedIndex + 1;
