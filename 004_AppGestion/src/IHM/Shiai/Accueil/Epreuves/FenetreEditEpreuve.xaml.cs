@@ -314,12 +314,12 @@ namespace AppGestion.IHM.Shiai.Accueil.Epreuves
                         epreuve.nom = categ.nom + " " + (RadioHomme.IsChecked.Value ? "H" : "F") + " " + (poidsMax == 0 ? "+ " : "- ") + (poidsMax == 0 ? poidsMin : poidsMax) + " kg";
                     }
                     int anneeMax = categ.anneeMax;
-                    // TryParse overwrites the category default with 0 when the text does not
-                    // parse, so the default set just above only survives a successful parse.
-                    int.TryParse(TBAnneeMax.Text, out anneeMax);
+                    // TryParse writes 0 when the text does not parse, so the category default is
+                    // assigned again in that case.
+                    if (!int.TryParse(TBAnneeMax.Text, out anneeMax)) anneeMax = categ.anneeMax;
                     epreuve.anneeMax = anneeMax;
                     int anneeMin = categ.anneeMin;
-                    int.TryParse(TBAnneeMin.Text, out anneeMin);
+                    if (!int.TryParse(TBAnneeMin.Text, out anneeMin)) anneeMin = categ.anneeMin;
                     epreuve.anneeMin = anneeMin;
                     epreuve.categorieAge = categ.id;
                     // 0 marks an event whose weights come from poidsMin and poidsMax, not from a
@@ -354,6 +354,9 @@ namespace AppGestion.IHM.Shiai.Accueil.Epreuves
                 }
 
 
+                int anneeMaxMorph = int.Parse(TBAnneeMax.Text);
+                int anneeMinMorph = int.Parse(TBAnneeMin.Text);
+
                 foreach (noyau.model.CategoriePoids item in GridHomme.SelectedItems)
                 {
 
@@ -364,11 +367,10 @@ namespace AppGestion.IHM.Shiai.Accueil.Epreuves
 
                     noyau.model.CategorieAge categ = (noyau.model.CategorieAge)ComboAge.SelectedItem;
                     epreuve.nom = categ.nom + " H " + item.nom;
-                    // int.Parse throws on an empty or non-numeric year. The exception is caught
-                    // below, but events already added to dc stay pending in the shared context,
-                    // because SaveChanges is not reached.
-                    epreuve.anneeMax = int.Parse(TBAnneeMax.Text);
-                    epreuve.anneeMin = int.Parse(TBAnneeMin.Text);
+                    // The years are parsed before the loops, so an empty or non-numeric year
+                    // throws before any event is added to dc.
+                    epreuve.anneeMax = anneeMaxMorph;
+                    epreuve.anneeMin = anneeMinMorph;
                     epreuve.categorieAge = categ.id;
                     epreuve.categoriePoids = item.id;
                     epreuve.ceintureMax = (TBCeintureMax.SelectedItem != null) ? ((noyau.model.Ceintures)TBCeintureMax.SelectedItem).id : 0;
@@ -397,8 +399,8 @@ namespace AppGestion.IHM.Shiai.Accueil.Epreuves
 
                     noyau.model.CategorieAge categ = (noyau.model.CategorieAge)ComboAge.SelectedItem;
                     epreuve.nom = categ.nom + " F " + item.nom;
-                    epreuve.anneeMax = int.Parse(TBAnneeMax.Text);
-                    epreuve.anneeMin = int.Parse(TBAnneeMin.Text);
+                    epreuve.anneeMax = anneeMaxMorph;
+                    epreuve.anneeMin = anneeMinMorph;
                     epreuve.categorieAge = categ.id;
                     epreuve.categoriePoids = item.id;
                     epreuve.ceintureMax = (TBCeintureMax.SelectedItem != null) ? ((noyau.model.Ceintures)TBCeintureMax.SelectedItem).id : 0;
