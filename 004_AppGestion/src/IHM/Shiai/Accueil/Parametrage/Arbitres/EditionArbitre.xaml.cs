@@ -161,6 +161,12 @@ namespace AppGestion.IHM.Shiai.Accueil.Parametrage.Arbitres
                     _arbitre.modification = true;
                     _arbitre.naissance = dtest.Date;
                 }
+                var club = Controles.DialogControleur.DC.Clubs.FirstOrDefault(o => o.Equals(this.CBClub.SelectedItem));
+                if (club != null && _arbitre.club != club.id)
+                {
+                    _arbitre.modification = true;
+                    _arbitre.club = club.id;
+                }
                 // Presence is always written, without marking the referee as modified.
                 _arbitre.present = (bool)this.CBPresent.IsChecked;
                 dbContext.SaveChanges();
