@@ -215,6 +215,7 @@ namespace AppGestion.IHM.Shiai.Accueil.Parametrage.Arbitres
 						noyau.Tools.OutilsRechercheXml.CreateArbitreByXml(xnRemote, dbContext);
 					}
 					arbitre = dbContext.Arbitre.FirstOrDefault(o => o.remoteID == Arbitre.remoteID);
+					if (arbitre == null) { return; }
                     // The new database id is written back to the bound row so a second click finds
                     // the record by id instead of creating it again.
                     Arbitre.id = arbitre.id;
@@ -260,6 +261,7 @@ namespace AppGestion.IHM.Shiai.Accueil.Parametrage.Arbitres
 						noyau.Tools.OutilsRechercheXml.CreateArbitreByXml(xnRemote, dbContext);
 					}
 					arbitre = dbContext.Arbitre.FirstOrDefault(o => o.remoteID == Arbitre.remoteID);
+					if (arbitre == null) { return; }
 					// Keeps the grid row tied to the new record so later clicks go through the id
 					// lookup.
 					Arbitre.id = arbitre.id;
