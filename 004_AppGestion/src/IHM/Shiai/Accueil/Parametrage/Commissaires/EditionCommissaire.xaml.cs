@@ -144,6 +144,12 @@ namespace AppGestion.IHM.Shiai.Accueil.Parametrage.Commissaires
                     _commissaire.modification = true;
                     _commissaire.naissance = ans.Date;
                 }
+                var club = DialogControleur.DC.Clubs.ToList().FirstOrDefault(o => o.Equals(CBClub.SelectedItem));
+                if (club != null && _commissaire.club != club.id)
+                {
+                    _commissaire.modification = true;
+                    _commissaire.club = club.id;
+                }
                 // The category is always recomputed from the birth year, even when the date did
                 // not change.
                 _commissaire.categorie = LectureXML.GetCategorie(ans.Year);
