@@ -60,8 +60,8 @@ namespace AppGestion.IHM.Shiai.Deroulement
             int indexGroupe = 0;
 
             DeroulementControl deroulement = OutilsNavigation.GetDeroulement(DialogControleur.windows_shiai);
-            // The mat is found from the clicked group's mat number; if none matches, decoupage
-            // stays null and reading its numero below throws.
+            // The mat is found from the clicked group's mat number; if none matches, no payload
+            // is set.
             DecoupageTapis decoupage = deroulement.liste_decoupage.FirstOrDefault(o => o.numero == groupe.groupe_tapis);
             if (decoupage != null)
             {
@@ -83,6 +83,10 @@ namespace AppGestion.IHM.Shiai.Deroulement
 
                     }
                 }   
+            }
+            if (decoupage == null)
+            {
+                return;
             }
             // The payload starts with dropInSuperGroupe false and IsInTapis true; the enter, leave
             // and drop handlers update these flags.
