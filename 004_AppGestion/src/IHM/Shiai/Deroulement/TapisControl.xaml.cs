@@ -185,6 +185,12 @@ namespace AppGestion.IHM.Shiai.Deroulement
 			{
 				index++;
 			}
+			else if (ddp.tapis == tapis && index < ddp.indexSuperGroupe && !ddp.dropInSuperGroupe)
+			{
+				// The insertion ahead of the original shifts it one step down the list.
+				ddp.indexSuperGroupe++;
+				((DataObject)args.Data).SetData("ID", ddp);
+			}
 
 			// si on deplace un Super groupe dans un autre endroit sans toucher l'autre tapis
 			if (!ddp.dropInSuperGroupe)
@@ -467,20 +473,24 @@ namespace AppGestion.IHM.Shiai.Deroulement
 		private void RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs args)
 		{
 			DialogControleur.DC.MI_In(false, "Chargement ...");
+			if (args.Error != null)
+			{
+				LogTools.Alert(args.Error.Message, "Erreur", "OK");
+			}
 		}
 
 		/// <summary>
-		/// This runs on the worker thread, including the file dialog. The loading indicator is
-		/// cleared in RunWorkerCompleted whether or not a file was chosen.
+		/// This runs on the worker thread; the file dialog is opened on the UI thread. The loading
+		/// indicator is cleared in RunWorkerCompleted whether or not a file was chosen.
 		/// </summary>
 		private void Importer(object sender, DoWorkEventArgs args)
 		{
 			System.ComponentModel.BackgroundWorker worker = sender as BackgroundWorker;
-			DialogControleur.DC.MI_In(true, "Chargement ...");
+			Dispatcher.Invoke(new Action(() => DialogControleur.DC.MI_In(true, "Chargement ...")));
 			OpenFileDialog dialogue = new OpenFileDialog();
 			dialogue.DefaultExt = ".xml";
 			dialogue.Filter = "Fichier de sauvegarde |*.xml";
-			if (dialogue.ShowDialog() == true)
+			if ((bool?)Dispatcher.Invoke(new Func<bool?>(() => dialogue.ShowDialog())) == true)
 			{
 				string Filename = dialogue.FileName;
 				using (FileStream fs = new FileStream(Filename, System.IO.FileMode.Open))
@@ -531,7 +541,7 @@ namespace AppGestion.IHM.Shiai.Deroulement
 		private void Exporter(object sender, DoWorkEventArgs args)
 		{
 			System.ComponentModel.BackgroundWorker worker = sender as BackgroundWorker;
-			DialogControleur.DC.MI_In(true, "Chargement ...");
+			Dispatcher.Invoke(new Action(() => DialogControleur.DC.MI_In(true, "Chargement ...")));
 			XDocument xml = null;
 			using (var context = new JudoEntities(DialogControleur.DC.ChaineConnexion))
 			{
@@ -541,7 +551,7 @@ namespace AppGestion.IHM.Shiai.Deroulement
 			dialogue.DefaultExt = ".xml";
 			dialogue.Filter = "Fichier de sauvegarde |*.xml";
 			// Show save file dialog box
-			Nullable<bool> result = dialogue.ShowDialog();
+			Nullable<bool> result = (bool?)Dispatcher.Invoke(new Func<bool?>(() => dialogue.ShowDialog()));
 
 			// Process save file dialog box results
 			if (result == true)
