@@ -385,8 +385,9 @@ namespace AppGestion.IHM.Shiai.Epreuves.Animation.Tirage.Poule
         {
             TirageParticipantStruct p = e.NewValue as TirageParticipantStruct;
             // A flag border is hidden rather than collapsed when there is no flag, so the row
-            // keeps its layout; a DataContext that is not a TirageParticipantStruct would throw
-            // here.
+            // keeps its layout; a DataContext that is not a TirageParticipantStruct is ignored.
+            if (p == null)
+                return;
             if (p.flag == null)
             {
                 ((Border)sender).Visibility = Visibility.Hidden;
