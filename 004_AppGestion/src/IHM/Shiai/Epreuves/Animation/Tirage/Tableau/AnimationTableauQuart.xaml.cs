@@ -180,7 +180,7 @@ namespace AppGestion.IHM.Shiai.Epreuves.Animation.Tirage.Tableau
 
             // A bout matches when either side holds the drawn position, so the same position must
             // not appear in two bouts.
-            CombatAnimationStruct combat = _combats.FirstOrDefault(o => o.participant1.position == _last_participant.position || o.participant2.position == _last_participant.position);
+            CombatAnimationStruct combat = _combats.FirstOrDefault(o => o.participant1.position == _last_participant.position || (o.participant2 != null && o.participant2.position == _last_participant.position));
 
             // PositiveInfinity marks "no slot found". The translate animations are then skipped
             // and the name only grows and shrinks in place.
@@ -329,7 +329,7 @@ namespace AppGestion.IHM.Shiai.Epreuves.Animation.Tirage.Tableau
         {
             Panel.SetZIndex(this.Title, 0);
             Panel.SetZIndex(this, 0);
-            CombatAnimationStruct combat = _combats.FirstOrDefault(o => o.participant1.position == _last_participant.position || o.participant2.position == _last_participant.position);
+            CombatAnimationStruct combat = _combats.FirstOrDefault(o => o.participant1.position == _last_participant.position || (o.participant2 != null && o.participant2.position == _last_participant.position));
             if (combat == null)
             {
                 return;
@@ -341,10 +341,10 @@ namespace AppGestion.IHM.Shiai.Epreuves.Animation.Tirage.Tableau
             // Only the side whose position matches takes the drawn participant. The other side is
             // kept as it was.
             clone.participant1 = combat.participant1.position == _last_participant.position ? _last_participant : combat.participant1;
-            clone.participant2 = combat.participant2.position == _last_participant.position ? _last_participant : combat.participant2;
+            clone.participant2 = combat.participant2 != null && combat.participant2.position == _last_participant.position ? _last_participant : combat.participant2;
             // A side whose id is 0 keeps its line visible.
             clone.line1 = clone.participant1.id == 0 ? Visibility.Visible : Visibility.Collapsed;
-            clone.line2 = clone.participant2.id == 0 ? Visibility.Visible : Visibility.Collapsed;
+            clone.line2 = clone.participant2 == null || clone.participant2.id == 0 ? Visibility.Visible : Visibility.Collapsed;
             _combats[i] = clone;
             _controls["c" + (i + 1).ToString()].DataContext = _combats.ElementAt(i);
             if (OnEndToInit != null)
