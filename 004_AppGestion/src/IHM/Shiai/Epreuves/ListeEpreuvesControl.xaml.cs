@@ -240,6 +240,8 @@ namespace AppGestion.IHM.Shiai.Epreuves
         private void RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs args)
         {
             DialogControleur.DC.MI_In(false, "Chargement ...");
+            if (args.Error != null)
+                LogTools.Alert(args.Error.Message, "Erreur", "OK");
         }
         private void Importer(object sender, DoWorkEventArgs args)
         {
