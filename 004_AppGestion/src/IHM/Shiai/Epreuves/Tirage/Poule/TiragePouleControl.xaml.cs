@@ -64,7 +64,7 @@ namespace AppGestion.IHM.Shiai.Epreuves.Tirage.Poule
             ICollection<Participant> listPart = DC.Participant.Where(o => o.phase == _phase.id).ToList();
             IList<int> listPoules = listPart.Select(o => o.poule).OrderBy(o=>o).Distinct().ToList();
             // Walks pool numbers 1 to N, assuming pools are numbered in a row from 1. The first
-            // pool sets both sizes; any later pool of a different size replaces the second one.
+            // pool sets both sizes; any later pool of a size other than the first replaces the second one.
             // For sizes 4, 4, 3 the result is 4 and 3.
             for(int poule=1;poule<=listPoules.Count;poule++)
             {
@@ -76,7 +76,7 @@ namespace AppGestion.IHM.Shiai.Epreuves.Tirage.Poule
                     _nbJudokaPoule1 = nbJudokaDansPoule;
                     _nbJudokaPoule2 = nbJudokaDansPoule;
                 }
-                if (_nbJudokaPoule2 != nbJudokaDansPoule)
+                if (_nbJudokaPoule2 != nbJudokaDansPoule && _nbJudokaPoule1 != nbJudokaDansPoule)
                 {
                     _nbJudokaPoule2 = nbJudokaDansPoule;
                 }
