@@ -120,10 +120,12 @@ namespace AppGestion.IHM.Shiai.Epreuves.Tirage {
                     if (_combat.penalite1 != 0) {
                         ShidoText1.Text = _combat.penalite1.ToString();
                         Shido1 = _combat.penalite1;
+                        ShidoAdd1.IsEnabled = Shido1 < 3;
                     }
                     if (_combat.penalite2 != 0) {
                         ShidoText2.Text = _combat.penalite2.ToString();
                         Shido2 = _combat.penalite2;
+                        ShidoAdd2.IsEnabled = Shido2 < 3;
                     }
                     // initialisation du vainqueur
                     if (score1 == score2 && _combat.penalite1 == _combat.penalite2 && _combat.vainqueur != null) {
