@@ -411,6 +411,14 @@ namespace AppGestion.IHM.Shiai.Epreuves.Tirage
                       Controles.DialogControleur.DC.GestionExportation.GenereTapis(i);
                       Controles.DialogControleur.DC.GestionClients.UpdateTapis(i);     
                  }
+
+                 _phase = null;
+                 _poule = null;
+                 UIElement ctrl_del = grid1.Children.Cast<UIElement>().FirstOrDefault(o => Grid.GetRow(o) == 0 && Grid.GetColumn(o) == 1);
+                 if (ctrl_del != null)
+                     grid1.Children.Remove(ctrl_del);
+                 ButValider.Visibility = Visibility.Collapsed;
+                 ButValiderResult.Visibility = Visibility.Collapsed;
                 
               
             }
