@@ -16,6 +16,8 @@ namespace AppGestion.IHM.Tools.Converter
         {
 
             vue_epreuve_phase v = value[0] as vue_epreuve_phase;
+            if (v == null)
+                return Binding.DoNothing;
             float percent = 0;
 
             if (v.nbcombattotal == 0 && v.nbcombat == 0)
