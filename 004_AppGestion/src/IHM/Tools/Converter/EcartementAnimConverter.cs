@@ -53,7 +53,7 @@ namespace AppGestion.IHM.Tools.Converter
                 l = DialogControleur.DC.Ligues.FirstOrDefault(o => o.id == eq.ligue);
                 s = co == null ? null : DialogControleur.DC.Secteurs.FirstOrDefault(o => o.id == co.secteur);
                 // vj may be null here when no judoka belongs to the team.
-                p = vj.Pays;
+                p = vj == null ? null : vj.Pays;
             }
             else
             {
@@ -96,7 +96,7 @@ namespace AppGestion.IHM.Tools.Converter
                     break;
                 case EchelonEnum.POIDS:
                     // Example: club "ABC" and 73.5 kg give "(ABC) 73.5 KG.".
-                    str = "(" + (c == null ? "" : c.nomCourt) + ") " + vj.poidsMesure.ToString("#.##") + " KG.";
+                    str = "(" + (c == null ? "" : c.nomCourt) + ") " + (vj == null ? "" : vj.poidsMesure.ToString("#.##")) + " KG.";
                     break;
                 default:
                     str = c == null ? "" : c.nomCourt;
