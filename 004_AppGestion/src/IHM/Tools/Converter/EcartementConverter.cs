@@ -53,7 +53,7 @@ namespace AppGestion.IHM.Tools.Converter
                 // leaves the sector null.
                 _s = _cl == null ? null : DialogControleur.DC.Secteurs.FirstOrDefault(o => o.id == _cl.secteur);
                 // The country still comes from the team's first judoka.
-                _pays = _j.Pays;
+                _pays = _j == null ? null : _j.Pays;
             }
             else
             {
@@ -101,7 +101,7 @@ namespace AppGestion.IHM.Tools.Converter
                 case EchelonEnum.POIDS:
                     // Weight format "#.##" prints no leading zero, so 0.5 shows as ".5" and 0
                     // shows as empty.
-                    _result = "(" + (_c == null ? "" : _c.nomCourt) + ") " + _j.poidsMesure.ToString("#.##") + " KG.";
+                    _result = "(" + (_c == null ? "" : _c.nomCourt) + ") " + (_j == null ? "" : _j.poidsMesure.ToString("#.##")) + " KG.";
                     break;
 
                 default:
@@ -134,7 +134,7 @@ namespace AppGestion.IHM.Tools.Converter
                     l.Add(_pays.abr3);
                 }
                 // The weight is appended only when a club exists, as it is in the POIDS label.
-                if (p.ecartement == (int)EchelonEnum.POIDS && _c != null)
+                if (p.ecartement == (int)EchelonEnum.POIDS && _c != null && _j != null)
                 {
                     l.Add(_j.poidsMesure.ToString("#.##") + " KG.");
                 }
