@@ -16,11 +16,11 @@ namespace AppGestion.IHM.Tools.Converter
             vue_combat vc = (value as vue_combat);
 
             string s = vc.phase_name;
-            // All three substrings are taken before any test, so a name shorter than three
-            // characters throws even if its first character would match.
-            string s1 = s.Substring(0, 1);
-            string s2 = s.Substring(0, 2);
-            string s3 = s.Substring(0, 3);
+            // All three substrings are taken before any test, each cut to the length of the
+            // name so a short name is still matched on its first characters.
+            string s1 = s.Substring(0, Math.Min(1, s.Length));
+            string s2 = s.Substring(0, Math.Min(2, s.Length));
+            string s3 = s.Substring(0, Math.Min(3, s.Length));
             // Two-digit prefixes are tested before one-digit ones, so "16..." gives 5 rather than
             // matching "1" and giving 1.
             if (s2 == "64") return 7;
