@@ -106,13 +106,19 @@ namespace AppGestion.IHM.Tools.Converter
                     ItemsControl listBox = ItemsControl.ItemsControlFromItemContainer(container);
                     int index = listBox.ItemContainerGenerator.IndexFromContainer(container);
 
-                    // Each conversion of the first item creates and starts another timer; earlier
-                    // timers keep ticking on the shared _pauseTime, so it can drop faster than
-                    // once a second.
+                    // Each conversion of the first item creates and starts another timer; the
+                    // earlier timer is stopped and unhooked first, so only one ticks on the shared
+                    // _pauseTime.
                     if (index == 0)
                     {
                         _listBoxItem = container;
                         _listBox = listBox;
+                        if (timerRecuperation != null)
+                        {
+                            timerRecuperation.Stop();
+                            timerRecuperation.Tick -= timerTempsProchainCombat_Tick;
+                            timerRecuperation.Dispose();
+                        }
                         timerRecuperation = new Timer();
                         timerRecuperation.Tick += timerTempsProchainCombat_Tick;
                         timerRecuperation.Interval = 1000;
@@ -234,8 +240,8 @@ namespace AppGestion.IHM.Tools.Converter
                                     else
                                     {
                                         // Keeps the more recent of the two fighters' last combat
-                                        // times; if neither has one, it stays at the current time.
-                                        DateTime TempsDernierCombat = DateTime.Now;
+                                        // times; if neither has one, it stays at DateTime.MinValue.
+                                        DateTime TempsDernierCombat = DateTime.MinValue;
                                         if (p1.dernierCombat != null)
                                         {
                                             if (p2.dernierCombat != null)
@@ -264,9 +270,9 @@ namespace AppGestion.IHM.Tools.Converter
 
                                         // Temps écoulé depuis le dernier combat
                                         System.TimeSpan tempsEcoule = DateTime.Now - (dernierCombatEffectue != null ? dernierCombatEffectue.fin : DateTime.Now);
-                                        // Subtracts only the time of day of the fighter's last
-                                        // combat from the span since the phase's last combat.
-                                        System.TimeSpan tempsEcouleDepuisDernierCombatTousLesJudokas = tempsEcoule - TempsDernierCombat.TimeOfDay;
+                                        // Time elapsed since the more recent of the two fighters'
+                                        // last combats.
+                                        System.TimeSpan tempsEcouleDepuisDernierCombatTousLesJudokas = DateTime.Now - TempsDernierCombat;
 
                                         // Remaining wait is shown only while the elapsed seconds
                                         // stay under the required recovery.
