@@ -20,8 +20,8 @@ namespace AppGestion.IHM.Tools
         private double getInsctit(IEnumerable<vue_judoka> source)
         {
             int count = source.Count();
-            // A group with zero or one row counts as 0, so a lone registrant is never counted.
-            if (count > 1)
+            // An empty group counts as 0.
+            if (count > 0)
             {
                 if (Controles.DialogControleur.DC.competition.IsEquipe())
                 {
