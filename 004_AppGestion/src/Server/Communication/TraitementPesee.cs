@@ -313,6 +313,7 @@ namespace AppGestion.Server.Communication
                         }
 
                         judo.club = dataClub.id;
+                        judoka.club = dataClub.id;
                     }
                 }
 
@@ -320,7 +321,7 @@ namespace AppGestion.Server.Communication
                 // The league and committee are looked up from the club's ligue and comite values,
                 // so a club must resolve above for these lookups to run.
                 Ligue lig = Controles.DialogControleur.DC.Ligues.FirstOrDefault(c => c.id == dataClub.ligue);
-                if (lig == null)
+                if (lig == null && xligues.Any(c => c.id == dataClub.ligue))
                 {
                     KernelImpl.Noyau.Structures.Ligue xlig = xligues.FirstOrDefault(c => c.id == dataClub.ligue);
                     lig = new Ligue();
@@ -335,7 +336,7 @@ namespace AppGestion.Server.Communication
 
                 // A committee is identified by its id together with its league.
                 Comite com = Controles.DialogControleur.DC.Comites.FirstOrDefault(c => c.id == dataClub.comite && c.ligue == dataClub.ligue);
-                if (com == null)
+                if (com == null && xcomites.Any(c => c.id == dataClub.comite && c.ligue == dataClub.ligue))
                 {
                     KernelImpl.Noyau.Structures.Comite xcom = xcomites.FirstOrDefault(c => c.id == dataClub.comite && c.ligue == dataClub.ligue);
                     com = new Comite();
