@@ -264,9 +264,8 @@ namespace AppGestion.noyau.Export
             ExportXML.AddCeintures(ref xml, DC);
             ExportXML.AddClubs(ref xml, DC);
 
-            // Max on an empty set throws here, so this export fails for a phase that has no
-            // fights, unlike the bracket export above.
-            int niveau = DC.Combat.Where(o => o.phase == phase.id).Max(o => o.niveau);
+            // As in the bracket export above, a phase with no fights is treated as level 4.
+            int niveau = DC.Combat.Where(o => o.phase == phase.id).Select(o => o.niveau).ToList().DefaultIfEmpty(4).Max();
 
             System.Xml.Xsl.XsltArgumentList listParams = new System.Xml.Xsl.XsltArgumentList();
             string res = Export(xml, filename, type, listParams);
