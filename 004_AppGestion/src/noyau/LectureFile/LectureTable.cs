@@ -81,7 +81,7 @@ namespace AppGestion.noyau.LectureFile
                         using (var lock_pays = global::Tools.Outils.TimedLock.Lock((Controles.DialogControleur.DC.Pays as System.Collections.ICollection).SyncRoot))
                         {
                             // An empty country name falls back to abr3 "FRA". A non-empty name is
-                            // tried against abr3, then AbrF, then abr2.
+                            // tried against abr3, then AbrF, then abr2, then the full name.
                             if (string.IsNullOrWhiteSpace(nomPays))
                                 javaPays = Controles.DialogControleur.DC.Pays.FirstOrDefault(o => o.abr3 == "FRA");
 
@@ -93,6 +93,9 @@ namespace AppGestion.noyau.LectureFile
 
                             if (javaPays == null && !string.IsNullOrWhiteSpace(nomPays))
                                 javaPays = Controles.DialogControleur.DC.Pays.FirstOrDefault(o => o.abr2 == nomPays);
+
+                            if (javaPays == null && !string.IsNullOrWhiteSpace(nomPays))
+                                javaPays = Controles.DialogControleur.DC.Pays.FirstOrDefault(o => o.nom == nomPays);
 
 
                             if (javaPays == null)
@@ -135,6 +138,7 @@ namespace AppGestion.noyau.LectureFile
                                 javaLigue.nom = nomligue;
                                 javaLigue.nomCourt = nomligueCourt;
                                 SQL.Ligue.Add(javaLigue);
+                                SQL.SaveChanges();
                                 Controles.DialogControleur.DC.Ligues.Add(javaLigue);
                             }
                         }
@@ -169,6 +173,7 @@ namespace AppGestion.noyau.LectureFile
                                 javaComite.nom = !string.IsNullOrWhiteSpace(nomcomite) ? nomcomite : "FFJ";
                                 javaComite.ligue = javaLigue.id;
                                 SQL.Comite.Add(javaComite);
+                                SQL.SaveChanges();
                                 Controles.DialogControleur.DC.Comites.Add(javaComite);
                             }
                         }
@@ -307,7 +312,7 @@ namespace AppGestion.noyau.LectureFile
 
                     var cateAge = lstcAge.FirstOrDefault(o => o.remoteId == age);
 
-                    if (cateAge == null)
+                    if (cateAge == null || competition == null)
                         continue;
 
                     // Skips lines whose key already has an event, either from the loop above or
@@ -426,9 +431,9 @@ namespace AppGestion.noyau.LectureFile
                             jud.sexe = sexe.Contains("F");
                             SQL.Judoka.Add(jud);
 
-                            // The country is tried by abr3, AbrF, abr2, then by the name cut to 25
-                            // characters, the same cut LectureClubs uses when it creates a
-                            // country. Last comes the country whose code is 250.
+                            // The country is tried by abr3, AbrF, abr2, then by the full name or
+                            // the name cut to 25 characters. Last comes the country whose code
+                            // is 250.
                             var jPays = Controles.DialogControleur.DC.Pays.FirstOrDefault(o => o.abr3 == nomPays);
 
                             if (jPays == null)
@@ -440,7 +445,7 @@ namespace AppGestion.noyau.LectureFile
                             if (jPays == null)
                             {
                                 var name = global::Tools.Outils.OutilsTools.SubString(nomPays, 0, 25);
-                                jPays = Controles.DialogControleur.DC.Pays.FirstOrDefault(o => o.nom == name);
+                                jPays = Controles.DialogControleur.DC.Pays.FirstOrDefault(o => o.nom == nomPays || o.nom == name);
                             }
 
                             if (jPays == null)
@@ -452,6 +457,9 @@ namespace AppGestion.noyau.LectureFile
                             // "FFJ" entries inside the chosen league and committee. The judoka
                             // keeps club "FFJ" if none matches.
                             var jLigue = Controles.DialogControleur.DC.Ligues.FirstOrDefault(o => o.nom == nomLigue);
+
+                            if (jLigue == null)
+                                jLigue = Controles.DialogControleur.DC.Ligues.FirstOrDefault(o => o.id == nomLigue);
 
                             if (jLigue == null)
                                 jLigue = Controles.DialogControleur.DC.Ligues.FirstOrDefault(o => o.id == "FFJ");
@@ -482,9 +490,9 @@ namespace AppGestion.noyau.LectureFile
                             SQL.SaveChanges();
 
                             // The judoka row is already saved at this point, so a line with no
-                            // matching age group still yields a judoka, just without an event
-                            // entry.
-                            if (cateAge == null)
+                            // matching age group or competition still yields a judoka, just
+                            // without an event entry.
+                            if (cateAge == null || competition == null)
                                 return;
 
                             // Finds the event by the same key CreateEpreuves uses: competition id,
