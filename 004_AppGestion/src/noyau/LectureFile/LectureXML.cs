@@ -33,10 +33,9 @@ namespace AppGestion.noyau.LectureFile
             var info = xdoc.Descendants("information").FirstOrDefault();
 
             // The identifier is read from "ID" first, then "id", because either casing may appear.
-            // If there is no information element, info is null and the fallback read dereferences
-            // it.
+            // If there is no information element, the remote id stays empty.
             string remoteId = info != null? XMLTools.LectureString(info.Attribute("ID")) : "";
-            if (remoteId == "")
+            if (remoteId == "" && info != null)
             {
                 remoteId = XMLTools.LectureString(info.Attribute("id"));
             }
@@ -49,11 +48,11 @@ namespace AppGestion.noyau.LectureFile
                 if (competition != null && !competition.IsEquipe())
                     throw new XmlFormatException("Cette compétition a déjà été importé !");
                 competition = CreateCompetition(xdoc, DC);
-                // An undefined type takes the type of the first stored competition. On an empty
-                // table it becomes Kata, so the switch below always has a known case to follow.
+                // An undefined type takes the type of the first stored competition with a known
+                // type. Without one it becomes Kata, so the switch below always has a known case to follow.
                 if (competition.type == (int)CompetitionTypeEnum.Undefine)
                 {
-                    var last = DC.Competition.FirstOrDefault();
+                    var last = DC.Competition.Where(o => o.type != (int)CompetitionTypeEnum.Undefine).FirstOrDefault();
                     if (last == null)
                         competition.type = (int)CompetitionTypeEnum.Kata;
                     else
@@ -167,8 +166,10 @@ namespace AppGestion.noyau.LectureFile
                 {
                     // "ID".ToLower() is "id", so this retries the lookup with the lowercase
                     // attribute only when the first match failed.
-                    idclub = XMLTools.LectureString(item.Attribute("ID".ToLower()));
-                    leClub = DC.Club.Where(o => o.id == idclub).FirstOrDefault();
+                    string idclubBas = XMLTools.LectureString(item.Attribute("ID".ToLower()));
+                    leClub = DC.Club.Where(o => o.id == idclubBas).FirstOrDefault();
+                    if (leClub != null)
+                        idclub = idclubBas;
                 }
                 if (leClub == null)
                 {
