@@ -97,6 +97,10 @@ namespace AppGestion.noyau.LectureFile
                 foreach (XElement xepreuve in xepreuve_equipe.Descendants("epreuve"))
                 {
                     Epreuve epr = CreateEpreuve(xepreuve, competition);
+                    if (epr == null)
+                    {
+                        continue;
+                    }
                     epr.epreuve_equipe = epreuve_Equipe.id;
                     DC.Epreuve.Add(epr);
                     DC.SaveChanges();
@@ -115,6 +119,10 @@ namespace AppGestion.noyau.LectureFile
             {
 
                 Epreuve ep = CreateEpreuve(xepreuve2, competition);
+                if (ep == null)
+                {
+                    continue;
+                }
                 // Weight events of the same age category in this competition share one mixed team
                 // event; only the first one found creates it, and the others reuse its id.
                 var epreuve = DC.Epreuve.FirstOrDefault(o => o.categorieAge == ep.categorieAge && o.competition == ep.competition);
@@ -150,6 +158,10 @@ namespace AppGestion.noyau.LectureFile
             {
 
                 Epreuve ep = CreateEpreuve(xepreuve2, competition);
+                if (ep == null)
+                {
+                    continue;
+                }
                 // Same grouping as the mixed case, but keyed on sexe as well, so men and women of
                 // one age category get separate team events.
                 var epreuve = DC.Epreuve.FirstOrDefault(o => o.sexe == ep.sexe && o.categorieAge == ep.categorieAge && o.competition == ep.competition);
@@ -263,9 +275,12 @@ namespace AppGestion.noyau.LectureFile
             string xsexe = XMLTools.LectureString(xepreuve2.Attribute("sexe"));
             string xnom = XMLTools.LectureString(xepreuve2.Attribute("nom"));
             // Weight category is looked up first by name, age category and sex, then by remote id.
-            // cateage is used below without a null check, so an unknown age category makes this
-            // method throw.
+            // An unknown age category makes this method return null.
             CategorieAge cateage = AppGestion.Controles.DialogControleur.DC.cateAges.FirstOrDefault(o => o.remoteId == xage);
+            if (cateage == null)
+            {
+                return null;
+            }
             CategoriePoids catpoid = null;
             if (cateage != null)
             {
