@@ -85,6 +85,8 @@ namespace AppGestion.noyau.Tirage.Poule
                             if (y < 50)
                             {
                                 _participants = OrdonnerList();
+                                numero = 0;
+                                foreach (var job in _participants) job.ordreTirage = ++numero;
                                 y++;
                             }
                             else
@@ -148,7 +150,8 @@ namespace AppGestion.noyau.Tirage.Poule
                 {
                     // i is the entrant's rank inside its pool, counted in the order of
                     // _participants.
-                    resultat.Add(participant.judoka, OutilsTirageCalcul.CalculePosition(place, i, listplacepoule.Count));
+                    if (!resultat.ContainsKey(participant.judoka))
+                        resultat.Add(participant.judoka, OutilsTirageCalcul.CalculePosition(place, i, listplacepoule.Count));
                     i++;
                 }
                
