@@ -75,10 +75,10 @@ namespace AppGestion.noyau.Tirage
             // judoka of 0 matches neither branch, which leaves the fields null.
             if (p.judoka > 0 && phase.precedent == 0)
             {
-                // The team branch can leave judoka null when no vue_judoka matches the team, so
-                // this dereference needs a match for the team.
-                int serie = judoka.serie;
-                int serie2 = judoka.serie2;
+                // The team branch can leave judoka null when no vue_judoka matches the team; the
+                // team is then unseeded.
+                int serie = judoka == null ? 0 : judoka.serie;
+                int serie2 = judoka == null ? 0 : judoka.serie2;
 
                 this._judoka = p.judoka;
                 this._club = club == null ? "0" : club.id;
@@ -106,7 +106,7 @@ namespace AppGestion.noyau.Tirage
                 // Only the winner of a previous pool (classementAvant 1) keeps its seeding. serie2
                 // then takes the previous ranking, so in a later phase winners sort before
                 // runners-up before the rest.
-                this._serie = (p.classementAvant == 1) ?  judoka.serie :0;
+                this._serie = (p.classementAvant == 1 && judoka != null) ?  judoka.serie :0;
                 this._serie2 = p.classementAvant;
                 this._classementAvant = p.classementAvant;
             }
