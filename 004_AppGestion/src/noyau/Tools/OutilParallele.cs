@@ -422,6 +422,12 @@ namespace AppGestion.noyau.Tools
                 if (_acceuil != null)
                 {
                     _acceuil.loading.IsBusy = false;
+                    if (args.Error != null)
+                    {
+                        LogTools.Log(args.Error, LogTools.Level.ERROR);
+                        _acceuil.txtMaj.Text = "Échec de la mise à jour";
+                        return;
+                    }
                     _acceuil.btnMaj.IsEnabled = false;
                     _acceuil.txtMaj.Text = "Mise à jour terminée";
                     _acceuil.IconMAJ.Source = GetBitmapImage("pack://application:,,,/Tools;component/data/images/icons/green/valid-32.png");
