@@ -142,9 +142,9 @@ namespace AppGestion.noyau.Tools {
                 if (nbQualifieParPoule == 0) { continue; };
                 //dans chaque poule on recupere le borne max du classement
                 var listJudokaPreQualifiesSelectableDansPoule = participants.Where(p => p.selectable && p.participant.poule == poule).ToList();
+                if (listJudokaPreQualifiesSelectableDansPoule.Count == 0) { continue; }
                 // The ranking of the last qualifying place becomes the cut-off, so everyone tied
-                // at that rank also qualifies. If a pool has no selectable participant, the index
-                // is -1 and ElementAt throws.
+                // at that rank also qualifies. A pool with no selectable participant is skipped.
                 var classementMax = listJudokaPreQualifiesSelectableDansPoule.Where(o => o.selectable).ElementAt(Math.Min(listJudokaPreQualifiesSelectableDansPoule.Count(), nbQualifieParPoule)-1).participant
                     .classementFinal;
                 //on recupere les gents de la poule qui sont selectionnable et dont leur classment est <= à classementMax
