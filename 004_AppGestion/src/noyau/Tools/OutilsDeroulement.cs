@@ -85,7 +85,7 @@ namespace AppGestion.noyau.Tools
                     var combatsDetaille = GetDecoupeGroupe(superGroupe, tapis);
                     // The number of interleaving passes is the depth of the deepest group;
                     // shallower groups are skipped once exhausted.
-                    var nbcombatmax = combatsDetaille.Max(o => o.Value.Count);
+                    var nbcombatmax = combatsDetaille.Values.Select(o => o.Count).DefaultIfEmpty(0).Max();
                     for (int i = 0; i < nbcombatmax; i++)
                     {
                         for (int j = 0; j < nbgroupe; j++)
