@@ -969,7 +969,7 @@ namespace AppGestion.noyau.Tools
                         }
                         if (newCombat2 != null)
                         {
-                            reset = (newCombat2.participant1 == 0 ? newCombat2.positionJ1 : newCombat2.positionJ2);
+                            reset = ((newCombat2.participant1 == 0 || !newCombat2.participant1.HasValue) ? newCombat2.positionJ1 : newCombat2.positionJ2);
                         }
                     }
                 }
