@@ -61,8 +61,8 @@ namespace AppGestion.noyau.Tools
             string filename = ConstantFile.Params_dir + "/" + ConstantFile.FileParams + ConstantFile.ExtensionTXT;
 
             // FileMode.Truncate throws if the file does not exist. ReadParams creates the file
-            // first. Only three lines are written, so the combat flag reads back as false after a
-            // save.
+            // first. The combat flag is kept from the value already stored in the file.
+            ParamStruct existant = ReadParams();
             using (FileStream fs = new FileStream(filename, FileMode.Truncate, FileAccess.Write))
             using (StreamWriter sw = new StreamWriter(fs))
             {
@@ -71,6 +71,7 @@ namespace AppGestion.noyau.Tools
                 // startup.
                 sw.WriteLine(ConstantFile.ExportJudoTV);
                 sw.WriteLine(DialogControleur.DC.Site.MiniSite.Actif ? "1" : "0");
+                sw.WriteLine(existant.combat_actif ? "1" : "0");
             }
         }
 
