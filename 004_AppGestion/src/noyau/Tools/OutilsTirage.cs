@@ -176,9 +176,11 @@ namespace AppGestion.noyau.Tools
 				p.qualifie = false;
 			}
 
-			// This loop still reads the old phase.nbPoules; the value from the groups is only
+			DC.SaveChanges();
+
+			// This loop reads the pool count from the groups; phase.nbPoules is only
 			// assigned further down.
-			for (int i = 1; i <= phase.nbPoules; i++)
+			for (int i = 1; i <= groupes.Count(); i++)
 			{
 				Poule new_poule = new Poule();
 				new_poule.etat = 1;
