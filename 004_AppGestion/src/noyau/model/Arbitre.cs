@@ -49,10 +49,9 @@ namespace AppGestion.noyau.model
         {
             get
             {
-                // The lookup uses the cached club's comite and ligue, not the comite field, so it
-                // finds nothing until Club has been read.
+                // The lookup uses the club's comite and ligue, not the comite field.
                 if (_comite == null || _comite.id != comite)
-                    _comite = DialogControleur.DC.Comites.FirstOrDefault(o => o.id == _club?.comite && o.ligue == _club?.ligue);
+                    _comite = DialogControleur.DC.Comites.FirstOrDefault(o => o.id == Club?.comite && o.ligue == Club?.ligue);
                 return _comite;
             }
         }
@@ -61,9 +60,9 @@ namespace AppGestion.noyau.model
         {
             get
             {
-                // Also reads the cached club, and looks up again whenever no comite is cached.
+                // Also reads the club, and looks up again whenever no comite is cached.
                 if (_comite == null || _ligue == null || _ligue.id != ligue)
-                    _ligue = DialogControleur.DC.Ligues.FirstOrDefault(o => o.id == _club?.ligue);
+                    _ligue = DialogControleur.DC.Ligues.FirstOrDefault(o => o.id == Club?.ligue);
                 return _ligue;
             }
         }
@@ -79,7 +78,7 @@ namespace AppGestion.noyau.model
                     _comite = DialogControleur.DC.Comites.FirstOrDefault(o => o.id == _club?.comite && o.ligue == _club?.ligue);
 
                 }
-                if (_secteur == null || _secteur.id != _comite.secteur)
+                if (_secteur == null || _secteur.id != _comite?.secteur)
                     _secteur = DialogControleur.DC.Secteurs.FirstOrDefault(o => o.id == _comite?.secteur);
                 return _secteur;
             }
