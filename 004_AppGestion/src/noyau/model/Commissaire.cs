@@ -52,9 +52,10 @@ namespace AppGestion.noyau.model
             {
                 if (_comite == null || _comite.id != comite)
                 {
-                    // This goes through the club cached by Club, not the comite field. It does not
-                    // load the club itself.
-                    _comite = DialogControleur.DC.Comites.FirstOrDefault(o => o.id == _club?.comite && o.ligue == _club?.ligue);
+                    // This goes through the Club property, not the comite field, and loads the
+                    // club when needed.
+                    Club clubCourant = Club;
+                    _comite = DialogControleur.DC.Comites.FirstOrDefault(o => o.id == clubCourant?.comite && o.ligue == clubCourant?.ligue);
                 }
                 return _comite;
             }
@@ -65,11 +66,12 @@ namespace AppGestion.noyau.model
         {
             get
             {
-                // Refreshes if either the comite or ligue cache is empty. The lookup also uses the
-                // cached club.
+                // Refreshes if either the comite or ligue cache is empty. The lookup also goes
+                // through the Club property.
                 if (!(_comite != null && _ligue != null) || _ligue.id != ligue)
                 {
-                    _ligue = DialogControleur.DC.Ligues.FirstOrDefault(o => o.id == _club?.ligue);
+                    Club clubCourant = Club;
+                    _ligue = DialogControleur.DC.Ligues.FirstOrDefault(o => o.id == clubCourant?.ligue);
                 }
                 return _ligue;
             }
