@@ -221,13 +221,13 @@ namespace AppGestion.noyau.model
             Encoding encoding = FileAndDirectTools.GetFileEncoding(file);
             using (StreamReader stream = new StreamReader(file, encoding, true))
             {
-                // An empty or single-line file makes ReadLine return null, and Split then throws.
-                string line = stream.ReadLine();
+                // A missing line is read as an empty string, which gives an empty value.
+                string line = stream.ReadLine() ?? "";
                 string[] split = line.Split(new string[] { ";" }, StringSplitOptions.None);
                 // Split always returns at least one element, so FirstOrDefault is never null here.
                 nom = split.FirstOrDefault().Trim();
 
-                line = stream.ReadLine();
+                line = stream.ReadLine() ?? "";
                 split = line.Split(new string[] { ";" }, StringSplitOptions.None);
                 lieu = split.FirstOrDefault().Trim();
 
