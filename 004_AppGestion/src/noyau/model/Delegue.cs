@@ -99,8 +99,8 @@ namespace AppGestion.noyau.model
             get { return ""; }
         }
         /// <summary>
-        /// commentaires, nom and prenom must not be null because ToString and ToUpper are called on
-        /// them. Contact fields become attributes, and names and the comment become child elements.
+        /// nom and prenom must not be null because ToString and ToUpper are called on them; a null
+        /// commentaires is exported as empty. Contact fields become attributes, and names and the comment become child elements.
         /// </summary>
         public XElement ToXml()
         {
@@ -110,7 +110,7 @@ namespace AppGestion.noyau.model
             elDelegue.SetAttributeValue("mail", mail);
             elDelegue.SetAttributeValue("telephone", telephone);
             elDelegue.SetAttributeValue("fonction", fonction);
-            elDelegue.Add(new XElement("commentaire", commentaires.ToString()));
+            elDelegue.Add(new XElement("commentaire", commentaires ?? ""));
             // The surname is always exported in upper case.
             elDelegue.Add(new XElement("nom", nom.ToUpper().ToString()));
             elDelegue.Add(new XElement("prenom", prenom.ToString()));
