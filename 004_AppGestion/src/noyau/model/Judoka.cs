@@ -78,7 +78,7 @@ namespace AppGestion.noyau.model
                 {
                     _club = DialogControleur.DC.Clubs.FirstOrDefault(o => o.id == this.club);
                 }
-                if (_comite == null || _comite.id != _club.comite)
+                if (_comite == null || _comite.id != _club?.comite)
                 {
                     // A comite is matched on both its id and the club's ligue, not on the id
                     // alone.
@@ -96,7 +96,7 @@ namespace AppGestion.noyau.model
                 {
                     _club = DialogControleur.DC.Clubs.FirstOrDefault(o => o.id == this.club);
                 }
-                if (_ligue == null || _ligue.id != _club.ligue)
+                if (_ligue == null || _ligue.id != _club?.ligue)
                 {
                     _ligue = DialogControleur.DC.Ligues.FirstOrDefault(o => o.id == _club?.ligue);
                 }
