@@ -580,7 +580,7 @@ namespace AppGestion.noyau.model
             int ecart2 = 1;
             // Takes the pairs by increasing gap between positions, so neighbours fight first. A
             // pair that shares a judoka with the previous bout is put back at the end of its gap
-            // group, unless it is the last one left there. For example, taille 3 gives 1-2, 2-3,
+            // group, unless no pair left there avoids that bout. For example, taille 3 gives 1-2, 2-3,
             // 1-3.
             while (combatOrdres.Count > 0)
             {
@@ -606,7 +606,7 @@ namespace AppGestion.noyau.model
                         else
                         {
                            
-                            if (list.Count > 0)
+                            if (list.Any(o => c.positionJ1 != o.positionJ1 && c.positionJ1 != o.positionJ2 && c.positionJ2 != o.positionJ1 && c.positionJ2 != o.positionJ2))
                                 list.Add(combat);
                             else
                             {
