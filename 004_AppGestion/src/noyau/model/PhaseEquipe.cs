@@ -134,13 +134,13 @@ namespace AppGestion.noyau.model
                 {
                     mt(true, "Affectation des combats");
                 }
-                // The teams first fill the participant1 slot of every bout, and only then the
+                // The teams first fill the participant1 slot of every first-round bout, and only then the
                 // participant2 slots. For example, 6 teams and 4 bouts give 4 first slots and 2
                 // second slots, so two bouts keep an empty second side.
-                var combat = combats.FirstOrDefault(o => o.participant1 == null && o.phase == this.id);
+                var combat = combats.FirstOrDefault(o => o.participant1 == null && o.phase == this.id && o.niveau == combats.Max(c => c.niveau));
                 if(combat == null)
                 {
-                    combat = combats.FirstOrDefault(o => o.participant2 == null);
+                    combat = combats.FirstOrDefault(o => o.participant2 == null && o.niveau == combats.Max(c => c.niveau));
                     if(combat != null)
                     {
                         combat.participant2 = participant.judoka;
@@ -563,16 +563,16 @@ namespace AppGestion.noyau.model
                     // against each other. With repechage it takes the winners of 2.1.1 and 2.1.2.
                     if (niveauRepechage == 0 && niveauRepeches == 0)
                     {
-                        feuille1 = DC.Feuille.FirstOrDefault(o => o.reference == "1.1");
+                        feuille1 = DC.Feuille.FirstOrDefault(o => o.phase == this.id && o.reference == "1.1");
                         r1 = feuille1 != null ? "perdant." + feuille1.reference + "." + feuille1.niveau.ToString() : "0";
-                        feuille2 = DC.Feuille.FirstOrDefault(o => o.reference == "1.2");
+                        feuille2 = DC.Feuille.FirstOrDefault(o => o.phase == this.id && o.reference == "1.2");
                         r2 = feuille2 != null ? "perdant." + feuille2.reference + "." + feuille2.niveau.ToString() : "0";
                     }
                     else
                     {
-                        feuille1 = DC.Feuille.FirstOrDefault(o => o.reference == "2.1.1");
+                        feuille1 = DC.Feuille.FirstOrDefault(o => o.phase == this.id && o.reference == "2.1.1");
                         r1 = feuille1 != null ? feuille1.reference : "0";
-                        feuille2 = DC.Feuille.FirstOrDefault(o => o.reference == "2.1.2");
+                        feuille2 = DC.Feuille.FirstOrDefault(o => o.phase == this.id && o.reference == "2.1.2");
                         r2 = feuille2 != null ? feuille2.reference : "0";
                     }
                     break;
@@ -581,11 +581,11 @@ namespace AppGestion.noyau.model
                     {
                         return ordre;
                     }
-                    feuille1 = DC.Feuille.FirstOrDefault(o => o.reference == "2.1.1");
+                    feuille1 = DC.Feuille.FirstOrDefault(o => o.phase == this.id && o.reference == "2.1.1");
                     // The bout for fifth place takes the losers of the last repechage sheets. The
                     // ".0" suffix is their level.
                     r1 = feuille1 != null ? "perdant." + feuille1.reference + ".0" : "0";
-                    feuille2 = DC.Feuille.FirstOrDefault(o => o.reference == "2.1.2");
+                    feuille2 = DC.Feuille.FirstOrDefault(o => o.phase == this.id && o.reference == "2.1.2");
                     r2 = feuille2 != null ? "perdant." + feuille2.reference + ".0" : "0";
                     break;
                 case 7:
@@ -593,9 +593,9 @@ namespace AppGestion.noyau.model
                     {
                         return ordre;
                     }
-                    feuille1 = DC.Feuille.FirstOrDefault(o => o.reference == "2.1.1.b");
+                    feuille1 = DC.Feuille.FirstOrDefault(o => o.phase == this.id && o.reference == "2.1.1.b");
                     r1 = feuille1 != null ? "perdant." + feuille1.reference + ".0" : "0";
-                    feuille2 = DC.Feuille.FirstOrDefault(o => o.reference == "2.1.2.b");
+                    feuille2 = DC.Feuille.FirstOrDefault(o => o.phase == this.id && o.reference == "2.1.2.b");
                     r2 = feuille2 != null ? "perdant." + feuille2.reference + ".0" : "0";
                     break;
 
@@ -921,8 +921,12 @@ namespace AppGestion.noyau.model
         /// </summary>
         public override void CreerParticipant(JudoEntities DC, List<int> qualifies = null)
         {
-            // The existing participants are always cleared first, including when the phase is
-            // already past state 1.
+            // The existing participants are cleared first, except for a later phase that is
+            // already past state 1, which is kept as it is.
+            if (this.precedent != 0 && this.etat > 1)
+            {
+                return;
+            }
             DC.RemoveParticipants(this.id);
             if (this.precedent == 0)
             {
@@ -1359,7 +1363,7 @@ namespace AppGestion.noyau.model
                 {
                     var resParticipant = new ParticipantClassement();
                     resParticipant.participant = p;
-                    var chalenges = DC.Combat.Where(o => (o.participant1 == p.judoka || o.participant2 == p.judoka)).ToList();
+                    var chalenges = DC.Combat.Where(o => o.phase == this.id && (o.participant1 == p.judoka || o.participant2 == p.judoka)).ToList();
                     int nb_note = 0;
                     foreach (var combat in chalenges)
                     {
@@ -1421,8 +1425,8 @@ namespace AppGestion.noyau.model
                     {
                         var p1 = participants2.FirstOrDefault();
                         var p2 = participants2.Last();
-                        var combats = DC.Combat.Where(o => o.participant1 == p1.participant.judoka || o.participant2 == p1.participant.judoka).ToList();
-                        var combats2 = DC.Combat.Where(o => o.participant1 == p2.participant.judoka || o.participant2 == p2.participant.judoka).ToList();
+                        var combats = DC.Combat.Where(o => o.phase == this.id && (o.participant1 == p1.participant.judoka || o.participant2 == p1.participant.judoka)).ToList();
+                        var combats2 = DC.Combat.Where(o => o.phase == this.id && (o.participant1 == p2.participant.judoka || o.participant2 == p2.participant.judoka)).ToList();
                         int cmb1 = 0;
                         int cmb2 = 0;
                         int cmb11 = 0;
