@@ -745,6 +745,8 @@ namespace AppGestion.noyau.model
         {
             // Participants are always rebuilt from scratch; for a later phase this only happens
             // while the phase is still in the created state.
+            if (precedent != 0 && etat > (int)Phase.ETAT.creee)
+                return;
             DC.RemoveParticipants(this.id);
             if (precedent == 0)
             {
