@@ -430,8 +430,8 @@ namespace AppGestion.noyau.model
             score2 = XMLTools.LectureInt(xrencontre.Attribute("score2"), 0);
             penalite1 = XMLTools.LectureInt(xrencontre.Attribute("penalite1"), 0);
             penalite2 = XMLTools.LectureInt(xrencontre.Attribute("penalite2"), 0);
-            // The details attribute must be present, because .Value is read with no null check.
-            details = xrencontre.Attribute("details").Value.ToString();
+            // A missing details attribute leaves details null.
+            details = (string)xrencontre.Attribute("details");
             // The date and the time are read separately and added together. A missing
             // programmation date becomes the current time, while missing start and end dates
             // become DateTime.MinValue.
