@@ -144,7 +144,10 @@ namespace AppGestion.Controles
 
                 if (worker.CancellationPending) return;
 
-                _modif_event.Reset();
+                _lock_list_modif.WaitOne();
+                if (_list_modif.Count == 0)
+                    _modif_event.Reset();
+                _lock_list_modif.ReleaseMutex();
                 _modif_event.WaitOne();
                 Thread.Sleep(300);
             }
