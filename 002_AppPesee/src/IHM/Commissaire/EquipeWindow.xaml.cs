@@ -397,9 +397,18 @@ namespace AppPesee.IHM.Commissaire
                 string filename = dlg.FileName;
                 // The stream is open while Importer runs, so the file stays locked during the
                 // import.
-                using (FileStream a = new FileStream(filename, FileMode.Open))
+                using (FileStream a = new FileStream(filename, FileMode.Open, FileAccess.Read))
                 {
-                    XDocument xmlDoc = XDocument.Load(a);
+                    XDocument xmlDoc;
+                    try
+                    {
+                        xmlDoc = XDocument.Load(a);
+                    }
+                    catch (System.Xml.XmlException)
+                    {
+                        LogTools.Alert("Le format de fichier est incorect !", "Imporation", "OK");
+                        return;
+                    }
 
                     // Only the first "valeur" element is imported; a file without one is rejected
                     // before any data changes.

@@ -435,9 +435,18 @@ namespace AppPesee.IHM.Commissaire
             {
                 // Load document 
                 string filename = dlg.FileName;
-                using (FileStream fs = new System.IO.FileStream(filename, FileMode.Open))
+                using (FileStream fs = new System.IO.FileStream(filename, FileMode.Open, FileAccess.Read))
                 {
-                    System.Xml.Linq.XDocument document = System.Xml.Linq.XDocument.Load(fs);
+                    System.Xml.Linq.XDocument document;
+                    try
+                    {
+                        document = System.Xml.Linq.XDocument.Load(fs);
+                    }
+                    catch (System.Xml.XmlException)
+                    {
+                        LogTools.Alert("Le format de fichier est incorect !", "Imporation", "OK");
+                        return;
+                    }
                     // A file is accepted only if it has a "valeur" element. The first one found is
                     // imported.
                     System.Xml.Linq.XElement valeur = document.Descendants("valeur").FirstOrDefault();
