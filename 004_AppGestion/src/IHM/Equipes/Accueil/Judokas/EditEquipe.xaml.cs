@@ -293,7 +293,7 @@ namespace AppGestion.IHM.Equipes.Accueil.Judokas
                 {
                     li--;
                 }
-                c.id = CBComite.SearchText;
+                c.id = li.ToString();
                 c.code = c.id;
                 c.secteur = "FFJ";
                 c.nom = CBComite.SearchText;

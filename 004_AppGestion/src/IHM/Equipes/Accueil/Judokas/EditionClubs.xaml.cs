@@ -79,12 +79,13 @@ namespace AppGestion.IHM.Equipes.Accueil.Judokas
                 }
                 else
                 {
-                    // No committee picked: the typed text becomes its id and code. It links to the
-                    // league resolved above, so the league must be settled first.
+                    // No committee picked: a committee is created from the typed text, with the
+                    // first free negative id as id and code. It links to the league resolved
+                    // above, so the league must be settled first.
                     comite = new Comite();
                     int c = -1;
                     while (DialogControleur.DC.Comites.Count(o => o.id == c.ToString()) > 0) c--;
-                    comite.id = CBComite.SearchText;
+                    comite.id = c.ToString();
                     comite.code = comite.id;
                     comite.secteur = "FFJ";
                     comite.nom = CBComite.SearchText;

@@ -91,7 +91,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Judokas
                         incrCls--;
                     }
 
-                    comite.id = this.CBComite.SearchText;
+                    comite.id = incrCls.ToString();
                     comite.code = comite.id;
                     comite.secteur = "FENNEVIA";
                     comite.nom = this.CBComite.SearchText;
