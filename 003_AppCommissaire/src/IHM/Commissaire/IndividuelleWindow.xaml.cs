@@ -1183,7 +1183,7 @@ namespace AppCommissaire.IHM.Commissaire
 			OpenFileDialog openFileDialog1 = new OpenFileDialog();
 			openFileDialog1.DefaultExt = ".xml";
 			openFileDialog1.Filter = "Fichier de sauvegarde |*.xml";
-			if (openFileDialog1.ShowDialog() == true)
+			if (Dispatcher.Invoke<bool?>(() => openFileDialog1.ShowDialog()) == true)
 			{
 				string url = openFileDialog1.FileName;
 				using (System.IO.FileStream fs = new System.IO.FileStream(url, System.IO.FileMode.Open))
@@ -1236,7 +1236,7 @@ namespace AppCommissaire.IHM.Commissaire
 			SaveFileDialog saveFileDialog1 = new SaveFileDialog();
 			saveFileDialog1.DefaultExt = ".xml";
 			saveFileDialog1.Filter = "Fichier de sauvegarde |*.xml";
-			if (saveFileDialog1.ShowDialog() == true)
+			if (Dispatcher.Invoke<bool?>(() => saveFileDialog1.ShowDialog()) == true)
 			{
 				string url = saveFileDialog1.FileName;
 				// FileMode.Create overwrites an existing file.
