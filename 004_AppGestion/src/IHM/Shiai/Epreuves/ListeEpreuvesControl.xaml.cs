@@ -252,7 +252,7 @@ namespace AppGestion.IHM.Shiai.Epreuves
             var openFileDialog = new OpenFileDialog();
             openFileDialog.DefaultExt = ".xml";
             openFileDialog.Filter = "Fichier de sauvegarde |*.xml";
-            if (openFileDialog.ShowDialog() == true)
+            if ((bool?)Dispatcher.Invoke(new Func<bool?>(() => openFileDialog.ShowDialog())) == true)
             {
                 string filename = openFileDialog.FileName;
 
@@ -309,7 +309,7 @@ namespace AppGestion.IHM.Shiai.Epreuves
             var saveFileDialog = new SaveFileDialog();
             saveFileDialog.DefaultExt = ".xml";
             saveFileDialog.Filter = "Fichier de sauvegarde |*.xml";
-            if (saveFileDialog.ShowDialog() == true)
+            if ((bool?)Dispatcher.Invoke(new Func<bool?>(() => saveFileDialog.ShowDialog())) == true)
             {
                 string filename = saveFileDialog.FileName;
 

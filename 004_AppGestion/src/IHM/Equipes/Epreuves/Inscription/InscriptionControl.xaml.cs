@@ -302,10 +302,14 @@ namespace AppGestion.IHM.Equipes.Epreuves.Inscription
         private void RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs args)
         {
             DialogControleur.DC.MI_In(false, "Chargement ...");
+            if (args.Error != null)
+            {
+                LogTools.Alert(args.Error.Message, "Erreur", "OK");
+            }
         }
 
         /// <summary>
-        /// Runs on a worker thread; the file dialog is opened from that thread too. The loading
+        /// Runs on a worker thread; the file dialog is opened on the UI thread. The loading
         /// indicator comes off in RunWorkerCompleted.
         /// </summary>
         private void Importer(object sender, DoWorkEventArgs args)
@@ -319,7 +323,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Inscription
             dlg.Filter = "Fichier de sauvegarde |*.xml";
 
             // Show open file dialog box
-            if (dlg.ShowDialog() == true)
+            if ((bool?)Dispatcher.Invoke(new Func<bool?>(() => dlg.ShowDialog())) == true)
             {
                 // Open document
                 string filename = dlg.FileName;
@@ -377,7 +381,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Inscription
             dlg.Filter = "Fichier de sauvegarde |*.xml";
 
             // Show save file dialog box
-            bool? result = dlg.ShowDialog();
+            bool? result = (bool?)Dispatcher.Invoke(new Func<bool?>(() => dlg.ShowDialog()));
 
             // Process save file dialog box results
             if (result == true)

@@ -300,6 +300,10 @@ namespace AppGestion.IHM.Individuel.Epreuves.Inscription
         private void RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs args)
         {
             DialogControleur.DC.MI_In(false, "Chargement ...");
+            if (args.Error != null)
+            {
+                LogTools.Alert(args.Error.Message, "Erreur", "OK");
+            }
         }
 
         private void Importer(object sender, DoWorkEventArgs args)
@@ -315,7 +319,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Inscription
             saveFileDialog.Filter = "Fichier de sauvegarde |*.xml";
 
             // Display OpenFileDialog by calling ShowDialog method 
-            bool? result = saveFileDialog.ShowDialog();
+            bool? result = (bool?)Dispatcher.Invoke(new Func<bool?>(() => saveFileDialog.ShowDialog()));
 
             // Get the selected file name and display in a TextBox 
             if (result == true)
@@ -379,7 +383,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Inscription
             saveFileDialog.Filter = "Fichier de sauvegarde |*.xml";
 
             // Display SaveFileDialog by calling ShowDialog method 
-            bool? result = saveFileDialog.ShowDialog();
+            bool? result = (bool?)Dispatcher.Invoke(new Func<bool?>(() => saveFileDialog.ShowDialog()));
 
             // Get the selected file name
             if (result == true)

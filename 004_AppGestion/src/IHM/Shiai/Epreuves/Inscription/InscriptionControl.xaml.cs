@@ -283,14 +283,17 @@ namespace AppGestion.IHM.Shiai.Epreuves.Inscription {
             // in their DoWork, including when the file dialog was cancelled or the file was
             // rejected.
             DialogControleur.DC.MI_In(false, "Chargement ...");
+            if (args.Error != null) {
+                LogTools.Alert(args.Error.Message, "Erreur", "OK");
+            }
         }
 
         /// <summary>
         /// Gestion des tâches d'importation des pesées
         /// </summary>
         private void Importer(Object sender, DoWorkEventArgs args) {
-            // Runs inside DoWork, so it is not on the UI thread; the overlay, the file dialog and
-            // the alert are all called from that worker thread.
+            // Runs inside DoWork, so it is not on the UI thread; the file dialog is opened on the
+            // UI thread through the dispatcher.
             BackgroundWorker worker = sender as BackgroundWorker;
             // On affiche le cache
             DialogControleur.DC.MI_In(true, "Chargement ...");
@@ -299,7 +302,7 @@ namespace AppGestion.IHM.Shiai.Epreuves.Inscription {
             dlg.DefaultExt = ".xml";
             dlg.Filter = "Fichier de sauvegarde |*.xml";
             // Affiche de énéteur de fichier
-            if (dlg.ShowDialog() == true) {
+            if ((bool?)Dispatcher.Invoke(new Func<bool?>(() => dlg.ShowDialog())) == true) {
                 // On recupére le chemin
                 String filename = dlg.FileName;
                 // On charge le fichier          
@@ -359,7 +362,7 @@ namespace AppGestion.IHM.Shiai.Epreuves.Inscription {
             dlg.DefaultExt = ".xml";
             dlg.Filter = "Fichier de sauvegarde |*.xml";
             // Affiche de énéteur de fichier
-            if (dlg.ShowDialog() == true) {
+            if ((bool?)Dispatcher.Invoke(new Func<bool?>(() => dlg.ShowDialog())) == true) {
                 // On recupére le chemin
                 String filename = dlg.FileName;
                 // On charge le fichier            
