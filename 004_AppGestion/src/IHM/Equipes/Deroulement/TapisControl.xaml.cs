@@ -228,10 +228,9 @@ public partial class TapisControl {
 			return;
 		}
 		// If the drop failed, each combat returns to the index it had at drag start. Indices are
-		// applied in selection order, so a combat whose recorded index is now past the end of the
-		// list makes Insert throw.
+		// applied in ascending order, so each one is used as it was recorded.
 		if (!arg.dropCompleted) {
-			for (int i = 0; i < arg.combats.Count; i++) {
+			foreach (int i in Enumerable.Range(0, arg.combats.Count).OrderBy(k => arg.index.ElementAt(k))) {
 				if (!_context.combats.Contains(arg.combats.ElementAt(i))) {
 					_context.combats.Insert(arg.index.ElementAt(i), arg.combats.ElementAt(i));
 				}
@@ -352,6 +351,9 @@ public partial class TapisControl {
 
 	private void RunWorkerCompleted(object? sender, RunWorkerCompletedEventArgs args) {
 		Controles.DialogControleur.DC.MI_In(false, "Chargement ...");
+		if (args.Error != null) {
+			global::Tools.Outils.LogTools.Alert(args.Error.Message, "Erreur", "OK");
+		}
 	}
 
 	/// <summary>

@@ -311,10 +311,11 @@ namespace AppGestion.IHM.Shiai.Deroulement
 			}
 
 			// As with groups, a failed drop reinserts each missing fight at the index recorded
-			// when the drag began. A successful drop removes the dragged fights from this list.
+			// when the drag began, in ascending order of those indexes. A successful drop removes
+			// the dragged fights from this list.
 			if (!ddp.dropCompleted)
 			{
-				for (int i = 0; i < ddp.combats.Count; i++)
+				foreach (int i in Enumerable.Range(0, ddp.combats.Count).OrderBy(k => ddp.index.ElementAt(k)))
 				{
 					if (!_context.combats.Contains(ddp.combats.ElementAt(i)))
 					{
