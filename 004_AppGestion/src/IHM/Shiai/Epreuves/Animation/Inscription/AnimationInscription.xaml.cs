@@ -90,7 +90,7 @@ namespace AppGestion.IHM.Shiai.Epreuves.Animation.Inscription
                             serie = AnimationTools.GetTextSerie(judoka),
                             isSerie = (judoka.serie > 0),
                             decoration = "",
-                            flag = new BitmapImage(new Uri(ConstantFile.MediaFlags_dir + judoka.Pays.abr3 + ".svg_800.png")),
+                            flag = (judoka.Pays.abr3 != null) ? new BitmapImage(new Uri(ConstantFile.MediaFlags_dir + judoka.Pays.abr3 + ".svg_800.png")) : null,
                         }
                     );
                 }
