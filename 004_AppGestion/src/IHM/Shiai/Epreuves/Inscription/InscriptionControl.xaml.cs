@@ -475,11 +475,11 @@ namespace AppGestion.IHM.Shiai.Epreuves.Inscription {
             // Edition epreuve ?
             if (epreuve == null) {
                 // Tag 0 opens the event editor for the age category and sex of the first selected
-                // athlete; the new event then becomes the move target. With no row selected,
-                // judoka is null and the next lines throw.
+                // athlete, or with no row selected of the row under the mouse; the new event then
+                // becomes the move target.
                 if(origine.Tag != null && (int)origine.Tag == 0) {
                     using (JudoEntities DC = new JudoEntities(DialogControleur.DC.ChaineConnexion)) {
-                        vue_judoka judoka = GridView1.SelectedItems.FirstOrDefault() as vue_judoka;
+                        vue_judoka judoka = (GridView1.SelectedItems.FirstOrDefault() ?? this._clickedelement) as vue_judoka;
                         noyau.model.CategorieAge cat = DialogControleur.DC.cateAges.FirstOrDefault(o => o.id == judoka.categorie);
                         int idCompet = judoka.idcompet;
                         FenetreEditEpreuve fenetre = new FenetreEditEpreuve(cat, judoka.sexe ? 1 : 0, idCompet, DC);
