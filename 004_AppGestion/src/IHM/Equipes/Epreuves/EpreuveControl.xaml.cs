@@ -170,7 +170,7 @@ namespace AppGestion.IHM.Equipes.Epreuves
             {
                 // Sorting on precedent puts the phases in sequence, so the buttons read left to
                 // right in the order the phases run.
-                phases = dbContext.Phase.Where(o => o.epreuve == _epreuve.id).OrderBy(o => o.precedent).ToList();
+                phases = dbContext.Phase.Where(o => o.epreuve == epreuve.id).OrderBy(o => o.precedent).ToList();
             }
             if (phases.Count != 0)
             {
