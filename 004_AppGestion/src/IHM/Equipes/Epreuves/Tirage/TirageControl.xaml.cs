@@ -416,7 +416,8 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage
             can.Width = ((can.Width / scale) * (scale + 0.1));
             can.UpdateLayout();
 
-            // Zooming in is disabled above a scale of 5. Zooming out is disabled below 0.001.
+            // Zooming in is disabled above a scale of 5. Zooming out is disabled once its next step
+            // would fall below 0.001.
             if (scale + 0.1 > 5)
             {
                 ButZoomIn.IsEnabled = false;
@@ -467,7 +468,7 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage
                 ButZoomIn.IsEnabled = true;
             }
 
-            if (scale - 0.1 < 0.001)
+            if (scale - 0.2 < 0.001)
             {
                 ButZoomOut.IsEnabled = false;
             }
@@ -506,9 +507,8 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage
             ConfirmWindow win = new ConfirmWindow(dp);
             win.ShowDialog();
 
-            // Only an explicit No stops here. If the window closes without any result, the
-            // deletion goes ahead.
-            if ((win.DialogResult.HasValue == true && win.DialogResult.Value == false))
+            // Only an explicit Yes goes on; a window closed without any result stops here too.
+            if (win.DialogResult != true)
             {
                 return;
             }
