@@ -478,10 +478,13 @@ namespace AppGestion.IHM.Individuel.Accueil.Judokas
         {
             EditionClubs edit = new EditionClubs();
             edit.ShowDialog();
-            // The club list is searched again so the selected item is the shared instance held in
-            // DC.Clubs.
+            // The box list is rebuilt so it holds the new club, and the club is searched again so
+            // the selected item is the shared instance held in DC.Clubs.
             if(edit.Club != null)
+            {
+                CBClub.ItemsSource = DialogControleur.DC.Clubs.OrderBy(o => o.nom).ToList();
                 CBClub.SelectedItem = DialogControleur.DC.Clubs.FirstOrDefault(o=>o.id == edit.Club.id);
+            }
         }
     }
 }

@@ -148,6 +148,7 @@ namespace AppGestion.IHM.Equipes.Accueil.Parametrage.Arbitres
       edit.ShowDialog();
       if (edit.Club != null)
       {
+        CBClub.ItemsSource = DialogControleur.DC.Clubs.OrderBy(o => o.nom).ToList();
         CBClub.SelectedItem = DialogControleur.DC.Clubs.FirstOrDefault(o => o.id == edit.Club.id);
       }
     }

@@ -141,6 +141,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage.Commissaires
             edit.ShowDialog();
             if (edit.Club != null)
             {
+                this.CBClub.ItemsSource = DialogControleur.DC.Clubs.OrderBy(o => o.nom).ToList();
                 CBClub.SelectedItem = DialogControleur.DC.Clubs.FirstOrDefault(o=>o.id == edit.Club.id);
             }
         }

@@ -195,6 +195,7 @@ namespace AppGestion.IHM.Shiai.Accueil.Parametrage.Arbitres
             // selection is left unchanged.
             if (edit.Club != null)
             {
+                this.CBClub.ItemsSource = Controles.DialogControleur.DC.Clubs.OrderBy(o => o.nom).ToList();
                 this.CBClub.SelectedItem = Controles.DialogControleur.DC.Clubs.FirstOrDefault(o => o.id == edit.Club.id);
             }
         }

@@ -169,8 +169,9 @@ namespace AppGestion.IHM.Shiai.Accueil.Parametrage.Commissaires
             edit.ShowDialog();
             if (edit.Club != null)
             {
-                // Reselects from the club list in DialogControleur.DC, not from the list bound to
-                // the box, so the item may not match ItemsSource by reference.
+                // The box list is rebuilt from the club list in DialogControleur.DC, so it holds
+                // the new club.
+                CBClub.ItemsSource = DialogControleur.DC.Clubs.OrderBy(o => o.nom).ToList();
                 CBClub.SelectedItem = DialogControleur.DC.Clubs.FirstOrDefault(o => o.id == edit.Club.id);
             }
         }
