@@ -179,7 +179,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage
                         MajJudo = c.estPayante != (bool)CK_PayanteOui.IsChecked.Value;
                     }
                     c.lieu = TextBoxLieu.Text;
-                    c.date = DatePiker1.SelectedDate.Value;
+                    c.date = DatePiker1.SelectedDate ?? c.date;
                     c.nbTapis = (int)TBTapis.Value;
                     c.niveau = (int)(CbxEcart.SelectedItem as ComboBoxItem).Tag;
                     c.formule = (int)(CbxFormule.SelectedItem as ComboBoxItem).Tag;

@@ -150,8 +150,8 @@ namespace AppGestion.IHM.Shiai.Accueil.Parametrage
 
                 comp.nom = TextBoxNom.Text;
                 comp.lieu = TextBoxLieu.Text;
-                // SelectedDate.Value throws if the date picker is empty.
-                comp.date = DatePiker1.SelectedDate.Value;
+                // An empty date picker keeps the stored date.
+                comp.date = DatePiker1.SelectedDate ?? comp.date;
                 // The level is always written as 3, whatever was stored.
                 comp.niveau = 3;
                 comp.nbTapis = (int)TBTapis.Value;
