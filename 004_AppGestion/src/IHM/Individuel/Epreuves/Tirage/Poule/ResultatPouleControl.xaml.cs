@@ -151,6 +151,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Tirage.Poule
                     Penalite1.Text = _combat.GetPenaliteVainqueur();
                     Penalite2.Text = _combat.GetPenalitePerdant();
 
+                    ScoreGrid.Background = selectedBrush;
                     Score1.Foreground = System.Windows.Media.Brushes.White;
                     Score2.Foreground = System.Windows.Media.Brushes.White;
                 }

@@ -133,6 +133,7 @@ namespace AppGestion.IHM.Shiai.Epreuves.Tirage.Poule
                     Score2.Text = _combat.GetScorePerdant();
                     Penalite1.Text = _combat.GetPenaliteVainqueur();
                     Penalite2.Text = _combat.GetPenalitePerdant();
+                    ScoreGrid.Background = colorUGreen;
                     Score1.Foreground = Brushes.White;
                     Score2.Foreground = Brushes.White;
                 }
