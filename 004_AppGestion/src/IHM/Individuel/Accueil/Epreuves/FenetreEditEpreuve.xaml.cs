@@ -313,13 +313,12 @@ namespace AppGestion.IHM.Individuel.Accueil.Epreuves
                         epreuve.nom = catAge.nom + " " + (RadioHomme.IsChecked == true ? "H" : "F") + " " + ((POIDS_MAX == 0) ? "+ " : "- ") + ((POIDS_MAX == 0) ? POIDS_MIN : POIDS_MAX).ToString() + " kg";
                     }
                     // The age category's years are kept if the text box does not parse, because
-                    // TryParse assigns 0 on failure and would overwrite them. Here the initial
-                    // value is overwritten too, so an unparsable year is stored as 0.
+                    // TryParse assigns 0 on failure; they are then assigned again.
                     int anneeMax = catAge.anneeMax;
-                    int.TryParse(TBAnneeMax.Text, out anneeMax);
+                    if (!int.TryParse(TBAnneeMax.Text, out anneeMax)) anneeMax = catAge.anneeMax;
                     epreuve.anneeMax = anneeMax;
                     int annemin = catAge.anneeMin;
-                    int.TryParse(TBAnneeMin.Text, out annemin);
+                    if (!int.TryParse(TBAnneeMin.Text, out annemin)) annemin = catAge.anneeMin;
                     epreuve.anneeMin = annemin;
                     epreuve.categorieAge = catAge.id;
 
@@ -380,8 +379,10 @@ namespace AppGestion.IHM.Individuel.Accueil.Epreuves
 
 
                 // Creation by weight categories: names, weights and category come from each
-                // selected row; the years must parse here, otherwise int.Parse throws, nothing is
-                // saved and the dialog still closes.
+                // selected row; the years must parse here, before any event is added to dc,
+                // otherwise int.Parse throws, nothing is saved and the dialog still closes.
+                int anneeMaxPoids = int.Parse(TBAnneeMax.Text);
+                int anneeMinPoids = int.Parse(TBAnneeMin.Text);
                 foreach (CategoriePoids itemG in GridHomme.SelectedItems)
                 {
 
@@ -395,8 +396,8 @@ namespace AppGestion.IHM.Individuel.Accueil.Epreuves
                     CategorieAge catAge = (CategorieAge)ComboAge.SelectedItem;
 
                     epreuve.nom = catAge.nom + " H " + itemG.nom;
-                    epreuve.anneeMax = int.Parse(TBAnneeMax.Text);
-                    epreuve.anneeMin = int.Parse(TBAnneeMin.Text);
+                    epreuve.anneeMax = anneeMaxPoids;
+                    epreuve.anneeMin = anneeMinPoids;
                     epreuve.categorieAge = catAge.id;
                     epreuve.categoriePoids = itemG.id;
                     epreuve.ceintureMax = (TBCeintureMax.SelectedItem != null) ? ((Ceintures)TBCeintureMax.SelectedItem).id : 0;
@@ -425,8 +426,8 @@ namespace AppGestion.IHM.Individuel.Accueil.Epreuves
                     CategorieAge catAge = (CategorieAge)ComboAge.SelectedItem;
 
                     epreuve.nom = catAge.nom + " F " + itemF.nom;
-                    epreuve.anneeMax = int.Parse(TBAnneeMax.Text);
-                    epreuve.anneeMin = int.Parse(TBAnneeMin.Text);
+                    epreuve.anneeMax = anneeMaxPoids;
+                    epreuve.anneeMin = anneeMinPoids;
                     epreuve.categorieAge = catAge.id;
                     epreuve.categoriePoids = itemF.id;
                     epreuve.ceintureMax = (TBCeintureMax.SelectedItem != null) ? ((Ceintures)TBCeintureMax.SelectedItem).id : 0;
