@@ -167,6 +167,7 @@ namespace AppGestion.IHM.Equipes.Accueil.Parametrage.Arbitres
                         OutilsRechercheXml.CreateArbitreByXml(node, ents);
                     }
                     a = ents.Arbitre.FirstOrDefault(o => o.remoteID == arb.remoteID);
+                    if (a == null) return;
                     arb.id = a.id;
                 }
                 else
@@ -197,6 +198,7 @@ namespace AppGestion.IHM.Equipes.Accueil.Parametrage.Arbitres
                         OutilsRechercheXml.CreateArbitreByXml(node, ents);
                     }
                     a = ents.Arbitre.FirstOrDefault(o => o.remoteID == arb.remoteID);
+                    if (a == null) return;
                     arb.id = a.id;
                 }
                 else

@@ -164,6 +164,8 @@ namespace AppGestion.IHM.Equipes.Accueil.Parametrage.Commissaires
             noyau.Tools.OutilsRechercheXml.CreateCommissaireByXml(node, context);
 
           o = context.Commissaire.FirstOrDefault(o1 => o1.remoteID == shape.remoteID);
+          if (o == null)
+            return;
           // The new database id is written back on the row object, so the next click takes the
           // else branch instead of creating it again.
           shape.id = o.id;
@@ -196,6 +198,8 @@ namespace AppGestion.IHM.Equipes.Accueil.Parametrage.Commissaires
             noyau.Tools.OutilsRechercheXml.CreateCommissaireByXml(node, context);
 
           o = context.Commissaire.FirstOrDefault(o1 => o1.remoteID == shape.remoteID);
+          if (o == null)
+            return;
           shape.id = o.id;
         }
         else

@@ -166,6 +166,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage.Arbitres
                         OutilsRechercheXml.CreateArbitreByXml(node, context);
                     }
                     a = context.Arbitre.FirstOrDefault(o => o.remoteID == arbitre.remoteID);
+                    if (a == null) return;
                     // The new id is written back to the row, so later clicks take the id branch.
                     arbitre.id = a.id;
                 }
@@ -201,6 +202,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage.Arbitres
                         OutilsRechercheXml.CreateArbitreByXml(node, context);
                     }
                     a = context.Arbitre.FirstOrDefault(o => o.remoteID == arbitre.remoteID);
+                    if (a == null) return;
                     arbitre.id = a.id;
                 }
                 else

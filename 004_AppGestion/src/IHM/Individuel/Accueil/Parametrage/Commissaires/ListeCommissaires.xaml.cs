@@ -163,6 +163,8 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage.Commissaires
                         OutilsRechercheXml.CreateCommissaireByXml(n, bd);
                     }
                     bdudoka = bd.Commissaire.FirstOrDefault(o => o.remoteID == commissaire.remoteID);
+                    if (bdudoka == null)
+                        return;
                     // The new id is copied back to the grid item so later clicks take the id path
                     // and do not create it again.
                     commissaire.id = bdudoka.id;
@@ -197,6 +199,8 @@ namespace AppGestion.IHM.Individuel.Accueil.Parametrage.Commissaires
                         OutilsRechercheXml.CreateCommissaireByXml(n, bd);
                     }
                     bdudoka = bd.Commissaire.FirstOrDefault(o => o.remoteID == commissaire.remoteID);
+                    if (bdudoka == null)
+                        return;
                     commissaire.id = bdudoka.id;
                 }
                 else

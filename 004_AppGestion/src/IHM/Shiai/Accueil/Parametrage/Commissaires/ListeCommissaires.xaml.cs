@@ -150,8 +150,9 @@ namespace AppGestion.IHM.Shiai.Accueil.Parametrage.Commissaires
                         OutilsRechercheXml.CreateCommissaireByXml(judoka, dc);
                     }
                     // If no node matched and no row already has this remoteID, entite is null and
-                    // the next line throws.
+                    // nothing is saved.
                     entite = dc.Commissaire.FirstOrDefault(o => o.remoteID == entiteJudo.remoteID);
+                    if (entite == null) return;
                     // Storing the new id on the row keeps a second click from creating it again.
                     entiteJudo.id = entite.id;
                 }
@@ -186,6 +187,7 @@ namespace AppGestion.IHM.Shiai.Accueil.Parametrage.Commissaires
                         OutilsRechercheXml.CreateCommissaireByXml(judoka, dc);
                     }
                     entite = dc.Commissaire.FirstOrDefault(o => o.remoteID == entiteJudo.remoteID);
+                    if (entite == null) return;
                     entiteJudo.id = entite.id;
                 }
                 else
