@@ -720,9 +720,8 @@ namespace AppGestion.noyau.LectureFile
             LectureXML.LectureClubs(DC, doc, MI);
             int countall = doc.Descendants("equipe").Count();
             XElement xinfo = doc.Descendants("information").FirstOrDefault();
-            // The information element must be present, or xinfo is null and reading its attribute
-            // throws.
-            string remoteId = XMLTools.LectureString(xinfo.Attribute("ID"));
+            // Without an information element the remote id stays empty.
+            string remoteId = xinfo != null ? XMLTools.LectureString(xinfo.Attribute("ID")) : "";
 
             // An explicit competition takes precedence; otherwise it is found by remote id, or
             // created from the file.
