@@ -73,6 +73,8 @@ namespace AppGestion.noyau.Tirage.Tableau
                             if (nbEssai < 50)
                             {
                                 _participants = this.OrdonnerList();
+                                c = 0;
+                                foreach (var job in _participants) job.ordreTirage = ++c;
                                 nbEssai++;
                             }
                             else
