@@ -89,7 +89,7 @@ namespace AppGestion.noyau.model
                     _comite = DialogControleur.DC.Comites.FirstOrDefault(o => o.id == _club?.comite && o.ligue == _club?.ligue);
                 }
 
-                if (_secteur == null || _secteur.id != _comite.secteur)
+                if (_secteur == null || _secteur.id != _comite?.secteur)
                 {
                     _secteur = DialogControleur.DC.Secteurs.FirstOrDefault(o => o.id == _comite?.secteur);
                 }
