@@ -70,16 +70,16 @@ namespace AppGestion.IHM.Equipes.Epreuves.Tirage.Poule
                 // Loops over the pool numbers actually present, whatever their numbering.
                 int nb = lstParticipantPoule.Count(o => o.poule == poule);
 
-                // The first pool sets both sizes; any later pool with a different count becomes
-                // the second size, leaving at most two accepted sizes. Values persist between
-                // calls.
+                // The first pool sets both sizes; any later pool with a count other than the
+                // first becomes the second size, leaving at most two accepted sizes. Values
+                // persist between calls.
                 if (_nbJudokaPoule1 == 0)
                 {
                     _nbJudokaPoule1 = nb;
                     _nbJudokaPoule2 = nb;
                 }
 
-                if (_nbJudokaPoule2 != nb)
+                if (_nbJudokaPoule2 != nb && _nbJudokaPoule1 != nb)
                 {
                     _nbJudokaPoule2 = nb;
                 }

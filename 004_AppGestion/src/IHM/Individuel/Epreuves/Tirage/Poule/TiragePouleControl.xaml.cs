@@ -55,10 +55,10 @@ namespace AppGestion.IHM.Individuel.Epreuves.Tirage.Poule
             IList<int> poules = tab.Where(o => o.poule > 0).Select(o => o.poule).OrderBy(o => o).Distinct().ToList();
 
 
-            // Assumes pools are numbered 1..n without gaps. The first pool's size sets both
-            // counts; later pools overwrite only the second, so _nbJudokaPoule2 ends as the last
-            // pool's size and any middle size is not kept.
-            for (int poule = 1; poule <= poules.Count(); poule++)
+            // Walks the pool numbers in use, whatever their numbering. The first pool's size sets
+            // both counts; a later pool of a size other than the first overwrites only the
+            // second, so sizes 4, 3, 4 give 4 and 3.
+            foreach (int poule in poules)
             {
                 var nb = tab.Count(o => o.poule == poule);
 
@@ -68,7 +68,7 @@ namespace AppGestion.IHM.Individuel.Epreuves.Tirage.Poule
                     _nbJudokaPoule2 = nb;
                 }
                 
-                if (_nbJudokaPoule2 != nb)
+                if (_nbJudokaPoule2 != nb && _nbJudokaPoule1 != nb)
                 {
                     _nbJudokaPoule2 = nb;
                 }
