@@ -1,4 +1,5 @@
 using AppCommissaire.noyau.Enum;
+using KernelImpl.Noyau.Deroulement;
 using KernelImpl.Noyau.Organisation;
 using Tools.Enum;
 using Xunit;
@@ -25,6 +26,22 @@ namespace Tests.AppCommissaire
                 Assert.Equal(new[] { "010-0", "000-0", "3" }, trame[3..6]);
                 Assert.Equal(new[] { "Individuel", "1%%FINALE", "7##0" }, trame[9..12]);
                 Assert.Equal(new[] { "1", "", "DUPONT", "Jean" }, trame[22..26]);
+            }
+        }
+
+        [Fact]
+        public void Score_CompetitionDeLEpreuveDuCombat()
+        {
+            using (var table = new TableDeMarque(new Competition { type = 2 }))
+            {
+                // phase 4 de l'épreuve 10, qui appartient à la compétition 3
+                table.Combat.phase = 4;
+                table.DC.ServerData.Deroulement.Phases.Add(new Phase { id = 4, epreuve = 10 });
+                table.DC.ServerData.Organisation.Epreuves.Add(new Epreuve { id = 10, competition = 3, nom = "-73" });
+                table.DC.ServerData.Organisation.Competitions.Add(new Competition { id = 3, remoteId = "", nom = "Open", type = 2 });
+                table.Score.SetScore(1, ScoreElementModifiedEnum.WazaAri, ScoreModifiedTypeEnum.Add, false);
+
+                Assert.Equal(new[] { "3", "", "Open" }, table.Trame()[5..8]);
             }
         }
 

@@ -2,6 +2,7 @@ using AppCommissaire.Controles;
 using AppCommissaire.noyau.Enum;
 using KernelImpl.Noyau.Categories;
 using KernelImpl.Noyau.Organisation;
+using Tools.Enum;
 using Xunit;
 
 namespace Tests.AppCommissaire
@@ -55,6 +56,28 @@ namespace Tests.AppCommissaire
             {
                 ScoreJujitsu score = Jujitsu(table, json);
                 Assert.Equal((vainqueur, vainqueur == null), (score.getVainqueurJujitsu(), score.isEgalite()));
+            }
+        }
+
+        [Fact]
+        public void NeWaza_AvantageProvisoire_GardeLesAvantagesValides()
+        {
+            using (var table = new TableDeMarque(new Competition { type = 2, discipline = "JJB" }))
+            {
+                ScoreJujitsu score = Jujitsu(table, "{\"avantages1\":2}");
+                score.SetScore(1, ScoreElementModifiedEnum.Jujitsu_avantages, ScoreModifiedTypeEnum.Add, true);
+                Assert.Equal((2, 1), (score.Avantages1, score.Avantages1_tmp));
+            }
+        }
+
+        [Fact]
+        public void NeWaza_AbsentPerdMalgreLesPenalitesDeLAdversaire()
+        {
+            using (var table = new TableDeMarque(new Competition { type = 2, discipline = "JJB" }))
+            {
+                ScoreJujitsu score = Jujitsu(table, "{\"penalites2\":4}");
+                score.SetEtat(EtatCombattantEnum.ABSENT, 1);
+                Assert.Equal(2, score.getVainqueurJujitsu());
             }
         }
 

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using AppCommissaire.Controles;
 using AppCommissaire.noyau.Enum;
 using KernelImpl.Noyau.Organisation;
@@ -47,6 +49,43 @@ namespace Tests.AppCommissaire
             }
         }
 
+        [Fact]
+        public void Osaekomi_DeuxWazaAriEnAttente_TousDeuxValides()
+        {
+            using (var table = new TableDeMarque(new Competition { type = 2 }))
+            {
+                Score score = table.Score;
+                score.SetScore(1, ScoreElementModifiedEnum.WazaAri, ScoreModifiedTypeEnum.Add, true);
+                score.SetScore(1, ScoreElementModifiedEnum.WazaAri, ScoreModifiedTypeEnum.Add, true);
+                score.ValidOsaekomi(1, true);
+                Assert.Equal((2, 0), (score.Waza1, score.Waza1_tmp));
+            }
+        }
+
+        [Fact]
+        public void SauvegardeComplete_NeReecritPasUnePartieEnAttente()
+        {
+            FileAndDirectTools.InitDataDirectories();
+            string judokas = ConstantFile.SaveCSDirectory + "/" + ConstantFile.FileJudokas + ConstantFile.ExtensionXML;
+            string tout = ConstantFile.SaveCSDirectory + "/" + ConstantFile.FileCSAll + ConstantFile.ExtensionXML;
+            try
+            {
+                // judokas.xml ouvert ailleurs : sa sauvegarde reste en attente jusqu'à la suivante
+                using (new System.IO.FileStream(judokas, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.None))
+                {
+                    global::AppCommissaire.Tools.FileTools.SaveFile(new System.Xml.Linq.XElement("valeur"), ConstantFile.FileJudokas);
+                }
+                // La sauvegarde complète efface les parties : relues après elle, elles la remplaceraient
+                global::AppCommissaire.Tools.FileTools.SaveFile(new System.Xml.Linq.XElement("valeur"), ConstantFile.FileCSAll);
+                Assert.Equal((true, false), (System.IO.File.Exists(tout), System.IO.File.Exists(judokas)));
+            }
+            finally
+            {
+                System.IO.File.Delete(judokas);
+                System.IO.File.Delete(tout);
+            }
+        }
+
         [Theory]
         [InlineData(EtatCombattantEnum.ABANDON, 0, "100-0", "000-A")]
         [InlineData(EtatCombattantEnum.EXPULSION, 0, "100-0", "000-X")]
@@ -81,6 +120,18 @@ namespace Tests.AppCommissaire
                 }
                 Assert.Equal(golden, table.Score.HasGoldenScore());
             }
+        }
+
+        [Fact]
+        public void OrdreProLeague_GardeLesCategoriesEnPlus()
+        {
+            // Trois catégories d'un sexe pour deux de l'autre ; le tirage tombe sur la troisième
+            List<Epreuve> epreuves = new List<Epreuve>
+            {
+                new Epreuve { id = 1, nom = "-52", sexe = 0 }, new Epreuve { id = 2, nom = "-57", sexe = 0 },
+                new Epreuve { id = 3, nom = "-60", sexe = 1 }, new Epreuve { id = 4, nom = "-66", sexe = 1 }, new Epreuve { id = 5, nom = "-73", sexe = 1 },
+            };
+            Assert.Equal(new[] { 5, 1, 3, 2, 4 }, global::AppCommissaire.noyau.Outils.getOrdreCombatsProLeague2(epreuves, 4).Select(o => o.id));
         }
     }
 }

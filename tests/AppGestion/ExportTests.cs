@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using System.Xml.Linq;
+using AppGestion.Controles;
 using AppGestion.noyau.Export;
 using KernelImpl;
 using Tools.Enum;
@@ -67,6 +70,26 @@ namespace Tests.AppGestion
                 Assert.True(Tests.AppPrint.ExportTests.Exporte(Tests.AppPrint.ExportTests.Competition(), type) != "", type.ToString());
             }
             Assert.Equal(ExportEnum.ParticipationEpreuve, ExportWorker.TypeExportation(ExportEnum.DIPLOME_EPREUVE, true));
+        }
+
+        /// <summary>
+        /// L'envoi FTP du site exporté saute un fichier qu'il ne peut pas lire et rend la main
+        /// </summary>
+        [Fact]
+        public void EnvoiFtp_FichierIllisible_Saute()
+        {
+            string avant = ExportTools.default_competition;
+            ExportTools.default_competition = "Open de test";
+            try
+            {
+                DialogControleur dc = (DialogControleur)RuntimeHelpers.GetUninitializedObject(typeof(ControleurIndividuel));
+                string absent = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".html");
+                Assert.True(Task.Run(() => dc.UploadFTPFile2(absent, "ftp://127.0.0.1:1/", "", "")).Wait(5000));
+            }
+            finally
+            {
+                ExportTools.default_competition = avant;
+            }
         }
     }
 }

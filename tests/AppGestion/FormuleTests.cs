@@ -108,5 +108,20 @@ namespace Tests.AppGestion
             Assert.True(phase.EtablirClassementPoules(DC, false, null));
             Assert.Equal((int)eEtat.Termine, phase.etat);
         }
+
+        /// <summary>
+        /// Poule de 4 sans ordre des combats enregistré : l'ordre est calculé, chaque paire une fois
+        /// </summary>
+        [Fact]
+        public void LOrdreDesCombatsDUnePouleDeQuatreEstCalcule()
+        {
+            CompetitionIndividuelle();
+            var DC = new SansBase();
+            DC.CombatOrdre = new Table<CombatOrdre>();
+            MethodInfo ordre = typeof(Phase).GetMethod("GetOrdreCombatPoule", BindingFlags.NonPublic | BindingFlags.Instance);
+            var calcul = System.Threading.Tasks.Task.Run(() => (List<CombatOrdre>)ordre.Invoke(new PhaseIndividuelle(), new object[] { DC, 4 }));
+            Assert.True(calcul.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal(new[] { "1-2", "3-4", "2-3", "1-3", "2-4", "1-4" }, calcul.Result.Select(o => o.positionJ1 + "-" + o.positionJ2));
+        }
     }
 }

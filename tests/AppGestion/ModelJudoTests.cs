@@ -8,7 +8,9 @@ using System.Data.Entity.Infrastructure;
 using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
 using System.Xml.Linq;
+using AppGestion.Controles;
 using AppGestion.noyau.LectureFile;
 using AppGestion.noyau.model;
 using AppGestion.noyau.Tools;
@@ -48,6 +50,7 @@ namespace Tests.AppGestion
     /// Modèle EF6 (ModelJudo.csdl/ssdl/msl) et ressources embarquées de 004. Le modèle se charge sans
     /// base : chaque requête est traduite en SQL sans ouvrir la connexion (LocalDB ne tourne pas ici).
     /// </summary>
+    [Collection("DialogControleur")]
     public class ModelJudoTests
     {
         internal static readonly string Chaine = Outils.CreerChaineDeConnexion(Path.Combine(Path.GetTempPath(), "judo_test.mdf"));
@@ -132,6 +135,21 @@ namespace Tests.AppGestion
             Assert.All(comites, c => Assert.Contains(ligues, l => l.id == c.ligue));
         }
 
+        /// <summary>
+        /// Une épreuve d'une catégorie d'âge inconnue est sautée, l'import des équipes continue
+        /// </summary>
+        [Fact]
+        public void UneEpreuveDAgeInconnuEstSautee()
+        {
+            DialogControleur.DC = (DialogControleur)RuntimeHelpers.GetUninitializedObject(typeof(ControleurEquipe));
+            DialogControleur.DC.cateAges = new List<CategorieAge>();
+            DialogControleur.DC.catePoids = new List<CategoriePoids>();
+            var DC = new SansBase();
+            DC.Judoka = new Table<Judoka>();
+            LectureXML_Equipe.CreateEpreuves(XDocument.Parse("<competition type='E'><epreuve categorieAge='X' nom='-60' /></competition>"), new Competition(), DC, null);
+            Assert.Empty(DC.Epreuve.Local);
+        }
+
         [Fact]
         public void LesSchemasEtLesMasquesDImportSontReconnus()
         {
@@ -149,6 +167,17 @@ namespace Tests.AppGestion
                     LectureXLSX.VerifyFormatCompetition(fichier);
                 File.Delete(fichier);
             }
+        }
+
+        /// <summary>
+        /// Un fichier de compétition sans élément information s'importe, avec un identifiant vide
+        /// </summary>
+        [Fact]
+        public void UnFichierSansInformationSImporte()
+        {
+            string fichier = Path.GetTempFileName();
+            File.WriteAllText(fichier, "<competition type='I'><epreuves /></competition>");
+            Assert.Empty(LectureXML.LectureEpreuves(fichier, new SansBase(), new Competition(), null));
         }
     }
 }

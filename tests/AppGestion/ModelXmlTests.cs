@@ -23,5 +23,12 @@ namespace Tests.AppGestion
             XElement x = c.ToXmlInformations();
             Assert.Equal(("15032025", "Oui", "Non", "Open de Paris"), ((string)x.Attribute("date"), (string)x.Attribute("kinzas"), (string)x.Attribute("randomCombat"), (string)x.Element("titre")));
         }
+
+        [Fact]
+        public void Delegue_SansCommentaire_SExporte()
+        {
+            XElement x = new Delegue { id = 3, nom = "Durand", prenom = "Marie" }.ToXml();
+            Assert.Equal(("DURAND", ""), ((string)x.Element("nom"), (string)x.Element("commentaire")));
+        }
     }
 }

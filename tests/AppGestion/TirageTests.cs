@@ -76,5 +76,16 @@ namespace Tests.AppGestion
             // tableau : les 2 meilleurs choisissables toutes poules confondues, plus les ex aequo
             Assert.Equal(4, OutilsClassement.GetQualifieTableau(participants, phase).Count);
         }
+
+        /// <summary>
+        /// Une poule dont tous les participants sont absents ne qualifie personne, les autres qualifient
+        /// </summary>
+        [Fact]
+        public void Qualifies_PouleToutAbsente_LesAutresQualifient()
+        {
+            Phase phase = new PhaseIndividuelle { nbPoules = 2, nbJudokaPoule = 2, nbQualifieMax = 1, nbQualifieMin = 1 };
+            IList<QualifieStruct> participants = new List<QualifieStruct> { Q(1, 1, false), Q(1, 2, false), Q(2, 1, true), Q(2, 2, true) };
+            Assert.Equal(21, OutilsClassement.GetQualifiePoule(participants, phase).Single().participant.judoka);
+        }
     }
 }

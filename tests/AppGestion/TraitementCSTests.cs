@@ -31,5 +31,16 @@ namespace Tests.AppGestion
 
             Assert.Equal(new[] { 1, 3 }, combats.Select(o => o.id));
         }
+
+        /// <summary>
+        /// Rencontre reçue sans attribut details (ToXml l'omet quand details est null)
+        /// </summary>
+        [Fact]
+        public void Rencontre_SansDetails_SeLit()
+        {
+            Rencontre r = new Rencontre();
+            r.LoadXml(XElement.Parse("<rencontre id='4' judoka1='11' judoka2='12' score1='100' vainqueur='11'/>"));
+            Assert.Equal((4, 100, (int?)11, (string)null), (r.id, r.score1, r.vainqueur, r.details));
+        }
     }
 }

@@ -104,6 +104,28 @@ namespace Tests.AppPesee
             Assert.Equal((5, 0, 3), (ej.judoka, ej.epreuve, ej.etat));
         }
 
+        /// <summary>
+        /// Présent et pesé sans inscription ni épreuve : aucune limite de poids ne s'applique
+        /// </summary>
+        [Fact]
+        public void SetEpreuveJudoka_SansEpreuve_PresentPese()
+        {
+            DialogControleur dc = Controleur(inscrit: false);
+            Assert.Equal(4, Pese(dc, true, 70));
+            Assert.Equal(4, dc.ServerData.Participants.EJS.Single().etat);
+        }
+
+        /// <summary>
+        /// Un judoka marqué 6 (catégorie inadéquate) puis repesé dans une épreuve qui lui convient perd cet état
+        /// </summary>
+        [Fact]
+        public void SetEpreuveJudoka_EtatCategorieInadequateEfface()
+        {
+            DialogControleur dc = Controleur();
+            dc.ServerData.Participants.Judokas.Single().etat = 6;
+            Assert.Equal(4, Pese(dc, true, 70));
+        }
+
         [DllImport("libc")] private static extern int posix_openpt(int flags);
         [DllImport("libc")] private static extern int grantpt(int fd);
         [DllImport("libc")] private static extern int unlockpt(int fd);
