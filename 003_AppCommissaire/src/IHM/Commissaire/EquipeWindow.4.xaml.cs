@@ -190,7 +190,7 @@ namespace AppCommissaire.IHM.Commissaire
                 if (rencontre.judoka1 == null && rencontre.judoka2 == null)
                     continue;
 
-                string categorie = ge(rencontre);
+                string categorie = getNomCategorie(rencontre);
 
                 if (rencontre.estDecisif == false)
                 {
@@ -284,7 +284,7 @@ namespace AppCommissaire.IHM.Commissaire
             {
                 // The deciding bout row goes last, under its own heading, and only when it
                 // actually decided the match.
-                Grid row = CreateGridListCombatsValiderRencontre(rencontreDecisive, ge(rencontreDecisive), rencontreDecisive.estDecisif);
+                Grid row = CreateGridListCombatsValiderRencontre(rencontreDecisive, getNomCategorie(rencontreDecisive), rencontreDecisive.estDecisif);
                 if (rencontreDecisive.estDecisif)
                 {
                     Grid cs_textDecisif = new Grid() { Height = 35 };

@@ -80,22 +80,22 @@ namespace AppCommissaire.IHM.Commissaire {
         /// Returns the weight category name for a bout. It returns an empty string for a null bout
         /// or an unknown event.
         /// </summary>
-        internal static string ge(Rencontre renc) {
+        internal static string getNomCategorie(Rencontre renc) {
             if (renc == null)
                 return string.Empty;
 
             // The bout's CatePoids is matched against event ids, not category ids. An unknown
             // value yields an empty string rather than an error.
-            Epreuve _ey = DialogControleur.DC.ServerData.Organisation.Epreuves.FirstOrDefault(_x => _x.id == renc.CatePoids);
-            if (_ey == null)
+            Epreuve epreuve = DialogControleur.DC.ServerData.Organisation.Epreuves.FirstOrDefault(o => o.id == renc.CatePoids);
+            if (epreuve == null)
                 return string.Empty;
 
             // Prefers the weight category's name. If the event's weight category is not found
             // among the known categories, the event's own name is shown instead.
-            CategoriePoids _cpy = DialogControleur.DC.ServerData.Categories.CPoids.FirstOrDefault(_x => _x.id == _ey.categoriePoids);
-            if (_cpy != null)
-                return _cpy.nom;
-            return _ey.nom;
+            CategoriePoids categoriePoids = DialogControleur.DC.ServerData.Categories.CPoids.FirstOrDefault(o => o.id == epreuve.categoriePoids);
+            if (categoriePoids != null)
+                return categoriePoids.nom;
+            return epreuve.nom;
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace AppCommissaire.IHM.Commissaire {
         /// can read the bout back from the sender.
         /// </summary>
         internal static TextBlock createItemTextBlockScore(Rencontre r, string text, int column, Brush foreground, int size = 25, MouseButtonEventHandler clickHandler = null) {
-            var _x = new TextBlock() {
+            var textBlock = new TextBlock() {
                 Text = text,
                 FontSize = 25,
                 FontWeight = FontWeights.Bold,
@@ -144,12 +144,12 @@ namespace AppCommissaire.IHM.Commissaire {
             };
 
             if (clickHandler != null) {
-                _x.MouseLeftButtonDown += clickHandler;
-                _x.Cursor = Cursors.Hand;
-                _x.Tag = r;
+                textBlock.MouseLeftButtonDown += clickHandler;
+                textBlock.Cursor = Cursors.Hand;
+                textBlock.Tag = r;
             }
 
-            return _x;
+            return textBlock;
         }
         #endregion Methods (instance internal)
 
