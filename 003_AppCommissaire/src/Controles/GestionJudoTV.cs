@@ -85,14 +85,14 @@ public class GestionJudoTV
   private void SaveParam()
   {
     XDocument document = new XDocument();
-    XElement valeur = new XElement((XName) "valeur");
-    valeur.Add((object) new XAttribute((XName) "address", (object) this._clientVideo.IP));
-    valeur.Add((object) new XAttribute((XName) "port", (object) this._clientVideo.Port));
+    XElement valeur = new XElement("valeur");
+    valeur.Add(new XAttribute("address", this._clientVideo.IP));
+    valeur.Add(new XAttribute("port", this._clientVideo.Port));
     // Booleans are stored as "1" or "0". The reader treats anything other than exactly "1" as
     // false.
-    valeur.Add((object) new XAttribute((XName) "judotven1", (object) (this._envoieScore ? "1" : "0")));
-    valeur.Add((object) new XAttribute((XName) "judotven2", (object) (this._envoieOther ? "1" : "0")));
-    document.Add((object) valeur);
+    valeur.Add(new XAttribute("judotven1", (this._envoieScore ? "1" : "0")));
+    valeur.Add(new XAttribute("judotven2", (this._envoieOther ? "1" : "0")));
+    document.Add(valeur);
     AppCommissaire.Tools.FileTools.SaveFile(valeur, ConstantFile.FileJudoTV);
   }
 
@@ -117,11 +117,11 @@ public class GestionJudoTV
       {
         // Only the first "valeur" element is read. If none exists, every value below becomes
         // empty: host "", port 0, and both send flags false.
-        XElement xelement = XDocument.Load((Stream) fileStream).Descendants((XName) "valeur").FirstOrDefault<XElement>();
-        string hostNameOrAddress = xelement == null ? "" : XMLTools.LectureString(xelement.Attribute((XName) "address"));
-        string portTexte = xelement == null ? "" : XMLTools.LectureString(xelement.Attribute((XName) "port"));
-        string envoieScoreTexte = xelement == null ? "" : XMLTools.LectureString(xelement.Attribute((XName) "judotven1"));
-        string envoieOtherTexte = xelement == null ? "" : XMLTools.LectureString(xelement.Attribute((XName) "judotven2"));
+        XElement xelement = XDocument.Load(fileStream).Descendants("valeur").FirstOrDefault();
+        string hostNameOrAddress = xelement == null ? "" : XMLTools.LectureString(xelement.Attribute("address"));
+        string portTexte = xelement == null ? "" : XMLTools.LectureString(xelement.Attribute("port"));
+        string envoieScoreTexte = xelement == null ? "" : XMLTools.LectureString(xelement.Attribute("judotven1"));
+        string envoieOtherTexte = xelement == null ? "" : XMLTools.LectureString(xelement.Attribute("judotven2"));
         int port = 0;
         // A missing or non-numeric port leaves the port at 0, because the TryParse result is
         // ignored.
@@ -177,8 +177,8 @@ public class GestionJudoTV
   {
     string trameRencontre = string.Empty;
     string trameId = trameRencontre + combat.id.ToString() + ",";
-    Equipe equipe1 = DialogControleur.DC.ServerData.Participants.Equipes.FirstOrDefault<Equipe>((Func<Equipe, bool>) (o => o.id == combat.participant1));
-    Equipe equipe2 = DialogControleur.DC.ServerData.Participants.Equipes.FirstOrDefault<Equipe>((Func<Equipe, bool>) (o => o.id == combat.participant2));
+    Equipe equipe1 = DialogControleur.DC.ServerData.Participants.Equipes.FirstOrDefault(o => o.id == combat.participant1);
+    Equipe equipe2 = DialogControleur.DC.ServerData.Participants.Equipes.FirstOrDefault(o => o.id == combat.participant2);
     string trameScores = (equipe1 == null ? string.Empty : equipe1.libelle) + "," + combat.score1.ToString() + "," + 0.ToString() + "," + 0.ToString() + "," + (equipe2 == null ? string.Empty : equipe2.libelle) + "," + combat.score2.ToString() + "," + 0.ToString() + "," + 0.ToString();
     return trameId + trameScores;
   }
@@ -190,26 +190,26 @@ public class GestionJudoTV
   /// </summary>
   private Competition GetCompetition(Combat combat = null)
   {
-    Competition competition = (Competition) null;
+    Competition competition = null;
     if (combat == null)
       combat = DialogControleur.DC.GestionCombat.CurrentCombat;
     if (combat == null)
-      combat = DialogControleur.CS.Combats.FirstOrDefault<Combat>();
+      combat = DialogControleur.CS.Combats.FirstOrDefault();
     if (combat != null)
     {
-      Phase phase = DialogControleur.DC.ServerData.Deroulement.Phases.FirstOrDefault<Phase>((Func<Phase, bool>) (o => o.id == combat.phase));
+      Phase phase = DialogControleur.DC.ServerData.Deroulement.Phases.FirstOrDefault(o => o.id == combat.phase);
       if (phase != null)
       {
         // For individual events, the competition is looked up using the competition id of the
         // phase's epreuve, and only when that epreuve exists.
-        Epreuve epreuve = DialogControleur.DC.ServerData.Organisation.Epreuves.FirstOrDefault<Epreuve>((Func<Epreuve, bool>) (o => o.id == phase.epreuve));
+        Epreuve epreuve = DialogControleur.DC.ServerData.Organisation.Epreuves.FirstOrDefault(o => o.id == phase.epreuve);
         if (epreuve != null)
-          competition = DialogControleur.DC.ServerData.Organisation.Competitions.FirstOrDefault<Competition>((Func<Competition, bool>) (o => o.id == epreuve.competition));
+          competition = DialogControleur.DC.ServerData.Organisation.Competitions.FirstOrDefault(o => o.id == epreuve.competition);
         // A team epreuve with the same id overrides the individual match and points to its own
         // competition.
-        Epreuve_Equipe epreuveEquipe = DialogControleur.DC.ServerData.Organisation.EpreuveEquipes.FirstOrDefault<Epreuve_Equipe>((Func<Epreuve_Equipe, bool>) (o => o.id == phase.epreuve));
+        Epreuve_Equipe epreuveEquipe = DialogControleur.DC.ServerData.Organisation.EpreuveEquipes.FirstOrDefault(o => o.id == phase.epreuve);
         if (epreuveEquipe != null)
-          competition = DialogControleur.DC.ServerData.Organisation.Competitions.FirstOrDefault<Competition>((Func<Competition, bool>) (o => o.id == epreuveEquipe.competition));
+          competition = DialogControleur.DC.ServerData.Organisation.Competitions.FirstOrDefault(o => o.id == epreuveEquipe.competition);
       }
     }
     if (competition == null)
@@ -529,7 +529,7 @@ public class GestionJudoTV
     string trameIndex = trameCombat + (indexCombat + 1).ToString() + ",";
     string niveau = this.getNiveau(combat);
     // An alignment of 0 in "{0,0}" adds no padding, so this is just the value as text.
-    string trameNiveau = trameIndex + string.Format("{0," + 0.ToString() + "}", (object) niveau) + ",";
+    string trameNiveau = trameIndex + string.Format("{0,0}", niveau) + ",";
     string trameId = trameNiveau + combat.id.ToString() + "##0" + ",";
     string trameEquipes = trameId + this.GetTrameEquipe(0) + this.GetTrameEquipe(0);
     return trameEquipes + this.GetTrameParticipantInd(!combat.participant1.HasValue ? 0 : combat.participant1.Value) + this.GetTrameParticipantInd(!combat.participant2.HasValue ? 0 : combat.participant2.Value);
@@ -595,7 +595,7 @@ public class GestionJudoTV
     string trameCombatEquipe = string.Empty;
     string trameIndex = trameCombatEquipe + (indexRencontre + 1).ToString() + ",";
     string niveau = this.getNiveau(DialogControleur.DC.GestionCombat.CurrentCombat);
-    string trameNiveau = trameIndex + string.Format("{0," + 0.ToString() + "}", (object) niveau) + ",";
+    string trameNiveau = trameIndex + string.Format("{0,0}", niveau) + ",";
     string trameId = trameNiveau + rencontre.combat.ToString() + "##" + this.getIdRencontre(rencontre) + ",";
     string trameEquipes = trameId + this.GetTrameEquipe(!DialogControleur.DC.GestionCombat.CurrentCombat.participant1.HasValue ? 0 : DialogControleur.DC.GestionCombat.CurrentCombat.participant1.Value) + this.GetTrameEquipe(!DialogControleur.DC.GestionCombat.CurrentCombat.participant2.HasValue ? 0 : DialogControleur.DC.GestionCombat.CurrentCombat.participant2.Value);
     return trameEquipes + this.GetTrameParticipantInd(!rencontre.judoka1.HasValue ? 0 : rencontre.judoka1.Value) + this.GetTrameParticipantInd(!rencontre.judoka2.HasValue ? 0 : rencontre.judoka2.Value);
@@ -624,20 +624,20 @@ public class GestionJudoTV
   private string GetTrameParticipantInd(int participant)
   {
     string trame = "";
-    Judoka judoka = (Judoka) null;
+    Judoka judoka = null;
     // The judoka list is read under its SyncRoot lock because other threads change it. The lock
     // covers only the lookup, not the formatting.
-    using (TimedLock.Lock(((object) DialogControleur.DC.ServerData.Participants.Judokas as ICollection).SyncRoot))
-      judoka = DialogControleur.DC.ServerData.Participants.Judokas.FirstOrDefault<Judoka>((Func<Judoka, bool>) (o => o.id == participant));
+    using (TimedLock.Lock((DialogControleur.DC.ServerData.Participants.Judokas as ICollection).SyncRoot))
+      judoka = DialogControleur.DC.ServerData.Participants.Judokas.FirstOrDefault(o => o.id == participant);
     if (judoka == null)
-      return trame + string.Format("{0," + 0.ToString() + "}", (object) "") + "," + string.Format("{0," + 0.ToString() + "}", (object) "") + "," + string.Format("{0," + 0.ToString() + "}", (object) "") + "," + string.Format("{0," + 0.ToString() + "}", (object) "") + "," + string.Format("{0," + 0.ToString() + "}", (object) "") + "," + string.Format("{0," + 0.ToString() + "}", (object) "") + ",";
-    trame = trame + string.Format("{0," + 0.ToString() + "}", (object) judoka.id) + "," + string.Format("{0," + 0.ToString() + "}", (object) judoka.remoteID) + "," + string.Format("{0," + 0.ToString() + "}", (object) judoka.nom) + "," + string.Format("{0," + 0.ToString() + "}", (object) judoka.prenom) + ",";
-    Club club = DialogControleur.DC.ServerData.Structures.Clubs.FirstOrDefault<Club>((Func<Club, bool>) (o => o.id == judoka.club));
+      return trame + string.Format("{0,0}", "") + "," + string.Format("{0,0}", "") + "," + string.Format("{0,0}", "") + "," + string.Format("{0,0}", "") + "," + string.Format("{0,0}", "") + "," + string.Format("{0,0}", "") + ",";
+    trame = trame + string.Format("{0,0}", judoka.id) + "," + string.Format("{0,0}", judoka.remoteID) + "," + string.Format("{0,0}", judoka.nom) + "," + string.Format("{0,0}", judoka.prenom) + ",";
+    Club club = DialogControleur.DC.ServerData.Structures.Clubs.FirstOrDefault(o => o.id == judoka.club);
     if (club == null)
-      return trame + string.Format("{0," + 0.ToString() + "}", (object) "") + "," + string.Format("{0," + 0.ToString() + "}", (object) "") + "," + string.Format("{0," + 0.ToString() + "}", (object) "") + ",";
-    trame = trame + string.Format("{0," + 0.ToString() + "}", (object) club.id) + "," + string.Format("{0," + 0.ToString() + "}", (object) club.nom) + ",";
-    Ligue ligue = DialogControleur.DC.ServerData.Structures.Ligues.FirstOrDefault<Ligue>((Func<Ligue, bool>) (o => o.id == club.ligue));
-    return ligue != null ? trame + string.Format("{0," + 0.ToString() + "}", (object) ligue.nomCourt) + "," : trame + string.Format("{0," + 0.ToString() + "}", (object) "") + ",";
+      return trame + string.Format("{0,0}", "") + "," + string.Format("{0,0}", "") + "," + string.Format("{0,0}", "") + ",";
+    trame = trame + string.Format("{0,0}", club.id) + "," + string.Format("{0,0}", club.nom) + ",";
+    Ligue ligue = DialogControleur.DC.ServerData.Structures.Ligues.FirstOrDefault(o => o.id == club.ligue);
+    return ligue != null ? trame + string.Format("{0,0}", ligue.nomCourt) + "," : trame + string.Format("{0,0}", "") + ",";
   }
 
   /// <summary>
@@ -647,33 +647,33 @@ public class GestionJudoTV
   private string GetTrameEquipe(int equipe)
   {
     string trame = "";
-    Equipe equipeTrouvee = DialogControleur.DC.ServerData.Participants.Equipes.FirstOrDefault<Equipe>((Func<Equipe, bool>) (o => o.id == equipe));
+    Equipe equipeTrouvee = DialogControleur.DC.ServerData.Participants.Equipes.FirstOrDefault(o => o.id == equipe);
     if (equipeTrouvee == null)
-      return trame + string.Format("{0," + 0.ToString() + "}", (object) "") + "," + string.Format("{0," + 0.ToString() + "}", (object) "") + "," + string.Format("{0," + 0.ToString() + "}", (object) "") + "," + string.Format("{0," + 0.ToString() + "}", (object) "") + "," + string.Format("{0," + 0.ToString() + "}", (object) "") + ",";
-    trame = trame + string.Format("{0," + 0.ToString() + "}", (object) equipeTrouvee.id) + "," + string.Format("{0," + 0.ToString() + "}", (object) equipeTrouvee.remoteId) + "," + string.Format("{0," + 0.ToString() + "}", (object) equipeTrouvee.libelle) + ",";
-    Club club = DialogControleur.DC.ServerData.Structures.Clubs.FirstOrDefault<Club>((Func<Club, bool>) (o => o.id == equipeTrouvee.club));
+      return trame + string.Format("{0,0}", "") + "," + string.Format("{0,0}", "") + "," + string.Format("{0,0}", "") + "," + string.Format("{0,0}", "") + "," + string.Format("{0,0}", "") + ",";
+    trame = trame + string.Format("{0,0}", equipeTrouvee.id) + "," + string.Format("{0,0}", equipeTrouvee.remoteId) + "," + string.Format("{0,0}", equipeTrouvee.libelle) + ",";
+    Club club = DialogControleur.DC.ServerData.Structures.Clubs.FirstOrDefault(o => o.id == equipeTrouvee.club);
     if (club == null)
-      return trame + string.Format("{0," + 0.ToString() + "}", (object) "") + "," + string.Format("{0," + 0.ToString() + "}", (object) "") + "," + string.Format("{0," + 0.ToString() + "}", (object) "") + ",";
-    trame = trame + string.Format("{0," + 0.ToString() + "}", (object) club.id) + "," + string.Format("{0," + 0.ToString() + "}", (object) club.nom) + ",";
-    Ligue ligue = DialogControleur.DC.ServerData.Structures.Ligues.FirstOrDefault<Ligue>((Func<Ligue, bool>) (o => o.id == club.ligue));
-    return ligue != null ? trame + string.Format("{0," + 0.ToString() + "}", (object) ligue.nomCourt) + "," : trame + string.Format("{0," + 0.ToString() + "}", (object) "") + ",";
+      return trame + string.Format("{0,0}", "") + "," + string.Format("{0,0}", "") + "," + string.Format("{0,0}", "") + ",";
+    trame = trame + string.Format("{0,0}", club.id) + "," + string.Format("{0,0}", club.nom) + ",";
+    Ligue ligue = DialogControleur.DC.ServerData.Structures.Ligues.FirstOrDefault(o => o.id == club.ligue);
+    return ligue != null ? trame + string.Format("{0,0}", ligue.nomCourt) + "," : trame + string.Format("{0,0}", "") + ",";
   }
 
   private string GetTrameParticipantEqu(int participant)
   {
     string trameParticipantEqu = "";
-    Equipe equipe = DialogControleur.DC.ServerData.Participants.Equipes.FirstOrDefault<Equipe>((Func<Equipe, bool>) (o => o.id == participant));
+    Equipe equipe = DialogControleur.DC.ServerData.Participants.Equipes.FirstOrDefault(o => o.id == participant);
     if (equipe == null)
-      return trameParticipantEqu + string.Format("{0," + 0.ToString() + "}", (object) "") + "," + string.Format("{0," + 0.ToString() + "}", (object) "") + "," + string.Format("{0," + 0.ToString() + "}", (object) "") + "," + string.Format("{0," + 0.ToString() + "}", (object) "") + "," + string.Format("{0," + 0.ToString() + "}", (object) "") + "," + string.Format("{0," + 0.ToString() + "}", (object) "") + ",";
-    trameParticipantEqu = trameParticipantEqu + string.Format("{0," + 0.ToString() + "}", (object) equipe.id) + "," + string.Format("{0," + 0.ToString() + "}", (object) equipe.remoteId) + "," + string.Format("{0," + 0.ToString() + "}", (object) equipe.libelle) + ",";
-    Club club = DialogControleur.DC.ServerData.Structures.Clubs.FirstOrDefault<Club>((Func<Club, bool>) (o => o.id == equipe.club));
+      return trameParticipantEqu + string.Format("{0,0}", "") + "," + string.Format("{0,0}", "") + "," + string.Format("{0,0}", "") + "," + string.Format("{0,0}", "") + "," + string.Format("{0,0}", "") + "," + string.Format("{0,0}", "") + ",";
+    trameParticipantEqu = trameParticipantEqu + string.Format("{0,0}", equipe.id) + "," + string.Format("{0,0}", equipe.remoteId) + "," + string.Format("{0,0}", equipe.libelle) + ",";
+    Club club = DialogControleur.DC.ServerData.Structures.Clubs.FirstOrDefault(o => o.id == equipe.club);
     if (club == null)
-      return trameParticipantEqu + string.Format("{0," + 0.ToString() + "}", (object) "") + "," + string.Format("{0," + 0.ToString() + "}", (object) "") + "," + string.Format("{0," + 0.ToString() + "}", (object) "") + ",";
-    trameParticipantEqu = trameParticipantEqu + string.Format("{0," + 0.ToString() + "}", (object) club.id) + "," + string.Format("{0," + 0.ToString() + "}", (object) club.nom) + ",";
-    Ligue ligue = DialogControleur.DC.ServerData.Structures.Ligues.FirstOrDefault<Ligue>((Func<Ligue, bool>) (o => o.id == club.ligue));
+      return trameParticipantEqu + string.Format("{0,0}", "") + "," + string.Format("{0,0}", "") + "," + string.Format("{0,0}", "") + ",";
+    trameParticipantEqu = trameParticipantEqu + string.Format("{0,0}", club.id) + "," + string.Format("{0,0}", club.nom) + ",";
+    Ligue ligue = DialogControleur.DC.ServerData.Structures.Ligues.FirstOrDefault(o => o.id == club.ligue);
     if (ligue == null)
-      return trameParticipantEqu + string.Format("{0," + 0.ToString() + "}", (object) "") + ",";
-    return trameParticipantEqu + string.Format("{0," + 0.ToString() + "}", (object) ligue.nomCourt) + ",";
+      return trameParticipantEqu + string.Format("{0,0}", "") + ",";
+    return trameParticipantEqu + string.Format("{0,0}", ligue.nomCourt) + ",";
   }
 
   private string GetTrameParticipant(int participant)
@@ -698,13 +698,13 @@ public class GestionJudoTV
       rencontre = rencontreModifiee;
     if (!this.GetCompetition().IsEquipe())
     {
-      string trameNiveau = trame + (combat != null ? string.Format("{0," + 0.ToString() + "}", (object) this.getNiveau(combat)) : string.Format("{0," + 0.ToString() + "}", (object) 0)) + ",";
-      trame = trameNiveau + (combat != null ? string.Format("{0," + 0.ToString() + "}", (object) (combat.id.ToString() + "##0")) : string.Format("{0," + 0.ToString() + "}", (object) 0)) + ",";
+      string trameNiveau = trame + (combat != null ? string.Format("{0,0}", this.getNiveau(combat)) : string.Format("{0,0}", 0)) + ",";
+      trame = trameNiveau + (combat != null ? string.Format("{0,0}", (combat.id.ToString() + "##0")) : string.Format("{0,0}", 0)) + ",";
     }
     else
     {
-      string trameNiveau = trame + (combat != null ? string.Format("{0," + 0.ToString() + "}", (object) this.getNiveau(combat)) : string.Format("{0," + 0.ToString() + "}", (object) 0)) + ",";
-      trame = trameNiveau + (combat == null ? string.Format("{0," + 0.ToString() + "}", (object) 0) : (!for_sel_ren ? string.Format("{0," + 0.ToString() + "}", (object) (combat.id.ToString() + "##" + this.getIdRencontre((Rencontre) null))) : string.Format("{0," + 0.ToString() + "}", (object) (combat.id.ToString() + "##" + this.getIdRencontre(rencontre))))) + ",";
+      string trameNiveau = trame + (combat != null ? string.Format("{0,0}", this.getNiveau(combat)) : string.Format("{0,0}", 0)) + ",";
+      trame = trameNiveau + (combat == null ? string.Format("{0,0}", 0) : (!for_sel_ren ? string.Format("{0,0}", (combat.id.ToString() + "##" + this.getIdRencontre(null))) : string.Format("{0,0}", (combat.id.ToString() + "##" + this.getIdRencontre(rencontre))))) + ",";
     }
     return trame;
   }
@@ -836,15 +836,15 @@ public class GestionJudoTV
     if (combat == null)
       return trameCategorie;
     Competition competition = this.GetCompetition();
-    Phase phase = DialogControleur.DC.ServerData.Deroulement.Phases.FirstOrDefault<Phase>((Func<Phase, bool>) (o => o.id == combat.phase));
+    Phase phase = DialogControleur.DC.ServerData.Deroulement.Phases.FirstOrDefault(o => o.id == combat.phase);
     if (phase == null)
       return trameCategorie;
     if (!competition.IsEquipe())
     {
-      Epreuve epreuve = DialogControleur.DC.ServerData.Organisation.Epreuves.FirstOrDefault<Epreuve>((Func<Epreuve, bool>) (o => o.id == phase.epreuve));
+      Epreuve epreuve = DialogControleur.DC.ServerData.Organisation.Epreuves.FirstOrDefault(o => o.id == phase.epreuve);
       if (epreuve == null)
         return trameCategorie;
-      CategoriePoids categoriePoids = DialogControleur.DC.ServerData.Categories.CPoids.FirstOrDefault<CategoriePoids>((Func<CategoriePoids, bool>) (o => o.id == epreuve.categoriePoids));
+      CategoriePoids categoriePoids = DialogControleur.DC.ServerData.Categories.CPoids.FirstOrDefault(o => o.id == epreuve.categoriePoids);
       string input = string.Empty;
       if (categoriePoids != null)
       {
@@ -866,7 +866,7 @@ public class GestionJudoTV
     }
     else
     {
-      Epreuve_Equipe epreuveEquipe = DialogControleur.DC.ServerData.Organisation.EpreuveEquipes.FirstOrDefault<Epreuve_Equipe>((Func<Epreuve_Equipe, bool>) (o => o.id == phase.epreuve));
+      Epreuve_Equipe epreuveEquipe = DialogControleur.DC.ServerData.Organisation.EpreuveEquipes.FirstOrDefault(o => o.id == phase.epreuve);
       if (epreuveEquipe == null)
         return trameCategorie;
       string libelle = epreuveEquipe.libelle;
@@ -875,10 +875,10 @@ public class GestionJudoTV
       string poids = string.Empty;
       if (rencontre != null)
       {
-        Epreuve epreuve = DialogControleur.DC.ServerData.Organisation.Epreuves.FirstOrDefault<Epreuve>((Func<Epreuve, bool>) (o => o.id == rencontre.CatePoids));
+        Epreuve epreuve = DialogControleur.DC.ServerData.Organisation.Epreuves.FirstOrDefault(o => o.id == rencontre.CatePoids);
         if (epreuve != null)
         {
-          CategoriePoids categoriePoids = DialogControleur.DC.ServerData.Categories.CPoids.FirstOrDefault<CategoriePoids>((Func<CategoriePoids, bool>) (o => o.id == epreuve.categoriePoids));
+          CategoriePoids categoriePoids = DialogControleur.DC.ServerData.Categories.CPoids.FirstOrDefault(o => o.id == epreuve.categoriePoids);
           if (categoriePoids != null)
             poids = categoriePoids.nom;
           else
@@ -904,12 +904,12 @@ public class GestionJudoTV
       return "";
     IList<Rencontre> rencontres;
     // The encounter list is copied under its lock, so the loop below runs on a snapshot.
-    using (TimedLock.Lock(((object) DialogControleur.DC.ServerData.Deroulement.Rencontres as ICollection).SyncRoot))
+    using (TimedLock.Lock((DialogControleur.DC.ServerData.Deroulement.Rencontres as ICollection).SyncRoot))
     {
       if (scoreWithDecisif)
-        rencontres = DialogControleur.DC.ServerData.Deroulement.Rencontres.Where<Rencontre>((Func<Rencontre, bool>) (o => o.combat == combat.id)).ToList<Rencontre>();
+        rencontres = DialogControleur.DC.ServerData.Deroulement.Rencontres.Where(o => o.combat == combat.id).ToList();
       else
-        rencontres = DialogControleur.DC.ServerData.Deroulement.Rencontres.Where<Rencontre>((Func<Rencontre, bool>) (o => o.combat == combat.id && !o.estDecisif)).ToList<Rencontre>();
+        rencontres = DialogControleur.DC.ServerData.Deroulement.Rencontres.Where(o => o.combat == combat.id && !o.estDecisif).ToList();
     }
     int victoires1 = 0;
     int victoires2 = 0;
@@ -917,9 +917,9 @@ public class GestionJudoTV
     int points2 = 0;
     foreach (Rencontre rencontre in rencontres)
     {
-      Judoka vainqueur = (Judoka) null;
-      using (TimedLock.Lock(((object) DialogControleur.DC.ServerData.Participants.Judokas as ICollection).SyncRoot))
-        vainqueur = DialogControleur.DC.ServerData.Participants.Judokas.FirstOrDefault<Judoka>((Func<Judoka, bool>) (p => p.id == rencontre.vainqueur));
+      Judoka vainqueur = null;
+      using (TimedLock.Lock((DialogControleur.DC.ServerData.Participants.Judokas as ICollection).SyncRoot))
+        vainqueur = DialogControleur.DC.ServerData.Participants.Judokas.FirstOrDefault(p => p.id == rencontre.vainqueur);
       if (vainqueur == null)
       {
         points1 += rencontre.CalculScoreWithEgalite(1);
@@ -967,8 +967,8 @@ public class GestionJudoTV
       return scoreEquipe + string.Empty + "," + string.Empty + "," + string.Empty + "," + string.Empty + "," + string.Empty;
     if (!competition.IsEquipe())
       return scoreEquipe + string.Empty + "," + string.Empty + "," + string.Empty + "," + string.Empty + "," + combat.vainqueur.ToString();
-    Equipe equipe1 = DialogControleur.DC.ServerData.Participants.Equipes.FirstOrDefault<Equipe>((Func<Equipe, bool>) (o => o.id == combat.participant1));
-    Equipe equipe2 = DialogControleur.DC.ServerData.Participants.Equipes.FirstOrDefault<Equipe>((Func<Equipe, bool>) (o => o.id == combat.participant2));
+    Equipe equipe1 = DialogControleur.DC.ServerData.Participants.Equipes.FirstOrDefault(o => o.id == combat.participant1);
+    Equipe equipe2 = DialogControleur.DC.ServerData.Participants.Equipes.FirstOrDefault(o => o.id == combat.participant2);
     scoreEquipe = scoreEquipe + (equipe1 == null ? string.Empty : equipe1.libelle) + ",";
     // A combat passed in has its score recomputed from stored encounters. Otherwise the live score
     // of the current encounter is sent, or "0" when there is no score object.
