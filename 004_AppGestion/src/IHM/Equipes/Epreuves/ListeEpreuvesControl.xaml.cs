@@ -231,7 +231,7 @@ namespace AppGestion.IHM.Equipes.Epreuves {
                         vue_epreuve_equipe vep = ((System.Collections.ObjectModel.ObservableCollection<vue_epreuve_equipe>)ics2.listBox.ItemsSource).FirstOrDefault<vue_epreuve_equipe>(o=>o.id== epreuve_equipe.id);
                         if (vep != null) {
                             ((System.Collections.ObjectModel.ObservableCollection<vue_epreuve_equipe>)ics2.listBox.ItemsSource).Remove(vep);
-                            Epreuve_Equipe ct= DC.Epreuve_Equipe.FirstOrDefault<Epreuve_Equipe>((Func<Epreuve_Equipe, bool>)(Epreuve_Equipe => Epreuve_Equipe.id == vep.id));
+                            Epreuve_Equipe ct= DC.Epreuve_Equipe.FirstOrDefault(o => o.id == vep.id);
                             if (delete && ct != null) {
                                 DC.Epreuve_Equipe.Remove(ct);
                             }

@@ -220,7 +220,7 @@ namespace AppGestion.IHM.Equipes.Accueil.Judokas
                     _judoka.ceinture = ((Ceintures)CBGrade.SelectedItem)?.id ?? 0;
                     // A new competitor with no club gets "ETR", and one with no country gets the
                     // default country.
-                    _judoka.club = ((Club)(object) CBClub.SelectedItem)?.id ?? "ETR";
+                    _judoka.club = ((Club)CBClub.SelectedItem)?.id ?? "ETR";
                     _judoka.datePesee = DateTime.Now;
                     _judoka.etat = 0;
                     _judoka.licence = TBLicence.Text;
@@ -320,11 +320,11 @@ namespace AppGestion.IHM.Equipes.Accueil.Judokas
 
                 // An empty club or country selection keeps the stored value instead of clearing
                 // it.
-                if (CBClub.SelectedItem != null && _judoka.club != ((Club)(object) CBClub.SelectedItem).id)
+                if (CBClub.SelectedItem != null && _judoka.club != ((Club)CBClub.SelectedItem).id)
                 {
                     _judoka.modification = true;
-                    _judoka.club = ((Club)(object) CBClub.SelectedItem).id;
-                    vj_clone.club = ((Club)(object) CBClub.SelectedItem).id;
+                    _judoka.club = ((Club)CBClub.SelectedItem).id;
+                    vj_clone.club = ((Club)CBClub.SelectedItem).id;
                 }
 
                 if (CBPays.SelectedItem != null && _judoka.pays != ((Pays)(object)CBPays.SelectedItem).code)
