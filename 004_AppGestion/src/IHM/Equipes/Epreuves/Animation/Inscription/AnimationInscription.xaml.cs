@@ -109,19 +109,19 @@ namespace AppGestion.IHM.Equipes.Epreuves.Animation.Inscription
                 // Uses the length at the 75th percentile as the padding width, so a few very long
                 // names don't widen every entry. Example: 8 teams give index 6 of the lengths
                 // sorted ascending.
-                int num = _les_participants.Count * 3 / 4;
+                int index = _les_participants.Count * 3 / 4;
                 // Keeps the index inside the list when the count is small; for 1 team, 1*3/4 is 0
                 // already, so this acts as a bound.
-                num = ((num >= _les_participants.Count) ? (_les_participants.Count - 1) : num);
-                int length = System.Linq.Enumerable.ElementAt(System.Linq.Enumerable.OrderBy(System.Linq.Enumerable.Select(_les_participants, (AppGestion.IHM.Tools.Animation.InscriptionStruct o) => o.nom), (string o) => o.Length), num).Length;
-                int length2 = System.Linq.Enumerable.ElementAt(System.Linq.Enumerable.OrderBy(System.Linq.Enumerable.Select(_les_participants, (AppGestion.IHM.Tools.Animation.InscriptionStruct o) => o.club), (string o) => o.Length), num).Length;
+                index = ((index >= _les_participants.Count) ? (_les_participants.Count - 1) : index);
+                int max_name = System.Linq.Enumerable.ElementAt(System.Linq.Enumerable.OrderBy(System.Linq.Enumerable.Select(_les_participants, (AppGestion.IHM.Tools.Animation.InscriptionStruct o) => o.nom), (string o) => o.Length), index).Length;
+                int max_club = System.Linq.Enumerable.ElementAt(System.Linq.Enumerable.OrderBy(System.Linq.Enumerable.Select(_les_participants, (AppGestion.IHM.Tools.Animation.InscriptionStruct o) => o.club), (string o) => o.Length), index).Length;
                 foreach (AppGestion.IHM.Tools.Animation.InscriptionStruct les_participant in _les_participants)
                 {
                     // Shorter names are left-aligned and right-padded with spaces to that width;
                     // longer ones are kept whole. Padding is reapplied on every Update to the
                     // already padded text.
-                    les_participant.nom = ((les_participant.nom.Length > length) ? les_participant.nom : string.Format("{0," + (-length).ToString() + "}", les_participant.nom));
-                    les_participant.club = ((les_participant.club.Length > length2) ? les_participant.club : string.Format("{0," + (-length2).ToString() + "}", les_participant.club));
+                    les_participant.nom = ((les_participant.nom.Length > max_name) ? les_participant.nom : string.Format("{0," + (-max_name).ToString() + "}", les_participant.nom));
+                    les_participant.club = ((les_participant.club.Length > max_club) ? les_participant.club : string.Format("{0," + (-max_club).ToString() + "}", les_participant.club));
                 }
             }
             // Sort relies on InscriptionStruct's own comparison; the resulting order is the
@@ -134,36 +134,36 @@ namespace AppGestion.IHM.Equipes.Epreuves.Animation.Inscription
             }
             double height = AppGestion.IHM.Tools.Animation.AnimationTools.GetHeight(AppGestion.Controles.DialogControleur.windows_equipe.AnimationWin, _les_participants.Count);
             double width = AppGestion.IHM.Tools.Animation.AnimationTools.GetWidth(AppGestion.Controles.DialogControleur.windows_equipe.AnimationWin, _les_participants.Count);
-            int num2 = 0;
+            int pos = 0;
             foreach (AppGestion.IHM.Tools.Animation.InscriptionStruct les_participant2 in _les_participants)
             {
                 // IndexOf depends on InscriptionStruct equality; the same instances sit in both
                 // lists once inserted.
-                int num3 = _participants.IndexOf(les_participant2);
-                if (num3 == -1)
+                int old_pos = _participants.IndexOf(les_participant2);
+                if (old_pos == -1)
                 {
                     les_participant2.width = width;
                     les_participant2.height = height;
                     // Inserting at the running position keeps the bound collection in the same
                     // order as the sorted list.
-                    _participants.Insert(num2, les_participant2);
+                    _participants.Insert(pos, les_participant2);
                 }
                 else
                 {
-                    System.Linq.Enumerable.ElementAt(_participants, num3).id = les_participant2.id;
-                    System.Linq.Enumerable.ElementAt(_participants, num3).nom = les_participant2.nom;
-                    System.Linq.Enumerable.ElementAt(_participants, num3).club = les_participant2.club;
-                    System.Linq.Enumerable.ElementAt(_participants, num3).serie = les_participant2.serie;
-                    System.Linq.Enumerable.ElementAt(_participants, num3).decoration = les_participant2.decoration;
-                    System.Linq.Enumerable.ElementAt(_participants, num3).isSerie = les_participant2.isSerie;
-                    System.Linq.Enumerable.ElementAt(_participants, num3).width = width;
-                    System.Linq.Enumerable.ElementAt(_participants, num3).height = height;
-                    System.Linq.Enumerable.ElementAt(_participants, num3).flag = les_participant2.flag;
+                    System.Linq.Enumerable.ElementAt(_participants, old_pos).id = les_participant2.id;
+                    System.Linq.Enumerable.ElementAt(_participants, old_pos).nom = les_participant2.nom;
+                    System.Linq.Enumerable.ElementAt(_participants, old_pos).club = les_participant2.club;
+                    System.Linq.Enumerable.ElementAt(_participants, old_pos).serie = les_participant2.serie;
+                    System.Linq.Enumerable.ElementAt(_participants, old_pos).decoration = les_participant2.decoration;
+                    System.Linq.Enumerable.ElementAt(_participants, old_pos).isSerie = les_participant2.isSerie;
+                    System.Linq.Enumerable.ElementAt(_participants, old_pos).width = width;
+                    System.Linq.Enumerable.ElementAt(_participants, old_pos).height = height;
+                    System.Linq.Enumerable.ElementAt(_participants, old_pos).flag = les_participant2.flag;
                     // Move rather than remove and re-add, so the ItemsControl keeps the existing
                     // container and only reorders it.
-                    _participants.Move(num3, num2);
+                    _participants.Move(old_pos, pos);
                 }
-                num2++;
+                pos++;
             }
         }
 
