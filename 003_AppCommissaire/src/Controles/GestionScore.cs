@@ -140,8 +140,9 @@ namespace AppCommissaire.Controles
                 }
             }
 
-            // A waza-ari count above the limit is reset to zero (over 4 in pro league, over 1
-            // otherwise), but only while the display flag for that judoka is set.
+            // A waza-ari count above the limit (over 4 in pro league, over 1 otherwise) goes through
+            // Zero, which sets it to 4 or 2 and clears ippon, but only while the display flag for
+            // that judoka is set.
             if (DialogControleur.DC.ServerData.competition.IsProLeague())
             {
                 if (this.Score.DisplayAver1 && this.Score.Waza1 > 4)
@@ -275,8 +276,8 @@ namespace AppCommissaire.Controles
         }
 
         /// <summary>
-        /// Clears the judoka's waza-ari count through SetScore so the displays and clock checks are
-        /// rerun.
+        /// Caps the judoka's waza-ari count through the Zero case of SetScore so the displays and
+        /// clock checks are rerun.
         /// </summary>
         private void AvertissementWaza(int judoka)
         {

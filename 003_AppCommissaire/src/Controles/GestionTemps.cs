@@ -425,8 +425,8 @@ namespace AppCommissaire.Controles
                         {
                             DialogControleur.DC.GestionCombat.GestionScore.SetScore(1, ScoreElementModifiedEnum.Yuko, ScoreModifiedTypeEnum.Substract, true);
                             DialogControleur.DC.GestionCombat.GestionScore.SetScore(1, ScoreElementModifiedEnum.WazaAri, ScoreModifiedTypeEnum.Add, true);
-                            // This test reads the score after the add above. A value of 1 at this
-                            // point is checked right after the increment.
+                            // The add above goes to the pending count, so Waza1 is still the
+                            // committed count: 1 means this waza-ari is the fighter's second.
                             if (DialogControleur.DC.GestionCombat.GestionScore.Score.Waza1 == 1)
                             {
                                 DialogControleur.DC.GestionSons.MediaGong.Play();
