@@ -226,8 +226,9 @@ namespace AppCommissaire.IHM.Commissaire
             F2.IsChecked = (etat2 == 3);
             H2.IsChecked = (etat2 == 5);
             X2.IsChecked = (etat2 == 6);
-            this.etat1 = etat1 == 7 ? EtatCombattantEnum.Gagnant : etat1 == 2 ? EtatCombattantEnum.Abstention : etat1 == 4 ? EtatCombattantEnum.Medical : etat1 == 3 ? EtatCombattantEnum.Forfait : etat1 == 5 ? EtatCombattantEnum.Hors_Combat : etat1 == 6 ? EtatCombattantEnum.Exclusion : EtatCombattantEnum.Combat;
-            this.etat2 = etat2 == 7 ? EtatCombattantEnum.Gagnant : etat2 == 2 ? EtatCombattantEnum.Abstention : etat2 == 4 ? EtatCombattantEnum.Medical : etat2 == 3 ? EtatCombattantEnum.Forfait : etat2 == 5 ? EtatCombattantEnum.Hors_Combat : etat2 == 6 ? EtatCombattantEnum.Exclusion : EtatCombattantEnum.Combat;
+            // The stored codes 2 to 7 are the values of the states the boxes show; any other code is Combat.
+            this.etat1 = etat1 >= 2 && etat1 <= 7 ? (EtatCombattantEnum)etat1 : EtatCombattantEnum.Combat;
+            this.etat2 = etat2 >= 2 && etat2 <= 7 ? (EtatCombattantEnum)etat2 : EtatCombattantEnum.Combat;
             // Kinzas are kept only when the competition displays them. Otherwise 0 is stored, and
             // Save then writes 0.
             if (Controles.DialogControleur.DC.ServerData.competition.afficheKinzas)
