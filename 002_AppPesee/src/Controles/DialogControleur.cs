@@ -223,12 +223,17 @@ namespace AppPesee.Controles
         }
 
         /// <summary>
-        /// Runs when the import worker finishes, whether or not DoWork threw; the error in args is
-        /// never inspected.
+        /// Runs when the import worker finishes; an import that threw shows its error and changes
+        /// no window.
         /// </summary>
         private void import_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs args)
         {
             CS.RadBusyIndicator1.IsBusy = false;
+            if (args.Error != null)
+            {
+                LogTools.Alert(args.Error.Message, "Erreur", "OK");
+                return;
+            }
 
             var dc = DC;
 
