@@ -181,14 +181,16 @@ namespace AppPesee.IHM
             {
                 if (_judoka != null)
                 {
-                    // An existing entry for the judoka is kept and only its event changes. A new
-                    // entry starts with etat 2 and zero series, ranking and observation.
+                    // An existing entry for the judoka is kept and only its event changes, to the
+                    // first individual event of the team event. A new entry starts with etat 2
+                    // and zero series, ranking and observation.
+                    Epreuve epreuve_judoka = DialogControleur.DC.ServerData.Organisation.Epreuves.FirstOrDefault(o => o.epreuve_equipe == ve_eq.id);
                     EpreuveJudoka new_ej = DialogControleur.DC.ServerData.Participants.EJS.FirstOrDefault(o => o.judoka == _judoka.id);
                     if (new_ej == null)
                     {
                         new_ej = DialogControleur.Manager.ManagerParticipants.CreateEpreuveJudoka();
                         new_ej.judoka = _judoka.id;
-                        new_ej.epreuve = ve_eq.id;
+                        new_ej.epreuve = epreuve_judoka.id;
                         new_ej.etat = 2;
                         new_ej.serie = 0;
                         new_ej.serie2 = 0;
@@ -197,7 +199,7 @@ namespace AppPesee.IHM
                         DialogControleur.DC.ServerData.Participants.EJS.Add(new_ej);
                     }
 
-                    new_ej.epreuve = ve_eq.id; 
+                    new_ej.epreuve = epreuve_judoka.id; 
                 }
                 else if (_judoka == null)
                 {
