@@ -19,9 +19,9 @@ namespace AppPesee.Tools.Converter
             bool autoriseCombattre = values.Length > 2 && values[2] is bool ac && ac;
 
 
-            // On a paying event these statuses read as allowed to combat, whatever the third input
-            // holds.
-            if (estPayante && (statutString == "ATTENTE" || statutString == "REMBOURSE"))
+            // On a paying event these statuses read as allowed to combat when the third input
+            // allows it.
+            if (estPayante && autoriseCombattre && (statutString == "ATTENTE" || statutString == "REMBOURSE"))
             {
                 return "Autorisé à combattre";
             }

@@ -23,9 +23,9 @@ namespace AppGestion.IHM.Tools.Converter
                 (values[2] is bool b2 && b2) ||   // accepte vrai bool
                 (values[2] is int i2 && i2 != 0));    // ou 1/0
 
-            // Waiting or refunded payers show as allowed to fight; the authorisation flag is not
-            // checked here.
-            if ((statut == "ATTENTE" || statut == "REMBOURSE") && estPayant)
+            // Waiting or refunded payers show as allowed to fight when the authorisation flag is
+            // set.
+            if ((statut == "ATTENTE" || statut == "REMBOURSE") && estPayant && autorise)
                 return "Autorisé à combattre";
             var statutEnum = global::Tools.Enum.StatutPaiementEnum_Extension.ByValue(statut);
             return global::Tools.Enum.StatutPaiementEnum_Extension.ToString(statutEnum);
