@@ -395,16 +395,16 @@ namespace AppCommissaire.IHM.Commissaire
 			Epreuve epreuve = DC.ServerData.Organisation.Epreuves.FirstOrDefault(o => o.id == (int)listEpreuve.Tag);
 
 			int num = (int)box.Tag;
-			bool changement = true;
+			// The click goes to the team whose composition of the class holds the judoka.
+			bool changement = compo_combat.equipe1.FirstOrDefault(o => o.epreuve == epreuve.id).composition.Any(o => o.judoka == num);
 
 			if (changement)
 			{
-				// The same judoka and checked state are applied to team 1 and then to team 2.
 				this.ChangeCompoEpreuve(compo_combat, epreuve, num, box.IsChecked.Value, 1);
 				listEpreuve.Background = compo_combat.equipe1.FirstOrDefault(o => o.epreuve == epreuve.id).composition.Where(o => o.estSelect == true).Count() > 0 ?
 					new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Green) : new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Red);
 			}
-			bool changement2 = true;
+			bool changement2 = !changement;
 			if (changement2)
 			{
 				this.ChangeCompoEpreuve(compo_combat, epreuve, num, box.IsChecked.Value, 2);
@@ -549,7 +549,7 @@ namespace AppCommissaire.IHM.Commissaire
                 CompositionCombatStruct compo_combat = dc.CompositionCombat.FirstOrDefault(o => o.Combat == this._combat.id);
 
                 if (compo_combat == null)
-                    dc.CompositionCombat.Add(compo_combat);
+                    dc.CompositionCombat.Add(new CompositionCombatStruct() { Combat = this._combat.id, equipe1 = new ObservableCollection<CompositionEquipeStruct>() { c_equipe1 }, equipe2 = new ObservableCollection<CompositionEquipeStruct>() { c_equipe2 } });
                 else
                 {
                     compo_combat.equipe1.Add(c_equipe1);
