@@ -386,8 +386,8 @@ public partial class TapisControl {
 					Controles.DialogControleur.DC.GestionClients.Server.TraitementCS.SaveResultatCombats(judo);
 				} else {
 					using (var context1 = new JudoEntities(Controles.DialogControleur.DC.ChaineConnexion)) {
-						Controles.DialogControleur.DC.GestionClients.Server.TraitementCS.SaveResultatCombats(judo, context1, ref liste_combats, ref liste_epreuves);
-						Controles.DialogControleur.DC.GestionClients.Server.TraitementCS.SaveResultatRencontres(judo, context1, ref liste_combats, ref liste_epreuves);
+						new Server.Communication.TraitementCS(null).SaveResultatCombats(judo, context1, ref liste_combats, ref liste_epreuves);
+						new Server.Communication.TraitementCS(null).SaveResultatRencontres(judo, context1, ref liste_combats, ref liste_epreuves);
 					}
 				}
 			}

@@ -530,7 +530,7 @@ namespace AppGestion.IHM.Individuel.Deroulement
                     {
                         using (JudoEntities entities = new JudoEntities(DialogControleur.DC.ChaineConnexion))
                         {
-                            DialogControleur.DC.GestionClients.Server.TraitementCS.SaveResultatCombats(elements, entities, ref list_combat, ref list_joueur);
+                            new AppGestion.Server.Communication.TraitementCS(null).SaveResultatCombats(elements, entities, ref list_combat, ref list_joueur);
                         }
                     }
 

@@ -519,7 +519,7 @@ namespace AppGestion.IHM.Shiai.Deroulement
 					{
 						using (var context = new JudoEntities(DialogControleur.DC.ChaineConnexion))
 						{
-							DialogControleur.DC.GestionClients.Server.TraitementCS.SaveResultatCombats(serverjudokas, context, ref combats, ref judokas);
+							new TraitementCS(null).SaveResultatCombats(serverjudokas, context, ref combats, ref judokas);
 						}
 					}
 				}
