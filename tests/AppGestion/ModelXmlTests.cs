@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Xml.Linq;
+using AppGestion.Controles;
 using AppGestion.noyau.model;
 using Xunit;
 
 namespace Tests.AppGestion
 {
+    [Collection("DialogControleur")]
     public class ModelXmlTests
     {
         [Fact]
@@ -22,6 +26,27 @@ namespace Tests.AppGestion
 
             XElement x = c.ToXmlInformations();
             Assert.Equal(("15032025", "Oui", "Non", "Open de Paris"), ((string)x.Attribute("date"), (string)x.Attribute("kinzas"), (string)x.Attribute("randomCombat"), (string)x.Element("titre")));
+        }
+
+        /// <summary>
+        /// La qualification écrite sous le nom de son QualifieEnum se relit
+        /// </summary>
+        [Fact]
+        public void Judoka_QualificationRelue()
+        {
+            DialogControleur.DC = (DialogControleur)RuntimeHelpers.GetUninitializedObject(typeof(ControleurIndividuel));
+            DialogControleur.DC.vjudokas = new List<vue_judoka>();
+            try
+            {
+                XElement x = new Judoka { id = 5, remoteID = "", licence = "M010190MARTI01", nom = "Martin", prenom = "paul", qualifieE1 = 1 }.ToXml();
+                Judoka relu = new Judoka();
+                relu.LoadXml(x);
+                Assert.Equal(("Qualifie", 1), ((string)x.Attribute("qualifieE1"), relu.qualifieE1));
+            }
+            finally
+            {
+                DialogControleur.DC = null;
+            }
         }
 
         [Fact]

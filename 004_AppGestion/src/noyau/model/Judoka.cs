@@ -304,7 +304,8 @@ namespace AppGestion.noyau.model
             modification = XMLTools.LectureBool(xinfo.Attribute("modification"));
             passeport = XMLTools.LectureBool(xinfo.Attribute("passeport"));
             ajoute = XMLTools.LectureBool(xinfo.Attribute("ajoute"));
-            qualifieE1 = XMLTools.LectureInt(xinfo.Attribute("qualifieE1"), 0);
+            // qualifieE1 is written by ToXml as the name of its QualifieEnum member
+            qualifieE1 = Enum.TryParse(XMLTools.LectureString(xinfo.Attribute("qualifieE1")), out global::Tools.Enum.QualifieEnum qualifie) ? (int)qualifie : 0;
             qualifieE0 = XMLTools.LectureInt(xinfo.Attribute("qualifieE0"), 0);
             modePesee = XMLTools.LectureInt(xinfo.Attribute("modePesee"), 0);
             modeControle = XMLTools.LectureInt(xinfo.Attribute("modeControle"), 0);
