@@ -604,7 +604,7 @@ namespace AppPesee.IHM
             var eqp = CBEquipe.SelectedItem as KernelImpl.Noyau.Participants.Equipe;
             if (eqp == null) { return; }
             // An entry with id -1 opens the team editor; the resulting team is added to the list
-            // and selected.
+            // and selected. A cancelled editor gives back the team chosen before.
             if (eqp.id == -1)
             {
                 var v = DialogControleur.Manager.ManagerParticipants.CreateVueJudoka(_judoka, DialogControleur.DC.ServerData);
@@ -613,6 +613,11 @@ namespace AppPesee.IHM
                 if (edite.DialogResult == true)
                 {
                     eqp = edite.equipe;
+                }
+                else
+                {
+                    CBEquipe.SelectedItem = e.RemovedItems.Count > 0 ? e.RemovedItems[0] : null;
+                    return;
                 }
                 CBEquipe.Items.Add(eqp);
                 CBEquipe.SelectedItem = eqp;

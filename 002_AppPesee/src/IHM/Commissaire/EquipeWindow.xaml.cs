@@ -712,8 +712,8 @@ namespace AppPesee.IHM.Commissaire
             {
                 return;
             }
-            // Id -1 is the entry that creates a new team. If the dialog is cancelled, equipe keeps
-            // that entry and -1 is assigned as the team.
+            // Id -1 is the entry that creates a new team. If the dialog is cancelled, the cell
+            // shows the judoka's team again and nothing changes.
             if(equipe.id == -1)
             {
                 EditEquipe edit = new EditEquipe(null, _currentJudoka);
@@ -721,6 +721,11 @@ namespace AppPesee.IHM.Commissaire
                 if (edit.DialogResult == true)
                 {
                     equipe = edit.equipe;
+                }
+                else
+                {
+                    cb.SelectedValue = judo.equipe;
+                    return;
                 }
             }
             judo.equipe = equipe.id;
@@ -1003,8 +1008,9 @@ namespace AppPesee.IHM.Commissaire
 
         private void BoutonPesee_Click(object sender, RoutedEventArgs e)
         {
-            // The current scale is closed before configuring, and the new one is used only on OK.
-            // The indicators are bound again because they point at the old object.
+            // The current scale is closed before configuring, and the new one is used only on OK;
+            // on cancel the current one is opened again. The indicators are bound again because
+            // they point at the old object.
             DialogControleur.DC.Gestion_Pesee.Pesee.Close();
             ParametragePesee win = new ParametragePesee();
             win.ShowDialog();
@@ -1014,6 +1020,10 @@ namespace AppPesee.IHM.Commissaire
                 numericIndicator.DataContext = DialogControleur.DC.Gestion_Pesee.Pesee;
                 RectStable.DataContext = DialogControleur.DC.Gestion_Pesee.Pesee;
                 RectNotStable.DataContext = DialogControleur.DC.Gestion_Pesee.Pesee;
+            }
+            else
+            {
+                DialogControleur.DC.Gestion_Pesee.Pesee.Open();
             }
 
         }
