@@ -69,6 +69,17 @@ namespace Tools.Outils
             return _port != null && _port.IsOpen;
         }
 
+        /// <summary>
+        /// Rouvre le port fermé par Close
+        /// </summary>
+        public void Open()
+        {
+            if (_port != null && !_port.IsOpen)
+            {
+                _port.Open();
+            }
+        }
+
         public void Close()
         {
             if (IsOpen())

@@ -907,7 +907,7 @@ namespace AppPesee.IHM.Commissaire
         private void BoutonPesee_Click(object sender, RoutedEventArgs e)
         {
             // The scale connection is closed before the settings dialog so the new settings can
-            // open it again; on cancel it stays closed.
+            // open it again; on cancel it is opened again.
             DialogControleur.DC.Gestion_Pesee.Pesee.Close();
            
             ParametragePesee p = new ParametragePesee();
@@ -920,6 +920,10 @@ namespace AppPesee.IHM.Commissaire
                 numericIndicator.DataContext = DialogControleur.DC.Gestion_Pesee.Pesee;
                 RectStable.DataContext = DialogControleur.DC.Gestion_Pesee.Pesee;
                 RectNotStable.DataContext = DialogControleur.DC.Gestion_Pesee.Pesee;
+            }
+            else
+            {
+                DialogControleur.DC.Gestion_Pesee.Pesee.Open();
             }
         }
 

@@ -305,7 +305,7 @@ namespace AppPesee.IHM.Commissaire
                     // The age category is the first one whose year range holds the birth year,
                     // that is anneeMin <= year <= anneeMax.
                     CategorieAge cage = DC.ServerData.Categories.CAges.FirstOrDefault(o => o.anneeMax >= naissance.Year && ! (o.anneeMin > naissance.Year));
-                    j.categorie = cage.id;
+                    j.categorie = cage != null ? cage.id : 0;
                 }
                 else
                 {
@@ -746,8 +746,8 @@ namespace AppPesee.IHM.Commissaire
 
         private void BoutonPesee_Click(object sender, RoutedEventArgs e)
         {
-            // The scale connection is closed before the settings dialog opens, whatever the
-            // dialog's result.
+            // The scale connection is closed before the settings dialog opens, and opened again
+            // when the dialog is cancelled.
             DialogControleur.DC.Gestion_Pesee.Pesee.Close();
             ParametragePesee dlg = new ParametragePesee();
             dlg.ShowDialog();
@@ -758,6 +758,10 @@ namespace AppPesee.IHM.Commissaire
                 numericIndicator.DataContext = DialogControleur.DC.Gestion_Pesee.Pesee;
                 RectStable.DataContext = DialogControleur.DC.Gestion_Pesee.Pesee;
                 RectNotStable.DataContext = DialogControleur.DC.Gestion_Pesee.Pesee;
+            }
+            else
+            {
+                DialogControleur.DC.Gestion_Pesee.Pesee.Open();
             }
         }
 
