@@ -160,8 +160,8 @@ namespace AppGestion.IHM.Equipes.Accueil.Epreuves
             InitDataSource();
             try
             {
-                InitCateAge(cateAge);
                 InitCompetition(competition);
+                InitCateAge(cateAge);
             }
             catch (Exception e)
             {

@@ -180,8 +180,8 @@ namespace AppGestion.IHM.Individuel.Accueil.Epreuves
         }
 
         /// <summary>
-        /// Competition is selected last, after ChargePoids already ran on the default competition,
-        /// so weight lists reflect the first competition until the age selection changes.
+        /// Competition is selected first, so ChargePoids, run by the age selection, lists the
+        /// weights of the requested competition.
         /// </summary>
         private void InitWindow(CategorieAge cateAge, int sexe, int competition)
         {
@@ -190,9 +190,9 @@ namespace AppGestion.IHM.Individuel.Accueil.Epreuves
             try
             {
                 CheckMorph.IsEnabled = true;
+                InitCompetition(competition);
                 InitCateAge(cateAge);
                 InitSexe(sexe);
-                InitCompetition(competition);
 
             }
             catch (Exception ex)
@@ -264,8 +264,8 @@ namespace AppGestion.IHM.Individuel.Accueil.Epreuves
 
         /// <summary>
         /// Two modes: unchecked saves one event, new or edited; checked creates one event per
-        /// selected weight row. The dialog closes in every outcome, and an exception is only
-        /// logged, leaving DialogResult unset.
+        /// selected weight row. The dialog closes once saved; an exception is logged and shown,
+        /// and the dialog stays open with DialogResult unset.
         /// </summary>
         private void ButtonSave_Click(object sender, RoutedEventArgs e)
         {
@@ -380,7 +380,7 @@ namespace AppGestion.IHM.Individuel.Accueil.Epreuves
 
                 // Creation by weight categories: names, weights and category come from each
                 // selected row; the years must parse here, before any event is added to dc,
-                // otherwise int.Parse throws, nothing is saved and the dialog still closes.
+                // otherwise int.Parse throws, nothing is saved and the dialog stays open.
                 int anneeMaxPoids = int.Parse(TBAnneeMax.Text);
                 int anneeMinPoids = int.Parse(TBAnneeMin.Text);
                 foreach (CategoriePoids itemG in GridHomme.SelectedItems)
@@ -452,10 +452,15 @@ namespace AppGestion.IHM.Individuel.Accueil.Epreuves
             catch (Exception ex)
             {
                 global::Tools.Outils.LogTools.Log(ex);
+                // The events added before the failure leave the context, so a new try does not
+                // save them twice.
+                foreach (var entree in dc.ChangeTracker.Entries().Where(o => o.State == System.Data.Entity.EntityState.Added).ToList())
+                    entree.State = System.Data.Entity.EntityState.Detached;
+                global::Tools.Outils.LogTools.Alert(ex.Message, "Erreur", "OK");
             }
             finally
             {
-                this.Close();
+                if (this.DialogResult == true) this.Close();
             }
         }
         /// <summary>

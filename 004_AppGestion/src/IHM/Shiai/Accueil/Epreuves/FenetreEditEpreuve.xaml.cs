@@ -195,9 +195,9 @@ namespace AppGestion.IHM.Shiai.Accueil.Epreuves
             try
             {
                 CheckMorph.IsEnabled = true;
+                InitCompetition(competition);
                 InitCateAge(cateAge);
                 InitSexe(sexe);
-                InitCompetition(competition);
 
             }
             catch (Exception ex)
@@ -336,8 +336,7 @@ namespace AppGestion.IHM.Shiai.Accueil.Epreuves
                     epreuve.poidsMin = poidsMin;
                     epreuve.sexe = RadioHomme.IsChecked.Value ? (int)global::Tools.Enum.Sexe.MASCULIN : (int)global::Tools.Enum.Sexe.FEMININ;
                     // competition is dereferenced without a check, so saving with no competition
-                    // selected throws; the catch only logs it, and the window still closes through
-                    // the finally block.
+                    // selected throws; the catch shows the error and the window stays open.
                     epreuve.competition = competition.id;
                     dc.SaveChanges();
 
@@ -434,12 +433,17 @@ namespace AppGestion.IHM.Shiai.Accueil.Epreuves
             catch (Exception ex)
             {
                 LogTools.Log(ex, LogTools.Level.ERROR);
+                // The events added before the failure leave the context, so a new try does not
+                // save them twice.
+                foreach (var entree in dc.ChangeTracker.Entries().Where(o => o.State == System.Data.Entity.EntityState.Added).ToList())
+                    entree.State = System.Data.Entity.EntityState.Detached;
+                LogTools.Alert(ex.Message, "Erreur", "OK");
             }
             finally
             {
-                // The window closes whether saving succeeded or not. DialogResult is true only
-                // when the save completed.
-                this.Close();
+                // The window closes only when the save completed, DialogResult then being true;
+                // after a failure it stays open with the input kept.
+                if (DialogResult == true) this.Close();
             }
         }
 
