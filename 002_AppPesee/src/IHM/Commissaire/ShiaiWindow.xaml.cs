@@ -332,8 +332,8 @@ namespace AppPesee.IHM.Commissaire
                 j.ajoute = true;
                 // A judoka created here gets a negative id so it cannot clash with ids from the
                 // server. If every id is positive it gets -1; otherwise it gets one below the
-                // smallest. With ids {3, 7} it gets -1; with {-2, 5} it gets -3.
-                int id = DC.ServerData.Participants.Judokas.Min(o => o.id);
+                // smallest. With ids {3, 7} or none it gets -1; with {-2, 5} it gets -3.
+                int id = DC.ServerData.Participants.Judokas.Any() ? DC.ServerData.Participants.Judokas.Min(o => o.id) : 0;
                 j.id = (id > 0 ? -1 : id - 1);
                 // Only the exact value "F" in the sex field gives true; any other value gives
                 // false.
