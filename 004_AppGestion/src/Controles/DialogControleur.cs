@@ -575,7 +575,7 @@ namespace AppGestion.Controles
 
         /// <summary>
         /// A blank id takes the first competition, otherwise the one with that remoteId. When none
-        /// is found, _competition becomes null and the remoteId check throws.
+        /// is found, the current competition is kept.
         /// </summary>
         public void ChargeDonnee(string id)
         {
@@ -583,11 +583,11 @@ namespace AppGestion.Controles
             {
                 if (String.IsNullOrWhiteSpace(id))
                 {
-                    _competition = context.Competition.FirstOrDefault();
+                    _competition = context.Competition.FirstOrDefault() ?? _competition;
                 }
                 else
                 {
-                    _competition = context.Competition.FirstOrDefault(o => o.remoteId == id);
+                    _competition = context.Competition.FirstOrDefault(o => o.remoteId == id) ?? _competition;
 
                 }
 
